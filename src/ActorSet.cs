@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "Actor Set", menuName = "Runtime Sets/Actors")]
+public class ActorSet : RuntimeSet<Actor>
+{
+}

@@ -1,0 +1,31 @@
+namespace DirectorSystem
+{
+    using UnityEngine;
+    using DialogueSystem;
+
+    [CreateDirectionMenu("Dialogue/Stop Dialogue")]
+	class StopDialogue : Direction, IGameEventListener
+    {
+        [HideInInspector][SerializeField] private GameEvent dialogueComplete;
+        /// <summary>
+        /// Waits for dialogueComplete instead of finishing at once; registering before
+        /// EndImmediately catches a completion raised inside it.
+        /// </summary>
+        public override void Start()
+        {
+            dialogueComplete.RegisterListener(this);
+            DialogueController.diff.EndImmediately();
+        }
+
+        public override void Stop()
+        {
+            dialogueComplete.UnregisterListener(this);
+            base.Stop();
+        }
+
+        public void OnEventRaised(GameEvent raisedEvent)
+        {
+            Stop();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+public interface IPhaseController
+{
+    /// <summary>
+    /// Receives the PhaseEvent that has finished.
+    /// </summary>
+    void OnPhaseFinished(PhaseEvent finishedPhase);
+}

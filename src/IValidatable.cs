@@ -1,0 +1,7 @@
+public interface IValidatable
+{
+    /// <summary>
+    /// Returns whether the object passes its own checks.
+    /// </summary>
+    bool Validate();
+}

@@ -1,0 +1,9 @@
+public enum RefMode
+{
+    /// <summary>
+    /// Constant is 0, so an unset mode is Constant.
+    /// </summary>
+    Constant,
+    Variable,
+    Function
+}

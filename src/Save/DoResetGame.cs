@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Save
+{
+    public class DoResetGame : MonoBehaviour
+    {
+        protected void Start()
+        {
+            // Does nothing when no save manager is available.
+            SaveManager.Instance.Ref()?.ResetGame();
+        }
+    }
+}

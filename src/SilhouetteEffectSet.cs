@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "Silhouette Effects", menuName = "Runtime Sets/Silhouette Effect")]
+class SilhouetteEffectSet : RuntimeSet<SilhouetteEffect>
+{
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+using UnityEngine.InputSystem;
+
+/// <summary>
+/// An empty component with no behaviour.
+/// </summary>
+public class SwitchControllerApplet : MonoBehaviour
+{
+}
