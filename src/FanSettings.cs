@@ -2,7 +2,6 @@ using DG.Tweening;
 using Fentafen.Audio;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 using Random = UnityEngine.Random;
 
 /// <summary>

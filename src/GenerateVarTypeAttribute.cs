@@ -14,13 +14,20 @@ public class GenerateVarTypeAttribute : Attribute
     public string menuName;
     public bool needsInitialiser;
     public string usingNamespace;
+    public bool addToCustomThings = true;
+
+    /// <summary>
+    /// Bare marker: the type is the one the attribute is applied to.
+    /// </summary>
+    public GenerateVarTypeAttribute() { }
 
     /// <summary>
     /// The class prefix and menu entry both default to the type's own name, so a nested type's
     /// outer name is not part of the prefix.
     /// </summary>
-    public GenerateVarTypeAttribute(Type type, string usingNamespace = null, bool needsInitialiser = false)
+    public GenerateVarTypeAttribute(Type type, string usingNamespace = null, bool needsInitialiser = false, bool addToCustomThings = true)
     {
+        this.addToCustomThings = addToCustomThings;
         this.type = type;
         this.classNamePrefix = type.Name;
         this.menuName = this.classNamePrefix;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Serialization;
-using UnityEngine.UIElements;
 
 public class LookDown : MonoBehaviour {
 	[SerializeField] private RectTransform m_childUITransform;
