@@ -53,7 +53,8 @@ namespace UnityEngine
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (IsList(t)) { var e = Element(t); return !IsList(e) && Serialisable(e); }
             if (t.IsGenericType && !t.IsValueType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>)) return false;
-            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsInterface;
+            if (t.IsValueType && t.Assembly == typeof(Object).Assembly) return true;
+            return (t.Attributes & TypeAttributes.Serializable) != 0 && !t.IsAbstract && !t.IsInterface;
         }
 
         static JsonObject WriteObject(object obj)

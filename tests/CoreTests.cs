@@ -1,0 +1,107 @@
+// Tests of the core systems: vars and their events, saving to a slot, localisation.
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Fentafen.Localisation;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+[Collection("Engine")]
+public class CoreTests
+{
+    /// <summary>Sets a serialised field as the engine does when it loads an object.</summary>
+    static void SetField(object target, string name, object value)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new System.MissingFieldException(target.GetType().Name, name);
+    }
+
+    [System.Serializable]
+    public class DeckState
+    {
+        public List<string> cards = new List<string>();
+        public bool shuffled;
+    }
+
+    [Fact]
+    public void SettingAVarRaisesItsEventToAnEnabledListener()
+    {
+        EngineLoop.Reset();
+        var flag = ScriptableObject.CreateInstance<BoolVar>();
+        var go = new GameObject("Listener");
+        go.SetActive(false);
+        var listener = go.AddComponent<GameEventListener>();
+        int calls = 0;
+        var response = new UnityEvent();
+        response.AddListener(() => calls++);
+        SetField(listener, "gameEvent", flag);
+        SetField(listener, "response", response);
+        go.SetActive(true);
+
+        flag.value = true;
+        Assert.Equal(1, calls);
+
+        go.SetActive(false);
+        flag.value = false;
+        Assert.Equal(1, calls);
+    }
+
+    [Fact]
+    public void AGameStateSavedToASlotIsReadBackFromTheCompressedFile()
+    {
+        EngineLoop.Reset();
+        var gold = ScriptableObject.CreateInstance<IntVar>();
+        gold.name = "Camp Gold";
+        gold.value = 120;
+        Assert.True(SaveSystem.SetSlotID(1));
+
+        SaveSystem.BeginSave("campaign");
+        gold.Save();
+        SaveSystem.Write("deck", new DeckState { cards = { "AS", "KH" }, shuffled = true });
+        string json = SaveSystem.EndSave("campaign");
+        SaveSlots.Commit();
+
+        var platform = new StandalonePlatformFileSystem();
+        string slotFile = platform.GetSlotFilename(SaveSlots.GetSlotName(1));
+        string raw = File.ReadAllText(slotFile);
+        Assert.NotEqual('{', raw[0]);
+        Assert.True(new BufferedFileSystem(platform, slotFile).ReadFile("campaign", out var fromDisk));
+        Assert.Equal(json, fromDisk);
+
+        gold.value = 0;
+        SaveSystem.BeginLoad("campaign");
+        gold.Load((text, ok) => { if (ok) gold.OnLoadComplete(text); });
+        var deck = SaveSystem.Read<DeckState>("deck");
+        SaveSystem.EndLoad("campaign");
+        Assert.Equal(120, gold.value);
+        Assert.Equal(new[] { "AS", "KH" }, deck.cards);
+        Assert.True(deck.shuffled);
+    }
+
+    [Fact]
+    public void ALocalisedKeyReadsInTwoLanguagesAndAMissingKeyIsNotFound()
+    {
+        EngineLoop.Reset();
+        var file = new TextAsset("") { name = "Menu" };
+        Resources.Register("en/en.Menu", new TextAsset("// main menu\nmenu.play = Play // button\nmenu.quit = Quit\n"));
+        Resources.Register("fr/fr.Menu", new TextAsset("menu.play = Jouer\nmenu.quit = Quitter\\nle jeu\n"));
+        var manager = ScriptableObject.CreateInstance<LocalisationManager>();
+        manager.SetLanguage(Languages.English);
+        manager.LoadFiles(new[] { file });
+
+        Assert.True(manager.GetText("menu.play", out _, out var english));
+        Assert.Equal("Play", english);
+
+        manager.SetLanguage(Languages.French);
+        Assert.True(manager.GetText("menu.quit", out _, out var french));
+        Assert.Equal("Quitter\nle jeu", french);
+
+        Assert.False(manager.GetText("menu.options", out _, out var missing));
+        Assert.Null(missing);
+    }
+}
