@@ -113,7 +113,7 @@ public class IntroShuffleUIAltAct : Technique
         // Tweens the shared FloatVar from its current value to 0 over m_topMovementSpeed seconds;
         // the panel layout reads this inset.
         Tween vTween = DOTween.To(value => m_settings.m_handStackUIInset.value = value, m_settings.m_handStackUIInset, 0, m_settings.m_topMovementSpeed);
-        yield return new WaitForCompletion(vTween);
+        yield return new DOTweenCYInstruction.WaitForCompletion(vTween);
 
         //Indicate to the GoalUI the player can push their cards to the top
         yield return techPhaseController.CompletedPhase("show-top");
@@ -138,7 +138,7 @@ public class IntroShuffleUIAltAct : Technique
         {
             // Then the stack constraint UI flies back out of the screen
             vTween = DOTween.To(value => m_settings.m_handStackUIInset.value = value, m_settings.m_handStackUIInset, -200, m_settings.m_topMovementSpeed);
-            yield return new WaitForCompletion(vTween);
+            yield return new DOTweenCYInstruction.WaitForCompletion(vTween);
         }
         
         //Indicate to the GoalUI the player has fully cycled all the different positions
