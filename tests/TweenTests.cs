@@ -28,8 +28,8 @@ public class TweenTests
 
         p.Punch();
         Assert.True(p.IsAnimating);
-        EngineLoop.RunSeconds(0.05f);
-        Assert.True(p.transform.localScale.x > 1.05f);
+        EngineLoop.RunFrame();
+        Assert.True(p.transform.localScale.x > 1.2f);
 
         Assert.True(EngineLoop.RunUntil(() => !p.IsAnimating, 60));
         Assert.Equal(Vector3.one, p.transform.localScale);
@@ -42,7 +42,8 @@ public class TweenTests
         var p = MakePuncher();
 
         p.Punch();
-        EngineLoop.RunSeconds(0.05f);
+        EngineLoop.RunFrame();
+        Assert.NotEqual(Vector3.one, p.transform.localScale);
         p.Punch();
         Assert.Equal(Vector3.one, p.transform.localScale);
         Assert.True(p.IsAnimating);
