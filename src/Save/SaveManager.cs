@@ -583,7 +583,7 @@ namespace Save {
 
           // IsRecentlyLoaded stays true for two seconds after a load finishes, whether it
           // succeeded or fell back to a new game.
-          yield return new WaitForSeconds(2.0f);
+          yield return new UnityEngine.WaitForSeconds(2.0f);
           m_IsRecentlyLoaded.value = false;
           yield break;
         }
@@ -600,7 +600,7 @@ namespace Save {
       m_IsLoadingSnapshot.value = false;
       m_IsResumingAfterLoad.value = false;
 
-      yield return new WaitForSeconds(2.0f);
+      yield return new UnityEngine.WaitForSeconds(2.0f);
       m_IsRecentlyLoaded.value = false;
     }
 
