@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public float speed { get; set; } = 1f;
         public void SetFloat(string name, float value) => parameters[name] = value;
         public void SetInteger(string name, int value) => parameters[name] = value;
         public void SetBool(string name, bool value) => parameters[name] = value;

@@ -8,9 +8,7 @@ namespace UnityEngine
         public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
 
         public float orthographicSize { get; set; } = 5f;
-        public bool orthographic { get; set; } = true;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         /// <summary>Where the camera draws on the screen, in pixels: the whole screen unless set.</summary>
         public Rect pixelRect { get => pixelRectSet ?? new Rect(0, 0, Screen.width, Screen.height); set => pixelRectSet = value; }

@@ -15,7 +15,7 @@ namespace UnityEngine
         public static string ToJson(object obj, bool prettyPrint)
         {
             if (obj == null) return "";
-            var node = WriteObject(obj) ?? new JsonObject();
+            var node = WriteObject(obj, 0);
             return node.ToJsonString(new JsonSerializerOptions { WriteIndented = prettyPrint });
         }
 
@@ -57,19 +57,21 @@ namespace UnityEngine
             return (t.Attributes & TypeAttributes.Serializable) != 0 && !t.IsAbstract && !t.IsInterface;
         }
 
-        static JsonObject WriteObject(object obj)
+        /// <summary>As the engine does, nesting stops at depth 10 (so a class holding its own type does not loop).</summary>
+        static JsonObject WriteObject(object obj, int depth)
         {
             var o = new JsonObject();
+            if (depth > 10) return o;
             (obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             foreach (var f in Fields(obj.GetType()))
             {
                 if (typeof(Object).IsAssignableFrom(f.FieldType)) continue;
-                o[f.Name] = WriteValue(f.GetValue(obj), f.FieldType);
+                o[f.Name] = WriteValue(f.GetValue(obj), f.FieldType, depth);
             }
             return o;
         }
 
-        static JsonNode WriteValue(object v, Type t)
+        static JsonNode WriteValue(object v, Type t, int depth)
         {
             if (t == typeof(string)) return JsonValue.Create((string)v ?? "");
             if (t == typeof(bool)) return JsonValue.Create((bool)v);
@@ -82,10 +84,10 @@ namespace UnityEngine
             {
                 var a = new JsonArray();
                 var et = Element(t);
-                if (v != null && !typeof(Object).IsAssignableFrom(et)) foreach (var x in (IEnumerable)v) a.Add(WriteValue(x, et));
+                if (v != null && !typeof(Object).IsAssignableFrom(et)) foreach (var x in (IEnumerable)v) a.Add(WriteValue(x, et, depth));
                 return a;
             }
-            return WriteObject(v ?? Activator.CreateInstance(t, true));
+            return WriteObject(v ?? Activator.CreateInstance(t, true), depth + 1);
         }
 
         static void ReadObject(JsonObject o, object obj)

@@ -8,7 +8,6 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
         public Vector3 origin { get; set; }
         public Vector3 direction { get; set; }
-        public Vector3 GetPoint(float distance) => origin + direction * distance;
     }
 
     public class Collider2D : Behaviour
@@ -58,7 +57,6 @@ namespace UnityEngine
     {
         public Collider2D collider { get; set; }
         public Vector2 point { get; set; }
-        public float distance { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
@@ -87,9 +85,6 @@ namespace UnityEngine
     public struct LayerMask
     {
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-        public int value { get; set; }
-        public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
         public static int NameToLayer(string layerName) => System.Array.IndexOf(names, layerName);
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public string sortingLayerName { get => SortingLayer.IDToName(sortingLayerID); set => sortingLayerID = SortingLayer.NameToID(value); }
         public Material sharedMaterial { get => shared; set { shared = value; materialInstance = null; } }
         /// <summary>As the engine does, the first read makes this renderer its own copy of the shared material.</summary>
         public Material material
@@ -19,13 +18,11 @@ namespace UnityEngine
             get { if (materialInstance == null && shared != null) { materialInstance = new Material(shared); shared = materialInstance; } return materialInstance; }
             set { shared = materialInstance = value; }
         }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
     }
 
     public class MeshRenderer : Renderer { }
 
     public enum SpriteMaskInteraction { None = 0, VisibleInsideMask = 1, VisibleOutsideMask = 2 }
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
 
     public class SpriteRenderer : Renderer
     {
@@ -55,7 +52,6 @@ namespace UnityEngine
         static readonly List<string> names = new List<string> { "Default" };
         /// <summary>Sorting layers are named in the project's settings; here a name gets its id the first time it is asked for.</summary>
         public static int NameToID(string name) { if (!names.Contains(name)) names.Add(name); return names.IndexOf(name); }
-        public static string IDToName(int id) => id >= 0 && id < names.Count ? names[id] : "";
     }
 
     public class Shader : Object
@@ -97,13 +93,11 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         Color[] pixels;
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            this.width = width; this.height = height; format = textureFormat;
+            this.width = width; this.height = height;
             pixels = new Color[width * height];
         }
-        public TextureFormat format { get; }
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public void SetPixels(Color[] colors) { if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height"); pixels = (Color[])colors.Clone(); }
         public void Apply() { }
