@@ -5,6 +5,7 @@ using System.Reflection;
 using Fentafen.Localisation;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [Collection("Engine")]
@@ -19,6 +20,12 @@ public class CoreTests
             if (f != null) { f.SetValue(target, value); return; }
         }
         throw new System.MissingFieldException(target.GetType().Name, name);
+    }
+
+    class CountingListener : IGameEventListener
+    {
+        public int calls;
+        public void OnEventRaised(GameEvent raisedEvent) => calls++;
     }
 
     [System.Serializable]
@@ -103,5 +110,50 @@ public class CoreTests
 
         Assert.False(manager.GetText("menu.options", out _, out var missing));
         Assert.Null(missing);
+    }
+
+    [Fact]
+    public void AReadOnlyVarRefusesAWriteAndRaisesNothing()
+    {
+        EngineLoop.Reset();
+        var lives = ScriptableObject.CreateInstance<IntVar>();
+        SetField(lives, "_value", 3);
+        SetField(lives, "readOnly", true);
+        var listener = new CountingListener();
+        lives.RegisterListener(listener);
+
+        lives.value = 0;
+
+        Assert.Equal(3, lives.value);
+        Assert.Equal(0, listener.calls);
+        Assert.False(lives.IsDirty);
+    }
+
+    [Fact]
+    public void ASyncEventRaisesWhenItsLastWaitResolvesAndASceneUnloadClearsItsWaits()
+    {
+        EngineLoop.Reset();
+        var sync = ScriptableObject.CreateInstance<SyncEvent>();
+        var manager = ScriptableObject.CreateInstance<SyncEventManager>();
+        SetField(manager, "m_Events", new List<SyncEvent> { sync });
+        Resources.Register("SyncEvent Manager", manager);
+        var listener = new CountingListener();
+        sync.RegisterListener(listener);
+
+        sync.WaitFor(new[] { "dealer", "player" });
+        sync.Resolve("dealer");
+        Assert.Equal(0, listener.calls);
+        sync.Resolve("player");
+        Assert.Equal(1, listener.calls);
+
+        SceneManager.AddScene("Core Table", () => new GameObject("Table"));
+        SceneManager.LoadScene("Core Table", LoadSceneMode.Additive);
+        EngineLoop.RunFrame();
+        sync.WaitFor("dealer");
+        SceneManager.UnloadSceneAsync("Core Table");
+        EngineLoop.RunFrame();
+
+        Assert.Empty(sync.WaitingFor);
+        Assert.Same(manager, SyncEventManager.Instance);
     }
 }
