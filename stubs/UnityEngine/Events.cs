@@ -15,14 +15,8 @@ namespace UnityEngine.Events
         protected void Add(Delegate d) { if (d != null) calls.Add(d); }
         protected void Remove(Delegate d) { calls.Remove(d); }
         public void RemoveAllListeners() => calls.Clear();
-        protected void Call(params object[] args)
-        {
-            foreach (var d in calls.ToArray())
-            {
-                try { d.DynamicInvoke(args); }
-                catch (System.Reflection.TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
-            }
-        }
+        /// <summary>The listeners as they are when the event is invoked (listeners added meanwhile wait for the next call).</summary>
+        protected Delegate[] Calls() => calls.ToArray();
     }
 
     [Serializable]
@@ -30,7 +24,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => Add(call);
         public void RemoveListener(UnityAction call) => Remove(call);
-        public void Invoke() => Call();
+        public void Invoke() { foreach (UnityAction call in Calls()) call(); }
     }
 
     [Serializable]
@@ -38,7 +32,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
         public void RemoveListener(UnityAction<T0> call) => Remove(call);
-        public void Invoke(T0 arg0) => Call(arg0);
+        public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in Calls()) call(arg0); }
     }
 
     [Serializable]
@@ -46,6 +40,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1) => Call(arg0, arg1);
+        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> call in Calls()) call(arg0, arg1); }
     }
 }

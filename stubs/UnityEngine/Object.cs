@@ -162,28 +162,39 @@ namespace UnityEngine
             }
         }
 
-        static object Remap(object v, Dictionary<Object, Object> map)
+        /// <summary>Object references are remapped into the copy; arrays, lists and the project's [Serializable] class values are copied
+        /// (their serialised fields, to depth 10) so the copy shares no serialised data with the original, as in the engine.</summary>
+        static object Remap(object v, Dictionary<Object, Object> map, int depth = 0)
         {
-            if (v is Object o && map.TryGetValue(o, out var m)) return m;
-            if (v is Array arr && arr.GetType().GetElementType() is Type et && (typeof(Object).IsAssignableFrom(et)))
+            if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
+            if (v == null || v is string || depth > 10) return v;
+            var t = v.GetType();
+            if (v is Array arr && arr.Rank == 1)
             {
-                var copy = Array.CreateInstance(et, arr.Length);
-                for (int i = 0; i < arr.Length; i++) copy.SetValue(Remap(arr.GetValue(i), map), i);
+                var copy = Array.CreateInstance(t.GetElementType(), arr.Length);
+                for (int i = 0; i < arr.Length; i++) copy.SetValue(Remap(arr.GetValue(i), map, depth + 1), i);
                 return copy;
             }
-            if (v is System.Collections.IList list && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
+            if (v is System.Collections.IList list && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
-                var copy = (System.Collections.IList)Activator.CreateInstance(v.GetType());
-                foreach (var x in list) copy.Add(Remap(x, map));
+                var copy = (System.Collections.IList)Activator.CreateInstance(t);
+                foreach (var x in list) copy.Add(Remap(x, map, depth + 1));
                 return copy;
             }
-            return v;
+            if (t.IsValueType || (t.Attributes & TypeAttributes.Serializable) == 0 || t.Assembly == typeof(object).Assembly || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return v;
+            var clone = Activator.CreateInstance(t, true);
+            for (var bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
+                foreach (var f in bt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                        f.SetValue(clone, Remap(f.GetValue(v), map, depth + 1));
+            return clone;
         }
 
         public static Object CloneAsset(Object original)
         {
             var clone = (Object)Activator.CreateInstance(original.GetType(), true);
-            foreach (var f in Fields(original.GetType())) f.SetValue(clone, f.GetValue(original));
+            var map = new Dictionary<Object, Object>();
+            foreach (var f in Fields(original.GetType())) f.SetValue(clone, Remap(f.GetValue(original), map));
             return clone;
         }
     }
