@@ -27,7 +27,7 @@ public class CentralTextUIController : MonoBehaviour, IGameEventListener
 
     void OnDisable()
     {
-        message.UnregisterListener(this, listenFromDisk: false);
+        message.UnregisterListener(this, ignoreWarning: false);
     }
 
     public void OnEventRaised(GameEvent raisedEvent)

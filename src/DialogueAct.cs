@@ -504,7 +504,7 @@ public class DialogueAct : DialogueUIBehaviour
     IEnumerator RunLine_Coroutine(Yarn.Line line)
     {
         // The style variable picks the view by index; an out-of-range index drops the line.
-        DialogueView dialogueView = m_DialogueViews.ElementAtOrDefault(m_DialogueViewID.value);
+        DialogueView dialogueView = m_DialogueViews.ElementAtOrDefault((int)m_DialogueViewID.value);
 
         if (dialogueView == null)
             yield break;

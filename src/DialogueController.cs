@@ -186,7 +186,7 @@ public class DialogueController : DialogueRunner
         
         excludedTalkers = talkersToExclude;
 
-        dialogueComplete.WaitFor(DialogueCompleteMessage, forceWait: false);
+        dialogueComplete.WaitFor(DialogueCompleteMessage, quietly: false);
 
         // Must follow the mode flags above, since the setter reads passiveDialogue and
         // gameplayAdvance.
