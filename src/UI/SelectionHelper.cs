@@ -88,7 +88,7 @@ namespace UI
         [Conditional("LOGGING")]
         private static void Log(string text, Object context = null)
         {
-            Debug.Log(PreLog + text, context);
+            UnityEngine.Debug.Log(PreLog + text, context);
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace UI
         /// </summary>
         private static void LogWarning(string text, Object context = null)
         {
-            Debug.Log(PreLog + text, context);
+            UnityEngine.Debug.Log(PreLog + text, context);
         }
     }
 }

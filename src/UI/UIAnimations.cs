@@ -193,12 +193,12 @@ namespace UI {
 
 		[Conditional ("LOGGING")]
 		private void Log (string text) {
-			Debug.Log ($"[{nameof (UIAnimations)}:{name}] {text}", this);
+			UnityEngine.Debug.Log ($"[{nameof (UIAnimations)}:{name}] {text}", this);
 		}
 
 		[Conditional ("LOGGING")]
 		private void LogWarning (string text) {
-			Debug.LogWarning ($"[{nameof (UIAnimations)}:{name}] {text}", this);
+			UnityEngine.Debug.LogWarning ($"[{nameof (UIAnimations)}:{name}] {text}", this);
 		}
 
 		[Serializable]

@@ -215,7 +215,7 @@ namespace UI
         [Conditional("LOGGING")]
         private void Log(string text)
         {
-            Debug.Log($"[UIPanel:{name}] {text}");
+            UnityEngine.Debug.Log($"[UIPanel:{name}] {text}");
         }
     }
 }

@@ -74,11 +74,11 @@ namespace UI {
 
 		[Conditional ("VERBOSE")]
 		private void Log (string text) {
-			Debug.Log ($"[{nameof (UICancellable)}] {text}", this);
+			UnityEngine.Debug.Log ($"[{nameof (UICancellable)}] {text}", this);
 		}
 
 		private void LogError (string text) {
-			Debug.LogError ($"[{nameof (UICancellable)}] {text}", this);
+			UnityEngine.Debug.LogError ($"[{nameof (UICancellable)}] {text}", this);
 		}
 
 		#endregion

@@ -107,12 +107,12 @@ namespace UI {
 
 		[Conditional ("LOGGING")]
 		private void Log (string text) {
-			Debug.Log ($"[{nameof (UIClickable)}:{name}] {text}", this);
+			UnityEngine.Debug.Log ($"[{nameof (UIClickable)}:{name}] {text}", this);
 		}
 
 		[Conditional ("VERBOSE")]
 		private void LogVerbose (string text) {
-			Debug.Log ($"[{nameof (UIClickable)}:{name}] {text}", this);
+			UnityEngine.Debug.Log ($"[{nameof (UIClickable)}:{name}] {text}", this);
 		}
 		#endregion
 	}

@@ -139,7 +139,7 @@ namespace UI
         }
 
         /// <summary>Sets IsToggled with events</summary>
-        public void SetIsToggled(bool value, bool raiseEvent = true)
+        public void SetIsToggled(bool value, bool raiseEvent = true, bool immediate = false)
         {
             // Setting the current value again is a no-op: no sound, no animation change and no
             // event.
@@ -158,7 +158,7 @@ namespace UI
                 }
                 // The animation is synced before listeners run, so a handler that reads the visual
                 // state sees the new value.
-                SyncToggledAnim();
+                SyncToggledAnim(immediate);
                 // Passing raiseEvent false still plays the sound and animation; only listeners are
                 // skipped.
                 if (raiseEvent)

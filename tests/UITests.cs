@@ -1,0 +1,90 @@
+// Tests of the project's UI, run on the engine stand-in: objects are made in code as a loaded scene would hold them.
+using System;
+using System.Reflection;
+using UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Engine")]
+public class UITests
+{
+    /// <summary>Sets a serialised field, as the engine does when it loads a scene.</summary>
+    static void SetField(object target, string field, object value)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+
+    static RectTransform Rect(string name, Transform parent, Vector2 size)
+    {
+        var rt = new GameObject(name).AddComponent<RectTransform>();
+        if (parent != null) rt.SetParent(parent, false);
+        rt.sizeDelta = size;
+        return rt;
+    }
+
+    static UIFlexibleGridLayout Grid(int children)
+    {
+        var canvas = new GameObject("Canvas").AddComponent<Canvas>();
+        var grid = Rect("Grid", canvas.transform, new Vector2(200, 200)).gameObject.AddComponent<UIFlexibleGridLayout>();
+        for (int i = 0; i < children; i++) Rect("Cell" + i, grid.transform, new Vector2(10, 10));
+        return grid;
+    }
+
+    [Fact]
+    public void FlexibleGrid_LaysChildrenOutInEqualCells()
+    {
+        EngineLoop.Reset();
+        var grid = Grid(4);
+
+        LayoutHelper.UpdateLayout(grid.transform);
+
+        Assert.Equal(2, grid.Rows);
+        Assert.Equal(2, grid.Columns);
+        var last = (RectTransform)grid.transform.GetChild(3);
+        Assert.Equal(new Vector2(100, 100), last.rect.size);
+        // The fourth cell is bottom right: its centre is 50 right of and 50 below the grid's centre.
+        Assert.Equal(new Vector3(50, -50, 0), last.localPosition);
+    }
+
+    [Fact]
+    public void LayoutParticipationProxy_TakesItsTargetOutOfTheLayoutWhileDisabled()
+    {
+        EngineLoop.Reset();
+        var grid = Grid(5);
+        var proxy = new GameObject("Proxy");
+        proxy.SetActive(false);
+        var participation = proxy.AddComponent<LayoutParticipationProxy>();
+        SetField(participation, "target", grid.transform.GetChild(4).gameObject.AddComponent<LayoutElement>());
+        proxy.SetActive(true);
+        proxy.SetActive(false);
+
+        LayoutHelper.UpdateLayout(grid.transform);
+
+        // Four cells take part, so the grid is 2 by 2 rather than 3 by 3.
+        Assert.Equal(2, grid.Rows);
+        Assert.Equal(new Vector2(100, 100), ((RectTransform)grid.transform.GetChild(3)).rect.size);
+    }
+
+    [Fact]
+    public void UIScrollRect_NormalisedPositionMovesTheContentWithinTheViewport()
+    {
+        EngineLoop.Reset();
+        var scroll = Rect("Scroll", null, new Vector2(100, 100)).gameObject.AddComponent<UIScrollRect>();
+        var content = Rect("Content", scroll.transform, new Vector2(100, 500));
+        scroll.content = content;
+
+        // At 1 the content's top (-200 + 250) meets the viewport's top (50).
+        scroll.VerticalNormalisedPosition = 1;
+        Assert.Equal(-200f, content.anchoredPosition.y, 3);
+
+        scroll.VerticalNormalisedPosition = 0.5f;
+        Assert.Equal(0.5f, scroll.VerticalNormalisedPosition, 3);
+        Assert.Equal(0f, content.anchoredPosition.y, 3);
+    }
+}
