@@ -225,7 +225,7 @@ public class CreditsCrawl : MonoBehaviour {
 
     private IEnumerator Start_Coroutine() {
         if (m_Showable != null) {
-            m_Showable.Hide(instant: true);
+            m_Showable.Hide(immediate: true);
             m_Showable.Show();
         }
 

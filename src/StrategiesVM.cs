@@ -149,8 +149,8 @@ public class StrategiesVM : MonoBehaviour
     protected void OnEnable()
     {
         m_IsDetail = false;
-        m_CardsPanel.Show(animate: true);
-        m_StrategyDescriptionPanel.Hide(animate: true);
+        m_CardsPanel.Show(immediate: false);
+        m_StrategyDescriptionPanel.Hide(immediate: false);
         Sync();
     }
 

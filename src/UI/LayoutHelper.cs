@@ -5,7 +5,7 @@ namespace UI
 {
     public static class LayoutHelper
     {
-        public static void UpdateLayout(Transform transform)
+        public static void UpdateLayout(this Transform transform)
         {
             // Flushes pending canvas updates first so the children report current sizes.
             Canvas.ForceUpdateCanvases();

@@ -128,7 +128,7 @@ namespace UI
             return distance / scrollableDistance;
         }
 
-        public static void ScrollToCentre(this ScrollRect scrollRect, RectTransform target, bool scrollH, bool scrollV)
+        public static void ScrollToCentre(this ScrollRect scrollRect, RectTransform target, bool scrollH = false, bool scrollV = true)
         {
             var position = scrollRect.GetScrollPositionToCentre(target);
             if (scrollH)
@@ -283,7 +283,7 @@ namespace UI
             }
         }
 
-        public static void ScrollTowardsCentre(this UIScrollRect scrollRect, RectTransform target, bool scrollH, bool scrollV)
+        public static void ScrollTowardsCentre(this UIScrollRect scrollRect, RectTransform target, bool scrollH = false, bool scrollV = true)
         {
             var position = scrollRect.GetScrollPositionToCentre(target);
             if (scrollH)

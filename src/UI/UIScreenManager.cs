@@ -340,7 +340,7 @@ namespace UI
             var inputManager = InputManager.Instance;
             // Only reacts to the input manager's own event while a controller is active, so mouse
             // or touch users do not have selection forced onto them.
-            if (raisedEvent == inputManager && inputManager.ActiveScheme == InputManager.Scheme.Controller)
+            if (raisedEvent == inputManager && inputManager.ActiveScheme == InputManager.Scheme.Gamepad)
             {
                 var selected = SelectionHelper.GetSelected();
                 // Restores controller selection when nothing is selected or the selection has
