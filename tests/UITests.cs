@@ -1,6 +1,7 @@
 // Tests of the project's UI, run on the engine stand-in: objects are made in code as a loaded scene would hold them.
 using System;
 using System.Reflection;
+using TMPro;
 using UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -86,5 +87,53 @@ public class UITests
         scroll.VerticalNormalisedPosition = 0.5f;
         Assert.Equal(0.5f, scroll.VerticalNormalisedPosition, 3);
         Assert.Equal(0f, content.anchoredPosition.y, 3);
+    }
+
+    [Fact]
+    public void LoopedAnimation_DrivesTheTargetFromTheClockAndRestoresItWhenDisabled()
+    {
+        EngineLoop.Reset();
+        var target = Rect("Target", null, new Vector2(10, 10));
+        var looped = new GameObject("Looped");
+        looped.SetActive(false);
+        var anims = looped.AddComponent<UILoopedAnimations>();
+        var dataType = typeof(UILoopedAnimations).GetNestedType("AnimData", BindingFlags.NonPublic);
+        object data = Activator.CreateInstance(dataType);
+        void Set(string field, object value) => dataType.GetField(field).SetValue(data, value);
+        Set("m_Target", target);
+        Set("m_Type", Enum.Parse(dataType.GetField("m_Type").FieldType, "Size"));
+        Set("m_Function", Enum.Parse(dataType.GetField("m_Function").FieldType, "Linear"));
+        Set("m_Axes", Enum.Parse(dataType.GetField("m_Axes").FieldType, "X"));
+        Set("m_Max", 1000f);
+        Set("m_TimeFactor", 100f);
+        var list = Array.CreateInstance(dataType, 1);
+        list.SetValue(data, 0);
+        SetField(anims, "m_Animations", list);
+        SetField(anims, "m_RestoreOnDisable", true);
+        looped.SetActive(true);
+
+        EngineLoop.RunSeconds(1f);
+
+        // Linear: one second at a time factor of 100 gives a width of 100; the height is left alone.
+        Assert.InRange(target.sizeDelta.x, 99f, 101f);
+        Assert.Equal(10f, target.sizeDelta.y);
+
+        looped.SetActive(false);
+        Assert.Equal(0f, target.sizeDelta.x);
+    }
+
+    [Fact]
+    public void DuelCopyTransparency_StartsFaintAndFollowsTheGivenAlpha()
+    {
+        EngineLoop.Reset();
+        var go = new GameObject("Label");
+        var text = go.AddComponent<TextMeshProUGUI>();
+        text.color = new Color(1f, 0.5f, 0f, 1f);
+        var copy = go.AddComponent<DuelCopyTransparencyUI>();
+
+        Assert.Equal(0.05f, text.color.a, 3);
+
+        copy.UpdateAlpha(0.7f);
+        Assert.Equal(new Color(1f, 0.5f, 0f, 0.7f), text.color);
     }
 }
