@@ -12,7 +12,7 @@ namespace UnityEngine
         /// <summary>Raised when the canvases would be drawn (after LateUpdate each frame) and on ForceUpdateCanvases; the UI's update registry runs its rebuilds here.</summary>
         internal static event Action willRenderCanvases;
 
-        static Canvas() { EngineLoop.AfterLateUpdate += () => willRenderCanvases?.Invoke(); }
+        static Canvas() { EngineLoop.AfterLateUpdate += ForceUpdateCanvases; }
 
         [SerializeField] RenderMode m_RenderMode;
         public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
@@ -32,7 +32,15 @@ namespace UnityEngine
             }
         }
 
-        public static void ForceUpdateCanvases() => willRenderCanvases?.Invoke();
+        public static void ForceUpdateCanvases()
+        {
+            foreach (var c in FindObjectsOfType<Canvas>())
+                if (c.isActiveAndEnabled && c.isRootCanvas && c.renderMode == RenderMode.ScreenSpaceOverlay) c.FitScreen();
+            willRenderCanvases?.Invoke();
+        }
+
+        /// <summary>An overlay root canvas covers the screen: its rect is the screen's size, centred on it, in pixels.</summary>
+        partial void FitScreen();
     }
 
     [DisallowMultipleComponent]
@@ -94,11 +102,19 @@ namespace UnityEngine
     }
 }
 
-#if UI_NEEDS_CORE // The members below use the core's Camera: delete this line and the #endif once the core's stand-ins are merged.
+#if UI_NEEDS_CORE // The members below use the core's Camera and Screen: delete this line and the #endif once the core's stand-ins are merged.
 namespace UnityEngine
 {
     public sealed partial class Canvas
     {
+        partial void FitScreen()
+        {
+            var rt = (RectTransform)transform;
+            var size = new Vector2(Screen.width, Screen.height);
+            if (rt.sizeDelta != size) rt.sizeDelta = size;
+            rt.position = new Vector3(size.x / 2f, size.y / 2f, 0);
+        }
+
         [SerializeField] Camera m_Camera;
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
     }
