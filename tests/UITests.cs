@@ -4,6 +4,7 @@ using System.Reflection;
 using TMPro;
 using UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -135,5 +136,27 @@ public class UITests
 
         copy.UpdateAlpha(0.7f);
         Assert.Equal(new Color(1f, 0.5f, 0f, 0.7f), text.color);
+    }
+
+    [Fact]
+    public void Draggable_ReportsADragOfItsScrollViewUntilRelease()
+    {
+        EngineLoop.Reset();
+        var events = new GameObject("EventSystem").AddComponent<EventSystem>();
+        var canvas = new GameObject("Canvas").AddComponent<Canvas>();
+        var view = Rect("ScrollView", canvas.transform, new Vector2(200, 200)).gameObject;
+        view.AddComponent<RawImage>();
+        var scroll = view.AddComponent<ScrollRect>();
+        scroll.content = Rect("Content", view.transform, new Vector2(200, 1000));
+        var draggable = view.AddComponent<UIDraggable>();
+
+        events.PointerDown(Vector2.zero);
+        events.PointerDrag(new Vector2(0, 5));
+        Assert.False(draggable.IsDragging);
+        events.PointerDrag(new Vector2(0, 40));
+        Assert.True(draggable.IsDragging);
+
+        events.PointerUp(new Vector2(0, 40));
+        Assert.False(draggable.IsDragging);
     }
 }

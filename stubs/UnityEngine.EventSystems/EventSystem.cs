@@ -1,5 +1,5 @@
 // Stand-in for Unity's UI event system: the current selection, and submit, cancel, move and pointer events sent to the UI through ExecuteEvents.
-// Input reaches it through the calls at the end (Submit, Cancel, Move, PointerMove, PointerClick), made by an input module, the host or a test.
+// Input reaches it through the calls at the end (Submit, Cancel, Move, PointerMove, PointerDown, PointerDrag, PointerUp, PointerClick), made by an input module, the host or a test.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
@@ -114,17 +114,58 @@ namespace UnityEngine.EventSystems
             m_PointerEnter = over;
         }
 
-        /// <summary>A left press and release at a screen position: down, selection, up and click, as an input module sends them.</summary>
-        public void PointerClick(Vector2 screenPosition)
+        PointerEventData m_Press;
+        GameObject m_PressHandler, m_DragHandler;
+        bool m_Dragging;
+        const float dragThreshold = 10f;
+
+        /// <summary>The left button went down at a screen position: down, a change of selection, and a possible drag, as an input module sends them.</summary>
+        public void PointerDown(Vector2 screenPosition)
         {
             PointerMove(screenPosition);
             var over = m_PointerEnter;
             var hit = new RaycastResult { gameObject = over, screenPosition = screenPosition };
-            var data = new PointerEventData(this) { position = screenPosition, button = PointerEventData.InputButton.Left, pointerPressRaycast = hit };
-            var press = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
-            if (ExecuteEvents.GetEventHandler<ISelectHandler>(over) != m_CurrentSelected) SetSelectedGameObject(null, data);
-            ExecuteEvents.Execute(press, data, ExecuteEvents.pointerUpHandler);
-            if (press != null && press == ExecuteEvents.GetEventHandler<IPointerClickHandler>(over)) ExecuteEvents.Execute(press, data, ExecuteEvents.pointerClickHandler);
+            m_Press = new PointerEventData(this) { position = screenPosition, button = PointerEventData.InputButton.Left, pointerPressRaycast = hit };
+            if (ExecuteEvents.GetEventHandler<ISelectHandler>(over) != m_CurrentSelected) SetSelectedGameObject(null, m_Press);
+            m_PressHandler = ExecuteEvents.ExecuteHierarchy(over, m_Press, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+            m_DragHandler = ExecuteEvents.GetEventHandler<IDragHandler>(over);
+            m_Dragging = false;
+            ExecuteEvents.Execute(m_DragHandler, m_Press, ExecuteEvents.initializePotentialDrag);
+        }
+
+        /// <summary>The pointer moved with the button down: the drag begins once it has gone past the threshold (at once when the handler turned it off), then follows.</summary>
+        public void PointerDrag(Vector2 screenPosition)
+        {
+            PointerMove(screenPosition);
+            if (m_Press == null) return;
+            m_Press.position = screenPosition;
+            if (m_DragHandler == null) return;
+            if (!m_Dragging && (!m_Press.useDragThreshold || (screenPosition - m_Press.pointerPressRaycast.screenPosition).magnitude >= dragThreshold))
+            {
+                ExecuteEvents.Execute(m_DragHandler, m_Press, ExecuteEvents.beginDragHandler);
+                m_Dragging = true;
+            }
+            if (m_Dragging) ExecuteEvents.Execute(m_DragHandler, m_Press, ExecuteEvents.dragHandler);
+        }
+
+        /// <summary>The left button came up: up, then a click when it came up over what it went down on and no drag happened, then the end of a drag.</summary>
+        public void PointerUp(Vector2 screenPosition)
+        {
+            if (m_Press == null) return;
+            PointerMove(screenPosition);
+            m_Press.position = screenPosition;
+            ExecuteEvents.Execute(m_PressHandler, m_Press, ExecuteEvents.pointerUpHandler);
+            if (!m_Dragging && m_PressHandler != null && m_PressHandler == ExecuteEvents.GetEventHandler<IPointerClickHandler>(m_PointerEnter))
+                ExecuteEvents.Execute(m_PressHandler, m_Press, ExecuteEvents.pointerClickHandler);
+            if (m_Dragging) ExecuteEvents.Execute(m_DragHandler, m_Press, ExecuteEvents.endDragHandler);
+            m_Press = null; m_PressHandler = m_DragHandler = null; m_Dragging = false;
+        }
+
+        /// <summary>A left press and release at one screen position.</summary>
+        public void PointerClick(Vector2 screenPosition)
+        {
+            PointerDown(screenPosition);
+            PointerUp(screenPosition);
         }
     }
 }

@@ -1,10 +1,10 @@
-// Stand-in for Unity UI: ScrollRect moves its content inside the viewport by normalised position and by velocity (with inertia); the masks keep their settings (nothing is clipped, as nothing is drawn).
+// Stand-in for Unity UI: ScrollRect moves its content inside the viewport by normalised position, by dragging and by velocity (with inertia); the masks keep their settings (nothing is clipped, as nothing is drawn).
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour
+    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         [SerializeField] RectTransform m_Content;
         [SerializeField] RectTransform m_Viewport;
@@ -13,6 +13,8 @@ namespace UnityEngine.UI
         [SerializeField] bool m_Inertia = true;
         [SerializeField] float m_DecelerationRate = 0.135f;
         Vector2 m_Velocity;
+        bool m_Dragging;
+        Vector2 m_PointerStart, m_ContentStart, m_PrevPosition;
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
@@ -66,11 +68,46 @@ namespace UnityEngine.UI
             set { SetNormalized(value.x, 0); SetNormalized(value.y, 1); }
         }
 
-        /// <summary>The content keeps moving at its velocity, slowing by the deceleration rate each second.</summary>
+        // Dragging: the content follows the pointer (on the axes that scroll) from where it was when the drag began.
+        // Screen-space canvases: the pointer's screen position is its world position.
+
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) => m_Velocity = Vector2.zero;
+
+        public virtual void OnBeginDrag(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || m_Content == null) return;
+            m_PointerStart = ViewRect.InverseTransformPoint(eventData.position);
+            m_ContentStart = m_Content.anchoredPosition;
+            m_Dragging = true;
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            if (!m_Dragging || eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
+            var delta = (Vector2)ViewRect.InverseTransformPoint(eventData.position) - m_PointerStart;
+            var pos = m_Content.anchoredPosition;
+            if (m_Horizontal) pos.x = m_ContentStart.x + delta.x;
+            if (m_Vertical) pos.y = m_ContentStart.y + delta.y;
+            m_Content.anchoredPosition = pos;
+        }
+
+        public virtual void OnEndDrag(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left) m_Dragging = false;
+        }
+
+        /// <summary>While dragged the velocity follows the content's movement; after, the content keeps moving at its velocity, slowing by the deceleration rate each second.</summary>
         protected virtual void LateUpdate()
         {
-            if (m_Content == null || m_Velocity == Vector2.zero) return;
+            if (m_Content == null) return;
             float dt = Time.unscaledDeltaTime;
+            if (m_Dragging)
+            {
+                if (m_Inertia && dt > 0) m_Velocity = Vector2.Lerp(m_Velocity, (m_Content.anchoredPosition - m_PrevPosition) / dt, dt * 10);
+                m_PrevPosition = m_Content.anchoredPosition;
+                return;
+            }
+            if (m_Velocity == Vector2.zero) { m_PrevPosition = m_Content.anchoredPosition; return; }
             var pos = m_Content.anchoredPosition;
             for (int axis = 0; axis < 2; axis++)
             {
@@ -80,6 +117,7 @@ namespace UnityEngine.UI
                 if (Mathf.Abs(m_Velocity[axis]) < 1) m_Velocity[axis] = 0;
             }
             m_Content.anchoredPosition = pos;
+            m_PrevPosition = pos;
         }
     }
 
