@@ -1,4 +1,4 @@
-// Stand-in for Unity UI: graphics (Graphic, MaskableGraphic, Image, RawImage, Text) keep their colour, sprite, text and fill; their mesh is built into a VertexHelper but nothing is drawn.
+// Stand-in for Unity UI: graphics (Graphic, MaskableGraphic, Image, RawImage, Text) keep their colour, sprite, text and fill, and are raycast targets for the event system; their mesh is rebuilt (empty) when dirty, as nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
