@@ -94,7 +94,6 @@ namespace TMPro
     }
 }
 
-#if UI_NEEDS_CORE // The members below use the core's Sprite: delete this line and the #endif once the core's stand-ins are merged.
 namespace TMPro
 {
     public partial class TMP_SpriteAsset
@@ -107,4 +106,3 @@ namespace TMPro
         public Sprite sprite;
     }
 }
-#endif

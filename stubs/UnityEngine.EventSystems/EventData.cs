@@ -63,7 +63,6 @@ namespace UnityEngine.EventSystems
     public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
 }
 
-#if UI_NEEDS_CORE // The members below use the core's Camera: delete this line and the #endif once the core's stand-ins are merged.
 namespace UnityEngine.EventSystems
 {
     public partial class PointerEventData
@@ -73,4 +72,3 @@ namespace UnityEngine.EventSystems
         public Camera pressEventCamera { get; set; }
     }
 }
-#endif

@@ -66,7 +66,6 @@ namespace UnityEngine.UI
     }
 }
 
-#if UI_NEEDS_CORE // The members below use the core's Sprite, Material, Texture and Font: delete this line and the #endif once the core's stand-ins are merged.
 namespace UnityEngine.UI
 {
     public abstract partial class Graphic
@@ -91,11 +90,4 @@ namespace UnityEngine.UI
         [SerializeField] Texture m_Texture;
         public Texture texture { get => m_Texture; set { m_Texture = value; SetVerticesDirty(); } }
     }
-
-    public partial class Text
-    {
-        [SerializeField] Font m_Font;
-        public Font font { get => m_Font; set { m_Font = value; SetVerticesDirty(); } }
-    }
 }
-#endif

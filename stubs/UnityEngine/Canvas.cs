@@ -102,7 +102,6 @@ namespace UnityEngine
     }
 }
 
-#if UI_NEEDS_CORE // The members below use the core's Camera and Screen: delete this line and the #endif once the core's stand-ins are merged.
 namespace UnityEngine
 {
     public sealed partial class Canvas
@@ -119,4 +118,3 @@ namespace UnityEngine
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
     }
 }
-#endif

@@ -161,7 +161,6 @@ namespace UnityEngine
     }
 }
 
-#if UI_NEEDS_CORE // The members below use the core's Camera: delete this line and the #endif once the core's stand-ins are merged.
 namespace UnityEngine
 {
     public static partial class RectTransformUtility
@@ -181,4 +180,3 @@ namespace UnityEngine
             ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local) && rect.rect.Contains(local);
     }
 }
-#endif

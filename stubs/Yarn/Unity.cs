@@ -26,6 +26,7 @@ namespace Yarn.Unity
     {
         public VariableStorageBehaviour variableStorage;
         public DialogueUIBehaviour dialogueUI;
+        public TextAsset[] sourceText = new TextAsset[0];
 
         Dialogue m_Dialogue;
         public Dialogue dialogue => m_Dialogue ??= new Dialogue();
@@ -38,6 +39,8 @@ namespace Yarn.Unity
 
         /// <summary>Reads the nodes of a dialogue source text (see <see cref="Dialogue"/> for its form).</summary>
         public void AddScript(string text) => dialogue.Load(text);
+
+        protected void Start() { foreach (var t in sourceText) AddScript(t.text); }
 
         public void StartDialogue(string startNode)
         {
