@@ -139,7 +139,7 @@ public class DuelMoveIndicator : MonoBehaviour, IGameEventListener
     private void SyncInputScheme()
     {
         // Every scheme other than Gamepad shows the keyboard and mouse icon.
-        if (InputManager.Instance.ActiveScheme == InputScheme.Gamepad)
+        if (InputManager.Instance.ActiveScheme == InputManager.Scheme.Gamepad)
         {
             ObjectExtensions.Ref(m_GamepadIcon)?.gameObject.SetActive(true);
             ObjectExtensions.Ref(m_MouseIcon)?.gameObject.SetActive(false);

@@ -158,7 +158,7 @@ public class PauseMenuVM : MonoBehaviour
     {
         var manager = PauseManager.Instance;
         var scheme = InputManager.Instance.ActiveScheme;
-        if (scheme != InputManager.InputScheme.Keyboard)
+        if (scheme != InputManager.Scheme.MouseAndKeyboard)
         {
             // We shouldn't get here while pausing because of our handlers handling input.
             // We should never get here, since it is a UI action, unless you switch between

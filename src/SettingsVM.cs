@@ -215,7 +215,7 @@ public class SettingsVM : MonoBehaviour
         // With keyboard and mouse the selected control is eased toward the centre every frame;
         // other schemes scroll once on navigation instead.
         if (!m_PreventAutoScroll
-            && InputManager.Instance.ActiveScheme == ActiveInputScheme.KeyboardAndMouse
+            && InputManager.Instance.ActiveScheme == InputManager.Scheme.MouseAndKeyboard
             && m_ScrollRect != null
             && m_SelectedControl != null)
         {
@@ -382,7 +382,7 @@ public class SettingsVM : MonoBehaviour
                 m_Prompts.Ref()?.SetVisible(InputUIManager.Buttons.Submit, canSubmit);
 
                 if (!m_PreventAutoScroll
-                    && InputManager.Instance.ActiveScheme != ActiveInputScheme.KeyboardAndMouse
+                    && InputManager.Instance.ActiveScheme != InputManager.Scheme.MouseAndKeyboard
                     && m_ScrollRect != null)
                 {
                     m_ScrollRect.EnsureVisibility(selectable.GetRT(), 200f, 0.3f);
