@@ -175,9 +175,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction CheatBinding => m_Map["CheatBinding"];
         public InputAction SkipBinding => m_Map["SkipBinding"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(PointerActions set) => set.Get();
     }
     public PointerActions Pointer => new PointerActions(this);
 
@@ -194,9 +191,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction Submit => m_Map["Submit"];
         public InputAction Cancel => m_Map["Cancel"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(InteractionActions set) => set.Get();
     }
     public InteractionActions Interaction => new InteractionActions(this);
 
@@ -211,9 +205,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction Left => m_Map["Left"];
         public InputAction Right => m_Map["Right"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(DPadActions set) => set.Get();
     }
     public DPadActions DPad => new DPadActions(this);
 
@@ -228,9 +219,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction SouthButton => m_Map["SouthButton"];
         public InputAction WestButton => m_Map["WestButton"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(CutNullifyActions set) => set.Get();
     }
     public CutNullifyActions CutNullify => new CutNullifyActions(this);
 
@@ -242,9 +230,6 @@ public class GameplayInputActions : IInputActionCollection
         public CuttingActions(GameplayInputActions wrapper) { m_Map = wrapper.m_Cutting; }
         public InputAction Cut => m_Map["Cut"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(CuttingActions set) => set.Get();
     }
     public CuttingActions Cutting => new CuttingActions(this);
 
@@ -257,9 +242,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction Exit => m_Map["Exit"];
         public InputAction Validate => m_Map["Validate"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(ExitTechniqueActions set) => set.Get();
     }
     public ExitTechniqueActions ExitTechnique => new ExitTechniqueActions(this);
 
@@ -275,9 +257,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction KeyboardMapping4 => m_Map["KeyboardMapping4"];
         public InputAction ValidateButton => m_Map["ValidateButton"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(FingersActions set) => set.Get();
     }
     public FingersActions Fingers => new FingersActions(this);
 
@@ -291,9 +270,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction ValidateBinding => m_Map["ValidateBinding"];
         public InputAction MoneyCheat => m_Map["MoneyCheat"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(MapActions set) => set.Get();
     }
     public MapActions Map => new MapActions(this);
 
@@ -306,9 +282,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction LeftJoystick => m_Map["LeftJoystick"];
         public InputAction ControllerValidate => m_Map["ControllerValidate"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(PileUnpileActions set) => set.Get();
     }
     public PileUnpileActions PileUnpile => new PileUnpileActions(this);
 
@@ -323,9 +296,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction Drag => m_Map["Drag"];
         public InputAction DragUpdate => m_Map["DragUpdate"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(TableWipingActions set) => set.Get();
     }
     public TableWipingActions TableWiping => new TableWipingActions(this);
 
@@ -339,9 +309,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction Pose => m_Map["Pose"];
         public InputAction PosePassthrough => m_Map["PosePassthrough"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(TableWipingAdvancedActions set) => set.Get();
     }
     public TableWipingAdvancedActions TableWipingAdvanced => new TableWipingAdvancedActions(this);
 
@@ -353,9 +320,6 @@ public class GameplayInputActions : IInputActionCollection
         public TechniqueReminderActions(GameplayInputActions wrapper) { m_Map = wrapper.m_TechniqueReminder; }
         public InputAction Show => m_Map["Show"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(TechniqueReminderActions set) => set.Get();
     }
     public TechniqueReminderActions TechniqueReminder => new TechniqueReminderActions(this);
 
@@ -367,9 +331,6 @@ public class GameplayInputActions : IInputActionCollection
         public TechniqueResetActions(GameplayInputActions wrapper) { m_Map = wrapper.m_TechniqueReset; }
         public InputAction Reset => m_Map["Reset"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(TechniqueResetActions set) => set.Get();
     }
     public TechniqueResetActions TechniqueReset => new TechniqueResetActions(this);
 
@@ -383,9 +344,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction LeanDelta => m_Map["LeanDelta"];
         public InputAction LeanDeltaPress => m_Map["LeanDeltaPress"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(WinePouringActions set) => set.Get();
     }
     public WinePouringActions WinePouring => new WinePouringActions(this);
 
@@ -400,9 +358,6 @@ public class GameplayInputActions : IInputActionCollection
         public InputAction Move => m_Map["Move"];
         public InputAction Interact => m_Map["Interact"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
-        public static implicit operator InputActionMap(CharacterActions set) => set.Get();
     }
     public CharacterActions Character => new CharacterActions(this);
 }

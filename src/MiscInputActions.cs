@@ -125,8 +125,6 @@ public class MiscInputActions : IInputActionCollection
         public InputAction Prev => m_Map["Prev"];
         public InputAction Next => m_Map["Next"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
         public static implicit operator InputActionMap(UIActions set) => set.Get();
     }
     public UIActions UI => new UIActions(this);
@@ -139,8 +137,6 @@ public class MiscInputActions : IInputActionCollection
         public SceneTransitionActions(MiscInputActions wrapper) { m_Map = wrapper.m_SceneTransition; }
         public InputAction Continue => m_Map["Continue"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
         public static implicit operator InputActionMap(SceneTransitionActions set) => set.Get();
     }
     public SceneTransitionActions SceneTransition => new SceneTransitionActions(this);
@@ -155,8 +151,6 @@ public class MiscInputActions : IInputActionCollection
         public InputAction Travel => m_Map["Travel"];
         public InputAction Navigate => m_Map["Navigate"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
         public static implicit operator InputActionMap(MapActions set) => set.Get();
     }
     public MapActions Map => new MapActions(this);
@@ -170,8 +164,6 @@ public class MiscInputActions : IInputActionCollection
         public InputAction ToggleUI => m_Map["ToggleUI"];
         public InputAction ToggleAssists => m_Map["ToggleAssists"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
         public static implicit operator InputActionMap(DebugGUIActions set) => set.Get();
     }
     public DebugGUIActions DebugGUI => new DebugGUIActions(this);
@@ -185,8 +177,6 @@ public class MiscInputActions : IInputActionCollection
         public InputAction Pause => m_Map["Pause"];
         public InputAction PauseOrCancel => m_Map["PauseOrCancel"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
         public static implicit operator InputActionMap(PauseActions set) => set.Get();
     }
     public PauseActions Pause => new PauseActions(this);
@@ -199,8 +189,6 @@ public class MiscInputActions : IInputActionCollection
         public DialogueActions(MiscInputActions wrapper) { m_Map = wrapper.m_Dialogue; }
         public InputAction Next => m_Map["Next"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
         public static implicit operator InputActionMap(DialogueActions set) => set.Get();
     }
     public DialogueActions Dialogue => new DialogueActions(this);
@@ -214,8 +202,6 @@ public class MiscInputActions : IInputActionCollection
         public InputAction Increase => m_Map["Increase"];
         public InputAction Decrease => m_Map["Decrease"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
         public static implicit operator InputActionMap(SuspicionActions set) => set.Get();
     }
     public SuspicionActions Suspicion => new SuspicionActions(this);
@@ -232,8 +218,6 @@ public class MiscInputActions : IInputActionCollection
         public InputAction AutoWin => m_Map["AutoWin"];
         public InputAction AutoLose => m_Map["AutoLose"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
         public static implicit operator InputActionMap(TransactionActions set) => set.Get();
     }
     public TransactionActions Transaction => new TransactionActions(this);
@@ -263,8 +247,6 @@ public class MiscInputActions : IInputActionCollection
         public InputAction MouseAndKeyboard => m_Map["MouseAndKeyboard"];
         public InputAction Touchscreen => m_Map["Touchscreen"];
         public InputActionMap Get() => m_Map;
-        public void Enable() => m_Map.Enable();
-        public void Disable() => m_Map.Disable();
         public static implicit operator InputActionMap(ControlSchemeSwitchActions set) => set.Get();
     }
     public ControlSchemeSwitchActions ControlSchemeSwitch => new ControlSchemeSwitchActions(this);

@@ -39,18 +39,13 @@ namespace UnityEngine.InputSystem
     {
         public struct CallbackContext
         {
-            internal InputAction m_Action;
             internal InputActionPhase m_Phase;
             internal object m_Value;
             internal float m_Magnitude;
             internal InputControl m_Control;
 
-            public InputAction action => m_Action;
             public InputActionPhase phase => m_Phase;
-            public bool started => m_Phase == InputActionPhase.Started;
             public bool performed => m_Phase == InputActionPhase.Performed;
-            public bool canceled => m_Phase == InputActionPhase.Canceled;
-            public InputControl control => m_Control;
             public TValue ReadValue<TValue>() where TValue : struct => Cast<TValue>(m_Value, m_Control);
             public bool ReadValueAsButton() => m_Magnitude >= ButtonControl.pressPoint;
         }
@@ -101,32 +96,30 @@ namespace UnityEngine.InputSystem
         bool m_WasActuated;
         object m_LastPerformedValue;
 
-        public InputAction(string name = null, InputActionType type = default, string binding = null, string interactions = null)
+        readonly InputActionType type;
+        readonly string interactions;
+        InputActionPhase phase;
+        InputControl activeControl;
+
+        public InputAction(string name = null, InputActionType type = default, string interactions = null)
         {
             this.name = name;
             this.type = type;
             this.interactions = interactions;
-            if (binding != null) AddBinding(binding);
         }
 
         public string name { get; }
-        public InputActionType type { get; }
-        public string interactions { get; }
         public InputActionMap actionMap { get; internal set; }
-        public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
         public bool enabled { get; private set; }
-        public InputActionPhase phase { get; private set; }
-        public InputControl activeControl { get; private set; }
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
-        public BindingSyntax AddBinding(string path, string interactions = null, string processors = null, string groups = null)
+        public void AddBinding(string path, string interactions = null, string processors = null, string groups = null)
         {
             m_Bindings.Add(new InputBinding { path = path, interactions = interactions, processors = processors, groups = groups });
             m_Bound = null;
-            return new BindingSyntax(this);
         }
 
         public CompositeSyntax AddCompositeBinding(string composite, string interactions = null, string processors = null)
@@ -134,14 +127,6 @@ namespace UnityEngine.InputSystem
             m_Bindings.Add(new InputBinding { path = composite, interactions = interactions, processors = processors, isComposite = true });
             m_Bound = null;
             return new CompositeSyntax(this);
-        }
-
-        public struct BindingSyntax
-        {
-            readonly InputAction m_Action;
-            internal BindingSyntax(InputAction action) { m_Action = action; }
-            /// <summary>Adds another path to the same action.</summary>
-            public BindingSyntax Or(string path, string groups = null) => m_Action.AddBinding(path, groups: groups);
         }
 
         public struct CompositeSyntax
@@ -207,7 +192,7 @@ namespace UnityEngine.InputSystem
                 b.hasLast = true;
                 if (type == InputActionType.PassThrough)
                 {
-                    if (changed) { m_Active = b; activeControl = control; Raise(performed, InputActionPhase.Performed, value, magnitude, control); }
+                    if (changed && enabled) { m_Active = b; activeControl = control; Raise(performed, InputActionPhase.Performed, value, magnitude, control); }
                     continue;
                 }
                 if (magnitude > bestMagnitude) { best = b; bestValue = value; bestControl = control; bestMagnitude = magnitude; }
@@ -261,7 +246,7 @@ namespace UnityEngine.InputSystem
         {
             phase = newPhase;
             if (handlers == null) return;
-            var ctx = new CallbackContext { m_Action = this, m_Phase = newPhase, m_Value = value, m_Magnitude = magnitude, m_Control = control };
+            var ctx = new CallbackContext { m_Phase = newPhase, m_Value = value, m_Magnitude = magnitude, m_Control = control };
             foreach (Action<CallbackContext> h in handlers.GetInvocationList())
             {
                 try { h(ctx); }
@@ -286,48 +271,65 @@ namespace UnityEngine.InputSystem
             var list = new List<Bound>();
             for (int i = 0; i < m_Bindings.Count; i++)
             {
-                var binding = m_Bindings[i];
-                var bound = new Bound { index = i };
-                if (binding.isComposite)
+                var path = m_Bindings[i].path;
+                try
                 {
-                    var nap = NameAndParameters.Parse(binding.path);
-                    bound.composite = (InputBindingComposite)InputSystem.Create("composite", nap, true);
-                    bound.parts = new List<KeyValuePair<int, InputControl>>();
-                    var numbers = new List<string>();
-                    for (; i + 1 < m_Bindings.Count && m_Bindings[i + 1].isPartOfComposite; i++)
-                    {
-                        var part = m_Bindings[i + 1];
-                        var field = bound.composite.GetType().GetField(part.name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)
-                            ?? throw new InvalidOperationException($"Composite '{nap.name}' has no part '{part.name}'");
-                        if (!numbers.Contains(field.Name)) numbers.Add(field.Name);
-                        int number = numbers.IndexOf(field.Name) + 1;
-                        field.SetValue(bound.composite, number);
-                        if (part.Passes(mask))
-                            foreach (var c in InputSystem.FindControls(part.path)) bound.parts.Add(new KeyValuePair<int, InputControl>(number, c));
-                    }
-                    if (bound.parts.Count == 0) continue;
+                    var bound = Resolve(ref i, mask);
+                    if (bound != null) list.Add(bound);
                 }
-                else
+                catch (Exception ex)
                 {
-                    if (binding.isPartOfComposite || !binding.Passes(mask)) continue;
-                    bound.controls = InputSystem.FindControls(binding.path);
-                    if (bound.controls.Count == 0) continue;
+                    // As the engine does, a binding that cannot be resolved is left out with an error.
+                    Debug.LogError($"[InputSystem] Binding '{path}' of action '{this}' left out: {ex.Message}");
+                    while (i + 1 < m_Bindings.Count && m_Bindings[i + 1].isPartOfComposite) i++;
                 }
-                foreach (var p in NameAndParameters.ParseMany(binding.processors))
-                    bound.processors.Add((InputProcessor)InputSystem.Create("processor", p, false));
-                foreach (var p in NameAndParameters.ParseMany(binding.interactions + ";" + interactions))
-                {
-                    if (!string.Equals(p.name, "press", StringComparison.OrdinalIgnoreCase))
-                        throw new NotSupportedException($"Interaction '{p.name}' of action '{name}' is not one this stand-in knows");
-                    bound.pressAndRelease = p.parameters.TryGetValue("behavior", out var behavior) && behavior == "2";
-                }
-                list.Add(bound);
             }
             m_Active = m_Active == null ? null : list.Find(b => b.index == m_Active.index);
             m_Bound = list;
             m_BoundVersion = InputSystem.deviceVersion;
             m_BoundMask = mask;
             return list;
+        }
+
+        /// <summary>The binding at <paramref name="i"/> with its controls (and a composite's parts, moving past them); null when it has none.</summary>
+        Bound Resolve(ref int i, InputBinding? mask)
+        {
+            var binding = m_Bindings[i];
+            var bound = new Bound { index = i };
+            if (binding.isComposite)
+            {
+                var nap = NameAndParameters.Parse(binding.path);
+                bound.composite = (InputBindingComposite)InputSystem.Create("composite", nap, true);
+                bound.parts = new List<KeyValuePair<int, InputControl>>();
+                var numbers = new List<string>();
+                for (; i + 1 < m_Bindings.Count && m_Bindings[i + 1].isPartOfComposite; i++)
+                {
+                    var part = m_Bindings[i + 1];
+                    var field = bound.composite.GetType().GetField(part.name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)
+                        ?? throw new InvalidOperationException($"composite '{nap.name}' has no part '{part.name}'");
+                    if (!numbers.Contains(field.Name)) numbers.Add(field.Name);
+                    int number = numbers.IndexOf(field.Name) + 1;
+                    field.SetValue(bound.composite, number);
+                    if (part.Passes(mask))
+                        foreach (var c in InputSystem.FindControls(part.path)) bound.parts.Add(new KeyValuePair<int, InputControl>(number, c));
+                }
+                if (bound.parts.Count == 0) return null;
+            }
+            else
+            {
+                if (binding.isPartOfComposite || !binding.Passes(mask)) return null;
+                bound.controls = InputSystem.FindControls(binding.path);
+                if (bound.controls.Count == 0) return null;
+            }
+            foreach (var p in NameAndParameters.ParseMany(binding.processors))
+                bound.processors.Add((InputProcessor)InputSystem.Create("processor", p, false));
+            foreach (var p in NameAndParameters.ParseMany(binding.interactions + ";" + interactions))
+            {
+                if (!string.Equals(p.name, "press", StringComparison.OrdinalIgnoreCase))
+                    throw new NotSupportedException($"interaction '{p.name}' is not one this stand-in knows");
+                bound.pressAndRelease = p.parameters.TryGetValue("behavior", out var behavior) && behavior == "2";
+            }
+            return bound;
         }
 
         public override string ToString() => actionMap != null ? $"{actionMap.name}/{name}" : name;
@@ -341,8 +343,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionAsset asset { get; internal set; }
-        public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(m_Actions.ToArray());
-        public bool enabled => m_Actions.Exists(a => a.enabled);
         public InputBinding? bindingMask { get; set; }
 
         public InputAction this[string actionName] => FindAction(actionName, true);
@@ -354,9 +354,9 @@ namespace UnityEngine.InputSystem
             return action;
         }
 
-        public InputAction AddAction(string actionName, InputActionType type = default, string binding = null, string interactions = null)
+        public InputAction AddAction(string actionName, InputActionType type = default, string interactions = null)
         {
-            var action = new InputAction(actionName, type, binding, interactions) { actionMap = this };
+            var action = new InputAction(actionName, type, interactions) { actionMap = this };
             m_Actions.Add(action);
             return action;
         }
@@ -383,7 +383,6 @@ namespace UnityEngine.InputSystem
         readonly List<InputActionMap> m_ActionMaps = new List<InputActionMap>();
         internal readonly List<InputControlScheme> m_ControlSchemes = new List<InputControlScheme>();
 
-        public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(m_ActionMaps.ToArray());
         public ReadOnlyArray<InputControlScheme> controlSchemes => new ReadOnlyArray<InputControlScheme>(m_ControlSchemes.ToArray());
         public InputBinding? bindingMask { get; set; }
 
@@ -391,13 +390,6 @@ namespace UnityEngine.InputSystem
         {
             var map = new InputActionMap(name) { asset = this };
             m_ActionMaps.Add(map);
-            return map;
-        }
-
-        public InputActionMap FindActionMap(string name, bool throwIfNotFound = false)
-        {
-            var map = m_ActionMaps.Find(m => string.Equals(m.name, name, StringComparison.OrdinalIgnoreCase));
-            if (map == null && throwIfNotFound) throw new ArgumentException($"No action map '{name}' in asset '{this.name}'");
             return map;
         }
 

@@ -72,10 +72,7 @@ namespace UnityEngine.InputSystem.Controls
         public void Release() => Set(0f);
     }
 
-    public sealed class KeyControl : ButtonControl
-    {
-        public Key keyCode { get; internal set; }
-    }
+    public sealed class KeyControl : ButtonControl { }
 
     /// <summary>Pressed while any key of its keyboard is.</summary>
     public sealed class AnyKeyControl : ButtonControl
@@ -90,35 +87,11 @@ namespace UnityEngine.InputSystem.Controls
 
     public class Vector2Control : InputControl<Vector2>
     {
-        public AxisControl x { get; }
-        public AxisControl y { get; }
-        public Vector2Control() { x = Add("x", new AxisControl()); y = Add("y", new AxisControl()); }
-        public override Vector2 ReadValue() => new Vector2(x.ReadValue(), y.ReadValue());
+        Vector2 m_Value;
+        public override Vector2 ReadValue() => m_Value;
         public override float EvaluateMagnitude() => ReadValue().magnitude;
-        public void Set(Vector2 value) { x.Set(value.x); y.Set(value.y); }
-    }
-
-    /// <summary>A stick: a vector with up/down/left/right buttons read from it.</summary>
-    public class StickControl : Vector2Control
-    {
-        public ButtonControl up { get; }
-        public ButtonControl down { get; }
-        public ButtonControl left { get; }
-        public ButtonControl right { get; }
-        public StickControl()
-        {
-            up = Add("up", new StickDirection(this, v => v.y));
-            down = Add("down", new StickDirection(this, v => -v.y));
-            left = Add("left", new StickDirection(this, v => -v.x));
-            right = Add("right", new StickDirection(this, v => v.x));
-        }
-
-        sealed class StickDirection : ButtonControl
-        {
-            readonly StickControl m_Stick; readonly Func<Vector2, float> m_Part;
-            public StickDirection(StickControl stick, Func<Vector2, float> part) { m_Stick = stick; m_Part = part; }
-            public override float ReadValue() => Math.Max(0f, m_Part(m_Stick.ReadValue()));
-        }
+        /// <summary>Sets the vector (a test or host/ moving it).</summary>
+        public void Set(Vector2 value) => m_Value = value;
     }
 
     /// <summary>A d-pad: four buttons read together as a vector.</summary>

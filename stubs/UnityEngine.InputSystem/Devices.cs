@@ -24,12 +24,9 @@ namespace UnityEngine.InputSystem
 
     public enum Key
     {
-        None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash, LeftBracket, RightBracket, Minus, Equals,
+        None, Space, Enter, Escape, Minus, Equals, LeftArrow, RightArrow, UpArrow, DownArrow,
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
-        LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, UpArrow, DownArrow,
-        Backspace, PageDown, PageUp, Home, End, Insert, Delete,
-        Numpad0, Numpad1, Numpad2, Numpad3, Numpad4, Numpad5, Numpad6, Numpad7, Numpad8, Numpad9,
         F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12
     }
 
@@ -50,15 +47,12 @@ namespace UnityEngine.InputSystem
                 if (k != Key.None)
                 {
                     var n = k.ToString();
-                    m_Keys[(int)k] = Add(char.ToLowerInvariant(n[0]) + n.Substring(1), new KeyControl { keyCode = k });
+                    m_Keys[(int)k] = Add(char.ToLowerInvariant(n[0]) + n.Substring(1), new KeyControl());
                 }
             anyKey = Add("anyKey", new AnyKeyControl());
         }
 
         public KeyControl this[Key key] => m_Keys[(int)key];
-        public KeyControl spaceKey => this[Key.Space];
-        public KeyControl enterKey => this[Key.Enter];
-        public KeyControl escapeKey => this[Key.Escape];
 
         public void Press(Key key) => this[key].Press();
         public void Release(Key key) => this[key].Release();
@@ -74,23 +68,16 @@ namespace UnityEngine.InputSystem
         static Mouse s_Current;
         public static Mouse current { get { InputSystem.Touch(); return s_Current; } }
 
-        Vector2 m_PendingDelta, m_PendingScroll;
+        Vector2 m_PendingDelta;
         public Vector2Control position { get; }
         public Vector2Control delta { get; }
-        public Vector2Control scroll { get; }
         public ButtonControl leftButton { get; }
-        public ButtonControl rightButton { get; }
-        public ButtonControl middleButton { get; }
 
         public Mouse()
         {
             position = Add("position", new Vector2Control());
             delta = Add("delta", new Vector2Control());
-            scroll = Add("scroll", new Vector2Control());
             leftButton = Add("leftButton", new ButtonControl());
-            rightButton = Add("rightButton", new ButtonControl());
-            middleButton = Add("middleButton", new ButtonControl());
-            Add("press", leftButton);
         }
 
         /// <summary>Moves the pointer; the movement shows in <see cref="delta"/> on the next frame.</summary>
@@ -100,89 +87,38 @@ namespace UnityEngine.InputSystem
             position.Set(screenPosition);
         }
 
-        public void Scroll(Vector2 amount) => m_PendingScroll += amount;
-
         internal override void OnFrame()
         {
-            delta.Set(m_PendingDelta); scroll.Set(m_PendingScroll);
-            m_PendingDelta = m_PendingScroll = Vector2.zero;
+            delta.Set(m_PendingDelta);
+            m_PendingDelta = Vector2.zero;
         }
 
         internal override void MakeCurrent() => s_Current = this;
         internal override void OnRemoved() { if (s_Current == this) s_Current = null; }
     }
 
-    public enum GamepadButton
-    {
-        DpadUp, DpadDown, DpadLeft, DpadRight, North, East, South, West,
-        LeftStick, RightStick, LeftShoulder, RightShoulder, Start, Select, LeftTrigger, RightTrigger
-    }
+    public enum GamepadButton { DpadUp, DpadDown, DpadLeft, DpadRight, North, East, South, West, LeftShoulder, RightShoulder, LeftTrigger, RightTrigger, Start }
 
     public class Gamepad : InputDevice
     {
         static Gamepad s_Current;
         public static Gamepad current { get { InputSystem.Touch(); return s_Current; } }
 
+        readonly ButtonControl[] m_Buttons;
         public DpadControl dpad { get; }
-        public StickControl leftStick { get; }
-        public StickControl rightStick { get; }
-        public ButtonControl buttonNorth { get; }
-        public ButtonControl buttonEast { get; }
-        public ButtonControl buttonSouth { get; }
-        public ButtonControl buttonWest { get; }
-        public ButtonControl leftStickButton { get; }
-        public ButtonControl rightStickButton { get; }
-        public ButtonControl leftShoulder { get; }
-        public ButtonControl rightShoulder { get; }
-        public ButtonControl startButton { get; }
-        public ButtonControl selectButton { get; }
-        public ButtonControl leftTrigger { get; }
-        public ButtonControl rightTrigger { get; }
+        public Vector2Control leftStick { get; }
 
         public Gamepad()
         {
             dpad = Add("dpad", new DpadControl());
-            leftStick = Add("leftStick", new StickControl());
-            rightStick = Add("rightStick", new StickControl());
-            buttonNorth = Add("buttonNorth", new ButtonControl());
-            buttonEast = Add("buttonEast", new ButtonControl());
-            buttonSouth = Add("buttonSouth", new ButtonControl());
-            buttonWest = Add("buttonWest", new ButtonControl());
-            leftStickButton = Add("leftStickPress", new ButtonControl());
-            rightStickButton = Add("rightStickPress", new ButtonControl());
-            leftShoulder = Add("leftShoulder", new ButtonControl());
-            rightShoulder = Add("rightShoulder", new ButtonControl());
-            startButton = Add("start", new ButtonControl());
-            selectButton = Add("select", new ButtonControl());
-            leftTrigger = Add("leftTrigger", new ButtonControl());
-            rightTrigger = Add("rightTrigger", new ButtonControl());
+            leftStick = Add("leftStick", new Vector2Control());
+            m_Buttons = new[] { dpad.up, dpad.down, dpad.left, dpad.right,
+                Add("buttonNorth", new ButtonControl()), Add("buttonEast", new ButtonControl()), Add("buttonSouth", new ButtonControl()), Add("buttonWest", new ButtonControl()),
+                Add("leftShoulder", new ButtonControl()), Add("rightShoulder", new ButtonControl()), Add("leftTrigger", new ButtonControl()), Add("rightTrigger", new ButtonControl()),
+                Add("start", new ButtonControl()) };
         }
 
-        public ButtonControl this[GamepadButton button]
-        {
-            get
-            {
-                switch (button)
-                {
-                    case GamepadButton.DpadUp: return dpad.up;
-                    case GamepadButton.DpadDown: return dpad.down;
-                    case GamepadButton.DpadLeft: return dpad.left;
-                    case GamepadButton.DpadRight: return dpad.right;
-                    case GamepadButton.North: return buttonNorth;
-                    case GamepadButton.East: return buttonEast;
-                    case GamepadButton.South: return buttonSouth;
-                    case GamepadButton.West: return buttonWest;
-                    case GamepadButton.LeftStick: return leftStickButton;
-                    case GamepadButton.RightStick: return rightStickButton;
-                    case GamepadButton.LeftShoulder: return leftShoulder;
-                    case GamepadButton.RightShoulder: return rightShoulder;
-                    case GamepadButton.Start: return startButton;
-                    case GamepadButton.Select: return selectButton;
-                    case GamepadButton.LeftTrigger: return leftTrigger;
-                    default: return rightTrigger;
-                }
-            }
-        }
+        public ButtonControl this[GamepadButton button] => m_Buttons[(int)button];
 
         public void Press(GamepadButton button) => this[button].Press();
         public void Release(GamepadButton button) => this[button].Release();
@@ -200,14 +136,11 @@ namespace UnityEngine.InputSystem
         public TouchControl primaryTouch { get; }
         public ReadOnlyArray<TouchControl> touches => new ReadOnlyArray<TouchControl>(m_Touches);
         public Vector2Control position => primaryTouch.position;
-        public Vector2Control delta => primaryTouch.delta;
-        public ButtonControl press => primaryTouch.press;
 
         public Touchscreen()
         {
             primaryTouch = Add("primaryTouch", new TouchControl());
             m_Touches = new[] { Add("touch0", new TouchControl()), Add("touch1", new TouchControl()) };
-            Add("position", primaryTouch.position); Add("delta", primaryTouch.delta); Add("press", primaryTouch.press);
         }
 
         internal override void MakeCurrent() => s_Current = this;
