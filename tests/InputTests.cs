@@ -27,7 +27,7 @@ public class InputTests
         validate.started += ctx => phases.Add(ctx.phase);
         validate.performed += ctx => phases.Add(ctx.phase);
         validate.canceled += ctx => phases.Add(ctx.phase);
-        actions.Pointer.Enable();
+        actions.Pointer.Get().Enable();
         try
         {
             Keyboard.current.Press(Key.Space);
