@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -7,14 +6,6 @@ using Xunit;
 [Collection("Engine")]
 public class InputTests
 {
-    /// <summary>What the engine does at start-up for the composites: runs their [RuntimeInitializeOnLoadMethod] methods, which register them.</summary>
-    static void RegisterComposites()
-    {
-        foreach (var type in new[] { typeof(QuintupleButtonComposite), typeof(Vec2AndButtonComposite), typeof(Vec2ToAxisComposite) })
-            foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.NonPublic))
-                if (method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null) method.Invoke(null, null);
-    }
-
     [Fact]
     public void KeyPressReachesGameplayActionOfTheKeyboardScheme()
     {
@@ -47,7 +38,8 @@ public class InputTests
     public void CompositesTurnTheirPartsIntoOneValue()
     {
         EngineLoop.Reset();
-        RegisterComposites();
+        // The start-up methods that run before the splash screen register the project's composites.
+        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSplashScreen);
         var pad = InputSystem.AddDevice<Gamepad>();
         var actions = new GameplayInputActions();
         actions.Enable();
