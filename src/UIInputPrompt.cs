@@ -29,7 +29,7 @@ public class UIInputPrompt : MonoBehaviour, IGameEventListener
     }
     protected void OnDestroy()
     {
-        _ = InputManager.Instance.UnregisterListener(this);
+        InputManager.Instance.UnregisterListener(this);
     }
 
     public void Set(Buttons button, string text)

@@ -31,7 +31,7 @@ public class UIInputPrompts : MonoBehaviour, IGameEventListener
     }
     protected void OnDestroy()
     {
-        _ = InputManager.Instance.UnregisterListener(this);
+        InputManager.Instance.UnregisterListener(this);
     }
 
     public void Register(InputUIManager.Buttons button, string text, int priority = 0)

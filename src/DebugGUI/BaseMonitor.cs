@@ -197,7 +197,7 @@ namespace DebugGUI
 			DrawOutlinedText(text, GUI.skin.label, thickness, width);
 		}
 
-		protected bool Button(string text, int? width = null, Color? colour = null, Action handler = null) {
+		protected bool Button(string text, int? width = null, Color? colour = null, Action onPress = null) {
 			// Background colour is restored after drawing so the tint affects only this button.
 			Color bak = GUI.backgroundColor;
 			GUI.backgroundColor = colour ?? Color.green;
@@ -209,8 +209,8 @@ namespace DebugGUI
 			}
 			SyncWantsInput();
 			GUI.backgroundColor = bak;
-			if (clicked && handler != null) {
-				handler();
+			if (clicked && onPress != null) {
+				onPress();
 			}
 			return clicked;
 		}
@@ -233,8 +233,8 @@ namespace DebugGUI
 		protected bool RepeatButton(string text, int? width = null, Action handler = null) {
 			bool clicked = width != null ? GUILayout.RepeatButton(text, GUILayout.Width(width.Value)) : GUILayout.RepeatButton(text);
 			SyncWantsInput();
-			if (clicked && handler != null) {
-				handler();
+			if (clicked && onPress != null) {
+				onPress();
 			}
 			return clicked;
 		}
