@@ -19,6 +19,7 @@ namespace UnityEngine.InputSystem
         {
             foreach (var c in Descendants())
                 if (c is AxisControl a) a.Set(0f);
+                else if (c is Vector2Control v) v.Set(Vector2.zero);
         }
     }
 
