@@ -163,7 +163,7 @@ namespace UnityEngine
         }
 
         /// <summary>Object references are remapped into the copy; arrays, lists and the project's [Serializable] class values are copied
-        /// (their serialised fields, to depth 10) so the copy shares no serialised data with the original, as in the engine.</summary>
+        /// (their serialised fields, to depth 10, with their serialisation callbacks) so the copy shares no serialised data with the original, as in the engine.</summary>
         static object Remap(object v, Dictionary<Object, Object> map, int depth = 0)
         {
             if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
@@ -182,11 +182,13 @@ namespace UnityEngine
                 return copy;
             }
             if (t.IsValueType || (t.Attributes & TypeAttributes.Serializable) == 0 || t.Assembly == typeof(object).Assembly || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return v;
+            (v as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             var clone = Activator.CreateInstance(t, true);
             for (var bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
                 foreach (var f in bt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
                         f.SetValue(clone, Remap(f.GetValue(v), map, depth + 1));
+            (clone as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return clone;
         }
 
