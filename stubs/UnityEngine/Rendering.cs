@@ -76,6 +76,8 @@ namespace UnityEngine
         public void SetFloat(int id, float value) => SetFloat(Shader.IDToName(id), value);
         public float GetFloat(string name) => Get<float>(name);
         public float GetFloat(int id) => GetFloat(Shader.IDToName(id));
+        /// <summary>The engine keeps integer properties as floats.</summary>
+        public void SetInt(string name, int value) => values[name] = (float)value;
         public void SetVector(string name, Vector4 value) => values[name] = value;
         public void SetVector(int id, Vector4 value) => SetVector(Shader.IDToName(id), value);
     }
