@@ -1,0 +1,52 @@
+// Stand-in for the Spine runtime: an animation with a duration, the events it raises at their times, and its timelines (kept, not applied).
+using System.Collections.Generic;
+
+namespace Spine
+{
+    public enum MixBlend { Setup, First, Replace, Add }
+    public enum MixDirection { In, Out }
+
+    public class Animation
+    {
+        public Animation(string name, float duration, params Event[] events)
+        {
+            Name = name;
+            Duration = duration;
+            Events.AddRange(events);
+            Events.Sort((a, b) => a.Time.CompareTo(b.Time));
+        }
+
+        public string Name { get; }
+        public float Duration { get; set; }
+        /// <summary>The events keyed in this animation, by time.</summary>
+        public List<Event> Events { get; } = new List<Event>();
+        public List<Timeline> Timelines { get; } = new List<Timeline>();
+
+        /// <summary>Poses nothing (nothing is drawn); adds the events keyed in (lastTime, time] to <paramref name="events"/>.</summary>
+        public void Apply(Skeleton skeleton, float lastTime, float time, bool loop, List<Event> events, float alpha, MixBlend blend, MixDirection direction)
+        {
+            if (events == null) return;
+            if (loop && Duration != 0) { time %= Duration; if (lastTime > 0) lastTime %= Duration; }
+            foreach (var e in Events) if (e.Time > lastTime && e.Time <= time) events.Add(e);
+        }
+
+        public override string ToString() => Name;
+    }
+
+    public abstract class Timeline { }
+
+    /// <summary>Keys of a bone's translation: ENTRIES floats per key, time then x then y.</summary>
+    public class TranslateTimeline : Timeline
+    {
+        public const int ENTRIES = 3;
+        public TranslateTimeline(int frameCount) { Frames = new float[frameCount * ENTRIES]; }
+        public int BoneIndex { get; set; }
+        public float[] Frames { get; }
+        public int FrameCount => Frames.Length / ENTRIES;
+        public void SetFrame(int frameIndex, float time, float x, float y)
+        {
+            frameIndex *= ENTRIES;
+            Frames[frameIndex] = time; Frames[frameIndex + 1] = x; Frames[frameIndex + 2] = y;
+        }
+    }
+}

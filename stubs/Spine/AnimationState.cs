@@ -1,0 +1,265 @@
+// Stand-in for the Spine runtime: tracks of animations that play over the frames (Update), raising Start, Interrupt,
+// Complete (each loop), End, Dispose and the animations' events when their time comes. Nothing is posed or drawn.
+using System;
+using System.Collections.Generic;
+
+namespace Spine
+{
+    public class AnimationStateData
+    {
+        public AnimationStateData(SkeletonData skeletonData) { SkeletonData = skeletonData; }
+        public SkeletonData SkeletonData { get; }
+    }
+
+    public class AnimationState
+    {
+        public delegate void TrackEntryDelegate(TrackEntry trackEntry);
+        public delegate void TrackEntryEventDelegate(TrackEntry trackEntry, Event e);
+
+        static readonly Animation EmptyAnimation = new Animation("<empty>", 0);
+
+        public event TrackEntryDelegate Start, Interrupt, End, Dispose, Complete;
+        public event TrackEntryEventDelegate Event;
+
+        public AnimationState(AnimationStateData data) { Data = data ?? throw new ArgumentNullException(nameof(data)); }
+
+        public AnimationStateData Data { get; }
+        public float TimeScale { get; set; } = 1f;
+        public ExposedList<TrackEntry> Tracks { get; } = new ExposedList<TrackEntry>();
+
+        public TrackEntry GetCurrent(int trackIndex) => trackIndex < Tracks.Count ? Tracks[trackIndex] : null;
+
+        public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
+        {
+            var animation = Data.SkeletonData.FindAnimation(animationName);
+            if (animation == null) throw new ArgumentException("Animation not found: " + animationName, nameof(animationName));
+            return SetAnimation(trackIndex, animation, loop);
+        }
+
+        public TrackEntry SetAnimation(int trackIndex, Animation animation, bool loop)
+        {
+            var current = GetCurrent(trackIndex);
+            if (current != null) DisposeNext(current);
+            var entry = new TrackEntry(this, trackIndex, animation, loop);
+            SetCurrent(trackIndex, entry);
+            return entry;
+        }
+
+        public TrackEntry AddAnimation(int trackIndex, string animationName, bool loop, float delay)
+        {
+            var animation = Data.SkeletonData.FindAnimation(animationName);
+            if (animation == null) throw new ArgumentException("Animation not found: " + animationName, nameof(animationName));
+            return AddAnimation(trackIndex, animation, loop, delay);
+        }
+
+        /// <summary>Queues after the track's last entry; a delay of 0 or less counts from the end of that entry (its loop's end when looping).</summary>
+        public TrackEntry AddAnimation(int trackIndex, Animation animation, bool loop, float delay)
+        {
+            var last = GetCurrent(trackIndex);
+            if (last == null) { var first = SetAnimation(trackIndex, animation, loop); first.Delay = Math.Max(0, delay); return first; }
+            while (last.Next != null) last = last.Next;
+            var entry = new TrackEntry(this, trackIndex, animation, loop);
+            last.Next = entry;
+            if (delay <= 0)
+            {
+                float duration = last.AnimationEnd - last.AnimationStart;
+                if (duration != 0) delay += last.Loop ? duration * (1 + (int)(last.TrackTime / duration)) : Math.Max(duration, last.TrackTime);
+                else delay = last.TrackTime;
+            }
+            entry.Delay = delay;
+            return entry;
+        }
+
+        public TrackEntry SetEmptyAnimation(int trackIndex, float mixDuration)
+        {
+            var entry = SetAnimation(trackIndex, EmptyAnimation, false);
+            entry.MixDuration = mixDuration;
+            return entry;
+        }
+
+        public TrackEntry AddEmptyAnimation(int trackIndex, float mixDuration, float delay)
+        {
+            var entry = AddAnimation(trackIndex, EmptyAnimation, false, delay);
+            entry.MixDuration = mixDuration;
+            return entry;
+        }
+
+        public void ClearTracks() { for (int i = 0; i < Tracks.Count; i++) ClearTrack(i); Tracks.Clear(); }
+
+        public void ClearTrack(int trackIndex)
+        {
+            var current = GetCurrent(trackIndex);
+            if (current == null) return;
+            DisposeNext(current);
+            Tracks[trackIndex] = null;
+            RaiseEnd(current);
+        }
+
+        /// <summary>Moves every track on by <paramref name="delta"/> seconds (scaled by TimeScale and each entry's TimeScale).</summary>
+        public void Update(float delta)
+        {
+            delta *= TimeScale;
+            for (int i = 0; i < Tracks.Count; i++)
+            {
+                var entry = Tracks[i];
+                if (entry == null) continue;
+                float d = delta * entry.TimeScale;
+                if (entry.Delay > 0)
+                {
+                    entry.Delay -= d;
+                    if (entry.Delay > 0) continue;
+                    d = -entry.Delay;
+                    entry.Delay = 0;
+                }
+                entry.TrackTime += d;
+                Advance(i, entry);
+            }
+        }
+
+        /// <summary>Raises what the entry passed since it was last advanced, then starts the queued entry when its time has come.</summary>
+        void Advance(int trackIndex, TrackEntry entry)
+        {
+            while (true)
+            {
+                RaisePassed(entry);
+                if (GetCurrent(trackIndex) != entry) return;
+                var next = entry.Next;
+                if (next == null || entry.TrackTime < next.Delay) return;
+                float over = (entry.TrackTime - next.Delay) / (entry.TimeScale == 0 ? 1 : entry.TimeScale) * next.TimeScale;
+                next.Delay = 0;
+                SetCurrent(trackIndex, next);
+                if (GetCurrent(trackIndex) != next) return;
+                next.TrackTime += over;
+                entry = next;
+            }
+        }
+
+        void RaisePassed(TrackEntry entry)
+        {
+            float from = entry.lastTrackTime, to = entry.TrackTime;
+            entry.lastTrackTime = to;
+            if (to <= from) return;
+            float start = entry.AnimationStart, duration = entry.AnimationEnd - start;
+            var passed = new List<(float time, Event e)>();
+            if (entry.Loop && duration > 0)
+            {
+                for (int k = Math.Max(0, (int)Math.Floor(from / duration)); k * duration <= to; k++)
+                {
+                    foreach (var e in entry.Animation.Events)
+                    {
+                        float t = k * duration + e.Time - start;
+                        if (e.Time >= start && e.Time < entry.AnimationEnd && t >= from && t < to) passed.Add((t, e));
+                    }
+                    float end = (k + 1) * duration;
+                    if (end > from && end <= to) passed.Add((end, null));
+                }
+            }
+            else
+            {
+                foreach (var e in entry.Animation.Events)
+                {
+                    float t = e.Time - start;
+                    if (e.Time >= start && t >= from && t < to && t <= duration) passed.Add((t, e));
+                }
+                if (duration >= from && duration <= to && !entry.completed) passed.Add((duration, null));
+            }
+            passed.Sort((a, b) => a.time != b.time ? a.time.CompareTo(b.time) : (a.e == null ? 1 : 0) - (b.e == null ? 1 : 0));
+            foreach (var (_, e) in passed)
+            {
+                if (entry.disposed) return;
+                if (e == null) { entry.completed = !entry.Loop; entry.RaiseComplete(); Complete?.Invoke(entry); }
+                else { entry.RaiseEvent(e); Event?.Invoke(entry, e); }
+            }
+        }
+
+        public bool Apply(Skeleton skeleton) => Tracks.Count > 0;
+
+        void SetCurrent(int trackIndex, TrackEntry entry)
+        {
+            while (Tracks.Count <= trackIndex) Tracks.Add(null);
+            var from = Tracks[trackIndex];
+            Tracks[trackIndex] = entry;
+            if (from != null)
+            {
+                from.RaiseInterrupt(); Interrupt?.Invoke(from);
+                RaiseEnd(from);
+            }
+            entry.RaiseStart(); Start?.Invoke(entry);
+        }
+
+        void RaiseEnd(TrackEntry entry)
+        {
+            entry.RaiseEnd(); End?.Invoke(entry);
+            entry.disposed = true;
+            entry.RaiseDispose(); Dispose?.Invoke(entry);
+        }
+
+        void DisposeNext(TrackEntry entry)
+        {
+            for (var next = entry.Next; next != null; next = next.Next) { next.disposed = true; next.RaiseDispose(); Dispose?.Invoke(next); }
+            entry.Next = null;
+        }
+    }
+
+    public class TrackEntry
+    {
+        internal float lastTrackTime = -1f;
+        internal bool completed, disposed;
+        readonly AnimationState state;
+
+        internal TrackEntry(AnimationState state, int trackIndex, Animation animation, bool loop)
+        {
+            this.state = state;
+            TrackIndex = trackIndex;
+            Animation = animation;
+            Loop = loop;
+            AnimationEnd = animation.Duration;
+        }
+
+        public event AnimationState.TrackEntryDelegate Start, Interrupt, End, Dispose, Complete;
+        public event AnimationState.TrackEntryEventDelegate Event;
+
+        public int TrackIndex { get; }
+        public Animation Animation { get; }
+        public bool Loop { get; set; }
+        public float TimeScale { get; set; } = 1f;
+        public float Delay { get; set; }
+        public float TrackTime { get; set; }
+        public float TrackEnd { get; set; } = float.MaxValue;
+        public float AnimationStart { get; set; }
+        public float AnimationEnd { get; set; }
+        public float MixDuration { get; set; }
+        public TrackEntry Next { get; internal set; }
+
+        /// <summary>The time within the animation: wrapped when looping, held at the end otherwise.</summary>
+        public float AnimationTime
+        {
+            get
+            {
+                if (Loop)
+                {
+                    float duration = AnimationEnd - AnimationStart;
+                    return duration == 0 ? AnimationStart : TrackTime % duration + AnimationStart;
+                }
+                return Math.Min(TrackTime + AnimationStart, AnimationEnd);
+            }
+        }
+
+        public bool IsComplete => TrackTime >= AnimationEnd - AnimationStart;
+
+        internal void RaiseStart() => Start?.Invoke(this);
+        internal void RaiseInterrupt() => Interrupt?.Invoke(this);
+        internal void RaiseEnd() => End?.Invoke(this);
+        internal void RaiseDispose() => Dispose?.Invoke(this);
+        internal void RaiseComplete() => Complete?.Invoke(this);
+        internal void RaiseEvent(Event e) => Event?.Invoke(this, e);
+
+        public override string ToString() => Animation == null ? "<none>" : Animation.Name;
+    }
+
+    /// <summary>The runtime's list type, as far as callers use it.</summary>
+    public class ExposedList<T> : List<T>
+    {
+        public void Clear(bool clearArray) => Clear();
+    }
+}
