@@ -1608,7 +1608,7 @@ public class Actor : MonoBehaviour
 
     /// <param name="door">Target Door</param>
     /// <param name="immediate">Actor hides/shows instead of walking in/out</param>
-    public void RoomTransition(ZoneDoor door, bool immediate)
+    public void RoomTransition(ZoneDoor door, bool immediate = false)
     {
         if (immediate)
         {

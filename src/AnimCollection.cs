@@ -21,9 +21,9 @@ public class AnimCollection
 			fieldName = "";
 		}
 		
-		public SpineDataField(string fieldName)
+		public SpineDataField(string path)
 		{
-			this.fieldName = fieldName;
+			this.fieldName = path;
 		}
 	}
 

@@ -557,7 +557,7 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 		// The attachments are removed one by one, and then the dictionary is cleared. This changes
 		// the shared skin on deck 01 while the animation keeps running.
 		if (m_deckAnim_01.Skeleton.Skin.Attachments.Count > 0) {
-			OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = m_deckAnim_01.Skeleton.Skin.Attachments;
+			Spine.Collections.OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = m_deckAnim_01.Skeleton.Skin.Attachments;
 			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach) {
 				m_deckAnim_01.Skeleton.Skin.RemoveAttachment(deck01Skin.Key.SlotIndex, deck01Skin.Value.Name);
 			}
@@ -580,7 +580,7 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 		yield return new WaitForSpineEvent(m_deck01AnimState, m_settings.m_cutCardsEvent);
 
 		if (m_deckAnim_01.Skeleton.Skin.Attachments.Count > 0) {
-			OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = m_deckAnim_01.Skeleton.Skin.Attachments;
+			Spine.Collections.OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = m_deckAnim_01.Skeleton.Skin.Attachments;
 			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach) {
 				m_deckAnim_01.Skeleton.Skin.RemoveAttachment(deck01Skin.Key.SlotIndex, deck01Skin.Value.Name);
 			}
@@ -619,7 +619,7 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 		Skeleton skeleton = m_deckAnim_02.Skeleton;
 
 		if (skeleton.Skin.Attachments.Count > 0) {
-			OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = skeleton.Skin.Attachments;
+			Spine.Collections.OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = skeleton.Skin.Attachments;
 			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach) {
 				skeleton.Skin.RemoveAttachment(deck01Skin.Key.SlotIndex, deck01Skin.Value.Name);
 			}
@@ -710,7 +710,7 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 		Skeleton deck02Skeleton = m_deckAnim_02.Skeleton;
 
 		if (deck01Skeleton.Skin.Attachments.Count > 0) {
-			OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = deck01Skeleton.Skin.Attachments;
+			Spine.Collections.OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = deck01Skeleton.Skin.Attachments;
 			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach) {
 				deck01Skeleton.Skin.RemoveAttachment(deck01Skin.Key.SlotIndex, deck01Skin.Value.Name);
 			}
@@ -718,7 +718,7 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 		}
 
 		if (deck02Skeleton.Skin.Attachments.Count > 0) {
-			OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck02Attach = deck02Skeleton.Skin.Attachments;
+			Spine.Collections.OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck02Attach = deck02Skeleton.Skin.Attachments;
 			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck02Skin in deck02Attach) {
 				deck02Skeleton.Skin.RemoveAttachment(deck02Skin.Key.SlotIndex, deck02Skin.Value.Name);
 			}

@@ -1,4 +1,4 @@
-// Stand-in for spine-unity's AttachmentTools: skin helpers (copy, merge, find by slot name) and region swaps; no textures are packed.
+// Stand-in for spine-unity's AttachmentTools: skin helpers (own copy, merge, find by slot name); no textures are packed.
 namespace Spine.Unity.AttachmentTools
 {
     public static class SkinUtilities
@@ -16,26 +16,8 @@ namespace Spine.Unity.AttachmentTools
             skeleton.SetSlotsToSetupPose();
         }
 
-        public static void AddAttachments(this Skin skin, Skin otherSkin)
-        {
-            if (otherSkin == null) return;
-            skin.AddSkin(otherSkin);
-        }
+        public static void AddAttachments(this Skin skin, Skin otherSkin) => skin.AddAttachments(otherSkin);
 
-        public static Attachment GetAttachment(this Skin skin, string slotName, string keyName, Skeleton skeleton)
-        {
-            int slotIndex = skeleton.FindSlotIndex(slotName);
-            if (slotIndex == -1) throw new System.ArgumentException($"Slot '{slotName}' not found in skeleton.", nameof(slotName));
-            return skin.GetAttachment(slotIndex, keyName);
-        }
-    }
-
-    public static class AttachmentRegionExtensions
-    {
-        /// <summary>Makes the attachment show <paramref name="region"/>.</summary>
-        public static void SetRegion(this Attachment attachment, AtlasRegion region, bool updateOffset = true)
-        {
-            if (attachment != null) attachment.region = region;
-        }
+        public static Attachment GetAttachment(this Skin skin, string slotName, string keyName, Skeleton skeleton) => skin.GetAttachment(slotName, keyName, skeleton);
     }
 }

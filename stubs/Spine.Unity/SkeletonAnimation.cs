@@ -168,6 +168,20 @@ namespace Spine.Unity
         public static Vector3 GetWorldPosition(this Bone bone, Transform spineGameObjectTransform)
             => spineGameObjectTransform.TransformPoint(new Vector3(bone.WorldX, bone.WorldY));
 
+        /// <summary>The bone's rotation down the hierarchy, about z.</summary>
+        public static Quaternion GetQuaternion(this Bone bone)
+        {
+            float rotation = 0f;
+            for (var b = bone; b != null; b = b.Parent) rotation += b.Rotation;
+            return Quaternion.Euler(0f, 0f, rotation);
+        }
+
+        public static void SetSlotAttachmentToSetupPose(this Skeleton skeleton, int slotIndex)
+        {
+            var slot = skeleton.Slots[slotIndex];
+            slot.Attachment = skeleton.GetAttachment(slotIndex, slot.Data.AttachmentName);
+        }
+
         public static Color GetColor(this Skeleton s) => new Color(s.R, s.G, s.B, s.A);
         public static void SetColor(this Skeleton skeleton, Color color) { skeleton.R = color.r; skeleton.G = color.g; skeleton.B = color.b; skeleton.A = color.a; }
     }

@@ -1,5 +1,6 @@
 // Stand-in for the Spine runtime: an animation with a duration, the events it raises at their times, and its timelines (kept, not applied).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Spine
 {
@@ -8,19 +9,20 @@ namespace Spine
 
     public class Animation
     {
+        /// <summary>Builder: an animation of <paramref name="duration"/> seconds whose event timeline holds <paramref name="events"/>.</summary>
         public Animation(string name, float duration, params Event[] events)
         {
             Name = name;
             Duration = duration;
-            Events.AddRange(events);
-            Events.Sort((a, b) => a.Time.CompareTo(b.Time));
+            if (events.Length > 0) Timelines.Add(new EventTimeline(events));
         }
 
         public string Name { get; }
         public float Duration { get; set; }
-        /// <summary>The events keyed in this animation, by time.</summary>
-        public List<Event> Events { get; } = new List<Event>();
         public List<Timeline> Timelines { get; } = new List<Timeline>();
+
+        /// <summary>The events of the animation's event timelines, by time.</summary>
+        internal IEnumerable<Event> Events => Timelines.OfType<EventTimeline>().SelectMany(t => t.Events).OrderBy(e => e.Time);
 
         /// <summary>Poses nothing (nothing is drawn); adds the events keyed in (lastTime, time] to <paramref name="events"/>.</summary>
         public void Apply(Skeleton skeleton, float lastTime, float time, bool loop, List<Event> events, float alpha, MixBlend blend, MixDirection direction)
@@ -34,6 +36,14 @@ namespace Spine
     }
 
     public abstract class Timeline { }
+
+    /// <summary>The events an animation raises, each at its time.</summary>
+    public class EventTimeline : Timeline
+    {
+        public EventTimeline(params Event[] events) { Events = events.OrderBy(e => e.Time).ToArray(); }
+        public Event[] Events { get; }
+        public int FrameCount => Events.Length;
+    }
 
     /// <summary>Keys of a bone's translation: ENTRIES floats per key, time then x then y.</summary>
     public class TranslateTimeline : Timeline

@@ -81,10 +81,12 @@ namespace Spine
         public float X { get; set; }
         public float Y { get; set; }
         public float Rotation { get; set; }
+        public float ScaleX { get; set; }
+        public float ScaleY { get; set; }
         public float WorldX { get; private set; }
         public float WorldY { get; private set; }
 
-        public void SetToSetupPose() { X = Data.X; Y = Data.Y; Rotation = Data.Rotation; }
+        public void SetToSetupPose() { X = Data.X; Y = Data.Y; Rotation = Data.Rotation; ScaleX = Data.ScaleX; ScaleY = Data.ScaleY; }
 
         /// <summary>Plain offsets down the hierarchy (no rotation or scale), in skeleton space.</summary>
         public void UpdateWorldTransform()
@@ -106,8 +108,10 @@ namespace Spine
     {
         public Attachment(string name) { Name = name; }
         public string Name { get; }
-        /// <summary>The atlas region the attachment shows (set by AttachmentTools' SetRegion).</summary>
+        /// <summary>The atlas region the attachment shows.</summary>
         internal AtlasRegion region;
+        /// <summary>As AttachmentTools' SetRegion: makes the attachment show <paramref name="region"/>.</summary>
+        public void SetRegion(AtlasRegion region, bool updateOffset = true) { this.region = region; }
         public override string ToString() => Name;
     }
 

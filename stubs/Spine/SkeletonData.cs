@@ -42,7 +42,7 @@ namespace Spine
         public int Index { get; }
         public string Name { get; }
         public BoneData Parent { get; }
-        public float X, Y, Rotation;
+        public float X, Y, Rotation, ScaleX = 1f, ScaleY = 1f;
     }
 
     public class SlotData

@@ -13,6 +13,15 @@ namespace Spine
         public Attachment GetAttachment(int slotIndex, string name) => Attachments.TryGetValue(new SkinEntry(slotIndex, name, null), out var a) ? a : null;
         public void RemoveAttachment(int slotIndex, string name) => Attachments.Remove(new SkinEntry(slotIndex, name, null));
         public void AddSkin(Skin skin) { foreach (var e in skin.Attachments) SetAttachment(e.Key.SlotIndex, e.Key.Name, e.Value); }
+        /// <summary>As AttachmentTools' SkinUtilities.AddAttachments: this skin takes the other's attachments; a null skin adds nothing.</summary>
+        public void AddAttachments(Skin otherSkin) { if (otherSkin != null) AddSkin(otherSkin); }
+        /// <summary>As AttachmentTools' SkinUtilities.GetAttachment: the attachment under a slot found by name.</summary>
+        public Attachment GetAttachment(string slotName, string keyName, Skeleton skeleton)
+        {
+            int slotIndex = skeleton.FindSlotIndex(slotName);
+            if (slotIndex == -1) throw new System.ArgumentException($"Slot '{slotName}' not found in skeleton.", nameof(slotName));
+            return GetAttachment(slotIndex, keyName);
+        }
         public void Clear() => Attachments.Clear();
 
         /// <summary>Slots showing an attachment of <paramref name="oldSkin"/> take this skin's attachment of the same name.</summary>
