@@ -41,7 +41,7 @@ namespace Spine.Unity
         }
     }
 
-    public class SkeletonRenderer : MonoBehaviour
+    public partial class SkeletonRenderer : MonoBehaviour
     {
         public SkeletonDataAsset skeletonDataAsset;
         public string initialSkinName;
