@@ -134,24 +134,28 @@ namespace Spine
             }
         }
 
+        /// <summary>Raises the events keyed in (last track time, track time] and Complete at the end of each loop (once per update)
+        /// or of the animation, in time order, stopping if a handler ends the entry.</summary>
         void RaisePassed(TrackEntry entry)
         {
             float from = entry.lastTrackTime, to = entry.TrackTime;
             entry.lastTrackTime = to;
             if (to <= from) return;
             float start = entry.AnimationStart, duration = entry.AnimationEnd - start;
-            var passed = new List<(float time, Event e)>();
+            var passed = new List<(float time, int cycle, Event e)>();
             if (entry.Loop && duration > 0)
             {
-                for (int k = Math.Max(0, (int)Math.Floor(from / duration)); k * duration <= to; k++)
+                int last = (int)Math.Floor(to / duration);
+                bool completed = false;
+                for (int k = Math.Max((int)Math.Floor(Math.Max(from, 0) / duration), last - 1); k <= last; k++)
                 {
                     foreach (var e in entry.Animation.Events)
                     {
                         float t = k * duration + e.Time - start;
-                        if (e.Time >= start && e.Time < entry.AnimationEnd && t >= from && t < to) passed.Add((t, e));
+                        if (e.Time >= start && e.Time <= entry.AnimationEnd && t > from && t <= to) passed.Add((t, k, e));
                     }
                     float end = (k + 1) * duration;
-                    if (end > from && end <= to) passed.Add((end, null));
+                    if (!completed && end > from && end <= to) { passed.Add((end, k, null)); completed = true; }
                 }
             }
             else
@@ -159,15 +163,15 @@ namespace Spine
                 foreach (var e in entry.Animation.Events)
                 {
                     float t = e.Time - start;
-                    if (e.Time >= start && t >= from && t < to && t <= duration) passed.Add((t, e));
+                    if (e.Time >= start && t > from && t <= to && t <= duration) passed.Add((t, 0, e));
                 }
-                if (duration >= from && duration <= to && !entry.completed) passed.Add((duration, null));
+                if (duration > from && duration <= to) passed.Add((duration, 0, null));
             }
-            passed.Sort((a, b) => a.time != b.time ? a.time.CompareTo(b.time) : (a.e == null ? 1 : 0) - (b.e == null ? 1 : 0));
-            foreach (var (_, e) in passed)
+            passed.Sort((a, b) => a.time != b.time ? a.time.CompareTo(b.time) : a.cycle != b.cycle ? a.cycle.CompareTo(b.cycle) : (a.e == null ? 1 : 0) - (b.e == null ? 1 : 0));
+            foreach (var (_, _, e) in passed)
             {
                 if (entry.disposed) return;
-                if (e == null) { entry.completed = !entry.Loop; entry.RaiseComplete(); Complete?.Invoke(entry); }
+                if (e == null) { entry.RaiseComplete(); Complete?.Invoke(entry); }
                 else { entry.RaiseEvent(e); Event?.Invoke(entry, e); }
             }
         }
@@ -204,7 +208,7 @@ namespace Spine
     public class TrackEntry
     {
         internal float lastTrackTime = -1f;
-        internal bool completed, disposed;
+        internal bool disposed;
         readonly AnimationState state;
 
         internal TrackEntry(AnimationState state, int trackIndex, Animation animation, bool loop)
