@@ -9,9 +9,6 @@ namespace Spine.Unity
 
     public interface ISkeletonAnimation
     {
-        event UpdateBonesDelegate UpdateLocal;
-        event UpdateBonesDelegate UpdateWorld;
-        event UpdateBonesDelegate UpdateComplete;
         Skeleton Skeleton { get; }
     }
 
@@ -74,7 +71,7 @@ namespace Spine.Unity
         public bool loop;
         [SerializeField] string _animationName;
 
-        public event UpdateBonesDelegate UpdateLocal, UpdateWorld, UpdateComplete;
+        public event UpdateBonesDelegate UpdateComplete;
         /// <summary>Raised when Initialize builds a new AnimationState.</summary>
         public event Action StateChanged;
 
@@ -124,9 +121,7 @@ namespace Spine.Unity
             deltaTime *= timeScale;
             state.Update(deltaTime);
             state.Apply(skeleton);
-            UpdateLocal?.Invoke(this);
             skeleton.UpdateWorldTransform();
-            UpdateWorld?.Invoke(this);
             UpdateComplete?.Invoke(this);
         }
     }

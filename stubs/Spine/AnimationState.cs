@@ -1,5 +1,5 @@
 // Stand-in for the Spine runtime: tracks of animations that play over the frames (Update), raising Start, Interrupt,
-// Complete (each loop), End, Dispose and the animations' events when their time comes. Nothing is posed or drawn.
+// Complete (each loop), End and the animations' events when their time comes. Nothing is posed or drawn.
 using System;
 using System.Collections.Generic;
 
@@ -18,7 +18,6 @@ namespace Spine
 
         static readonly Animation EmptyAnimation = new Animation("<empty>", 0);
 
-        public event TrackEntryDelegate Start, Interrupt, End, Dispose, Complete;
         public event TrackEntryEventDelegate Event;
 
         public AnimationState(AnimationStateData data) { Data = data ?? throw new ArgumentNullException(nameof(data)); }
@@ -40,7 +39,7 @@ namespace Spine
         {
             var current = GetCurrent(trackIndex);
             if (current != null) DisposeNext(current);
-            var entry = new TrackEntry(this, trackIndex, animation, loop);
+            var entry = new TrackEntry(animation, loop);
             SetCurrent(trackIndex, entry);
             return entry;
         }
@@ -58,11 +57,11 @@ namespace Spine
             var last = GetCurrent(trackIndex);
             if (last == null) { var first = SetAnimation(trackIndex, animation, loop); first.Delay = Math.Max(0, delay); return first; }
             while (last.Next != null) last = last.Next;
-            var entry = new TrackEntry(this, trackIndex, animation, loop);
+            var entry = new TrackEntry(animation, loop);
             last.Next = entry;
             if (delay <= 0)
             {
-                float duration = last.AnimationEnd - last.AnimationStart;
+                float duration = last.AnimationEnd;
                 if (duration != 0) delay += last.Loop ? duration * (1 + (int)(last.TrackTime / duration)) : Math.Max(duration, last.TrackTime);
                 else delay = last.TrackTime;
             }
@@ -72,16 +71,12 @@ namespace Spine
 
         public TrackEntry SetEmptyAnimation(int trackIndex, float mixDuration)
         {
-            var entry = SetAnimation(trackIndex, EmptyAnimation, false);
-            entry.MixDuration = mixDuration;
-            return entry;
+            return SetAnimation(trackIndex, EmptyAnimation, false);
         }
 
         public TrackEntry AddEmptyAnimation(int trackIndex, float mixDuration, float delay)
         {
-            var entry = AddAnimation(trackIndex, EmptyAnimation, false, delay);
-            entry.MixDuration = mixDuration;
-            return entry;
+            return AddAnimation(trackIndex, EmptyAnimation, false, delay);
         }
 
         public void ClearTracks() { for (int i = 0; i < Tracks.Count; i++) ClearTrack(i); Tracks.Clear(); }
@@ -141,7 +136,7 @@ namespace Spine
             float from = entry.lastTrackTime, to = entry.TrackTime;
             entry.lastTrackTime = to;
             if (to <= from) return;
-            float start = entry.AnimationStart, duration = entry.AnimationEnd - start;
+            float duration = entry.AnimationEnd;
             var passed = new List<(float time, int cycle, Event e)>();
             if (entry.Loop && duration > 0)
             {
@@ -151,8 +146,8 @@ namespace Spine
                 {
                     foreach (var e in entry.Animation.Events)
                     {
-                        float t = k * duration + e.Time - start;
-                        if (e.Time >= start && e.Time <= entry.AnimationEnd && t > from && t <= to) passed.Add((t, k, e));
+                        float t = k * duration + e.Time;
+                        if (e.Time <= duration && t > from && t <= to) passed.Add((t, k, e));
                     }
                     float end = (k + 1) * duration;
                     if (!completed && end > from && end <= to) { passed.Add((end, k, null)); completed = true; }
@@ -162,8 +157,8 @@ namespace Spine
             {
                 foreach (var e in entry.Animation.Events)
                 {
-                    float t = e.Time - start;
-                    if (e.Time >= start && t > from && t <= to && t <= duration) passed.Add((t, 0, e));
+                    float t = e.Time;
+                    if (t > from && t <= to && t <= duration) passed.Add((t, 0, e));
                 }
                 if (duration > from && duration <= to) passed.Add((duration, 0, null));
             }
@@ -171,7 +166,7 @@ namespace Spine
             foreach (var (_, _, e) in passed)
             {
                 if (entry.disposed) return;
-                if (e == null) { entry.RaiseComplete(); Complete?.Invoke(entry); }
+                if (e == null) entry.RaiseComplete();
                 else { entry.RaiseEvent(e); Event?.Invoke(entry, e); }
             }
         }
@@ -185,22 +180,21 @@ namespace Spine
             Tracks[trackIndex] = entry;
             if (from != null)
             {
-                from.RaiseInterrupt(); Interrupt?.Invoke(from);
+                from.RaiseInterrupt();
                 RaiseEnd(from);
             }
-            entry.RaiseStart(); Start?.Invoke(entry);
+            entry.RaiseStart();
         }
 
         void RaiseEnd(TrackEntry entry)
         {
-            entry.RaiseEnd(); End?.Invoke(entry);
+            entry.RaiseEnd();
             entry.disposed = true;
-            entry.RaiseDispose(); Dispose?.Invoke(entry);
         }
 
         void DisposeNext(TrackEntry entry)
         {
-            for (var next = entry.Next; next != null; next = next.Next) { next.disposed = true; next.RaiseDispose(); Dispose?.Invoke(next); }
+            for (var next = entry.Next; next != null; next = next.Next) next.disposed = true;
             entry.Next = null;
         }
     }
@@ -209,52 +203,41 @@ namespace Spine
     {
         internal float lastTrackTime = -1f;
         internal bool disposed;
-        readonly AnimationState state;
 
-        internal TrackEntry(AnimationState state, int trackIndex, Animation animation, bool loop)
+        internal TrackEntry(Animation animation, bool loop)
         {
-            this.state = state;
-            TrackIndex = trackIndex;
             Animation = animation;
             Loop = loop;
             AnimationEnd = animation.Duration;
         }
 
-        public event AnimationState.TrackEntryDelegate Start, Interrupt, End, Dispose, Complete;
+        public event AnimationState.TrackEntryDelegate Start, Interrupt, End, Complete;
         public event AnimationState.TrackEntryEventDelegate Event;
 
-        public int TrackIndex { get; }
         public Animation Animation { get; }
         public bool Loop { get; set; }
         public float TimeScale { get; set; } = 1f;
-        public float Delay { get; set; }
         public float TrackTime { get; set; }
         public float TrackEnd { get; set; } = float.MaxValue;
-        public float AnimationStart { get; set; }
         public float AnimationEnd { get; set; }
-        public float MixDuration { get; set; }
-        public TrackEntry Next { get; internal set; }
+        internal float Delay { get; set; }
+        internal TrackEntry Next { get; set; }
 
         /// <summary>The time within the animation: wrapped when looping, held at the end otherwise.</summary>
         public float AnimationTime
         {
             get
             {
-                if (Loop)
-                {
-                    float duration = AnimationEnd - AnimationStart;
-                    return duration == 0 ? AnimationStart : TrackTime % duration + AnimationStart;
-                }
-                return Math.Min(TrackTime + AnimationStart, AnimationEnd);
+                if (Loop) return AnimationEnd == 0 ? 0 : TrackTime % AnimationEnd;
+                return Math.Min(TrackTime, AnimationEnd);
             }
         }
 
-        public bool IsComplete => TrackTime >= AnimationEnd - AnimationStart;
+        public bool IsComplete => TrackTime >= AnimationEnd;
 
         internal void RaiseStart() => Start?.Invoke(this);
         internal void RaiseInterrupt() => Interrupt?.Invoke(this);
         internal void RaiseEnd() => End?.Invoke(this);
-        internal void RaiseDispose() => Dispose?.Invoke(this);
         internal void RaiseComplete() => Complete?.Invoke(this);
         internal void RaiseEvent(Event e) => Event?.Invoke(this, e);
 

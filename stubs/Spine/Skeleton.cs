@@ -18,7 +18,6 @@ namespace Spine
         public List<Slot> Slots { get; } = new List<Slot>();
         public Skin Skin { get; set; }
         public float ScaleX { get; set; } = 1f;
-        public float ScaleY { get; set; } = 1f;
         public float R { get; set; } = 1f;
         public float G { get; set; } = 1f;
         public float B { get; set; } = 1f;
@@ -82,17 +81,16 @@ namespace Spine
         public float Y { get; set; }
         public float Rotation { get; set; }
         public float ScaleX { get; set; }
-        public float ScaleY { get; set; }
         public float WorldX { get; private set; }
         public float WorldY { get; private set; }
 
-        public void SetToSetupPose() { X = Data.X; Y = Data.Y; Rotation = Data.Rotation; ScaleX = Data.ScaleX; ScaleY = Data.ScaleY; }
+        public void SetToSetupPose() { X = Data.X; Y = Data.Y; Rotation = Data.Rotation; ScaleX = Data.ScaleX; }
 
-        /// <summary>Plain offsets down the hierarchy (no rotation or scale), in skeleton space.</summary>
+        /// <summary>Plain offsets down the hierarchy (no rotation or bone scale), in skeleton space.</summary>
         public void UpdateWorldTransform()
         {
             WorldX = (Parent?.WorldX ?? 0f) + X * Skeleton.ScaleX;
-            WorldY = (Parent?.WorldY ?? 0f) + Y * Skeleton.ScaleY;
+            WorldY = (Parent?.WorldY ?? 0f) + Y;
         }
     }
 

@@ -42,7 +42,7 @@ namespace Spine
         public int Index { get; }
         public string Name { get; }
         public BoneData Parent { get; }
-        public float X, Y, Rotation, ScaleX = 1f, ScaleY = 1f;
+        public float X, Y, Rotation, ScaleX = 1f;
     }
 
     public class SlotData
@@ -58,18 +58,12 @@ namespace Spine
     {
         public EventData(string name) { Name = name; }
         public string Name { get; }
-        public int Int { get; set; }
-        public float Float { get; set; }
-        public string String { get; set; }
     }
 
     public class Event
     {
-        public Event(float time, EventData data) { Time = time; Data = data; Int = data.Int; Float = data.Float; String = data.String; }
+        public Event(float time, EventData data) { Time = time; Data = data; }
         public EventData Data { get; }
         public float Time { get; }
-        public int Int { get; set; }
-        public float Float { get; set; }
-        public string String { get; set; }
     }
 }
