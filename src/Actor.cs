@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Saves;
 using Spine;
 using Spine.Unity;
 using Spine.Unity.AttachmentTools;

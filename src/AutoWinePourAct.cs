@@ -2,7 +2,6 @@ using System.Collections;
 using Fentafen.Audio;
 using Spine;
 using Spine.Unity;
-using TelleVo.UnityCommon.Extensions;
 using UnityEngine;
 
 public class AutoWinePourAct : MonoBehaviour, IGameEventListener

@@ -1,10 +1,5 @@
 using System;
 using UnityEngine;
-using Veltatec.Txt.Variables;
-using Veltatec.Txt.Serialisation;
-using Veltatec.Txt.Variables.Reference;
-using Veltatec.Txt.Cards;
-
 [Serializable]
 [GenerateVarType(typeof(Card))]
 public class Card

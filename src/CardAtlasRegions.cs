@@ -2,8 +2,6 @@ using Spine;
 using Spine.Unity.AttachmentTools;
 using System.Collections.Generic;
 using UnityEngine;
-using Veltatec.Txt.Cards;
-
 public class CardAtlasRegions : ScriptableObject
 {
     private const string CardMaterialsBasePath = "Card Materials/";

@@ -2,8 +2,6 @@ using System.Collections;
 using UnityEngine;
 using Spine;
 using Spine.Unity;
-using Fentafen.Collections;
-
 /// <summary>
 /// Plays the deck squaring animations, waiting on the phase controller between steps.
 /// </summary>

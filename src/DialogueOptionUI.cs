@@ -1,7 +1,6 @@
 using TMPro;
 using Fentafen.Audio;
 using Fentafen.Localisation;
-using Fentafen.Logging;
 using UI;
 using System;
 using UnityEngine;

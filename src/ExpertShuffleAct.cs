@@ -6,7 +6,6 @@ using Spine;
 using Spine.Unity;
 using Spine.Unity.AttachmentTools;
 using TMPro;
-using ExtensionMethods;
 using Random = UnityEngine.Random;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Technique.Blackjack;
 using UnityEngine;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using Spine;
 using Spine.Unity;
-using static GameplayManager;
 using static Cards;
 using UnityEngine.Serialization;
 using Fentafen.Audio;

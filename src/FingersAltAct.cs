@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using _GC.Scripts.Services.Input;
-using _GC.Scripts.Sound;
 using DG.Tweening;
 using Spine;
 using Spine.Unity;

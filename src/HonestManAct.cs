@@ -1,6 +1,5 @@
 using System.Collections;
 using DG.Tweening;
-using Galaxy.Data;
 using Interactions;
 using Fentafen.Audio;
 using Spine;

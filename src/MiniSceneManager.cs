@@ -1,4 +1,3 @@
-using TarodevController;
 using UI;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using ExposedFunctions;
 using UnityEngine;
 using System;
 

@@ -1,6 +1,4 @@
 using DG.Tweening;
-using Input;
-using Modifiers;
 using Spine.Unity;
 using Spine.Unity.AttachmentTools;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Fentafen.Extensions;
 using Spine.Unity;
 using Spine.Unity.AttachmentTools;
 using System;

@@ -1,4 +1,3 @@
-using CodeControl;
 using Fentafen.Audio;
 using System;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using System;
-using DirectorGraph;
-
 [Serializable]
 public class SequenceRef : GenericRef<DirectorSystem.Sequence, SequenceVar, SequenceFunc, SequenceRef>
 {

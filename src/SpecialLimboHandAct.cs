@@ -2,15 +2,12 @@ using UnityEngine;
 using Spine;
 using Spine.Unity;
 using Spine.Unity.AttachmentTools;
-using static ShepherdUtilities;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Serialization = UnityEngine.Serialization;
 using UnityEngine.InputSystem;
-using InputGroups = GameData.InputGroups;
-
 /// <summary>
 /// Scene technique: the player's skeleton is steered by mouse or stick inside soft bounds, then
 /// rises out once dialogue ends and sets m_hasAscended.

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using GameplayIngredients;
 using Spine;
 using Spine.Unity;
 using Spine.Unity.AttachmentTools;

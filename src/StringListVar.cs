@@ -47,7 +47,7 @@ public class StringListRef : GenericRef<StringList, StringListVar, StringListFun
 	public class AnimationFieldAttribute : PropertyAttribute
 	{
 		public readonly string dataField;
-		public AnimationFieldAttribute(string dataField) { this.dataField = dataField; }
+		public AnimationFieldAttribute(string dataRefName = null) { this.dataField = dataRefName; }
 	}
 
 	public class StandardField : PropertyAttribute {}

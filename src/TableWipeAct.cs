@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using System;
 using UnityEngine.Serialization;
-using Util = Fentafen.Util;
 using Spine.Unity;
 using Spine;
 using UnityEngine.EventSystems;

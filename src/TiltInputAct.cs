@@ -1,4 +1,3 @@
-using Fentafen.Extensions.Input;
 using DG.Tweening;
 using UnityEngine;
 

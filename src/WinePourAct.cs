@@ -1,5 +1,6 @@
 using System.Collections;
 using TMPro;
+using Fentafen.Audio;
 using UnityEngine;
 using Spine;
 using Spine.Unity;

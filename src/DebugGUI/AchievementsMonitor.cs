@@ -14,7 +14,7 @@ namespace DebugGUI
 		int m_columnHeight = 20;
 		bool m_manyColumns;
 
-		public override void Draw( States guiState )
+		public override void Draw( DebugGUI.States guiState )
 		{
 			// Draw title
 			TitleRow( Title );

@@ -24,7 +24,7 @@ namespace DebugGUI
 
 		public override string Title => m_Title;
 
-		public override void Sync( States guiState )
+		public override void Sync( DebugGUI.States guiState )
 		{
 			foreach ( var actor in m_Actors )
 			{
@@ -52,7 +52,7 @@ namespace DebugGUI
 				}
 			}
 		}
-		public override void Draw( States guiState )
+		public override void Draw( DebugGUI.States guiState )
 		{
 			// Draw title
 			TitleRow( Title );
@@ -68,7 +68,7 @@ namespace DebugGUI
 
 				// Actors that are inactive or have not been synced yet are skipped, even in All
 				// mode.
-				if ( guiState == States.All || info.LastChanged + Timeout >= DateTime.Now )
+				if ( guiState == DebugGUI.States.All || info.LastChanged + Timeout >= DateTime.Now )
 					LabelRow( info.Text );
 			}
 		}

@@ -12,7 +12,7 @@ namespace DebugGUI
 
 		public override string Title => "Audio";
 
-		public override void Draw( States guiState )
+		public override void Draw( DebugGUI.States guiState )
 		{
 			TitleRow( Title );
 

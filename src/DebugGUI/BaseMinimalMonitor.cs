@@ -20,15 +20,15 @@ namespace DebugGUI
 			MakeVisible();
 		}
 
-		public override bool GetIsVisible( States guiState )
+		public override bool GetIsVisible( DebugGUI.States guiState )
 		{
 			switch ( guiState )
 			{
-				case States.Minimal:
+				case DebugGUI.States.Minimal:
 					// With m_LastChanged at MinValue, the panel stays hidden until the first
 					// MakeVisible call.
 					return DateTime.Now < (m_LastChanged + m_Timeout);
-				case States.All:
+				case DebugGUI.States.All:
 					return true;
 				default:
 					return false;

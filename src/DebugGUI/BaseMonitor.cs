@@ -31,7 +31,7 @@ namespace DebugGUI
 		/// Visible in every state except None; override to show a panel only in some states.
 		/// </summary>
 		public virtual bool GetIsVisible(DebugGUI.States guiState) {
-			return guiState != DebugGUI.States.None;
+			return guiState != DebugGUI.States.Off;
 		}
 
 		public virtual bool IsExclusive {

@@ -37,7 +37,7 @@ namespace DebugGUI
         /// </summary>
         public override bool IsExclusive => true;
 
-        public override void Draw(States guiState)
+        public override void Draw(DebugGUI.States guiState)
         {
             TitleRow(Title);
 

@@ -21,7 +21,7 @@ namespace DebugGUI
 
         public override string Title => "Time";
 
-        public override void Draw(States guiState)
+        public override void Draw(DebugGUI.States guiState)
         {
             TitleRow($"{Title}  ({Time.time:0.00})");
 

@@ -24,7 +24,7 @@ namespace DebugGUI
 
         public override string Title => "UI";
 
-        public override void Draw(States guiState)
+        public override void Draw(DebugGUI.States guiState)
         {
             TitleRow(Title);
 

@@ -58,7 +58,7 @@ namespace DebugGUI
 
         public override string Title => m_Title;
 
-        public override void Sync(States guiState)
+        public override void Sync(DebugGUI.States guiState)
         {
             // Used Cached values to determine visibility.
             foreach (var v in m_Vars)
@@ -84,7 +84,7 @@ namespace DebugGUI
             }
         }
 
-        public override void Draw(States guiState)
+        public override void Draw(DebugGUI.States guiState)
         {
             void DrawBoolVar(BoolVar boolVar)
             {
@@ -152,7 +152,7 @@ namespace DebugGUI
                 {
                     // Outside the All state a row shows only until Timeout has passed since its
                     // last change.
-                    if (guiState == States.All || info.LastChanged + Timeout >= DateTime.Now)
+                    if (guiState == DebugGUI.States.All || info.LastChanged + Timeout >= DateTime.Now)
                     {
                         BeginRow();
 

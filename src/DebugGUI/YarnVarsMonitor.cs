@@ -35,7 +35,7 @@ namespace DebugGUI
 
         public override bool IsExclusive => true;
 
-        public override void Draw(States guiState)
+        public override void Draw(DebugGUI.States guiState)
         {
             DrawRevisitVars();
         }

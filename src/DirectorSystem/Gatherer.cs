@@ -1,4 +1,3 @@
-using PlayingCards;
 using UnityEngine;
 
 namespace DirectorSystem

@@ -1,5 +1,4 @@
-using Cards;
-using Drawing;
+using static Cards;
 using Fentafen;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Cards;
+using static Cards;
 
 namespace DirectorSystem
 {

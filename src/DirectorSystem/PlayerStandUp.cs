@@ -1,4 +1,3 @@
-using Cope;
 using UnityEngine;
 
 namespace DirectorSystem

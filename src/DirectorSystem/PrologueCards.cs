@@ -1,4 +1,4 @@
-using Cards;
+using static Cards;
 using UnityEngine;
 
 namespace DirectorSystem

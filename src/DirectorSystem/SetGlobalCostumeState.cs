@@ -1,7 +1,6 @@
 namespace DirectorSystem
 {
     using UnityEngine;
-    using DialogueSystem;
     [CreateDirectionMenu("Set Var/Global Costume State")]
     class SetGlobalCostumeState : Direction
     {

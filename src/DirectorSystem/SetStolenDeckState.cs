@@ -1,14 +1,10 @@
 namespace DirectorSystem
 {
     using UnityEngine;
-    using DialogueSystem;
     using UI;
     using Fentafen;
-    using CardSystem;
-    using CharacterSystem;
     using UnityEngine.SceneManagement;
     using Scenes;
-    using Fentafen.Events;
     using TMPro;
     [CreateDirectionMenu("Set Var/Stolen Deck State")]
     class SetStolenDeckState: Direction

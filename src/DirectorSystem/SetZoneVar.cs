@@ -1,8 +1,6 @@
 namespace DirectorSystem
 {
     using UnityEngine;
-
-    using DialogueSystem;
     [CreateDirectionMenu("Set Var/Zone")]
     class SetZoneVar : Direction
     {

@@ -1,6 +1,5 @@
 namespace DirectorSystem
 {
-    using DialogueSystem;
     using UnityEngine;
 
     [CreateDirectionMenu("Show Transaction UI")]

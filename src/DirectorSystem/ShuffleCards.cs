@@ -1,8 +1,6 @@
 namespace DirectorSystem
 {
     using UnityEngine;
-
-    using CardSystem;
     [CreateDirectionMenu("Cards/Shuffle")]
     class ShuffleCards : Direction
     {

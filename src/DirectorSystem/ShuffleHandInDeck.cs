@@ -1,8 +1,6 @@
 namespace DirectorSystem
 {
     using UnityEngine;
-
-    using CardSystem;
     [CreateDirectionMenu("Cards/Shuffle Hand In Deck")]
     class ShuffleHandInDeck : Direction
     {

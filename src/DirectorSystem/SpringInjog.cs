@@ -2,9 +2,6 @@ namespace DirectorSystem
 {
     using UnityEngine;
     using DG.Tweening;
-    using CardSystem;
-    using Fentafen.Minigames;
-
     [CreateDirectionMenu("Techniques/Spring Injog")]
     class SpringInjog : Direction, IGameEventListener
     {

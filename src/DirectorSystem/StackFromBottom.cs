@@ -2,9 +2,7 @@ namespace DirectorSystem
 {
     using System.Collections.Generic;
     using UnityEngine;
-
-    using CardSystem;
-    using static CardSystem.CardState;
+    using static CardState;
 
     [CreateDirectionMenu("Cards/Stack From Bottom")]
     class StackFromBottom : Direction

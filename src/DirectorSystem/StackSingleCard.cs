@@ -3,9 +3,6 @@ namespace DirectorSystem
     using System.Collections.Generic;
     using UnityEngine;
     using DG.Tweening;
-    using CardSystem;
-    using Fentafen.Minigames;
-
     [CreateDirectionMenu("Techniques/Stack Single Card")]
     class StackSingleCard : Direction, IGameEventListener
     {

@@ -3,9 +3,6 @@ namespace DirectorSystem
     using UnityEngine;
     using UnityEngine.Serialization;
     using DG.Tweening;
-    using CardSystem;
-    using Fentafen.Minigames;
-
     [CreateDirectionMenu("Techniques/Sticky Hand")]
     class StickyHand : Direction, IGameEventListener
     {

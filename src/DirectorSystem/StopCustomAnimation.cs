@@ -1,6 +1,5 @@
 namespace DirectorSystem
 {
-    using CharacterSystem;
     using System;
     using UnityEngine;
 

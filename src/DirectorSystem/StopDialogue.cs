@@ -1,8 +1,6 @@
 namespace DirectorSystem
 {
     using UnityEngine;
-    using DialogueSystem;
-
     [CreateDirectionMenu("Dialogue/Stop Dialogue")]
 	class StopDialogue : Direction, IGameEventListener
     {

@@ -1,7 +1,6 @@
 namespace DirectorSystem
 {
     using Fentafen;
-    using Fentafen.Events;
     using Scenes;
     using System;
     using UnityEngine;

@@ -7,9 +7,6 @@ using DG.Tweening;
 using Fentafen.Audio;
 
 using UI;
-
-using UI.Input;
-
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,9 +1,6 @@
 using Fentafen.Localisation;
 
 using TMPro;
-
-using UI.Input;
-
 using UnityEngine;
 
 namespace Journal

@@ -1,5 +1,4 @@
 using Fentafen;
-using Fentafen.Devices;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,7 +1,6 @@
 namespace UI
 {
     using Fentafen;
-    using Fentafen.VarRefs;
     using UnityEngine;
 
     /// <summary>
