@@ -784,7 +784,7 @@ public class Cards : ICollection<Card>
 		foreach (var card in cards.value)
 		{
 			// Unbent cards are excluded from both the correct and the incorrect counts.
-			if (card.bend == Bend.None)
+			if (card.bend == Bend.NotBent)
 				continue;
 			if (desiredBending.value.IsCardBentCorrectly(card))
 				count++;
@@ -799,7 +799,7 @@ public class Cards : ICollection<Card>
 		int count = 0;
 		foreach (var card in cards.value)
 		{
-			if (card.bend == Bend.None)
+			if (card.bend == Bend.NotBent)
 				continue;
 			if (!desiredBending.value.IsCardBentCorrectly(card))
 				count++;
