@@ -1,3 +1,5 @@
+using ExposedFunctions;
+
 internal static class PlatformHelper
 {
     // Returns true if the game is being run from Steam
