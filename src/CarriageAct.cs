@@ -25,7 +25,7 @@ public class CarriageAct : MonoBehaviour
     SkeletonAnimation m_leaves;
 
     [SerializeField]
-    [AnimCollection.SpineDataField(fieldName: nameof(m_leaves))]
+    [AnimCollection.SpineDataField(path: nameof(m_leaves))]
     AnimCollection m_leafAnims;
 
 
