@@ -43,7 +43,7 @@ public class DialogueOptionUI : MonoBehaviour
 
     Func<string, string> m_TextCallback;
 
-    public void SetText(string textID, string text, Func<string, string> textPostprocess)
+    public void SetText(string textID, string text, Func<string, string> textPostprocess = null)
     {
         m_TextID = textID;
         m_TextCallback = textPostprocess;

@@ -69,19 +69,3 @@ public class BigCurveBox : PropertyAttribute
 public class DisallowEditing : PropertyAttribute
 {
 }
-
-/// <summary>
-/// Edits a Vector2 as the x..y span of one slider between min and max.
-/// </summary>
-[AttributeUsage(AttributeTargets.Field)]
-public class MinMaxSlider : PropertyAttribute
-{
-	public readonly float min;
-	public readonly float max;
-
-	public MinMaxSlider(float min, float max)
-	{
-		this.min = min;
-		this.max = max;
-	}
-}
