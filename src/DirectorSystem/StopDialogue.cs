@@ -1,6 +1,7 @@
 namespace DirectorSystem
 {
     using UnityEngine;
+
     [CreateDirectionMenu("Dialogue/Stop Dialogue")]
 	class StopDialogue : Direction, IGameEventListener
     {
