@@ -1,7 +1,5 @@
 // Dialogue: variables set by a running dialogue land in the project's DialogueVariables, and a dialogue
-// achievement fires on its line. Off until the var assets (GenericVar's VarAssetType) and Util build in the
-// tree: then define DIALOGUE_TESTS in Tests.csproj or drop the #if.
-#if DIALOGUE_TESTS
+// achievement fires on its line.
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -87,4 +85,3 @@ public class DialogueTests
         Assert.Equal(1, awarded);
     }
 }
-#endif
