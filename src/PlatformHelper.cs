@@ -1,5 +1,3 @@
-using ExposedFunctions;
-
 internal static class PlatformHelper
 {
     // Returns true if the game is being run from Steam

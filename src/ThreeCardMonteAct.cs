@@ -1,4 +1,3 @@
-using Coffee.UIExtensions;
 using DG.Tweening;
 using Interactions;
 using Spine;

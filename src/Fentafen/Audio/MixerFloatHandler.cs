@@ -190,8 +190,8 @@ namespace Fentafen.Audio {
 
         private Tween m_FadeTween;
 
-        public void SetFade(float value, float duration) {
-            SetFadeDb(AudioHelpers.LinearToDb(value), duration);
+        public void SetFade(float value, float fadeDuration) {
+            SetFadeDb(AudioHelpers.LinearToDb(value), fadeDuration);
         }
 
         public void SetFadeDb(float value, float duration) {

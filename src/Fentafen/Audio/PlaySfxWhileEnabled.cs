@@ -21,7 +21,7 @@ namespace Fentafen.Audio
         {
             if(m_Effect != null)
             {
-                m_VoiceID = AudioManager.Sfx?.Play(m_Effect, loop: m_Loop) ?? 0;
+                m_VoiceID = AudioManager.Sfx?.Play(m_Effect, null, loop: m_Loop) ?? 0;
             }
         }
 
