@@ -1,0 +1,205 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using Achievements;
+using Fentafen.Audio;
+using UnityEngine;
+using UnityEngine.Audio;
+using Xunit;
+
+[Collection("Engine")]
+public class AudioTests
+{
+    static void Set(object target, string field, object value)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+
+    static void SetStatic(Type type, string field, object value) =>
+        type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+
+    static void RunStartup(Type type, string method) =>
+        type.GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+
+    static AudioClip Clip(string name, float seconds) => AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
+
+    /// <summary>One mixer asset with every exposed parameter at 0 dB, a group per mixer, the managers' prefabs,
+    /// and the Audio Manager asset, started as the engine starts it before the first scene.</summary>
+    sealed class Rig
+    {
+        public readonly AudioMixer Mixer = new AudioMixer();
+        public readonly AudioMixerGroup MusicGroup = new AudioMixerGroup { name = "Music" };
+        public readonly AudioMixerGroup SfxGroup = new AudioMixerGroup { name = "Sfx" };
+
+        public Rig()
+        {
+            foreach (var p in new[] { "Master.Volume", "Music.Volume", "Music.Fade", "Music.DryMix", "Music.WetMix", "Music.Pitch",
+                                      "Sfx.Volume", "Sfx.Fade", "Ambient.Volume", "Ambient.Fade", "Ambient.Level", "UI.Volume" })
+                Mixer.exposedParameters[p] = 0f;
+
+            var manager = ScriptableObject.CreateInstance<AudioManager>();
+            Set(manager, "m_MasterMixer", Make<MasterMixer>(null));
+            Set(manager, "m_MusicMixer", Make<MusicMixer>(MusicGroup));
+            Set(manager, "m_SfxMixer", Make<SfxMixer>(SfxGroup));
+            Set(manager, "m_AmbientSfxMixer", Make<AmbientSfxMixer>(new AudioMixerGroup { name = "Ambient" }));
+            Set(manager, "m_UIMixer", Make<UIMixer>(new AudioMixerGroup { name = "UI" }));
+            Set(manager, "m_MusicManagerPrefab", new GameObject("Music Manager").AddComponent<MusicManager>());
+            Set(manager, "m_SfxManagerPrefab", new GameObject("Sfx Manager").AddComponent<SfxManager>());
+            Set(manager, "m_AmbientSfxManagerPrefab", new GameObject("Ambient Sfx Manager").AddComponent<AmbientSfxManager>());
+            SetStatic(typeof(AudioManager), "ms_Instance", manager);
+            RunStartup(typeof(AudioManager), "InitializeInputManager");
+        }
+
+        T Make<T>(AudioMixerGroup output) where T : BaseMixer, new()
+        {
+            var m = new T();
+            Set(m, "m_Mixer", Mixer);
+            Set(m, "m_Output", output);
+            return m;
+        }
+
+        public float Param(string name) { Assert.True(Mixer.GetFloat(name, out var v)); return v; }
+    }
+
+    [Fact]
+    public void MusicManagerSwitchesTrackAfterFadeAndFollowsIntensity()
+    {
+        EngineLoop.Reset();
+        var rig = new Rig();
+        var music = AudioManager.Music;
+
+        var theme = ScriptableObject.CreateInstance<MusicTrack>();
+        Set(theme, "m_Clip", Clip("theme", 30f));
+        var layered = ScriptableObject.CreateInstance<IntensityMusicTrack>();
+        var voices = (IList)layered.GetType().GetField("m_Voices", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(layered);
+        foreach (var (clip, threshold) in new[] { (Clip("base", 20f), 0f), (Clip("drums", 20f), 0.5f) })
+        {
+            var voice = Activator.CreateInstance(voices.GetType().GetGenericArguments()[0]);
+            Set(voice, "Clip", clip);
+            Set(voice, "Volume", 1f);
+            Set(voice, "IntensityThreshold", threshold);
+            voices.Add(voice);
+        }
+
+        music.Play(theme);
+        EngineLoop.RunFrame();
+        Assert.Same(theme, music.Current);
+        Assert.True(music.TryGetVoiceDetails(0, out _, out var themeSource));
+        Assert.Equal("theme", themeSource.clip.name);
+        Assert.Same(rig.MusicGroup, themeSource.outputAudioMixerGroup);
+        EngineLoop.RunSeconds(2f);
+        Assert.True(themeSource.isPlaying);
+        Assert.InRange(themeSource.time, 1.9f, 2.1f);
+
+        // The switch waits for the one-second fade out on the mixer before the new track's voices start.
+        music.Play(layered);
+        EngineLoop.RunSeconds(0.5f);
+        Assert.Same(theme, music.Current);
+        Assert.InRange(rig.Param("Music.Fade"), -79f, -0.1f);
+        EngineLoop.RunSeconds(0.6f);
+        Assert.Same(layered, music.Current);
+        Assert.Equal(2, music.NumVoices);
+        Assert.True(music.TryGetVoiceDetails(1, out _, out var drums));
+        Assert.Equal("drums", drums.clip.name);
+        Assert.True(drums.isPlaying);
+        Assert.Equal(0f, drums.volume);
+
+        music.Intensity = 0.8f;
+        EngineLoop.RunFrame();
+        Assert.Equal(1f, drums.volume);
+        EngineLoop.RunFrame();
+        Assert.Equal(0f, rig.Param("Music.Fade"));
+    }
+
+    static SoundEffect Effect(string clip, float seconds)
+    {
+        var effect = ScriptableObject.CreateInstance<SoundEffect>();
+        var clips = (IList)typeof(SoundEffect).GetField("m_Clips", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(effect);
+        var data = Activator.CreateInstance(clips.GetType().GetGenericArguments()[0], true);
+        Set(data, "m_Clip", Clip(clip, seconds));
+        clips.Add(data);
+        return effect;
+    }
+
+    [Fact]
+    public void SoundEffectPlaysOnSfxGroupAndMixerKeepsVolumeApartFromFade()
+    {
+        EngineLoop.Reset();
+        var rig = new Rig();
+        var effect = Effect("knock", 0.5f);
+
+        int id = effect.Play(volume: 0.5f);
+        Assert.NotEqual(0, id);
+        Assert.True(AudioManager.Sfx.TryGetVoiceDetails(id, out var played, out var source, out _));
+        Assert.Same(effect, played);
+        Assert.Same(rig.SfxGroup, source.outputAudioMixerGroup);
+        Assert.Equal(0.5f, source.volume);
+        Assert.True(source.isPlaying);
+
+        // The player's volume setting and the pause fade are two gain stages on the mixer.
+        AudioManager.SfxMixer.Volume = 0.5f;
+        AudioManager.SfxMixer.SetFade(0f, fadeDuration: 0.3f);
+        EngineLoop.RunSeconds(0.4f);
+        Assert.Equal(-6.02f, rig.Param("Sfx.Volume"), 2);
+        Assert.Equal(-80f, rig.Param("Sfx.Fade"));
+        Assert.Equal(0.5f, AudioManager.SfxMixer.Volume, 3);
+
+        // Past the clip's end the source stops, and the watchdog sweeps the voice.
+        EngineLoop.RunSeconds(0.2f);
+        Assert.False(source.isPlaying);
+        Assert.True(EngineLoop.RunUntil(() => !AudioManager.Sfx.IsPlaying(id), 300));
+    }
+
+    [Fact]
+    public void SoundEffectRefusesVoicesBeyondItsLimitUntilOneEnds()
+    {
+        EngineLoop.Reset();
+        new Rig();
+        var effect = Effect("step", 0.2f);
+        Set(effect, "m_MaxVoices", 2);
+        var longer = effect.Play(delay: 0.1f);
+        effect.Play();
+
+        Assert.Equal(0, effect.Play());
+        EngineLoop.RunSeconds(0.25f);
+        Assert.NotEqual(0, effect.Play());
+        Assert.True(AudioManager.Sfx.TryGetVoiceDetails(longer, out _, out var delayed, out _) && delayed.isPlaying);
+    }
+
+    [Fact]
+    public void TriggeredAchievementIsRecordedOnceAndToldToBothStores()
+    {
+        EngineLoop.Reset();
+        var steam = new GameObject("Steam").AddComponent<SteamManager>();
+        var gog = new GameObject("Gog").AddComponent<GogGalaxyManager>();
+        var achievement = ScriptableObject.CreateInstance<Achievement>();
+        Set(achievement, "m_ID", 7);
+        var other = ScriptableObject.CreateInstance<Achievement>();
+        Set(other, "m_ID", 8);
+        var manager = ScriptableObject.CreateInstance<AchievementsManager>();
+        Set(manager, "m_Achievements", new System.Collections.Generic.List<Achievement> { achievement, other });
+        SetStatic(typeof(AchievementsManager), "ms_Instance", manager);
+
+        // Two scene objects award the same achievement: the second finds it achieved and tells no store.
+        for (int i = 0; i < 2; i++) Set(new GameObject("Award").AddComponent<TriggerAchievement>(), "m_Achievement", achievement);
+        EngineLoop.RunFrame();
+
+        Assert.True(manager.IsAchieved(achievement));
+        Assert.False(manager.IsAchieved(other));
+        Assert.Equal(new[] { achievement }, steam.Triggered.ToArray());
+        Assert.Equal(new[] { achievement }, gog.Triggered.ToArray());
+
+        // Unachieving one never recorded sends nothing; unachieving the recorded one resets it on both stores.
+        manager.SetUnachieved(other);
+        manager.SetAchieved(achievement, false);
+        Assert.False(manager.IsAchieved(achievement));
+        Assert.Empty(steam.Triggered);
+        Assert.Empty(gog.Triggered);
+    }
+}
