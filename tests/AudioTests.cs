@@ -36,6 +36,7 @@ public class AudioTests
         public readonly AudioMixer Mixer = new AudioMixer();
         public readonly AudioMixerGroup MusicGroup = new AudioMixerGroup { name = "Music" };
         public readonly AudioMixerGroup SfxGroup = new AudioMixerGroup { name = "Sfx" };
+        public readonly AudioMixerGroup AmbientGroup = new AudioMixerGroup { name = "Ambient" };
 
         public Rig()
         {
@@ -47,12 +48,12 @@ public class AudioTests
             Set(manager, "m_MasterMixer", Make<MasterMixer>(null));
             Set(manager, "m_MusicMixer", Make<MusicMixer>(MusicGroup));
             Set(manager, "m_SfxMixer", Make<SfxMixer>(SfxGroup));
-            Set(manager, "m_AmbientSfxMixer", Make<AmbientSfxMixer>(new AudioMixerGroup { name = "Ambient" }));
+            Set(manager, "m_AmbientSfxMixer", Make<AmbientSfxMixer>(AmbientGroup));
             Set(manager, "m_UIMixer", Make<UIMixer>(new AudioMixerGroup { name = "UI" }));
+            SetStatic(typeof(AudioManager), "ms_Instance", manager);
             Set(manager, "m_MusicManagerPrefab", new GameObject("Music Manager").AddComponent<MusicManager>());
             Set(manager, "m_SfxManagerPrefab", new GameObject("Sfx Manager").AddComponent<SfxManager>());
             Set(manager, "m_AmbientSfxManagerPrefab", new GameObject("Ambient Sfx Manager").AddComponent<AmbientSfxManager>());
-            SetStatic(typeof(AudioManager), "ms_Instance", manager);
             RunStartup(typeof(AudioManager), "InitializeInputManager");
         }
 
@@ -115,6 +116,44 @@ public class AudioTests
         Assert.Equal(1f, drums.volume);
         EngineLoop.RunFrame();
         Assert.Equal(0f, rig.Param("Music.Fade"));
+    }
+
+    static AmbientEffect Ambience(string clip)
+    {
+        var effect = ScriptableObject.CreateInstance<AmbientEffect>();
+        Set(effect, "m_Clip", Clip(clip, 10f));
+        Set(effect, "m_Volume", 0.7f);
+        Set(effect, "m_Loop", true);
+        return effect;
+    }
+
+    [Fact]
+    public void AmbientSfxSwapsClipOnlyOnceFadedOutAndStopsInSilence()
+    {
+        EngineLoop.Reset();
+        var rig = new Rig();
+        var ambient = AudioManager.AmbientSfx;
+        ambient.Play(Ambience("rain"));
+        EngineLoop.RunSeconds(1.1f);
+        Assert.True(ambient.TryGetVoiceDetails(0, out _, out var source, out var rain));
+        Assert.Equal("rain", rain.name);
+        Assert.Same(rig.AmbientGroup, source.outputAudioMixerGroup);
+
+        var wind = Ambience("wind");
+        ambient.Play(wind);
+        EngineLoop.RunSeconds(0.5f);
+        Assert.Equal("rain", source.clip.name);
+        EngineLoop.RunSeconds(0.6f);
+        Assert.Same(wind, ambient.Current);
+        Assert.Equal("wind", source.clip.name);
+        Assert.True(source.isPlaying && source.loop);
+        Assert.Equal(0.7f, source.volume);
+
+        ambient.Stop(0.5f);
+        EngineLoop.RunSeconds(0.6f);
+        Assert.False(ambient.IsPlaying);
+        Assert.False(source.isPlaying);
+        Assert.Equal(-80f, rig.Param("Ambient.Fade"));
     }
 
     static SoundEffect Effect(string clip, float seconds)
