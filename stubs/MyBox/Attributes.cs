@@ -8,7 +8,6 @@ namespace MyBox
     [AttributeUsage(AttributeTargets.Field)]
     public class MinMaxSliderAttribute : PropertyAttribute
     {
-        public readonly float Min, Max;
-        public MinMaxSliderAttribute(float min, float max) { Min = min; Max = max; }
+        public MinMaxSliderAttribute(float min, float max) { }
     }
 }

@@ -30,7 +30,6 @@ namespace UnityEngine.Rendering
     public class VolumeParameter<T>
     {
         public T value;
-        public VolumeParameter() { }
         public VolumeParameter(T value) { this.value = value; }
     }
 
