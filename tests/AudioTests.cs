@@ -211,8 +211,41 @@ public class AudioTests
         Assert.True(AudioManager.Sfx.TryGetVoiceDetails(longer, out _, out var delayed, out _) && delayed.isPlaying);
     }
 
+    static AchievementsManager Achievements(params Achievement[] achievements)
+    {
+        var manager = ScriptableObject.CreateInstance<AchievementsManager>();
+        Set(manager, "m_Achievements", achievements.ToList());
+        manager.Reload();
+        SetStatic(typeof(AchievementsManager), "ms_Instance", manager);
+        return manager;
+    }
+
     [Fact]
-    public void TriggeredAchievementIsRecordedOnceAndToldToBothStores()
+    public void VarAchievementIsRecordedOnceWhenItsVarTurnsTrueAndToldToBothStores()
+    {
+        EngineLoop.Reset();
+        var steam = new GameObject("Steam").AddComponent<SteamManager>();
+        var gog = new GameObject("Gog").AddComponent<GogGalaxyManager>();
+        var metTheCaptain = ScriptableObject.CreateInstance<BoolVar>();
+        var achievement = ScriptableObject.CreateInstance<VarAchievement>();
+        Set(achievement, "m_ID", 3);
+        Set(achievement, "m_Triggers", new System.Collections.Generic.List<GameEvent> { metTheCaptain });
+        Set(achievement, "m_Value", new BoolRef { _mode = RefMode.Variable, _var = metTheCaptain });
+        var manager = Achievements(achievement);
+
+        metTheCaptain.value = false;
+        Assert.False(manager.IsAchieved(achievement));
+        metTheCaptain.value = true;
+        metTheCaptain.value = false;
+        metTheCaptain.value = true;
+
+        Assert.True(manager.IsAchieved(achievement));
+        Assert.Equal(new Achievement[] { achievement }, steam.Triggered.ToArray());
+        Assert.Equal(new Achievement[] { achievement }, gog.Triggered.ToArray());
+    }
+
+    [Fact]
+    public void SceneAwardOfAnAchievedAchievementTellsNoStoreAndResetOnlyClearsRecordedOnes()
     {
         EngineLoop.Reset();
         var steam = new GameObject("Steam").AddComponent<SteamManager>();
@@ -221,9 +254,7 @@ public class AudioTests
         Set(achievement, "m_ID", 7);
         var other = ScriptableObject.CreateInstance<Achievement>();
         Set(other, "m_ID", 8);
-        var manager = ScriptableObject.CreateInstance<AchievementsManager>();
-        Set(manager, "m_Achievements", new System.Collections.Generic.List<Achievement> { achievement, other });
-        SetStatic(typeof(AchievementsManager), "ms_Instance", manager);
+        var manager = Achievements(achievement, other);
 
         // Two scene objects award the same achievement: the second finds it achieved and tells no store.
         for (int i = 0; i < 2; i++) Set(new GameObject("Award").AddComponent<TriggerAchievement>(), "m_Achievement", achievement);

@@ -6,8 +6,8 @@ namespace MyBox
 {
     /// <summary>Shows a Vector2 as a min/max slider between <paramref name="min"/> and <paramref name="max"/> in the inspector.</summary>
     [AttributeUsage(AttributeTargets.Field)]
-    public class MinMaxSliderAttribute : PropertyAttribute
+    public class MinMaxSlider : PropertyAttribute
     {
-        public MinMaxSliderAttribute(float min, float max) { }
+        public MinMaxSlider(float min, float max) { }
     }
 }
