@@ -92,7 +92,7 @@ public class CameraAct : MonoBehaviour
 		
 			Vector3 camPos = cam.transform.position;
 		
-			Vector3 targetPos = NewY(NewX(camPos, centreX), centreY);
+			Vector3 targetPos = Util.NewY(Util.NewX(camPos, centreX), centreY);
 		
 			Vector3 changeInPosition = targetPos - camPos;
 

@@ -25,6 +25,11 @@ public struct CardConstraint
 
 	public bool IsNonTrivial => this != none;
 
+	/// <summary>
+	/// True when exactly one card satisfies it: a single value and a single suit.
+	/// </summary>
+	public bool IsTotallySpecific => value != CardValue.None && (value & (value - 1)) == 0 && suit != Suit.None && (suit & (suit - 1)) == 0;
+
 	public bool IsSatisfiedByCard(Card card) => (card.value & value) != 0 && (card.suit & suit) != 0;
 
 	/// <summary>

@@ -1133,16 +1133,16 @@ public class Cards : ICollection<Card>
 		Add(new Card(CardValue.Jack, Suit.Hearts));
 	}
 
-	public void FreshDeck(bool shuffled)
+	public void FreshDeck(bool shuffle = false)
 	{
 		Clear();
 		for (int i = 0; i < c_cardsInDeck; i++)
 			Add(new Card(i));
-		if (shuffled)
+		if (shuffle)
 			Shuffle();
 	}
 
-	public void Fresh32Deck(bool shuffled)
+	public void Fresh32Deck(bool shuffled = false)
 	{
 		Clear();
 		for (int i = 0; i < c_cardsInDeck; i++)

@@ -31,7 +31,7 @@ public class ExpertDealerDeckDisplayUI : DealerDeckDisplayUI
             {
                 PaintedCardSetup(parent, deck[i]);
             }
-            else if (deck[i].DaubMark != DaubMark.None)
+            else if (deck[i].DaubMark != Daub.None)
             {
                 parent.GetComponent<SpriteRenderer>().sprite = m_spriteDeck.GetCardDaubMarkSprite(deck[i]);
             }
@@ -60,7 +60,7 @@ public class ExpertDealerDeckDisplayUI : DealerDeckDisplayUI
         {
             PaintedCardSetup(topCard, deck[deck.Count - 1]);
         }
-        else if (deck[deck.Count - 1].DaubMark != DaubMark.None)
+        else if (deck[deck.Count - 1].DaubMark != Daub.None)
         {
             topCard.GetComponent<SpriteRenderer>().sprite = m_spriteDeck.GetCardDaubMarkSprite(deck[deck.Count - 1]);
         }

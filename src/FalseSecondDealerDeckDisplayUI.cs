@@ -77,7 +77,7 @@ public class FalseSecondDealerDeckDisplayUI : DealerDeckDisplayUI
             return;
         }
 
-        if (data.DaubMark != DaubMark.None)
+        if (data.DaubMark != Daub.None)
         {
             card.GetComponent<SpriteRenderer>().sprite = m_spriteDeck.GetCardDaubMarkSprite(data);
         }

@@ -299,7 +299,7 @@ public class FanAct : Technique
 
         // When GetSingleSuitFrom returns a value not listed here, the hint sprite keeps its
         // previous image.
-        switch (winningSuits.GetSingleSuitFrom())
+        switch (GetSingleSuitFrom(winningSuits))
         {
             case Suit.Hearts:
                 hintUISuit.sprite = m_settings.hintUIHeartsIcon;

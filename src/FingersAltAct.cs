@@ -611,10 +611,10 @@ public class FingersAltAct : Technique
                 }
             }
 
-            m_fingersSettings._suit.value = (_signalIndex == 1 ? Suit.Club :
-                _signalIndex == 2 ? Suit.Heart :
-                _signalIndex == 3 ? Suit.Spade :
-                _signalIndex == 4 ? Suit.Diamond :
+            m_fingersSettings._suit.value = (_signalIndex == 1 ? Suit.Clubs :
+                _signalIndex == 2 ? Suit.Hearts :
+                _signalIndex == 3 ? Suit.Spades :
+                _signalIndex == 4 ? Suit.Diamonds :
                 Suit.None);
 
             // The animation is only restarted when the index changes. _lastSignalIndex starts at
@@ -825,10 +825,10 @@ public class FingersAltAct : Technique
                 }
             }
 
-            m_fingersSettings._suit.value = (_signalIndex == 1 ? Suit.Club :
-                _signalIndex == 2 ? Suit.Heart :
-                _signalIndex == 3 ? Suit.Spade :
-                _signalIndex == 4 ? Suit.Diamond :
+            m_fingersSettings._suit.value = (_signalIndex == 1 ? Suit.Clubs :
+                _signalIndex == 2 ? Suit.Hearts :
+                _signalIndex == 3 ? Suit.Spades :
+                _signalIndex == 4 ? Suit.Diamonds :
                 Suit.None);
 
             if (_signalIndex != _lastSignalIndex)

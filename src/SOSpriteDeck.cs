@@ -143,7 +143,7 @@ public class SOSpriteDeck : ScriptableObject
     public Sprite GetCardDaubMarkSprite(Card card)
     {
         // Unmarked cards get no overlay sprite.
-        if (card.DaubMark == DaubMark.None)
+        if (card.DaubMark == Daub.None)
             return null;
 
         for (int a = 0; a < daubSprites.Length; a++)

@@ -20,6 +20,8 @@ public class StringList : IEnumerable<string>
 
 	public void Add(string item) => m_elements.Add(item);
 
+	public string GetRandomElement() => m_elements[UnityEngine.Random.Range(0, m_elements.Count)];
+
 	public IEnumerator<string> GetEnumerator() => m_elements.GetEnumerator();
 
 	IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -17,7 +17,7 @@ public static partial class Util
 	/// <summary>
 	/// Fisher-Yates shuffle in place.
 	/// </summary>
-	public static void FSShuffle<T>(IList<T> list)
+	public static void FSShuffle<T>(this IList<T> list)
 	{
 		for (int i = list.Count - 1; i > 0; i--)
 		{
@@ -36,6 +36,15 @@ public static partial class Util
 	public static Vector2 DampenTo(Vector2 current, Vector2 target, float rate) => Vector2.Lerp(current, target, DampenFactor(rate));
 	public static Vector3 DampenTo(Vector3 current, Vector3 target, float rate) => Vector3.Lerp(current, target, DampenFactor(rate));
 	private static float DampenFactor(float rate) => 1f - Mathf.Exp(-rate * Time.deltaTime);
+
+	public static void Swap<T>(this IList<T> list, int a, int b)
+	{
+		T item = list[a];
+		list[a] = list[b];
+		list[b] = item;
+	}
+
+	public static (float, float) Unpack(Vector2 v) => (v.x, v.y);
 
 	public static float Snap(float value, float step) => Mathf.Round(value / step) * step;
 

@@ -116,7 +116,7 @@ namespace DirectorSystem
 
             // Only checked when countToDeal is a constant; a variable count cannot be known until
             // run time.
-            if (countToDeal._mode == RefSetMode.Constant && requiredMatches > countToDeal)
+            if (countToDeal._mode == RefMode.Constant && requiredMatches > countToDeal)
             {
                 Debug.LogError($"Cannot evaluate stack requiring {requiredMatches} matches as only evaluating {countToDeal} per target.", this);
 
