@@ -208,7 +208,7 @@ public class MirrorAct : Technique, IGameEventListener
         {
             for (int i = 0; i < CARDS_IN_HAND; i++)
             {
-                m_settings.m_debugTableData.value.seats[s].hand.value.Add(m_settings.m_debugDeck.value.Take(DrawLocation.Top));
+                m_settings.m_debugTableData.value.seats[s].hand.value.Add(m_settings.m_debugDeck.value.Take(m_settings.m_debugDeck.value.Count - 1));
             }
         }
 
