@@ -1,4 +1,3 @@
-using Caldeno.Variables;
 using Fentafen.Localisation;
 using System;
 using System.Collections.Generic;

@@ -281,7 +281,7 @@ public class PlayerController : MonoBehaviour
     {
         // With no zones, directed movement is stopped every frame.
         if (zones.Count <= 0) player.PlayerDirectedStop();
-        if (InputManager.Instance.ActiveScheme == InputManager.Scheme.Controller)
+        if (InputManager.Instance.ActiveScheme == InputManager.Scheme.Gamepad)
             UpdateZonePrompts(IsPlayerProximal);
         else
             UpdateZonePrompts(IsPointerHovering);
@@ -289,7 +289,7 @@ public class PlayerController : MonoBehaviour
         // Keep reasserting this so that the player remains stopped even if the paradigm
         // state is rewritten.
 
-        if (InputManager.Instance.ActiveScheme == InputManager.Scheme.Controller && zones.Count > 0)
+        if (InputManager.Instance.ActiveScheme == InputManager.Scheme.Gamepad && zones.Count > 0)
         {
             if (m_movingRight && player.transform.position.x >= roomBounds.max)
                 player.PlayerDirectedStop();

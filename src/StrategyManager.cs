@@ -200,7 +200,7 @@ public class StrategyManager : ScriptableObject, IGameEventListener
                     this.m_StrategyOptionPool.Remove(this.strategySelectionOptions[j].value);
                 }
 
-                this.m_StrategyOptionPool.FSShuffle();
+                Util.FSShuffle(this.m_StrategyOptionPool);
             }
 
             // A pool kept from an earlier pass is not checked again, so it can hold a strategy

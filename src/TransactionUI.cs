@@ -201,11 +201,11 @@ public class TransactionUI : MonoBehaviour, IGameEventListener
     /// Confirm and cancel from input go through the buttons, so both paths share one handler.
     /// </summary>
     private void Input_AcceptPerformed(UnityEngine.InputSystem.InputAction.CallbackContext ctx) {
-        m_ConfirmButton.Clickable.Click(force: true);
+        m_ConfirmButton.Clickable.Click(isSubmit: true);
     }
 
     private void Input_CancelPerformed(UnityEngine.InputSystem.InputAction.CallbackContext ctx) {
-        m_CancelButton.Clickable.Click(force: true);
+        m_CancelButton.Clickable.Click(isSubmit: true);
     }
 
     private void Input_ChangeValuePerformed(UnityEngine.InputSystem.InputAction.CallbackContext ctx) {

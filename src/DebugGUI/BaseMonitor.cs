@@ -215,7 +215,7 @@ namespace DebugGUI
 			return clicked;
 		}
 
-		protected bool ToggleButton(string text, bool isOn, int? width = null, Action handler = null) {
+		protected bool ToggleButton(string text, bool isOn, int? width = null, Action onPress = null) {
 			Color bak = GUI.backgroundColor;
 			// Green means on and red means off. The handler should flip the stored value itself;
 			// the flipped value is also returned for callers that keep state locally.
@@ -223,14 +223,14 @@ namespace DebugGUI
 			GUI.backgroundColor = bak;
 			if (clicked) {
 				isOn = !isOn;
-				if (handler != null) {
-					handler();
+				if (onPress != null) {
+					onPress();
 				}
 			}
 			return isOn;
 		}
 
-		protected bool RepeatButton(string text, int? width = null, Action handler = null) {
+		protected bool RepeatButton(string text, int? width = null, Action onPress = null) {
 			bool clicked = width != null ? GUILayout.RepeatButton(text, GUILayout.Width(width.Value)) : GUILayout.RepeatButton(text);
 			SyncWantsInput();
 			if (clicked && onPress != null) {

@@ -32,18 +32,18 @@ namespace DebugGUI
 						var card = cardsVar.value[i, false];
 						var daub = card.DaubMark;
 						switch (daub) {
-							case Daub.Red:
-							case Daub.DarkRed:
-							case Daub.ScarletRed:
-							case Daub.YellowRed:
+							case Daub.RedBottomRight:
+							case Daub.RedBottomLeft:
+							case Daub.RedTopRight:
+							case Daub.RedTopLeft:
 								// Green means daubed correctly, yellow means the card wants this
 								// colour family, and red means the wrong family.
 								m_Text.Append(card.isDaubedCorrectly ? Success(" R ") : card.wantsRedDaub ? Warning(" R ") : Error(" R "));
 								break;
-							case Daub.Black:
-							case Daub.Gray:
-							case Daub.Silver:
-							case Daub.Copper:
+							case Daub.BlackBottomRight:
+							case Daub.BlackBottomLeft:
+							case Daub.BlackTopRight:
+							case Daub.BlackTopLeft:
 								m_Text.Append(card.isDaubedCorrectly ? Success(" B ") : card.wantsBlackDaub ? Warning(" B ") : Error(" B "));
 								break;
 							default: {

@@ -69,9 +69,8 @@ namespace DebugGUI
                         // rather than treated as errors.
                         if (strategy != null)
                         {
-                            // Passes manual: true so the manager can tell a debug unlock apart
-                            // from one earned in play.
-                            m_StrategyManager.Unlock(strategy.id, manual: true);
+                            // Passes silent: true so a debug unlock sets the flag with no celebration.
+                            m_StrategyManager.Unlock(strategy.id, silent: true);
                         }
                     }
                 }

@@ -8,7 +8,6 @@ using Fentafen.Audio;
 
 using UI;
 
-using UI.Input;
 
 using UnityEngine;
 using UnityEngine.UI;

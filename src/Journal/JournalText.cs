@@ -2,7 +2,6 @@ using Fentafen.Localisation;
 
 using TMPro;
 
-using UI.Input;
 
 using UnityEngine;
 

@@ -182,8 +182,8 @@ namespace MapUI
 
 						switch( portraitState )
 						{
-						case MapLocation.PortraitStates.Current:
-						case MapLocation.PortraitStates.Past:
+						case MapLocation.PortraitStates.Mystery:
+						case MapLocation.PortraitStates.Visible:
 							numVisits++;
 						break;
 						}
@@ -193,8 +193,8 @@ namespace MapUI
 					m_Visit2Indicator?.Ref()?.SetShown( ( isFuture && numVisits > 1 ) );
 
 					m_Indicator?.Ref()?.SetIconStyle( numVisits <= 1 ?
-						MapOffScreenMarker.IconStyles.Location1 :
-						MapOffScreenMarker.IconStyles.Location2 );
+						MapOffScreenMarker.IconStyles.FirstVisit :
+						MapOffScreenMarker.IconStyles.SecondVisit );
 				}
 
 				// The indicator is created lazily from a scene template beside it, on the first

@@ -357,8 +357,8 @@ namespace MapUI
 						break;
 					}
 
-				case InputManager.Scheme.Mouse:
-				case InputManager.Scheme.Touch:
+				case InputManager.Scheme.MouseAndKeyboard:
+				case InputManager.Scheme.Mobile:
 					{
 						m_Cursor.SetActive(false, immediate);
 						break;
