@@ -7,8 +7,6 @@ using DG.Tweening;
 using Fentafen.Audio;
 
 using UI;
-
-
 using UnityEngine;
 using UnityEngine.UI;
 

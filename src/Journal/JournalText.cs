@@ -1,8 +1,6 @@
 using Fentafen.Localisation;
 
 using TMPro;
-
-
 using UnityEngine;
 
 namespace Journal
