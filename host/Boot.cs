@@ -1,5 +1,5 @@
 // The start: does the engine's part and no more. Runs the [RuntimeInitializeOnLoadMethod] methods in the engine's order,
-// makes the first scene's objects in code, runs frames and prints the log.
+// makes the first scene's objects in code (and the assets the start-up methods load), runs frames and prints the log.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -45,6 +45,7 @@ namespace Host
         {
             int maxFrames = args.Length > 0 && int.TryParse(args[0], out var n) ? n : 3600;
             Scenes.AddAll();
+            Scenes.AddAssets();
             Boot.Start(Scenes.First);
             var first = SceneManager.GetActiveScene();
             int frame = 0;

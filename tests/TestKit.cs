@@ -1,0 +1,45 @@
+// Shared test setup: assets and scene objects made in code as the engine loads them (serialized fields set before Awake).
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+static class TestKit
+{
+    const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+    /// <summary>An asset of type <typeparamref name="T"/> with its fields set, then Awake and OnEnable; registered with Resources under <paramref name="path"/> when given.</summary>
+    public static T Asset<T>(string path = null, params (string field, object value)[] fields) where T : ScriptableObject =>
+        (T)Host.Scenes.Asset(path, typeof(T).FullName, fields);
+
+    /// <summary>A scene object with a <typeparamref name="T"/> whose fields are set before it wakes, as loading a scene does.</summary>
+    public static T Make<T>(string name, params (string field, object value)[] fields) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        foreach (var (field, value) in fields) Host.Scenes.Set(c, field, value);
+        go.SetActive(true);
+        return c;
+    }
+
+    public static void Set(object target, string field, object value) => Host.Scenes.Set(target, field, value);
+
+    public static T Get<T>(object target, string field)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+            if (t.GetField(field, Any) is FieldInfo f) return (T)f.GetValue(f.IsStatic ? null : target);
+        throw new System.MissingFieldException(target.GetType().Name, field);
+    }
+
+    /// <summary>Calls a method the engine or an event would call (messages, handlers), by name.</summary>
+    public static object Call(object target, string method, params object[] args)
+    {
+        var type = target as System.Type ?? target.GetType();
+        for (var t = type; t != null; t = t.BaseType)
+        {
+            var m = t.GetMethods(Any).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+            if (m != null) return m.Invoke(m.IsStatic ? null : target, args);
+        }
+        throw new System.MissingMethodException(type.Name, method);
+    }
+}
