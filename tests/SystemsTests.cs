@@ -25,4 +25,26 @@ public class SystemsTests
         Assert.NotNull(InputManager.Instance);
         Assert.NotNull(Object.FindObjectOfType<ControlSchemeSwitcher>());
     }
+
+    [Fact]
+    public void TheErrorMonitorShowsAnErrorOnceOneIsLogged()
+    {
+        EngineLoop.Reset();
+        Resources.Clear();
+        Host.Scenes.AddAssets();
+        Host.Boot.RunInitializers(RuntimeInitializeLoadType.AfterAssembliesLoaded);
+        var gui = TestKit.Make<DebugGUI.DebugGUI>("Debug GUI");
+        var monitor = TestKit.Make<DebugGUI.LastErrorMonitor>("Errors");
+        monitor.transform.SetParent(gui.transform);
+        gui.State = DebugGUI.DebugGUI.States.Minimal;
+        Assert.Same(gui, monitor.Owner);
+
+        var message = "Deck lost " + System.Guid.NewGuid();
+        Debug.LogError(message);
+        monitor.Sync(gui.State);
+
+        Assert.True(monitor.GetIsVisible(gui.State));
+        Assert.Contains(message, TestKit.Get<string>(monitor, "m_FirstError") + TestKit.Get<string>(monitor, "m_LastError"));
+        gui.State = DebugGUI.DebugGUI.States.Off;
+    }
 }
