@@ -47,4 +47,49 @@ public class SystemsTests
         Assert.Contains(message, TestKit.Get<string>(monitor, "m_FirstError") + TestKit.Get<string>(monitor, "m_LastError"));
         gui.State = DebugGUI.DebugGUI.States.Off;
     }
+
+    static UI.UIButton Button(string name)
+    {
+        var go = new GameObject(name);
+        go.AddComponent<UI.UIInteractable>();
+        go.AddComponent<UI.UIPointable>();
+        var button = go.AddComponent<UI.UIButton>();
+        TestKit.Loaded(go);
+        return button;
+    }
+
+    [Fact]
+    public void ABetRaisedAndConfirmedTakesTheStakeFromThePlayer()
+    {
+        EngineLoop.Reset();
+        Resources.Clear();
+        Host.Scenes.AddAssets();
+        TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
+        var money = TestKit.Asset<IntVar>();
+        money.value = 100;
+        var spent = TestKit.Asset<IntVar>();
+        var confirm = Button("Confirm");
+        var label = confirm.gameObject.AddComponent<Fentafen.Localisation.LocalisedText>();
+        var doubleDown = new GameObject("Double Down").AddComponent<UI.UIShowable>();
+        var bet = TestKit.Make<BettingUI>("Betting UI",
+            ("m_MoneyChangeComplete", TestKit.Asset<SyncEvent>()), ("m_AmountLabel", new GameObject("Amount").AddComponent<TMPro.TextMeshProUGUI>()),
+            ("m_IncreaseButton", Button("Increase")), ("m_DecreaseButton", Button("Decrease")), ("m_ConfirmButton", confirm), ("m_ConfirmLabel", label),
+            ("m_CancelButton", Button("Cancel")), ("m_TransactionResultVar", TestKit.Asset<BoolVar>()), ("m_TransactionAmountVar", TestKit.Asset<IntVar>()),
+            ("m_MoneyVar", money), ("m_SpentVar", spent), ("m_RepeatDelayCurve", new AnimationCurve(new Keyframe(0f, 0.5f))),
+            ("m_RefreshTriggers", new GameEvent[0]), ("m_DoubleDownShowable", doubleDown), ("m_ValueChangeButtons", new GameObject("Value Buttons")));
+        bet.gameObject.SetActive(false);
+        EngineLoop.RunFrame();
+
+        var result = bet.Show(BettingUI.Preset, 10, isAdjustable: true, minimum: 10, maximum: 50);
+        EngineLoop.RunFrame();
+        bet.IncreasePressed();
+        EngineLoop.RunFrame();
+        bet.IncreaseReleased();
+        confirm.Click();
+
+        Assert.True(result.value);
+        Assert.Equal(20, spent.value);
+        Assert.Equal(80, money.value);
+        Assert.False(bet.gameObject.activeSelf);
+    }
 }
