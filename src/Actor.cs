@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Saves;
 using Spine;
 using Spine.Unity;
 using Spine.Unity.AttachmentTools;
@@ -1608,7 +1607,7 @@ public class Actor : MonoBehaviour
 
     /// <param name="door">Target Door</param>
     /// <param name="immediate">Actor hides/shows instead of walking in/out</param>
-    public void RoomTransition(ZoneDoor door, bool immediate)
+    public void RoomTransition(ZoneDoor door, bool immediate = false)
     {
         if (immediate)
         {
