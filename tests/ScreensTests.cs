@@ -1,0 +1,131 @@
+// Tests of the game's screens, run on the engine stand-in: screens are made in code as a loaded scene holds them,
+// and input goes in through the event system or the input stand-in.
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using Xunit;
+
+[Collection("Engine")]
+public class ScreensTests
+{
+    /// <summary>Sets a serialised field, as the engine does when it loads a scene.</summary>
+    static void Set(object target, string field, object value)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+
+    static T Add<T>(string name, Component parent = null) where T : Component
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>The input manager asset as the engine loads it from Resources, set up at start-up as the engine does.</summary>
+    static InputManager StartInputManager()
+    {
+        var manager = InputManager.Instance;
+        if (manager == null)
+        {
+            manager = ScriptableObject.CreateInstance<InputManager>();
+            foreach (var flag in new[] { "m_BlockGameplayInput", "m_BlockInputForDebug", "m_BlockInputForPause", "m_BlockInputForLoading" })
+                Set(manager, flag, ScriptableObject.CreateInstance<BoolVar>());
+            Set(manager, "m_AllowControlSchemeSwitching", true);
+            manager.Reload();
+            Resources.Register("Input Manager", manager);
+        }
+        typeof(InputManager).GetMethod("InitializeInputManager", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        return InputManager.Instance;
+    }
+
+    /// <summary>A saved UIAnimations holds empty effect lists where a new one holds none.</summary>
+    static void Loaded(UIAnimations animations)
+    {
+        foreach (var name in new[] { "m_States", "m_Actions" })
+            foreach (var data in (IEnumerable)typeof(UIAnimations).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(animations))
+                foreach (var f in data.GetType().GetFields().Where(f => f.FieldType.IsArray && f.GetValue(data) == null))
+                    f.SetValue(data, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+    }
+
+    /// <summary>A scene's UI root: the event system, the screen manager and a canvas, with the input manager started.
+    /// The canvas stays inactive while the test fills it, as a scene is loaded before its objects wake; Run wakes it.</summary>
+    static Canvas StartUI()
+    {
+        EngineLoop.Reset();
+        StartInputManager();
+        Add<EventSystem>("EventSystem");
+        Add<UIScreenManager>("UIScreenManager");
+        var canvas = Add<Canvas>("Canvas");
+        canvas.gameObject.SetActive(false);
+        return canvas;
+    }
+
+    /// <summary>Wakes the scene and runs its first frames, till the panels have registered.</summary>
+    static void Run(Canvas canvas)
+    {
+        canvas.gameObject.SetActive(true);
+        EngineLoop.RunFrame();
+        EngineLoop.RunFrame();
+    }
+
+    static T Panel<T>(string id, Component parent) where T : UIBasePanel
+    {
+        var panel = Add<T>(id, parent);
+        Set(panel, "m_PanelID", id);
+        Loaded(panel.GetComponent<UIAnimations>());
+        return panel;
+    }
+
+    static UIButton Button(string name, Component parent)
+    {
+        var button = Add<UIButton>(name, parent);
+        Loaded(button.gameObject.GetComponent<UIAnimations>() ?? button.gameObject.AddComponent<UIAnimations>());
+        return button;
+    }
+
+    [Fact]
+    public void ConfirmDialog_RaisesConfirmedOrCancelledAndCloses()
+    {
+        var canvas = StartUI();
+        var dialog = Panel<UIDialog>("Confirm", canvas);
+        var confirm = Button("Yes", dialog);
+        var cancel = Button("No", dialog);
+        var vm = dialog.gameObject.AddComponent<ConfirmDialogVM>();
+        Set(vm, "m_Dialog", dialog);
+        Set(vm, "m_ConfirmButton", confirm);
+        Set(vm, "m_CancelButton", cancel);
+        int confirmed = 0, cancelled = 0;
+        vm.Confirmed.AddListener(d => confirmed++);
+        vm.Canceled.AddListener(d => cancelled++);
+        Run(canvas);
+
+        vm.Show();
+        EngineLoop.RunSeconds(0.5f);
+        Assert.Same(dialog, UIScreenManager.Instance.CurrentDialog);
+        // Focus puts the selection on the confirm button; submit presses it.
+        Assert.Same(confirm.gameObject, EventSystem.current.currentSelectedGameObject);
+        EventSystem.current.Submit();
+        EngineLoop.RunSeconds(0.5f);
+        Assert.Equal((1, 0), (confirmed, cancelled));
+        Assert.Null(UIScreenManager.Instance.CurrentDialog);
+        Assert.False(dialog.IsShown);
+
+        vm.Show();
+        EngineLoop.RunSeconds(0.5f);
+        EventSystem.current.SetSelectedGameObject(cancel.gameObject);
+        EventSystem.current.Submit();
+        EngineLoop.RunSeconds(0.5f);
+        Assert.Equal((1, 1), (confirmed, cancelled));
+        Assert.Null(UIScreenManager.Instance.CurrentDialog);
+    }
+}
