@@ -63,7 +63,7 @@ public class ScreensTests
     {
         EngineLoop.Reset();
         StartInputManager();
-        Add<EventSystem>("EventSystem");
+        Add<EventSystem>("EventSystem").gameObject.AddComponent<RegisterUIInput>();
         Add<UIScreenManager>("UIScreenManager");
         var canvas = Add<Canvas>("Canvas");
         canvas.gameObject.SetActive(false);
@@ -127,5 +127,84 @@ public class ScreensTests
         EngineLoop.RunSeconds(0.5f);
         Assert.Equal((1, 1), (confirmed, cancelled));
         Assert.Null(UIScreenManager.Instance.CurrentDialog);
+    }
+
+    /// <summary>A hint asset with the given control rows for the keyboard and the gamepad, and a glossary.</summary>
+    static HintUIState Hint(int keyboardRows, int gamepadRows)
+    {
+        var hint = ScriptableObject.CreateInstance<HintUIState>();
+        var controlsType = typeof(HintUIState).GetNestedType("SchemeControls", BindingFlags.NonPublic);
+        var controls = Array.CreateInstance(controlsType, 2);
+        foreach (var (i, scheme, rows) in new[] { (0, InputManager.Scheme.MouseAndKeyboard, keyboardRows), (1, InputManager.Scheme.Gamepad, gamepadRows) })
+        {
+            var c = Activator.CreateInstance(controlsType);
+            Set(c, "m_Scheme", scheme);
+            var list = new HintUIState.InputRow[rows];
+            for (int r = 0; r < rows; r++) { list[r] = new HintUIState.InputRow(); Set(list[r], "m_Label", scheme + " " + r); }
+            Set(c, "m_Rows", list);
+            controls.SetValue(c, i);
+        }
+        Set(hint, "m_Controls", controls);
+        Set(hint, "m_Glossaries", new[] { "GLOSSARY_FALSE_SHUFFLE" });
+        return hint;
+    }
+
+    static UIInputPrompts Prompts(string name, Component parent)
+    {
+        var prompts = Add<UIInputPrompts>(name, parent);
+        var template = Add<UIInputPrompt>("Prompt", prompts);
+        template.gameObject.SetActive(false);
+        Set(prompts, "m_Template", template);
+        return prompts;
+    }
+
+    [Fact]
+    public void HintMenu_ListsTheControlsOfTheCurrentInputAndOpensThem()
+    {
+        var canvas = StartUI();
+        var binding = Add<HintBinding>("Technique", canvas);
+        Set(binding, "m_State", Hint(keyboardRows: 2, gamepadRows: 3));
+        var menu = Add<HintMenuVM>("HintMenu", canvas);
+        var controls = Add<HintControlsVM>("Controls", menu);
+        var showable = controls.gameObject.AddComponent<UIShowable>();
+        Loaded(showable.GetComponent<UIAnimations>() ?? showable.gameObject.AddComponent<UIAnimations>());
+        Set(controls, "m_Showable", showable);
+        var row = Add<HintInputRowVM>("Row", Add<RectTransform>("Rows", controls));
+        row.gameObject.SetActive(false);
+        Set(controls, "m_InputItemTemplate", row);
+        var controlsButton = Button("ControlsButton", menu);
+        Set(menu, "m_Controls", controls);
+        Set(menu, "m_ControlsButton", controlsButton);
+        Set(menu, "m_ShowPanelsPrompts", Prompts("ShowPanelsPrompts", menu));
+        Set(menu, "m_BackPrompts", Prompts("BackPrompts", menu));
+        Run(canvas);
+        int Rows() => row.transform.parent.Cast<Transform>().Count(t => t.gameObject.activeSelf);
+
+        Assert.Equal(2, Rows());
+        Assert.True(controlsButton.gameObject.activeSelf);
+        Assert.False(showable.IsShown);
+        EventSystem.current.SetSelectedGameObject(controlsButton.gameObject);
+        EventSystem.current.Submit();
+        Assert.True(showable.IsShown);
+        Assert.False(controlsButton.gameObject.activeSelf);
+
+        // On the gamepad the list follows the scheme, and West opens the controls from the main view.
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+            EngineLoop.RunFrame();
+            Assert.Equal(3, Rows());
+            menu.SetTechnique(HintBinding.Current);
+            Assert.False(showable.IsShown);
+            pad.Press(GamepadButton.West);
+            EngineLoop.RunFrame();
+            Assert.True(showable.IsShown);
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.MouseAndKeyboard);
+        }
     }
 }
