@@ -207,4 +207,42 @@ public class ScreensTests
             ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.MouseAndKeyboard);
         }
     }
+
+    /// <summary>An entry template; its colour tells its copies apart.</summary>
+    static CreditsItemVM CreditsTemplate(string name, Component parent, Color colour)
+    {
+        var item = Add<CreditsItemVM>(name, parent);
+        var text = item.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        text.color = colour;
+        Set(item, "m_Text", text);
+        item.gameObject.SetActive(false);
+        return item;
+    }
+
+    [Fact]
+    public void CreditsCrawl_FillsTheListFromItsTextLineByLine()
+    {
+        var canvas = StartUI();
+        var crawl = Add<CreditsCrawl>("Credits", canvas);
+        var scroll = Add<UnityEngine.UI.ScrollRect>("Scroll", crawl);
+        var viewport = Add<RectTransform>("Viewport", scroll);
+        var content = Add<RectTransform>("Content", viewport);
+        Set(scroll, "m_Viewport", viewport);
+        Set(scroll, "m_Content", content);
+        Set(crawl, "m_ScrollRect", scroll);
+        Set(crawl, "m_Content", content);
+        Set(crawl, "m_TitleTemplate", CreditsTemplate("Title", content, Color.red));
+        Set(crawl, "m_HeaderTemplate", CreditsTemplate("Header", content, Color.green));
+        Set(crawl, "m_RoleTemplate", CreditsTemplate("Role", content, Color.blue));
+        Set(crawl, "m_NameTemplate", CreditsTemplate("Name", content, Color.white));
+        Set(crawl, "m_CreditsList", new TextAsset("**The Game\n// not shown\n*Programming\n!Lead\nAda\n\nGrace"));
+        Run(canvas);
+
+        var entries = content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<CreditsItemVM>()).ToList();
+        Assert.Equal(new[] { "The Game", "Programming", "Lead", "Ada", "", "Grace" },
+            entries.Select(e => e.GetComponent<TMPro.TMP_Text>().text));
+        // Each line is copied from the template its mark names: ** title, * header, ! role, else a name.
+        Assert.Equal(new[] { Color.red, Color.green, Color.blue, Color.white, Color.white, Color.white },
+            entries.Select(e => e.GetComponent<TMPro.TMP_Text>().color));
+    }
 }
