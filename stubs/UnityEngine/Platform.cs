@@ -9,7 +9,13 @@ namespace UnityEngine
         /// <summary>The whole screen unless the host sets a smaller area.</summary>
         public static Rect safeArea { get => safeAreaSet ?? new Rect(0, 0, width, height); set => safeAreaSet = value; }
         static Rect? safeAreaSet;
+        public static bool fullScreen { get; set; } = true;
+        /// <summary>The sizes the display offers, smallest first; the host may set others.</summary>
+        public static Resolution[] resolutions { get; set; } = { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
+        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
     }
+
+    public struct Resolution { public int width; public int height; }
 
     public enum CursorMode { Auto, ForceSoftware }
     public static class Cursor
