@@ -566,7 +566,7 @@ public class BendCardAct : Technique
             {
                 if (i == chosenCardIndex)
                 {
-                    m_arrowControllerInteraction[i].Activate(InteractionType.Pressed, canHold: false, canDrag: false);
+                    m_arrowControllerInteraction[i].Activate(InteractionType.Pressed, _contClick: false, _contDrag: false);
                 }
                 else
                 {
@@ -604,7 +604,7 @@ public class BendCardAct : Technique
                     {
                         if (i == chosenCardIndex)
                         {
-                            m_arrowControllerInteraction[i].Activate(InteractionType.Pressed, canHold: false, canDrag: false);
+                            m_arrowControllerInteraction[i].Activate(InteractionType.Pressed, _contClick: false, _contDrag: false);
                         }
                         else
                         {
@@ -632,7 +632,7 @@ public class BendCardAct : Technique
                     {
                         if (i == chosenCardIndex)
                         {
-                            m_arrowControllerInteraction[i].Activate(InteractionType.Pressed, canHold: false, canDrag: false);
+                            m_arrowControllerInteraction[i].Activate(InteractionType.Pressed, _contClick: false, _contDrag: false);
                         }
                         else
                         {
@@ -660,7 +660,7 @@ public class BendCardAct : Technique
         {
             foreach (var interaction in m_interactions)
             {
-                interaction.Activate();
+                interaction.Activate(InteractionType.Pressed);
             }
             
             pressed = false;
@@ -927,7 +927,7 @@ public class BendCardAct : Technique
         // Hand interaction
         if (!m_controllerDeviceInput)
         {
-            m_handInteraction.Activate();
+            m_handInteraction.Activate(InteractionType.Pressed);
         }
         // Drag the card towards each corner
         m_allowInput = true;

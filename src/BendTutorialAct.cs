@@ -110,7 +110,7 @@ public class BendTutorialAct : Technique
         enabled = true;
 
         //Get the character's skin - this will be added to the empty base skin
-        m_playerSkin = SpineSkinSelector.Instance.GetCharacterSkin(nameof(State.Player), handSkeletonAnim.Skeleton);
+        m_playerSkin = SpineSkinSelector.Instance.GetCharacterSkin("Player", handSkeletonAnim.Skeleton);
 
         //Initialise the skeleton with a blank skin
         handSkeletonAnim.Skeleton.SetSkin(new Skin("displaySkin"));

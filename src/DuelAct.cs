@@ -778,7 +778,7 @@ public class DuelAct : Technique
 
     private IEnumerator DoGameOver()
     {
-        m_UIComponent.ShowStage( m_settings.m_ResultVar.value ? DuelUI.DuelStage.Win_Screen : DuelUI.DuelStage.Lose_Screen );
+        m_UIComponent.ShowStage( m_settings.m_ResultVar.value ? DuelUI.DuelStage.Victory : DuelUI.DuelStage.Defeat );
 
         // Result screen holds two seconds before the UI is hidden.
         yield return new WaitForSeconds( 2f );

@@ -184,7 +184,7 @@ public class ExpertShuffleAct : Technique, IGameEventListener
         m_initialTopCard = (m_initialTopCard.cardState & CardState.Tracked) != CardState.None ? m_initialTopCard : null;
         m_initialSecondCard = m_deck.value[1, true];
         m_initialSecondCard = (m_initialSecondCard.cardState & CardState.Tracked) != CardState.None ? m_initialSecondCard : null;
-        var displayMode = m_settings.isShowingHintUI ? ConstraintDisplayMode.Literal : ConstraintDisplayMode.Silhouette;
+        var displayMode = m_settings.isShowingHintUI ? ConstraintDisplayMode.Normal : ConstraintDisplayMode.Mystery;
 
         m_handStackUI.Initialise(stack, false, displayMode, false, FocussedPlayer.None, HandStackUIController.FocusType.Tint, true, false);
 
@@ -253,7 +253,7 @@ public class ExpertShuffleAct : Technique, IGameEventListener
         m_initialTopCard = (m_initialTopCard.cardState & CardState.Tracked) != CardState.None ? m_initialTopCard : null;
         m_initialSecondCard = m_deck.value[1, true];
         m_initialSecondCard = (m_initialSecondCard.cardState & CardState.Tracked) != CardState.None ? m_initialSecondCard : null;
-        var displayMode = m_settings.isShowingHintUI ? ConstraintDisplayMode.Literal : ConstraintDisplayMode.Silhouette;
+        var displayMode = m_settings.isShowingHintUI ? ConstraintDisplayMode.Normal : ConstraintDisplayMode.Mystery;
 
         m_handStackUI.Initialise(m_stack, false, displayMode, false, FocussedPlayer.None, HandStackUIController.FocusType.Tint, true, false);
 
@@ -1005,7 +1005,7 @@ public class ExpertShuffleAct : Technique, IGameEventListener
                 if (m_initialSecondCard != null && m_deck.value[0, true] == m_initialSecondCard)
                 {
                     m_handStackUI.ClearFocussedSlots();
-                    m_handStackUI.FocusSatisfyingSlots();
+                    m_handStackUI.FocusSatisfyingSlots(true);
                     RefreshHandStackUI();
                 }
             }
@@ -1703,7 +1703,7 @@ public class ExpertShuffleAct : Technique, IGameEventListener
     {
         if (raisedEvent == m_settings.isShowingHintUI)
         {
-            m_handStackUI.ConstraintDisplayMode = m_settings.isShowingHintUI ? ConstraintDisplayMode.Literal : ConstraintDisplayMode.Silhouette;
+            m_handStackUI.ConstraintDisplayMode = m_settings.isShowingHintUI ? ConstraintDisplayMode.Normal : ConstraintDisplayMode.Mystery;
             RefreshHandStackUI();
         }
         else if (raisedEvent == m_settings.m_resetTechnique)

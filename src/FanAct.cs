@@ -286,7 +286,7 @@ public class FanAct : Technique
         // SuitIndicator sets it to -1 through the setter.
         m_signalIndex = 0;
         m_suitIndicator = false;
-        m_gestureIndicatorUI.DisableIndicators();
+        m_gestureIndicatorUI.DisableIndicators(true);
         m_gestureIndicatorUI.IndicatorSetup();
 
         m_correctFeedback.SetActive(false);
@@ -338,7 +338,7 @@ public class FanAct : Technique
         if (!m_controllerDeviceInput)
         {
             m_interaction.Deactivate();
-            m_interaction.ActivateScrolled(min:0, max:SWIPE_CAP, origin:0, end:0f, trigger:false, active:false); ;
+            m_interaction.ActivateScrolled(0, SWIPE_CAP, 0, 0, false, false); ;
         }
         suspicionSystem.StartTiming();
 
@@ -501,7 +501,7 @@ public class FanAct : Technique
             if (!m_controllerDeviceInput && m_interaction.hasReleased && suitIndex < 0)
             {
                 m_interaction.Deactivate();
-                m_interaction.ActivateScrolled(min:0, max:SWIPE_CAP, origin:0, end:0f, trigger:false, active:false);
+                m_interaction.ActivateScrolled(0, SWIPE_CAP, 0, 0, false, false);
             }
 
             if (change)
@@ -635,7 +635,7 @@ public class FanAct : Technique
         }
         if (!m_controllerDeviceInput)
         {
-            m_interaction.ActivateScrolled(min:0, max:6, origin:0, end:-6, trigger:true, active:false);
+            m_interaction.ActivateScrolled(0, 6, 0, -6, true, false);
         }
         var track = m_fanAnimState.SetAnimation(0, trackName, false);
         // The fanning clip is frozen and scrubbed by hand through TrackTime, so its playback
@@ -665,7 +665,7 @@ public class FanAct : Technique
                 else if (m_interaction.hasReleased && index == 0)
                 {
                     m_interaction.Deactivate();
-                    m_interaction.ActivateScrolled(min:0, max:6, origin:0, end:-6, trigger:true, active:false);
+                    m_interaction.ActivateScrolled(0, 6, 0, -6, true, false);
                 }
 
                 if (m_interaction.hasPressed)
@@ -744,7 +744,7 @@ public class FanAct : Technique
             preventRightButtonDisplayVar.value = true;
         }
 
-        m_gestureIndicatorUI.DisableIndicators();
+        m_gestureIndicatorUI.DisableIndicators(true);
 
         // Suits are compared with a bitwise AND, so the suit is wrong only when the signalled suit
         // shares no flag with the target. The combined case is checked first, because otherwise

@@ -159,7 +159,7 @@ public class FoliageAct : MonoBehaviour {
                     // not retriggered every frame.
                     if (playOverride != isPlaying) {
                         if (playOverride) {
-                            m_sfxVoice = sfxManager.Play(m_sfx);
+                            m_sfxVoice = sfxManager.Play(m_sfx, null);
                         } else { 
                             // Sfx Index at 0 denotes the failure to find the
                             // voice, will not attempt to seal it and force to

@@ -572,8 +572,8 @@ public class GathererAltAct : Technique
                 m_handStackUI.SetFocussedSlots(0);
             }
 
-            ConstraintDisplayMode mode = VersaillesMode ? ConstraintDisplayMode.Normal : ConstraintDisplayMode.None;
-            m_handStackUI.Initialise(stack, VersaillesMode, mode, false, VersaillesMode ? FocussedPlayer.None : FocussedPlayer.Computer, HandStackUIController.FocusType.Flag, false, false);
+            ConstraintDisplayMode mode = VersaillesMode ? ConstraintDisplayMode.Normal : ConstraintDisplayMode.Mystery;
+            m_handStackUI.Initialise(stack, VersaillesMode, mode, false, VersaillesMode ? FocussedPlayer.None : FocussedPlayer.Opponent, HandStackUIController.FocusType.Flag, false, false);
             if (VersaillesMode)
                 RefreshHandStackUI();
 

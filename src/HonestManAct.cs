@@ -637,7 +637,7 @@ public class HonestManAct : Technique
       // The interaction prompt appears only after a 1.5 s delay.
       if (!m_interaction.IsActive && t >= waitTime)
       {
-        m_interaction.Activate(InteractionFlags.Pressed, fade: false);
+        m_interaction.Activate(InteractionFlags.Pressed);
       }
 
       yield return null;
