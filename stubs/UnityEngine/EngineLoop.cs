@@ -102,11 +102,13 @@ namespace UnityEngine
             lock (timers) timers.RemoveAll(t => t.cancelled);
         }
 
-        /// <summary>Destroys every object and clears the clock: a fresh engine, for tests.</summary>
+        /// <summary>Destroys every object and asset, forgets the registered resources and clears the clock: a fresh engine, for tests.</summary>
         public static void Reset()
         {
             foreach (var go in Object.FindAll(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null).ToArray())
                 Object.DestroyImmediate(go);
+            foreach (var asset in Object.FindAll(typeof(ScriptableObject))) Object.DestroyImmediate(asset);
+            Resources.Clear();
             lock (timers) timers.Clear();
             lock (endOfFrame) endOfFrame.Clear();
             Time.Reset();
