@@ -1,6 +1,3 @@
-// Pending: compiles once Cards/Card build (their cluster reaches Talker -> Actor -> Save.SaveManager -> Direction and the
-// director system; plus Coffee.UIExtensions from the audio branch and spine's EngineParts). Checked on a merge preview
-// (main + audio, a stand-in Talker): all pass. Rename to CardTests.cs then.
 using System.Collections.Generic;
 using System.Reflection;
 using Spine;
