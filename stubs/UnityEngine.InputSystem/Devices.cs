@@ -124,6 +124,11 @@ namespace UnityEngine.InputSystem
         public void Press(GamepadButton button) => this[button].Press();
         public void Release(GamepadButton button) => this[button].Release();
 
+        /// <summary>The rumble motors' speeds (low, high frequency) as last set; nothing shakes.</summary>
+        public Vector2 motorSpeeds { get; private set; }
+        public void SetMotorSpeeds(float lowFrequency, float highFrequency) => motorSpeeds = new Vector2(lowFrequency, highFrequency);
+        public void ResetHaptics() => motorSpeeds = Vector2.zero;
+
         internal override void MakeCurrent() => s_Current = this;
         internal override void OnRemoved() { if (s_Current == this) s_Current = null; }
     }
