@@ -1,16 +1,32 @@
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Fentafen.Analytics
 {
     public static class AnalyticsManager
     {
+        /// <summary>
+        /// The session runs from start-up until the application quits.
+        /// </summary>
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+        private static void BeginSession()
+        {
+            Application.quitting -= EndSession;
+            Application.quitting += EndSession;
+            SessionBegan();
+        }
+
+        private static void EndSession() => SessionEnded();
+
         public static void LogEvent(string eventID, string value = null)
         {
+            EventAdded(new AnalyticsEvent { EventID = eventID, Value = value, Scene = SceneManager.GetActiveScene().name });
         }
 
         public static void SetState(string stateID, string value)
         {
+            StateAdded(new AnalyticsState { StateID = stateID, Value = value });
         }
 
         /// <summary>
