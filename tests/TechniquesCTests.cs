@@ -264,6 +264,23 @@ public class TechniquesCTests
     static readonly string[] HandSlots = { "Common/cardblank0", "Common/cardblank1", "Common/cardblank2", "Common/cardblank3", "Common/cardblank4", "Common/cardblank5", "TopCard" };
     static readonly string[] HandKeys = { "Card 0", "Card 1", "Card 2", "Card 3", "Card 4", "Card 5", "TopCard" };
 
+    /// <summary>The scene's plain parts under <paramref name="c"/>: a child for each serialized game object, transform,
+    /// image or text field the test leaves empty.</summary>
+    static void Parts(Component c)
+    {
+        foreach (var f in c.GetType().GetFields(Fields).Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
+        {
+            if (f.GetValue(c) as UnityEngine.Object != null) continue;
+            var go = new GameObject(f.Name);
+            go.transform.SetParent(c.transform);
+            if (f.FieldType == typeof(GameObject)) f.SetValue(c, go);
+            else if (f.FieldType == typeof(Transform)) f.SetValue(c, go.transform);
+            else if (f.FieldType == typeof(UnityEngine.UI.Image)) f.SetValue(c, go.AddComponent<UnityEngine.UI.Image>());
+            else if (f.FieldType == typeof(TMPro.TMP_Text)) f.SetValue(c, go.AddComponent<TMPro.TextMeshProUGUI>());
+            else UnityEngine.Object.Destroy(go);
+        }
+    }
+
     [Fact]
     public void StickyHandPreviewShowsTheHandClosingAndThePerfectStealThenStopsTheDirection()
     {
@@ -360,6 +377,70 @@ public class TechniquesCTests
 
             stage.Frames(200);
             Assert.Equal(52, deck.Count);
+            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+    [Fact]
+    public void TableWipingUpAndDownSignalsDiamondsAndStopsTheDirectionWhenTheButtonIsLetGo()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var stage = Play<TableWipeAct>("TableWiping", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<TableWipeSettings>(s.Act, "m_settings");
+                settings.suitScores = Enumerable.Range(0, 4).Select(i => ScriptableObject.CreateInstance<FloatVar>()).ToArray();
+                settings.enterAnim = "enter";
+                settings.startWipeAnim = "start wipe";
+                settings.wipeAnim = "wipe";
+                settings.exitAnim = "exit";
+                settings.bodyEnterAnim = "body enter";
+                settings.bodyIdleAnim = "body idle";
+                settings.bodyExitAnim = "body exit";
+                settings.skinUpdateFPS = 10;
+                settings.tableSoftBoundaryRange = 1f;
+                settings.handSmoothingRate = 10f;
+                Set(s.Act, "sfxWipingLoop", null);
+                Set(s.Act, "handSkeletonAnimation", Skeleton(s.Act, "arm", new[] { "enter", "start wipe", "wipe", "exit" }, Enumerable.Range(0, 8).Select(i => (45 * i).ToString()).ToArray()));
+                Set(s.Act, "bodySkeletonAnimation", Skeleton(s.Act, "body", new[] { "body enter", "body idle", "body exit" }));
+                Set(s.Act, "frontHandSkeletonAnimation", Skeleton(s.Act, "front hand", new string[0]));
+                Set(s.Act, "handCollider", Child<BoxCollider2D>(s.Act, "hand collider"));
+                Set(s.Act, "interactions", Enumerable.Range(0, 4).Select(i => Child<Interaction>(s.Act, "gesture point " + i)).ToArray());
+                var indicator = Child<TableWipeGestureIndicator>(s.Act, "gesture indicator");
+                Set(indicator, "scores", settings.suitScores.Select(Float).ToArray());
+                Set(indicator, "suitIcons", Enumerable.Range(0, 4).Select(i => Sprite.Create(null, new Rect(0f, 0f, 8f, 8f), Vector2.zero)).ToArray());
+                Set(indicator, "m_counterIcons", new Sprite[0]);
+                Parts(indicator);
+                Set(s.Act, "m_gestureIndicatorUI", indicator);
+                Parts(s.Act);
+                Set(s.Direction, "winningSuits", new SuitRef { _mode = RefMode.Constant, _constant = Suit.Diamonds });
+            }, "finishedTableWiping");
+            var settings = Get<TableWipeSettings>(stage.Act, "m_settings");
+            void Tap(GamepadButton button)
+            {
+                pad.Press(button);
+                stage.Frames(3);
+                pad.Release(button);
+                stage.Frames(3);
+            }
+
+            stage.Direction.Start();
+            pad.Press(GamepadButton.South);
+            stage.Frames(45);
+            Tap(GamepadButton.DpadDown);
+            Tap(GamepadButton.DpadUp);
+            Assert.Equal(1f, settings.suitScores[2].value);
+            Assert.Equal(0, stage.Handler.Completed);
+
+            pad.Release(GamepadButton.South);
+            stage.Frames(30);
+            Assert.Equal(Suit.Diamonds, settings.suit.value);
+            Assert.True(settings.tableWipeResult.value);
             Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
             Assert.False(stage.Act.enabled);
             Assert.Equal(1, stage.Handler.Completed);
