@@ -272,11 +272,13 @@ public class TechniquesCTests
         {
             if (f.GetValue(c) as UnityEngine.Object != null) continue;
             var go = new GameObject(f.Name);
+            if (f.FieldType == typeof(RectTransform)) go.AddComponent<RectTransform>();
             go.transform.SetParent(c.transform);
             if (f.FieldType == typeof(GameObject)) f.SetValue(c, go);
+            else if (f.FieldType == typeof(RectTransform)) f.SetValue(c, go.transform);
             else if (f.FieldType == typeof(Transform)) f.SetValue(c, go.transform);
             else if (f.FieldType == typeof(UnityEngine.UI.Image)) f.SetValue(c, go.AddComponent<UnityEngine.UI.Image>());
-            else if (f.FieldType == typeof(TMPro.TMP_Text)) f.SetValue(c, go.AddComponent<TMPro.TextMeshProUGUI>());
+            else if (f.FieldType == typeof(TMPro.TMP_Text) || f.FieldType == typeof(TMPro.TextMeshProUGUI)) f.SetValue(c, go.AddComponent<TMPro.TextMeshProUGUI>());
             else UnityEngine.Object.Destroy(go);
         }
     }
@@ -447,5 +449,86 @@ public class TechniquesCTests
             Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
         }
         finally { InputSystem.RemoveDevice(pad); }
+    }
+    [Fact]
+    public void HonestManTrainingTossesACardIntoTheHatOnTheGamepadAndStopsTheDirectionOnExit()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var stage = Play<HonestManTrainingAct>("HonestManTraining", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                foreach (var name in new[] { "m_playerStartAnim", "m_playerStopAnim", "m_playerChargeAnim", "m_playerReleaseAnim", "m_shotAnim", "m_shadowShotAnim" })
+                    Set(s.Act, name, name);
+                Set(s.Act, "m_playerSkeleton", Skeleton(s.Act, "player", new[] { "m_playerStartAnim", "m_playerStopAnim", "m_playerChargeAnim", "m_playerReleaseAnim" }));
+                var bones = new[] { "Angle and Distance control", "Rotation offset control", "Rotation", "Card Tilt" };
+                foreach (var (field, animation) in new[] { ("m_cardSkeleton", "m_shotAnim"), ("m_shadowCardSkeleton", "m_shadowShotAnim") })
+                {
+                    var card = Skeleton(s.Act, field, new[] { animation }, bones: bones);
+                    card.gameObject.AddComponent<MeshRenderer>();
+                    Set(s.Act, field, card);
+                }
+                var prefab = new GameObject("tossed card");
+                new GameObject("face").AddComponent<SpriteRenderer>().transform.SetParent(prefab.transform);
+                Set(s.Act, "m_tossCardPrefab", prefab);
+                Set(s.Act, "m_progressSlider", Child<UnityEngine.UI.Slider>(s.Act, "power"));
+                Set(s.Act, "m_interaction", Prompt(s.Act, InputUIManager.Buttons.South));
+                Set(s.Act, "m_minTossForce", 10f);
+                Set(s.Act, "m_maxTossForce", 100f);
+                Set(s.Act, "m_minScale", 0.5f);
+                Set(s.Act, "m_maxScale", 1f);
+                Set(s.Act, "m_slingSpeed", 0.2f);
+                Set(s.Act, "m_slingRandomness", AnimationCurve.Linear(0f, 0f, 1f, 0f));
+                // Tosses between 50 and 100 land in the hat.
+                var rules = Field(typeof(HonestManTrainingAct), "m_cardSettingRules");
+                var rule = Activator.CreateInstance(rules.FieldType.GetElementType());
+                foreach (var (name, value) in new (string, object)[] { ("minForce", 50f), ("maxForce", 100f), ("layer", 5), ("insideHatShot", true) })
+                    rule.GetType().GetField(name).SetValue(rule, value);
+                var array = Array.CreateInstance(rule.GetType(), 1);
+                array.SetValue(rule, 0);
+                rules.SetValue(s.Act, array);
+                Parts(s.Act);
+            });
+            var act = stage.Act;
+
+            stage.Direction.Start();
+            pad.Press(GamepadButton.South);
+            stage.Frames(1);
+            pad.Release(GamepadButton.South);
+            stage.Frames(30);
+            pad.leftStick.Set(new Vector2(0f, -0.8f));
+            stage.Frames(30);
+            pad.Press(GamepadButton.South);
+            stage.Frames(1);
+            pad.Release(GamepadButton.South);
+            stage.Frames(30);
+
+            Assert.Equal(1, Get<IntVar>(act, "m_cardsTossed").value);
+            Assert.True(Get<BoolVar>(act, "m_cardTossSuccessful").value);
+            Assert.Equal("1", Get<TMPro.TextMeshProUGUI>(act, "m_inHatScore").text);
+            Assert.Equal(0, stage.Handler.Completed);
+
+            Get<GameEvent>(act, "exitTechnique").Raise();
+            stage.Frames(30);
+            Assert.False(act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
+    /// <summary>A prompt of the scene, answering the gamepad button (and its keyboard key) given.</summary>
+    static Interactions.InteractionController Prompt(Component parent, InputUIManager.Buttons button)
+    {
+        var go = new GameObject(button + " prompt");
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        var prompt = go.AddComponent<Interactions.InteractionController>();
+        Set(prompt, "m_Behaviours", new Interactions.InteractionBehaviour[0]);
+        Set(prompt, "m_GamepadButton", button);
+        Set(prompt, "m_IgnoreGamepadStick", true);
+        go.SetActive(true);
+        return prompt;
     }
 }
