@@ -450,6 +450,58 @@ public class TechniquesCTests
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
+    /// <summary>
+    /// The card toss of the honest man acts: the player, the card and its shadow (with the bones the toss moves), the
+    /// prefab of a landed card, the power bar, the start prompt on the South button, forces from 10 to 100 without
+    /// wobble, and one rule for tosses between 50 and 100 (<paramref name="landing"/> says where they land).
+    /// </summary>
+    static void Tosser(MonoBehaviour act, (string field, bool value) landing)
+    {
+        foreach (var name in new[] { "m_playerStartAnim", "m_playerStopAnim", "m_playerChargeAnim", "m_playerReleaseAnim", "m_shotAnim", "m_shadowShotAnim" })
+            Set(act, name, name);
+        Set(act, "m_playerSkeleton", Skeleton(act, "player", new[] { "m_playerStartAnim", "m_playerStopAnim", "m_playerChargeAnim", "m_playerReleaseAnim" }));
+        var bones = new[] { "Angle and Distance control", "Rotation offset control", "Rotation", "Card Tilt" };
+        foreach (var (field, animation) in new[] { ("m_cardSkeleton", "m_shotAnim"), ("m_shadowCardSkeleton", "m_shadowShotAnim") })
+        {
+            var card = Skeleton(act, field, new[] { animation }, bones: bones);
+            card.gameObject.AddComponent<MeshRenderer>();
+            Set(act, field, card);
+        }
+        var prefab = new GameObject("tossed card");
+        new GameObject("face").AddComponent<SpriteRenderer>().transform.SetParent(prefab.transform);
+        Set(act, "m_tossCardPrefab", prefab);
+        Set(act, "m_progressSlider", Child<UnityEngine.UI.Slider>(act, "power"));
+        Set(act, "m_interaction", Prompt(act, InputUIManager.Buttons.South));
+        Set(act, "m_minTossForce", 10f);
+        Set(act, "m_maxTossForce", 100f);
+        Set(act, "m_minScale", 0.5f);
+        Set(act, "m_maxScale", 1f);
+        Set(act, "m_slingSpeed", 0.2f);
+        Set(act, "m_slingRandomness", AnimationCurve.Linear(0f, 0f, 1f, 0f));
+        var rules = Field(act.GetType(), "m_cardSettingRules");
+        var rule = Activator.CreateInstance(rules.FieldType.GetElementType());
+        foreach (var (name, value) in new (string, object)[] { ("minForce", 50f), ("maxForce", 100f), ("layer", 5), landing })
+            rule.GetType().GetField(name).SetValue(rule, value);
+        var array = Array.CreateInstance(rule.GetType(), 1);
+        array.SetValue(rule, 0);
+        rules.SetValue(act, array);
+        Parts(act);
+    }
+
+    /// <summary>The player presses South to start, charges the toss with the stick held at 0.8 down, and lets it fly with South.</summary>
+    static void Toss(Gamepad pad, Action<int> frames)
+    {
+        pad.Press(GamepadButton.South);
+        frames(1);
+        pad.Release(GamepadButton.South);
+        frames(30);
+        pad.leftStick.Set(new Vector2(0f, -0.8f));
+        frames(30);
+        pad.Press(GamepadButton.South);
+        frames(1);
+        pad.Release(GamepadButton.South);
+    }
+
     [Fact]
     public void HonestManTrainingTossesACardIntoTheHatOnTheGamepadAndStopsTheDirectionOnExit()
     {
@@ -459,49 +511,13 @@ public class TechniquesCTests
             var stage = Play<HonestManTrainingAct>("HonestManTraining", s =>
             {
                 ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
-                foreach (var name in new[] { "m_playerStartAnim", "m_playerStopAnim", "m_playerChargeAnim", "m_playerReleaseAnim", "m_shotAnim", "m_shadowShotAnim" })
-                    Set(s.Act, name, name);
-                Set(s.Act, "m_playerSkeleton", Skeleton(s.Act, "player", new[] { "m_playerStartAnim", "m_playerStopAnim", "m_playerChargeAnim", "m_playerReleaseAnim" }));
-                var bones = new[] { "Angle and Distance control", "Rotation offset control", "Rotation", "Card Tilt" };
-                foreach (var (field, animation) in new[] { ("m_cardSkeleton", "m_shotAnim"), ("m_shadowCardSkeleton", "m_shadowShotAnim") })
-                {
-                    var card = Skeleton(s.Act, field, new[] { animation }, bones: bones);
-                    card.gameObject.AddComponent<MeshRenderer>();
-                    Set(s.Act, field, card);
-                }
-                var prefab = new GameObject("tossed card");
-                new GameObject("face").AddComponent<SpriteRenderer>().transform.SetParent(prefab.transform);
-                Set(s.Act, "m_tossCardPrefab", prefab);
-                Set(s.Act, "m_progressSlider", Child<UnityEngine.UI.Slider>(s.Act, "power"));
-                Set(s.Act, "m_interaction", Prompt(s.Act, InputUIManager.Buttons.South));
-                Set(s.Act, "m_minTossForce", 10f);
-                Set(s.Act, "m_maxTossForce", 100f);
-                Set(s.Act, "m_minScale", 0.5f);
-                Set(s.Act, "m_maxScale", 1f);
-                Set(s.Act, "m_slingSpeed", 0.2f);
-                Set(s.Act, "m_slingRandomness", AnimationCurve.Linear(0f, 0f, 1f, 0f));
                 // Tosses between 50 and 100 land in the hat.
-                var rules = Field(typeof(HonestManTrainingAct), "m_cardSettingRules");
-                var rule = Activator.CreateInstance(rules.FieldType.GetElementType());
-                foreach (var (name, value) in new (string, object)[] { ("minForce", 50f), ("maxForce", 100f), ("layer", 5), ("insideHatShot", true) })
-                    rule.GetType().GetField(name).SetValue(rule, value);
-                var array = Array.CreateInstance(rule.GetType(), 1);
-                array.SetValue(rule, 0);
-                rules.SetValue(s.Act, array);
-                Parts(s.Act);
+                Tosser(s.Act, ("insideHatShot", true));
             });
             var act = stage.Act;
 
             stage.Direction.Start();
-            pad.Press(GamepadButton.South);
-            stage.Frames(1);
-            pad.Release(GamepadButton.South);
-            stage.Frames(30);
-            pad.leftStick.Set(new Vector2(0f, -0.8f));
-            stage.Frames(30);
-            pad.Press(GamepadButton.South);
-            stage.Frames(1);
-            pad.Release(GamepadButton.South);
+            Toss(pad, n => stage.Frames(n));
             stage.Frames(30);
 
             Assert.Equal(1, Get<IntVar>(act, "m_cardsTossed").value);
@@ -530,5 +546,44 @@ public class TechniquesCTests
         Set(prompt, "m_IgnoreGamepadStick", true);
         go.SetActive(true);
         return prompt;
+    }
+    [Fact]
+    public void HonestManTossesTheCardOntoTheChairWhileTheOpponentStandsAndStopsTheDirectionWhenHeSits()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck();
+            var stage = Play<HonestManAct>("HonestMan", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                Tosser(s.Act, ("onChair", true));
+                foreach (var name in new[] { "m_opponentStandUpAnim", "m_opponentSitDownAnim", "m_opponentSitIdleAnim" })
+                    Set(s.Act, name, name);
+                var opponent = Skeleton(s.Act, "opponent", new[] { "m_opponentStandUpAnim", "m_opponentSitDownAnim", "m_opponentSitIdleAnim" });
+                opponent.gameObject.AddComponent<MeshRenderer>();
+                Set(s.Act, "m_opponentSkeleton", opponent);
+                Set(s.Act, "m_playTest", true);
+                Set(s.Act, "m_feedbackDisplayTime", 0.2f);
+                Get<CardsVar>(s.Direction, "cards").value = deck;
+            });
+            var act = stage.Act;
+
+            stage.Direction.Start();
+            stage.Frames(50);
+            Toss(pad, n => stage.Frames(n));
+            stage.Frames(10);
+            Assert.Equal(51, deck.Count);
+            Assert.Equal(0, stage.Handler.Completed);
+
+            stage.Frames(60);
+            Assert.True(Get<BoolVar>(act, "m_plantSuccessful").value);
+            Assert.False(Get<BoolVar>(act, "failedTechniqueVar").value);
+            Assert.False(act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
     }
 }
