@@ -586,4 +586,39 @@ public class TechniquesCTests
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
+    [Fact]
+    public void FingersPreviewShowsFiveDealtCardsOnItsEventAndGivesTheUiBackWhenDisabled()
+    {
+        var stage = Play<FingersPreviewAct>("RaiseEvent", s =>
+        {
+            Set(s.Act, "previewEvent", s.Finished);
+            Set(s.Act, "_neutralSkin", "cards");
+            Set(s.Act, "_neutralAnim", "neutral");
+            var slots = Enumerable.Range(0, 8).Select(i => "Common/cardblank" + i).Append("TopCard").ToArray();
+            var keys = Enumerable.Range(0, 8).Select(i => "Card " + i).Append("TopCard").ToArray();
+            Set(s.Act, "_cardsSkeletonAnim", Skeleton(s.Act, "cards", new[] { "neutral" }, cardSlots: slots, cardKeys: keys));
+            Parts(s.Act);
+        }, "toRaise");
+        var act = stage.Act;
+        act.enabled = true;
+        var cards = Get<SkeletonAnimation>(act, "_cardsSkeletonAnim").Skeleton;
+        var deck = new Cards();
+        deck.FreshDeck();
+        var dealt = new Cards();
+        deck.DealTo(dealt, 5);
+        AtlasRegion Shown(string slot, string key) => Get<AtlasRegion>(cards.Skin.GetAttachment(slot, key, cards), "region");
+
+        stage.Direction.Start();
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(Get<GameObject>(act, "_firstScreen").activeSelf);
+        Assert.False(Get<GameObject>(act, "_mainUI").activeSelf);
+        Assert.Equal(Enumerable.Range(0, 4).Select(i => CardAtlasRegions.diff[dealt[i]]), Enumerable.Range(0, 4).Select(i => Shown("Common/cardblank" + i, "Card " + i)));
+        Assert.Same(CardAtlasRegions.diff[dealt[4]], Shown("TopCard", "TopCard"));
+        Assert.Equal("neutral", Get<SkeletonAnimation>(act, "_cardsSkeletonAnim").AnimationState.GetCurrent(0).Animation.Name);
+
+        act.enabled = false;
+        Assert.True(Get<GameObject>(act, "_mainUI").activeSelf);
+        Assert.True(Get<GameObject>(act, "_firstStageUI").activeSelf);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
 }
