@@ -621,4 +621,61 @@ public class TechniquesCTests
         Assert.True(Get<GameObject>(act, "_firstStageUI").activeSelf);
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
+    [Fact]
+    public void WineSpyPreviewPosesThePourWithTheCupSeventyPercentFullAndTheSpiedHandShown()
+    {
+        var stage = Play<WineSpyPreviewAct>("RaiseEvent", s =>
+        {
+            Set(s.Act, "startPreviewEvent", s.Finished);
+            var spyObject = new GameObject("Wine Spy");
+            spyObject.SetActive(false);
+            spyObject.transform.SetParent(s.Scene.transform);
+            var spy = spyObject.AddComponent<WineSpyAct>();
+            spy.enabled = false;
+            Fill(spy);
+            var settings = Get<WineSpySettings>(spy, "m_settings");
+            settings.peakAnim = "peek";
+            settings.idleAnim = "idle";
+            Set(spy, "skeletonAnim", Skeleton(spy, "spy", new[] { "peek", "idle" }, cardSlots: Enumerable.Range(1, 5).Select(i => "card0" + i).ToArray()));
+            foreach (var name in new[] { "windowTransform", "windowShownTransform", "windowHiddenTransform" })
+                Set(spy, name, new GameObject(name).transform);
+            Get<Transform>(spy, "windowShownTransform").position = new Vector3(0f, 5f, 0f);
+            spyObject.SetActive(true);
+            Set(s.Act, "wineSpy", spy);
+
+            Set(s.Act, "pourAnim", "pour");
+            Set(s.Act, "wineStreamSkins", new[] { "thin", "gush" });
+            Set(s.Act, "wineCupFillingAnim", "filling");
+            Set(s.Act, "wineFillingUpSkin", "filling up");
+            var player = Skeleton(s.Act, "player", new[] { "pour" }, bones: new[] { "BottleMouth" });
+            player.skeletonDataAsset.GetSkeletonData(false).FindBone("BottleMouth").X = 2f;
+            Set(s.Act, "player", player);
+            Set(s.Act, "wineStream", Skeleton(s.Act, "wine stream", new string[0], new[] { "thin", "gush" }));
+            Set(s.Act, "wineCup", Skeleton(s.Act, "wine cup", new[] { "filling" }, new[] { "filling up" }));
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+            camera.AddComponent<Camera>();
+            camera.transform.rotation = Quaternion.Euler(0f, 0f, 30f);
+        }, "toRaise");
+        var act = stage.Act;
+        act.enabled = true;
+        var spy = Get<WineSpyAct>(act, "wineSpy");
+        var stream = Get<SkeletonAnimation>(act, "wineStream");
+
+        stage.Direction.Start();
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.Equal(Quaternion.identity, Camera.main.transform.rotation);
+        Assert.Equal(0.35f, Get<SkeletonAnimation>(act, "wineCup").AnimationState.GetCurrent(0).TrackTime, 3);
+        Assert.Equal("gush", stream.Skeleton.Skin.Name);
+        Assert.True(stream.gameObject.activeSelf);
+        Assert.Equal(2f, stream.transform.position.x, 3);
+        var pour = Get<SkeletonAnimation>(act, "player").AnimationState.GetCurrent(0);
+        Assert.Equal(pour.AnimationEnd, pour.TrackTime, 3);
+        Assert.Equal(5f, Get<Transform>(spy, "windowTransform").position.y, 3);
+        Assert.False(spy.enabled);
+
+        stage.Frames(3);
+        var shown = Get<SkeletonAnimation>(spy, "skeletonAnim").Skeleton;
+        Assert.NotNull(Get<AtlasRegion>(shown.Skin.GetAttachment("card01", "card01", shown), "region"));
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
 }
