@@ -92,4 +92,60 @@ public class SystemsTests
         Assert.Equal(80, money.value);
         Assert.False(bet.gameObject.activeSelf);
     }
+
+    [Fact]
+    public void MistakesRaiseSuspicionAndPastTheLimitTheFullEventsListenerRuns()
+    {
+        EngineLoop.Reset();
+        Host.Scenes.AddAssets();
+        var suspicion = TestKit.Asset<FloatVar>();
+        var full = TestKit.Asset<GameEvent>();
+        var system = TestKit.Asset<SuspicionSystem>(null,
+            ("suspicion", suspicion), ("m_targetSuspicion", TestKit.Asset<FloatVar>()), ("segmentCount", TestKit.Asset<IntVar>()),
+            ("suspicionFull", full), ("suspicionContext", TestKit.Asset<SuspicionContextVar>()), ("mistakeEvent", TestKit.Asset<GameEvent>()),
+            ("suspicionSliding", TestKit.Asset<SyncEvent>()), ("slideTimeCurve", new AnimationCurve(new Keyframe(0f, 0.5f))),
+            ("suspicionMessage", TestKit.Asset<StringVar>()), ("hideBar", TestKit.Asset<BoolVar>()), ("lockSuspicion", TestKit.Asset<BoolVar>()),
+            ("useFreeplaySuspicion", TestKit.Asset<BoolVar>()));
+        int caught = 0;
+        var response = new UnityEngine.Events.UnityEvent();
+        response.AddListener(() => caught++);
+        TestKit.Make<GameEventListener>("Caught", ("gameEvent", full), ("response", response));
+        TestKit.Make<SuspicionController>("Suspicion", ("system", system));
+
+        system.Mistake(0.4f);
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(0.4f, suspicion.value, 3);
+        Assert.Equal(0, caught);
+
+        system.Mistake(0.7f);
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(1f, suspicion.value, 3);
+        Assert.Equal(1, caught);
+    }
+
+    [Fact]
+    public void AnUnlockedStrategyIsOfferedAndTheChosenOneBecomesCurrent()
+    {
+        EngineLoop.Reset();
+        Strategy MakeStrategy(int id) { var s = TestKit.Asset<Strategy>(); s.id = id; s.techniqueEntries = new Strategy.TechniqueEntry[0]; return s; }
+        var option = TestKit.Asset<StrategyVar>();
+        var current = TestKit.Asset<StrategyVar>();
+        var strategies = new[] { MakeStrategy(1), MakeStrategy(2) };
+        var manager = TestKit.Asset<StrategyManager>("Strategy Manager",
+            ("strategies", strategies), ("unlockStates", new bool[2]), ("unlockedStrategy", TestKit.Asset<StrategyVar>()),
+            ("currentStrategy", current), ("strategySelectionOptions", new[] { option, TestKit.Asset<StrategyVar>() }),
+            ("limboStrategies", new LimboStrategy[0]));
+        Strategy announced = null;
+        manager.StrategyUnlocked += s => announced = s;
+
+        manager.Unlock(2);
+        Assert.Same(strategies[1], announced);
+        Assert.True(manager.IsUnlocked(strategies[1]));
+        Assert.False(manager.IsUnlocked(strategies[0]));
+
+        manager.PopulateOptions();
+        Assert.Same(strategies[1], option.value);
+        manager.ChosenStrategyOption(option);
+        Assert.Same(strategies[1], current.value);
+    }
 }
