@@ -148,4 +148,44 @@ public class SystemsTests
         manager.ChosenStrategyOption(option);
         Assert.Same(strategies[1], current.value);
     }
+
+    [Fact]
+    public void ASceneSwitchShowsTheLoadingScreenUntilTheSceneIsIn()
+    {
+        EngineLoop.Reset();
+        Host.Scenes.AddAssets();
+        SceneManager.AddScene("camp", () => new GameObject("Camp"));
+        SceneManager.AddScene("tavern", () => new GameObject("Tavern"));
+        SceneManager.LoadScene("camp");
+        EngineLoop.RunFrame();
+        var loading = TestKit.Get<BoolVar>(Scenes.SceneLoadManager.Instance, "m_IsLoadingScene");
+        var shownRef = new BoolRef();
+        TestKit.Set(shownRef, "mode", RefMode.Variable);
+        TestKit.Set(shownRef, "var", loading);
+        var screen = new GameObject("Loading Screen");
+        screen.SetActive(false);
+        var showable = screen.AddComponent<UI.UIShowable>();
+        var trigger = screen.AddComponent<UI.UIShowableVarTrigger>();
+        TestKit.Set(trigger, "m_Shown", shownRef);
+        TestKit.Set(trigger, "m_Triggers", new GameEvent[] { loading });
+        TestKit.Loaded(screen);
+        Object.DontDestroyOnLoad(screen);
+        screen.SetActive(true);
+        EngineLoop.RunFrame();
+        Assert.False(showable.IsShown);
+
+        var shownWhileLoading = false;
+        System.Action watch = () => shownWhileLoading |= showable.IsShown && SceneManager.GetActiveScene().name == "camp";
+        EngineLoop.AfterLateUpdate += watch;
+        try
+        {
+            Scenes.SceneLoadManager.Instance.LoadScene("tavern");
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "tavern", 10));
+            EngineLoop.RunFrame();
+        }
+        finally { EngineLoop.AfterLateUpdate -= watch; }
+        Assert.True(shownWhileLoading);
+        Assert.False(loading.value);
+        Assert.False(showable.IsShown);
+    }
 }
