@@ -188,4 +188,34 @@ public class SystemsTests
         Assert.False(loading.value);
         Assert.False(showable.IsShown);
     }
+
+    [Fact]
+    public void PausingStopsGameTimeAndBlocksInputAndResumingRestoresBoth()
+    {
+        EngineLoop.Reset();
+        Host.Scenes.AddAssets();
+        TestKit.Set(Save.SaveManager.Instance, "m_IsLoading", TestKit.Asset<BoolVar>());
+        var blockInput = TestKit.Asset<BoolVar>();
+        var pause = TestKit.Make<PauseManager>("Pause Manager", ("m_BlockInput", blockInput));
+        EngineLoop.RunFrame();
+
+        pause.Pause(PauseData.PauseMenuID, PauseData.PauseMenuPriority);
+        pause.Pause(PauseData.ReminderExplanationID, PauseData.ReminderExplanationPriority);
+        EngineLoop.RunFrame();
+        var pausedAt = Time.time;
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(pausedAt, Time.time);
+        Assert.True(blockInput.value);
+        Assert.Equal(PauseData.PauseMenuID, pause.PauseID);
+
+        pause.Unpause(PauseData.PauseMenuID);
+        EngineLoop.RunFrame();
+        Assert.True(pause.IsPaused);
+        Assert.Equal(PauseData.ReminderExplanationID, pause.PauseID);
+        pause.Unpause(PauseData.ReminderExplanationID);
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(Time.time > pausedAt + 0.9f);
+        Assert.False(blockInput.value);
+    }
 }

@@ -22,28 +22,11 @@ static class TestKit
         return c;
     }
 
-    /// <summary>
-    /// What the engine's loading leaves behind in every component of <paramref name="go"/>: serialized arrays that were null are
-    /// empty, in the components' fields and in the serializable objects those hold.
-    /// </summary>
+    /// <summary>What the engine's loading leaves in every component of <paramref name="go"/> (see Host.Scenes.Loaded).</summary>
     public static GameObject Loaded(GameObject go)
     {
-        foreach (var c in go.GetComponents<Component>()) Fill(c, 0);
+        foreach (var c in go.GetComponents<Component>()) Host.Scenes.Loaded(c);
         return go;
-    }
-
-    static void Fill(object target, int depth)
-    {
-        if (target == null || depth > 3) return;
-        for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                var value = f.GetValue(target);
-                if (f.FieldType.IsArray && value == null) f.SetValue(target, System.Array.CreateInstance(f.FieldType.GetElementType(), 0));
-                else if (value is System.Array array && f.FieldType.GetElementType().IsDefined(typeof(System.SerializableAttribute)))
-                    foreach (var item in array) Fill(item, depth + 1);
-            }
     }
 
     public static void Set(object target, string field, object value) => Host.Scenes.Set(target, field, value);
