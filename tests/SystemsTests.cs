@@ -194,7 +194,6 @@ public class SystemsTests
     {
         EngineLoop.Reset();
         Host.Scenes.AddAssets();
-        TestKit.Set(Save.SaveManager.Instance, "m_IsLoading", TestKit.Asset<BoolVar>());
         var blockInput = TestKit.Asset<BoolVar>();
         var pause = TestKit.Make<PauseManager>("Pause Manager", ("m_BlockInput", blockInput));
         EngineLoop.RunFrame();
@@ -217,5 +216,62 @@ public class SystemsTests
         Assert.Equal(1f, Time.timeScale);
         Assert.True(Time.time > pausedAt + 0.9f);
         Assert.False(blockInput.value);
+    }
+
+    /// <summary>A reference as the inspector sets one: to a constant, or to a var.</summary>
+    static TR Ref<TR>(object constant = null, Object var = null) where TR : new()
+    {
+        var r = new TR();
+        TestKit.Set(r, "mode", var != null ? RefMode.Variable : RefMode.Constant);
+        if (var != null) TestKit.Set(r, "var", var); else TestKit.Set(r, "constant", constant);
+        return r;
+    }
+
+    [Fact]
+    public void AVisitToALocationIsRecordedAndItsMapNodeShowsItCompleted()
+    {
+        TestKit.Started();
+        TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
+        var currentLocation = TestKit.Asset<MapLocationVar>();
+        var currentVisit = TestKit.Asset<IntVar>();
+        var revisit = TestKit.Asset<BoolVar>();
+        TestKit.Asset<SetMapVisitManager>("Set Map Visit Manager",
+            ("replay", TestKit.Asset<BoolVar>()), ("revisit", revisit), ("revisitCount", TestKit.Asset<IntVar>()),
+            ("currentLocation", currentLocation), ("currentVisit", currentVisit), ("lastLocation", TestKit.Asset<MapLocationVar>()),
+            ("lastVisit", TestKit.Asset<IntVar>()), ("currentMoney", TestKit.Asset<IntVar>()), ("lastMoney", TestKit.Asset<IntVar>()),
+            ("lastStreakLocation", TestKit.Asset<MapLocationVar>()), ("lastStreakVisit", TestKit.Asset<IntVar>()),
+            ("mainSceneAttemptStreak", TestKit.Asset<IntVar>()));
+        var visit = System.Activator.CreateInstance(typeof(MapLocation).GetNestedType("Visit", System.Reflection.BindingFlags.NonPublic));
+        Host.Scenes.Loaded(visit);
+        TestKit.Set(visit, "Unlocked", Ref<BoolRef>(true));
+        TestKit.Set(visit, "UnavailableIf", MapVisitResult.Won);
+        TestKit.Set(visit, "MainScene", "inn_main");
+        var visits = System.Array.CreateInstance(visit.GetType(), 1);
+        visits.SetValue(visit, 0);
+        var inn = TestKit.Asset<MapLocation>(null, ("m_SaveID", "inn"), ("m_Visits", visits));
+
+        // The visit's scene names its location and visit.
+        TestKit.Make<SetMapVisit>("Set Map Visit", ("location", Ref<MapLocationRef>(inn)), ("visit", Ref<IntRef>(0)));
+        Assert.Same(inn, currentLocation.value);
+        Assert.False(revisit.value);
+
+        // The director records the result of the current visit.
+        var record = TestKit.Asset<DirectorSystem.UpdateMapLocationHistory>(null,
+            ("m_MapLocation", Ref<MapLocationRef>(var: currentLocation)), ("m_Visit", Ref<IntRef>(var: currentVisit)));
+        var results = TestKit.Get<object>(record, "m_Results").GetType();
+        TestKit.Set(record, "m_Results", System.Enum.ToObject(results, 1));
+        record.Start();
+        Assert.Equal(1, MapManager.Instance.GetWinCount(inn, 0));
+
+        // The map shows the location done.
+        Sprite star = new Sprite(), available = new Sprite();
+        var node = TestKit.Make<MapLocationUI>("Inn Node",
+            ("locationData", inn), ("interaction", new GameObject("Interaction").AddComponent<Interaction>()),
+            ("localisedMainName", new GameObject("Main").AddComponent<Fentafen.Localisation.LocalisedText>()),
+            ("localisedLocationName", new GameObject("Location").AddComponent<Fentafen.Localisation.LocalisedText>()),
+            ("icon", new GameObject("Icon").AddComponent<SpriteRenderer>()), ("selectionRing", new GameObject("Ring").AddComponent<SpriteRenderer>()),
+            ("star", star), ("available", available), ("unavailable", new Sprite()));
+        Assert.True(node.Init());
+        Assert.Same(star, TestKit.Get<SpriteRenderer>(node, "icon").sprite);
     }
 }

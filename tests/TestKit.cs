@@ -7,6 +7,15 @@ static class TestKit
 {
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
+    /// <summary>A fresh engine with the managers' assets and their start-up methods run, as the host starts the game.</summary>
+    public static void Started()
+    {
+        EngineLoop.Reset();
+        Host.Scenes.AddAssets();
+        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
+        Host.Boot.RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
+    }
+
     /// <summary>An asset of type <typeparamref name="T"/> with its fields set, then Awake and OnEnable; registered with Resources under <paramref name="path"/> when given.</summary>
     public static T Asset<T>(string path = null, params (string field, object value)[] fields) where T : ScriptableObject =>
         (T)Host.Scenes.Asset(path, typeof(T).FullName, fields);
