@@ -274,4 +274,37 @@ public class SystemsTests
         Assert.True(node.Init());
         Assert.Same(star, TestKit.Get<SpriteRenderer>(node, "icon").sprite);
     }
+
+    static Journal.JournalPage Page(string name, out TMPro.TMP_Text title, out TMPro.TMP_Text pageLabel)
+    {
+        var titleGo = new GameObject(name + " Title");
+        title = titleGo.AddComponent<TMPro.TextMeshProUGUI>();
+        pageLabel = new GameObject(name + " Page Number").AddComponent<TMPro.TextMeshProUGUI>();
+        var text = TestKit.Make<Journal.JournalText>(name + " Text", ("m_Title", titleGo.AddComponent<Fentafen.Localisation.LocalisedText>()), ("m_PageLabel", pageLabel));
+        var showable = new GameObject(name + " Showable").AddComponent<UI.UIShowable>();
+        TestKit.Loaded(showable.gameObject);
+        return TestKit.Make<Journal.JournalPage>(name, ("m_Showable", showable), ("m_Text", text));
+    }
+
+    [Fact]
+    public void AWonVisitAddsItsJournalEntryAndThePagesShowIt()
+    {
+        TestKit.Started();
+        TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
+        var inn = TestKit.Asset<MapLocation>(null, ("m_SaveID", "inn"));
+        var entry = TestKit.Asset<Journal.JournalEntry>(null, ("m_SaveID", "inn_1"), ("m_TitleID", "JOURNAL_INN_TITLE"), ("m_Location", inn));
+        TestKit.Set(Journal.JournalManager.Instance, "m_Entries", new System.Collections.Generic.List<Journal.JournalEntry> { entry });
+        var state = Journal.JournalManager.Instance.State;
+
+        MapManager.Instance.State.RecordVisitWin(inn, 1);
+        Assert.Equal(0, state.NumUnlocked);
+        MapManager.Instance.State.RecordVisitWin(inn, 0);
+        Assert.Same(entry, state.GetEntry(0));
+
+        var pages = TestKit.Make<Journal.JournalPages>("Pages", ("m_FgPage", Page("Front", out _, out _)), ("m_BgPage", Page("Back", out var title, out var pageLabel)));
+        pages.ShowEntry(state.GetEntry(0), 1, state.NumUnlocked);
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("JOURNAL_INN_TITLE", title.text);
+        Assert.Equal("1/1", pageLabel.text);
+    }
 }
