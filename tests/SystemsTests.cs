@@ -59,7 +59,7 @@ public class SystemsTests
     }
 
     [Fact]
-    public void ABetRaisedAndConfirmedTakesTheStakeFromThePlayer()
+    public void ABetRaisedAndConfirmedTakesTheStakeAndAWinPaysThePot()
     {
         EngineLoop.Reset();
         Resources.Clear();
@@ -91,6 +91,17 @@ public class SystemsTests
         Assert.Equal(20, spent.value);
         Assert.Equal(80, money.value);
         Assert.False(bet.gameObject.activeSelf);
+
+        // The director pays out the round: the pot is twice the stake.
+        var opponent = TestKit.Asset<IntVar>();
+        var netProfit = TestKit.Asset<IntVar>();
+        var award = (DirectorSystem.Direction)Host.Scenes.Asset(null, "DirectorSystem.AwardWinnings",
+            ("playerWon", Ref<BoolRef>(true)), ("singleBetAmount", Ref<IntRef>(var: spent)), ("playerMoney", money),
+            ("opponentMoney", opponent), ("netProfit", netProfit), ("roundCount", TestKit.Asset<IntVar>()), ("ignoreSuspicion", true));
+        award.Start();
+        Assert.Equal(120, money.value);
+        Assert.Equal(20, netProfit.value);
+        Assert.Equal(0, opponent.value);
     }
 
     [Fact]
