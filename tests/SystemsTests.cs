@@ -104,19 +104,27 @@ public class SystemsTests
         Assert.Equal(0, opponent.value);
     }
 
-    [Fact]
-    public void MistakesRaiseSuspicionAndPastTheLimitTheFullEventsListenerRuns()
+    /// <summary>The suspicion system asset with its vars, on a fresh engine with the managers' assets.</summary>
+    static SuspicionSystem Suspicion(out FloatVar suspicion, out GameEvent full, int segments = 4)
     {
         EngineLoop.Reset();
         Host.Scenes.AddAssets();
-        var suspicion = TestKit.Asset<FloatVar>();
-        var full = TestKit.Asset<GameEvent>();
-        var system = TestKit.Asset<SuspicionSystem>(null,
-            ("suspicion", suspicion), ("m_targetSuspicion", TestKit.Asset<FloatVar>()), ("segmentCount", TestKit.Asset<IntVar>()),
+        suspicion = TestKit.Asset<FloatVar>();
+        full = TestKit.Asset<GameEvent>();
+        var segmentCount = TestKit.Asset<IntVar>();
+        segmentCount.value = segments;
+        return TestKit.Asset<SuspicionSystem>(null,
+            ("suspicion", suspicion), ("m_targetSuspicion", TestKit.Asset<FloatVar>()), ("segmentCount", segmentCount),
             ("suspicionFull", full), ("suspicionContext", TestKit.Asset<SuspicionContextVar>()), ("mistakeEvent", TestKit.Asset<GameEvent>()),
             ("suspicionSliding", TestKit.Asset<SyncEvent>()), ("slideTimeCurve", new AnimationCurve(new Keyframe(0f, 0.5f))),
             ("suspicionMessage", TestKit.Asset<StringVar>()), ("hideBar", TestKit.Asset<BoolVar>()), ("lockSuspicion", TestKit.Asset<BoolVar>()),
             ("useFreeplaySuspicion", TestKit.Asset<BoolVar>()));
+    }
+
+    [Fact]
+    public void MistakesRaiseSuspicionAndPastTheLimitTheFullEventsListenerRuns()
+    {
+        var system = Suspicion(out var suspicion, out var full);
         int caught = 0;
         var response = new UnityEngine.Events.UnityEvent();
         response.AddListener(() => caught++);
@@ -317,5 +325,56 @@ public class SystemsTests
         EngineLoop.RunSeconds(1f);
         Assert.Equal("JOURNAL_INN_TITLE", title.text);
         Assert.Equal("1/1", pageLabel.text);
+    }
+
+    [Fact]
+    public void ALostRoundCollapsesSuspicionToItsSegmentAndALockHoldsIt()
+    {
+        var system = Suspicion(out var suspicion, out _, segments: 4);
+        TestKit.Make<SuspicionController>("Suspicion", ("system", system));
+        system.Mistake(0.6f);
+        EngineLoop.RunSeconds(1f);
+
+        system.CollapseIncompleteSegment();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(0.5f, suspicion.value, 3);
+
+        TestKit.Get<BoolVar>(system, "lockSuspicion").value = true;
+        system.Mistake(0.3f);
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(0.5f, suspicion.value, 3);
+    }
+
+    [Fact]
+    public void AQuietUnlockIsNotAnnouncedAndTogglingLocksItAgain()
+    {
+        EngineLoop.Reset();
+        var strategy = TestKit.Asset<Strategy>();
+        strategy.id = 7;
+        var manager = TestKit.Asset<StrategyManager>(null,
+            ("strategies", new[] { strategy }), ("unlockStates", new bool[1]), ("unlockedStrategy", TestKit.Asset<StrategyVar>()),
+            ("currentStrategy", TestKit.Asset<StrategyVar>()));
+        var announced = 0;
+        manager.StrategyUnlocked += _ => announced++;
+
+        manager.Unlock(7, silent: true);
+        Assert.True(manager.IsUnlocked(strategy));
+        Assert.Equal(0, announced);
+        manager.ToggleLockedState(7);
+        Assert.False(manager.IsUnlocked(strategy));
+        Assert.Equal(0, manager.TotalUnlocked);
+    }
+
+    [Fact]
+    public void TheSplashScreenRunsOnRealTimeWhileTheGameIsPaused()
+    {
+        EngineLoop.Reset();
+        Host.Scenes.AddAll();
+        SceneManager.LoadScene(Host.Scenes.First);
+        EngineLoop.RunFrame();
+        Time.timeScale = 0f;
+        var pausedAt = Time.time;
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == Host.Scenes.Title, 600));
+        Assert.Equal(pausedAt, Time.time);
     }
 }
