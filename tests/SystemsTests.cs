@@ -58,27 +58,34 @@ public class SystemsTests
         return button;
     }
 
+    /// <summary>The betting dialog as its scene holds it (hidden), with the player's money var.</summary>
+    static BettingUI Betting(out IntVar money, out IntVar spent, out UI.UIButton confirm, out UI.UIButton cancel)
+    {
+        EngineLoop.Reset();
+        Host.Scenes.AddAssets();
+        money = TestKit.Asset<IntVar>();
+        money.value = 100;
+        spent = TestKit.Asset<IntVar>();
+        TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
+        confirm = Button("Confirm");
+        cancel = Button("Cancel");
+        var bet = TestKit.Make<BettingUI>("Betting UI",
+            ("m_MoneyChangeComplete", TestKit.Asset<SyncEvent>()), ("m_AmountLabel", new GameObject("Amount").AddComponent<TMPro.TextMeshProUGUI>()),
+            ("m_IncreaseButton", Button("Increase")), ("m_DecreaseButton", Button("Decrease")), ("m_ConfirmButton", confirm),
+            ("m_ConfirmLabel", confirm.gameObject.AddComponent<Fentafen.Localisation.LocalisedText>()),
+            ("m_CancelButton", cancel), ("m_TransactionResultVar", TestKit.Asset<BoolVar>()), ("m_TransactionAmountVar", TestKit.Asset<IntVar>()),
+            ("m_MoneyVar", money), ("m_SpentVar", spent), ("m_RepeatDelayCurve", new AnimationCurve(new Keyframe(0f, 0.5f))),
+            ("m_RefreshTriggers", new GameEvent[0]), ("m_DoubleDownShowable", new GameObject("Double Down").AddComponent<UI.UIShowable>()),
+            ("m_ValueChangeButtons", new GameObject("Value Buttons")));
+        bet.gameObject.SetActive(false);
+        EngineLoop.RunFrame();
+        return bet;
+    }
+
     [Fact]
     public void ABetRaisedAndConfirmedTakesTheStakeAndAWinPaysThePot()
     {
-        EngineLoop.Reset();
-        Resources.Clear();
-        Host.Scenes.AddAssets();
-        TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
-        var money = TestKit.Asset<IntVar>();
-        money.value = 100;
-        var spent = TestKit.Asset<IntVar>();
-        var confirm = Button("Confirm");
-        var label = confirm.gameObject.AddComponent<Fentafen.Localisation.LocalisedText>();
-        var doubleDown = new GameObject("Double Down").AddComponent<UI.UIShowable>();
-        var bet = TestKit.Make<BettingUI>("Betting UI",
-            ("m_MoneyChangeComplete", TestKit.Asset<SyncEvent>()), ("m_AmountLabel", new GameObject("Amount").AddComponent<TMPro.TextMeshProUGUI>()),
-            ("m_IncreaseButton", Button("Increase")), ("m_DecreaseButton", Button("Decrease")), ("m_ConfirmButton", confirm), ("m_ConfirmLabel", label),
-            ("m_CancelButton", Button("Cancel")), ("m_TransactionResultVar", TestKit.Asset<BoolVar>()), ("m_TransactionAmountVar", TestKit.Asset<IntVar>()),
-            ("m_MoneyVar", money), ("m_SpentVar", spent), ("m_RepeatDelayCurve", new AnimationCurve(new Keyframe(0f, 0.5f))),
-            ("m_RefreshTriggers", new GameEvent[0]), ("m_DoubleDownShowable", doubleDown), ("m_ValueChangeButtons", new GameObject("Value Buttons")));
-        bet.gameObject.SetActive(false);
-        EngineLoop.RunFrame();
+        var bet = Betting(out var money, out var spent, out var confirm, out _);
 
         var result = bet.Show(BettingUI.Preset, 10, isAdjustable: true, minimum: 10, maximum: 50);
         EngineLoop.RunFrame();
@@ -376,5 +383,20 @@ public class SystemsTests
         var pausedAt = Time.time;
         Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == Host.Scenes.Title, 600));
         Assert.Equal(pausedAt, Time.time);
+    }
+
+    [Fact]
+    public void ABetThePlayerCannotAffordCannotBeCancelledAndConfirmingItTakesNothing()
+    {
+        var bet = Betting(out var money, out var spent, out var confirm, out var cancel);
+
+        var result = bet.Show(BettingUI.Preset, 150, isAdjustable: false, minimum: 150);
+        EngineLoop.RunFrame();
+        Assert.False(cancel.gameObject.activeSelf);
+        confirm.Click();
+
+        Assert.False(result.value);
+        Assert.Equal(100, money.value);
+        Assert.Equal(0, spent.value);
     }
 }
