@@ -1,0 +1,174 @@
+// Director: sequences of directions run by the DirectorController, their branches, stops and resumes
+// after a snapshot; techniques' directions run their acts on the active mini scene.
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using DirectorSystem;
+using Save;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class DirectorTests
+{
+    const BindingFlags All = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+    static void SetField(object target, string field, object value)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, All | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new System.MissingFieldException(target.GetType().Name, field);
+    }
+
+    /// <summary>A direction asset of the named DirectorSystem type, in the sequence, with its serialized fields.</summary>
+    static Direction Dir(Sequence sequence, string type, params (string field, object value)[] fields)
+    {
+        var direction = (Direction)ScriptableObject.CreateInstance(typeof(Direction).Assembly.GetType("DirectorSystem." + type));
+        direction.name = type;
+        foreach (var (field, value) in fields) SetField(direction, field, value);
+        direction.Sequence = sequence;
+        return direction;
+    }
+
+    static BoolRef Const(bool value) => new BoolRef { _mode = RefMode.Constant, _constant = value };
+    static BoolRef Of(BoolVar var) => new BoolRef { _mode = RefMode.Variable, _var = var };
+    static FloatRef Const(float value) => new FloatRef { _mode = RefMode.Constant, _constant = value };
+
+    /// <summary>Joins the directions in order, each leaving for the next when it stops.</summary>
+    static void Chain(params Direction[] directions)
+    {
+        for (int i = 0; i + 1 < directions.Length; i++)
+            directions[i].AddTransition(new Transition { name = "next", from = directions[i], to = directions[i + 1], condition = Const(true) });
+    }
+
+    static Sequence NewSequence(string name)
+    {
+        var sequence = ScriptableObject.CreateInstance<Sequence>();
+        sequence.name = name;
+        SetField(sequence, "m_IncludeInSets", new List<SequenceSet>());
+        return sequence;
+    }
+
+    /// <summary>The save manager asset, loadable by its path, saying whether a snapshot is loading.</summary>
+    static SaveManager Saves(bool loadingSnapshot)
+    {
+        var saves = ScriptableObject.CreateInstance<SaveManager>();
+        foreach (var flag in new[] { "m_IsSaving", "m_IsLoading", "m_IsLoadingSnapshot", "m_IsResumingAfterLoad", "m_IsRecentlyLoaded" })
+            SetField(saves, flag, ScriptableObject.CreateInstance<BoolVar>());
+        SetField(saves, "m_PreventAutoSave", new BoolVar[0]);
+        ((BoolVar)typeof(SaveManager).GetField("m_IsLoadingSnapshot", All).GetValue(saves)).value = loadingSnapshot;
+        Resources.Register("Save Manager", saves);
+        return saves;
+    }
+
+    static DirectorController Controller(params Sequence[] startSequences)
+    {
+        var controller = new GameObject("Director").AddComponent<DirectorController>();
+        SetField(controller, "m_StartSequences", startSequences.ToList());
+        SetField(controller, "m_ResumableSequences", new List<Sequence>());
+        return controller;
+    }
+
+    class Counter : IGameEventListener
+    {
+        public int raised;
+        public void OnEventRaised(GameEvent raisedEvent) => raised++;
+    }
+
+    static void Reset()
+    {
+        EngineLoop.Reset();
+        Resources.Clear();
+    }
+
+    [Fact]
+    public void StartSequenceRunsItsDirectionsInTurnToItsEnd()
+    {
+        Reset();
+        Saves(loadingSnapshot: false);
+        var dealt = ScriptableObject.CreateInstance<BoolVar>();
+        var sequence = NewSequence("Deal");
+        var set = Dir(sequence, "SetBoolVar", ("var", dealt), ("value", Const(true)));
+        var wait = Dir(sequence, "WaitForSeconds", ("waitDuration", Const(1f)));
+        var exit = Dir(sequence, "ExitSequence");
+        Chain(set, wait, exit);
+        sequence.StartDirection = set;
+        var ended = new Counter();
+        sequence.RegisterListener(ended);
+
+        var controller = Controller(sequence);
+        EngineLoop.RunFrame(0.1f);
+        Assert.True(dealt.value);
+        Assert.Same(wait, sequence.CurrentDirection);
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(controller.IsSequenceRunning(sequence));
+
+        EngineLoop.RunSeconds(1f);
+        Assert.False(controller.IsSequenceRunning(sequence));
+        Assert.Null(sequence.CurrentDirection);
+        Assert.Equal(1, ended.raised);
+    }
+
+    [Fact]
+    public void TransitionConditionChoosesTheBranch()
+    {
+        Reset();
+        var toLeft = ScriptableObject.CreateInstance<BoolVar>();
+        var wentLeft = ScriptableObject.CreateInstance<BoolVar>();
+        var wentRight = ScriptableObject.CreateInstance<BoolVar>();
+        var sequence = NewSequence("Fork");
+        var fork = Dir(sequence, "Immediate");
+        var left = Dir(sequence, "SetBoolVar", ("var", wentLeft), ("value", Const(true)));
+        var right = Dir(sequence, "SetBoolVar", ("var", wentRight), ("value", Const(true)));
+        var exit = Dir(sequence, "ExitSequence");
+        fork.AddTransition(new Transition { name = "left", from = fork, to = left, condition = Of(toLeft) });
+        fork.AddTransition(new Transition { name = "right", from = fork, to = right, condition = Const(true) });
+        Chain(left, exit);
+        Chain(right, exit);
+        sequence.StartDirection = fork;
+        var controller = Controller();
+        EngineLoop.RunFrame();
+
+        toLeft.value = true;
+        controller.StartSequence(sequence);
+        Assert.True(wentLeft.value);
+        Assert.False(wentRight.value);
+        Assert.False(controller.IsSequenceRunning(sequence));
+
+        wentLeft.value = false;
+        toLeft.value = false;
+        controller.StartSequence(sequence);
+        Assert.False(wentLeft.value);
+        Assert.True(wentRight.value);
+    }
+
+    [Fact]
+    public void StoppedSequenceNoLongerFollowsItsDirections()
+    {
+        Reset();
+        var go = ScriptableObject.CreateInstance<GameEvent>();
+        var after = ScriptableObject.CreateInstance<BoolVar>();
+        var sequence = NewSequence("Held");
+        var hold = Dir(sequence, "HoldForEvent", ("continueAfter", go));
+        var set = Dir(sequence, "SetBoolVar", ("var", after), ("value", Const(true)));
+        Chain(hold, set);
+        sequence.StartDirection = hold;
+        var ended = new Counter();
+        sequence.RegisterListener(ended);
+        var controller = Controller();
+        EngineLoop.RunFrame();
+        controller.StartSequence(sequence);
+        EngineLoop.RunFrame();
+
+        controller.StopSequence(sequence);
+        go.Raise();
+        EngineLoop.RunFrame();
+
+        Assert.False(controller.IsSequenceRunning(sequence));
+        Assert.False(after.value);
+        Assert.Equal(1, ended.raised);
+    }
+}
