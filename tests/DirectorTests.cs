@@ -82,6 +82,7 @@ public class DirectorTests
     {
         EngineLoop.Reset();
         Resources.Clear();
+        typeof(SaveManager).GetField("ms_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
     }
 
     [Fact]
@@ -170,5 +171,47 @@ public class DirectorTests
         Assert.False(controller.IsSequenceRunning(sequence));
         Assert.False(after.value);
         Assert.Equal(1, ended.raised);
+    }
+
+    [Fact]
+    public void SnapshotResumesTheDirectionsThatWereRunning()
+    {
+        Reset();
+        var saves = Saves(loadingSnapshot: false);
+        var go = ScriptableObject.CreateInstance<GameEvent>();
+        var after = ScriptableObject.CreateInstance<BoolVar>();
+        var sequence = NewSequence("Tavern");
+        var checkpoint = Dir(sequence, "Checkpoint", ("m_SaveID", "tavern"));
+        var hold = Dir(sequence, "HoldForEvent", ("continueAfter", go));
+        var set = Dir(sequence, "SetBoolVar", ("var", after), ("value", Const(true)));
+        Chain(checkpoint, hold, set, Dir(sequence, "ExitSequence"));
+        sequence.StartDirection = checkpoint;
+        var controller = Controller(sequence);
+        EngineLoop.RunFrame();
+        Assert.Same(hold, sequence.CurrentDirection);
+
+        SaveSystem.BeginSave("snapshot");
+        typeof(SaveManager).GetMethod("WriteDirector", All).Invoke(saves, null);
+        SaveSystem.EndSave("snapshot");
+        Object.Destroy(controller.gameObject);
+        EngineLoop.RunFrame();
+        Assert.Null(sequence.CurrentDirection);
+
+        // The scene loads again from the snapshot: its controller starts nothing and resumes the saved directions.
+        saves = Saves(loadingSnapshot: true);
+        controller = Controller();
+        SetField(controller, "m_ResumableSequences", new List<Sequence> { sequence });
+        EngineLoop.RunFrame();
+        var toResume = new HashSet<Direction>();
+        SaveSystem.BeginLoad("snapshot");
+        typeof(SaveManager).GetMethod("ReadDirector", All).Invoke(saves, new object[] { toResume });
+        SaveSystem.EndLoad("snapshot");
+        controller.ResumeDirections(toResume.ToArray());
+        Assert.Same(hold, sequence.CurrentDirection);
+
+        go.Raise();
+        EngineLoop.RunFrame();
+        Assert.True(after.value);
+        Assert.False(controller.IsSequenceRunning(sequence));
     }
 }
