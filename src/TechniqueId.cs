@@ -17,7 +17,7 @@ public class TechniqueId : ScriptableObject
     /// </summary>
     private bool IsLoaded => miniScene.value != null;
 
-    public void Load(TechniqueSuspicionSettings suspicionSettings)
+    public void Load(TechniqueSuspicionSettings suspicionSettings = null)
     {
         // instantiate the prefab and hold onto our object
         if (!IsLoaded)
