@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using DirectorSystem;
 using Save;
+using Spine;
+using Spine.Unity;
 using UnityEngine;
 using Xunit;
 
@@ -213,5 +215,83 @@ public class DirectorTests
         EngineLoop.RunFrame();
         Assert.True(after.value);
         Assert.False(controller.IsSequenceRunning(sequence));
+    }
+
+    // ---- Techniques: each direction runs its act on the active mini scene and waits for the act's finished event.
+
+    /// <summary>The managers' assets, the suspicion system and the technique-finished event an act needs when it turns on.</summary>
+    static (SuspicionSystem suspicion, SyncEvent finished) TechniqueSetup()
+    {
+        Reset();
+        Host.Scenes.AddAssets();
+        var suspicion = ScriptableObject.CreateInstance<SuspicionSystem>();
+        SetField(suspicion, "suspicionContext", ScriptableObject.CreateInstance<SuspicionContextVar>());
+        var finished = ScriptableObject.CreateInstance<SyncEvent>();
+        finished.name = "Finished Technique";
+        return (suspicion, finished);
+    }
+
+    /// <summary>The act on a mini scene made active, as a loaded technique prefab: fields set while inactive, the act itself off until run.</summary>
+    static T Act<T>(SuspicionSystem suspicion, SyncEvent finished, params (string field, object value)[] fields) where T : Technique
+    {
+        var miniScene = new GameObject(typeof(T).Name);
+        miniScene.SetActive(false);
+        miniScene.AddComponent<MiniScene>();
+        var act = miniScene.AddComponent<T>();
+        SetField(act, "finishedTechnique", finished);
+        SetField(act, "suspicionSystem", suspicion);
+        foreach (var (field, value) in fields) SetField(act, field, value);
+        act.enabled = false;
+        miniScene.SetActive(true);
+        MiniSceneManager.ActiveMiniScene = miniScene;
+        return act;
+    }
+
+    static SkeletonAnimation Skeleton(string name, params string[] animations)
+    {
+        var data = new SkeletonData { Name = name };
+        data.AddBone("root");
+        foreach (var animation in animations) data.Animations.Add(new Spine.Animation(animation, 0.5f));
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var skeleton = go.AddComponent<SkeletonAnimation>();
+        skeleton.skeletonDataAsset = SkeletonDataAsset.CreateRuntimeInstance(data);
+        go.SetActive(true);
+        return skeleton;
+    }
+
+    /// <summary>A sequence running the technique's direction, then marking that it moved on.</summary>
+    static (Sequence sequence, BoolVar movedOn) TechniqueSequence(string direction, params (string field, object value)[] fields)
+    {
+        var movedOn = ScriptableObject.CreateInstance<BoolVar>();
+        var sequence = NewSequence(direction);
+        var technique = Dir(sequence, direction, fields);
+        Chain(technique, Dir(sequence, "SetBoolVar", ("var", movedOn), ("value", Const(true))));
+        sequence.StartDirection = technique;
+        return (sequence, movedOn);
+    }
+
+    [Fact]
+    public void DeckSquareWaitsAtTheBarrierThenSquaresTheDeckAndFinishes()
+    {
+        var (suspicion, finished) = TechniqueSetup();
+        var barrier = ScriptableObject.CreateInstance<StringVar>();
+        var phases = TestKit.Asset<TechniquePhaseController>(null, ("barrier", barrier), ("completed", ScriptableObject.CreateInstance<StringVar>()));
+        var act = Act<DeckSquareAct>(suspicion, finished, ("techPhaseController", phases),
+            ("skeletonAnimation", Skeleton("deck", "injog", "outjog", "square")), ("injogOutjogSquareAnims", new[] { "injog", "outjog", "square" }));
+        var (sequence, movedOn) = TechniqueSequence("DeckSquare", ("finishedTechnique", finished));
+        var controller = Controller();
+        barrier.value = "start";
+
+        controller.StartSequence(sequence);
+        EngineLoop.RunSeconds(2f);
+        Assert.True(act.enabled);
+        Assert.False(movedOn.value);
+
+        // The dialogue lets the technique on past its first phase.
+        phases.ClearBarrier();
+        EngineLoop.RunSeconds(2f);
+        Assert.False(act.enabled);
+        Assert.True(movedOn.value);
     }
 }
