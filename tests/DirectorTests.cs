@@ -247,11 +247,12 @@ public class DirectorTests
         return act;
     }
 
-    static SkeletonAnimation Skeleton(string name, params string[] animations)
+    static SkeletonAnimation Skeleton(string name, float duration, params string[] animations)
     {
         var data = new SkeletonData { Name = name };
         data.AddBone("root");
-        foreach (var animation in animations) data.Animations.Add(new Spine.Animation(animation, 0.5f));
+        foreach (var animation in animations) data.Animations.Add(new Spine.Animation(animation, duration *= 2));
+        foreach (var skin in new[] { "dealer", "no card" }) data.Skins.Add(new Skin(skin));
         var go = new GameObject(name);
         go.SetActive(false);
         var skeleton = go.AddComponent<SkeletonAnimation>();
@@ -278,7 +279,7 @@ public class DirectorTests
         var barrier = ScriptableObject.CreateInstance<StringVar>();
         var phases = TestKit.Asset<TechniquePhaseController>(null, ("barrier", barrier), ("completed", ScriptableObject.CreateInstance<StringVar>()));
         var act = Act<DeckSquareAct>(suspicion, finished, ("techPhaseController", phases),
-            ("skeletonAnimation", Skeleton("deck", "injog", "outjog", "square")), ("injogOutjogSquareAnims", new[] { "injog", "outjog", "square" }));
+            ("skeletonAnimation", Skeleton("deck", 0.25f, "injog", "outjog", "square")), ("injogOutjogSquareAnims", new[] { "injog", "outjog", "square" }));
         var (sequence, movedOn) = TechniqueSequence("DeckSquare", ("finishedTechnique", finished));
         var controller = Controller();
         barrier.value = "start";
@@ -290,7 +291,29 @@ public class DirectorTests
 
         // The dialogue lets the technique on past its first phase.
         phases.ClearBarrier();
-        EngineLoop.RunSeconds(2f);
+        EngineLoop.RunSeconds(4f);
+        Assert.False(act.enabled);
+        Assert.True(movedOn.value);
+    }
+
+    [Fact]
+    public void OpponentDealPlaysTheDealForTheTableSizeThenFinishes()
+    {
+        var (suspicion, finished) = TechniqueSetup();
+        // Each deal takes longer than the last: 1 s for three players, 2 s for four, 4 s for five.
+        var act = Act<OpponentDealAct>(suspicion, finished,
+            ("body", Skeleton("dealer", 0.5f, "body3", "body4", "body5")), ("hand", Skeleton("dealer hand", 0.5f, "hand3", "hand4", "hand5")),
+            ("bodyAnims", new[] { "body3", "body4", "body5" }), ("handAnims", new[] { "hand3", "hand4", "hand5" }),
+            ("dealerSkin", "dealer"), ("dealerHandSkin", "dealer"), ("noCardDealtSkin", "no card"));
+        var (sequence, movedOn) = TechniqueSequence("OpponentDeal", ("finishedTechnique", finished), ("playerCount", new IntRef { _constant = 4 }));
+        var controller = Controller();
+
+        controller.StartSequence(sequence);
+        EngineLoop.RunSeconds(1.5f);
+        Assert.True(act.enabled);
+        Assert.False(movedOn.value);
+
+        EngineLoop.RunSeconds(1f);
         Assert.False(act.enabled);
         Assert.True(movedOn.value);
     }
