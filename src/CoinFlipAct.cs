@@ -415,7 +415,7 @@ public class CoinFlipAct : Technique
         float step = coinTrack.AnimationEnd;
         float movementValue = 0f;
 
-        if (!m_controllerInputDevice) m_pressInteraction.Activate();
+        if (!m_controllerInputDevice) m_pressInteraction.Activate(InteractionType.Pressed);
         else if (!m_previewMode) m_controllerInstructions.SetActive(true);
 
         float waitTime = 0.5f;

@@ -1,4 +1,5 @@
 using Interactions;
+using Spine;
 using Spine.Unity;
 using Spine.Unity.AttachmentTools;
 using System;
