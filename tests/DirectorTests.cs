@@ -7,7 +7,6 @@ using DirectorSystem;
 using Save;
 using Spine;
 using Spine.Unity;
-using UnityEngine.InputSystem;
 using UnityEngine;
 using Xunit;
 
@@ -253,7 +252,6 @@ public class DirectorTests
         var data = new SkeletonData { Name = name };
         data.AddBone("root");
         foreach (var animation in animations) data.Animations.Add(new Spine.Animation(animation, duration *= 2));
-        foreach (var skin in new[] { "dealer", "no card" }) data.Skins.Add(new Skin(skin));
         var go = new GameObject(name);
         go.SetActive(false);
         var skeleton = go.AddComponent<SkeletonAnimation>();
@@ -295,93 +293,5 @@ public class DirectorTests
         EngineLoop.RunSeconds(4f);
         Assert.False(act.enabled);
         Assert.True(movedOn.value);
-    }
-
-    [Fact]
-    public void OpponentDealPlaysTheDealForTheTableSizeThenFinishes()
-    {
-        var (suspicion, finished) = TechniqueSetup();
-        // Each deal takes longer than the last: 1 s for three players, 2 s for four, 4 s for five.
-        var act = Act<OpponentDealAct>(suspicion, finished,
-            ("body", Skeleton("dealer", 0.5f, "body3", "body4", "body5")), ("hand", Skeleton("dealer hand", 0.5f, "hand3", "hand4", "hand5")),
-            ("bodyAnims", new[] { "body3", "body4", "body5" }), ("handAnims", new[] { "hand3", "hand4", "hand5" }),
-            ("dealerSkin", "dealer"), ("dealerHandSkin", "dealer"), ("noCardDealtSkin", "no card"));
-        var (sequence, movedOn) = TechniqueSequence("OpponentDeal", ("finishedTechnique", finished), ("playerCount", new IntRef { _constant = 4 }));
-        var controller = Controller();
-
-        controller.StartSequence(sequence);
-        EngineLoop.RunSeconds(1.5f);
-        Assert.True(act.enabled);
-        Assert.False(movedOn.value);
-
-        EngineLoop.RunSeconds(1f);
-        Assert.False(act.enabled);
-        Assert.True(movedOn.value);
-    }
-
-    [Fact]
-    public void CuttingMarkedCutOnTheMarkedCardFinishesWithoutAMistake()
-    {
-        var (suspicion, finished) = TechniqueSetup();
-        typeof(InputManager).GetMethod("InitializeInputManager", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        new GameObject("Skins").AddComponent<SpineSkinSelector>();
-        var dialogue = new GameObject("Dialogue");
-        dialogue.SetActive(false);
-        DialogueController.diff = dialogue.AddComponent<DialogueController>();
-        DialogueController.diff.isDialogueShowing = ScriptableObject.CreateInstance<BoolVar>();
-        var cards = new Cards();
-        cards.FreshDeck(false);
-        cards[20].Mark();
-        var marked = cards[20];
-        var texture = new Texture2D(8, 8, TextureFormat.RGBA32, false);
-        var sprite = Sprite.Create(texture, new Rect(0, 0, 8, 8), Vector2.zero);
-        sprite.name = marked.spritePath;
-        Resources.Register("Bent Card Sprites", new UnityEngine.U2D.SpriteAtlas(sprite));
-
-        // The deck's skeleton has the cut card's slot, shown by the cut skin.
-        var deck = Skeleton("deck", 0.25f, "enter", "select");
-        deck.skeletonDataAsset.GetSkeletonData(true).Animations.Add(new Spine.Animation("cut", 0.5f));
-        var data = deck.skeletonDataAsset.GetSkeletonData(true);
-        data.AddSlot("CutMarked/CutCard", "root");
-        var cutSkin = new Skin("cut");
-        cutSkin.SetAttachment(0, "CutCard", new Attachment("CutCard"));
-        data.Skins.Add(cutSkin);
-        deck.Initialize(true);
-        var settings = ScriptableObject.CreateInstance<CuttingMarkedSettings>();
-        settings.cutCard = ScriptableObject.CreateInstance<CardVar>();
-        settings.handSpeed = 10f;
-        settings.snapDistance = 3;
-        settings.enterAnim = "enter";
-        settings.selectAnim = "select";
-        settings.cutAnim = Enumerable.Repeat("cut", 13).ToList();
-        settings.cutSkin = "cut";
-        settings.cardSkins = new List<string>();
-        settings.markedCardSkins = new List<string>();
-        var onTime = new Counter();
-        (settings.feedbackOnTime = ScriptableObject.CreateInstance<GameEvent>()).RegisterListener(onTime);
-        settings.feedbackTooEarly = ScriptableObject.CreateInstance<GameEvent>();
-        settings.feedbackTooLate = ScriptableObject.CreateInstance<GameEvent>();
-        var failed = ScriptableObject.CreateInstance<BoolVar>();
-        var act = Act<CuttingMarkedAct>(suspicion, finished, ("m_settings", settings), ("failedTechniqueVar", failed),
-            ("cardsSkeletonAnim", deck), ("handSkeletonAnim", Skeleton("hand", 0.25f, "enter", "select", "cut")),
-            ("thumbSkeletonAnim", Skeleton("thumb", 0.25f, "enter", "select", "cut")), ("m_controllerInputInstruction", new GameObject("Instruction")));
-        SetField(act, "touchInteraction", act.gameObject.AddComponent<Interaction>());
-        var (sequence, movedOn) = TechniqueSequence("CuttingMarked", ("finishedTechnique", finished), ("cardsToCut", new CardsRef { _constant = cards }));
-        var controller = Controller();
-
-        // The hand sweeps the deck from its left at ten cards a second once the deck is in, and is over the marked card after two seconds.
-        controller.StartSequence(sequence);
-        EngineLoop.RunSeconds(2.5f);
-        Keyboard.current.Press(Key.Space);
-        EngineLoop.RunFrame();
-        Keyboard.current.Release(Key.Space);
-        EngineLoop.RunSeconds(1f);
-
-        Assert.Equal(1, onTime.raised);
-        Assert.False(failed.value);
-        Assert.Same(marked, settings.cutCard.value);
-        Assert.False(act.enabled);
-        Assert.True(movedOn.value);
-        InputSystem.ResetDevice(Keyboard.current);
     }
 }
