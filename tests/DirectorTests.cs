@@ -217,6 +217,60 @@ public class DirectorTests
         Assert.False(controller.IsSequenceRunning(sequence));
     }
 
+    [Fact]
+    public void StartSequenceWaitsForTheSequenceItStartsToEnd()
+    {
+        Reset();
+        var go = ScriptableObject.CreateInstance<GameEvent>();
+        var done = ScriptableObject.CreateInstance<BoolVar>();
+        var inner = NewSequence("Inner");
+        var hold = Dir(inner, "HoldForEvent", ("continueAfter", go));
+        Chain(hold, Dir(inner, "ExitSequence"));
+        inner.StartDirection = hold;
+        var outer = NewSequence("Outer");
+        var start = Dir(outer, "StartSequence", ("sequenceToStart", inner));
+        Chain(start, Dir(outer, "SetBoolVar", ("var", done), ("value", Const(true))));
+        outer.StartDirection = start;
+        var controller = Controller();
+        EngineLoop.RunFrame();
+
+        controller.StartSequence(outer);
+        EngineLoop.RunFrame();
+        Assert.True(controller.IsSequenceRunning(inner));
+        Assert.Same(start, outer.CurrentDirection);
+
+        go.Raise();
+        EngineLoop.RunFrame();
+        Assert.False(controller.IsSequenceRunning(inner));
+        Assert.True(done.value);
+    }
+
+    [Fact]
+    public void MultiDirectionFollowsTheFirstOfItsDirectionsToFinishAndStopsTheOthers()
+    {
+        Reset();
+        var go = ScriptableObject.CreateInstance<GameEvent>();
+        var byEvent = ScriptableObject.CreateInstance<BoolVar>();
+        var byTime = ScriptableObject.CreateInstance<BoolVar>();
+        var sequence = NewSequence("Race");
+        var hold = Dir(sequence, "HoldForEvent", ("continueAfter", go));
+        var wait = Dir(sequence, "WaitForSeconds", ("waitDuration", Const(1f)));
+        Chain(hold, Dir(sequence, "SetBoolVar", ("var", byEvent), ("value", Const(true))));
+        Chain(wait, Dir(sequence, "SetBoolVar", ("var", byTime), ("value", Const(true))));
+        var multi = Dir(sequence, "MultiDirection", ("directionsToRun", new List<Direction> { hold, wait }));
+        sequence.StartDirection = multi;
+        var controller = Controller();
+        EngineLoop.RunFrame();
+
+        controller.StartSequence(sequence);
+        EngineLoop.RunSeconds(1.5f);
+        go.Raise();
+        EngineLoop.RunFrame();
+
+        Assert.True(byTime.value);
+        Assert.False(byEvent.value);
+    }
+
     // ---- Techniques: each direction runs its act on the active mini scene and waits for the act's finished event.
 
     /// <summary>The managers' assets, the suspicion system and the technique-finished event an act needs when it turns on.</summary>
