@@ -271,6 +271,32 @@ public class DirectorTests
         Assert.False(byEvent.value);
     }
 
+    [Fact]
+    public void CardDirectionsDealAHandHoldingAtLeastMiniMaxOfOneSuit()
+    {
+        Reset();
+        var deck = ScriptableObject.CreateInstance<CardsVar>();
+        var hand = ScriptableObject.CreateInstance<CardsVar>();
+        deck.value = new Cards();
+        hand.value = new Cards();
+        var sequence = NewSequence("Deal");
+        var fresh = Dir(sequence, "FreshDeck", ("target", deck), ("shuffled", true));
+        var deal = Dir(sequence, "DealCards", ("from", new CardsRef { _mode = RefMode.Variable, _var = deck }),
+            ("to", new CardsRef { _mode = RefMode.Variable, _var = hand }), ("count", new IntRef { _constant = 5 }), ("miniMax", new IntRef { _constant = 4 }));
+        Chain(fresh, deal, Dir(sequence, "ExitSequence"));
+        sequence.StartDirection = fresh;
+        var controller = Controller();
+        EngineLoop.RunFrame();
+
+        controller.StartSequence(sequence);
+
+        Assert.False(controller.IsSequenceRunning(sequence));
+        Assert.Equal(5, hand.value.Count);
+        Assert.Equal(47, deck.value.Count);
+        Assert.True(hand.value.GroupBy(c => c.suitIndex).Max(g => g.Count()) >= 4);
+        Assert.Equal(52, deck.value.Concat(hand.value).Select(c => c.id).Distinct().Count());
+    }
+
     // ---- Techniques: each direction runs its act on the active mini scene and waits for the act's finished event.
 
     /// <summary>The managers' assets, the suspicion system and the technique-finished event an act needs when it turns on.</summary>
