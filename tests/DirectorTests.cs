@@ -272,6 +272,44 @@ public class DirectorTests
     }
 
     [Fact]
+    public void ConditionalMultiDirectionRunsOnlyTheDirectionsWhoseConditionHolds()
+    {
+        Reset();
+        var seen = ScriptableObject.CreateInstance<BoolVar>();
+        var warned = ScriptableObject.CreateInstance<BoolVar>();
+        var ignored = ScriptableObject.CreateInstance<BoolVar>();
+        var sequence = NewSequence("Suspicion");
+        var warn = Dir(sequence, "SetBoolVar", ("var", warned), ("value", Const(true)));
+        var ignore = Dir(sequence, "SetBoolVar", ("var", ignored), ("value", Const(true)));
+        Chain(warn, Dir(sequence, "ExitSequence"));
+        var entryType = typeof(Direction).Assembly.GetType("DirectorSystem.ConditionalMultiDirection+ConditionalDirection");
+        var entries = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(entryType));
+        foreach (var (condition, direction) in new[] { (Of(seen), warn), (Const(true), ignore) })
+        {
+            object entry = System.Activator.CreateInstance(entryType);
+            entryType.GetField("condition").SetValue(entry, condition);
+            entryType.GetField("direction").SetValue(entry, direction);
+            entries.Add(entry);
+        }
+        var choose = Dir(sequence, "ConditionalMultiDirection", ("directions", entries));
+        sequence.StartDirection = choose;
+        var controller = Controller();
+        EngineLoop.RunFrame();
+
+        seen.value = true;
+        controller.StartSequence(sequence);
+        Assert.True(warned.value);
+        Assert.False(ignored.value);
+        Assert.False(controller.IsSequenceRunning(sequence));
+
+        warned.value = false;
+        seen.value = false;
+        controller.StartSequence(sequence);
+        Assert.False(warned.value);
+        Assert.True(ignored.value);
+    }
+
+    [Fact]
     public void CardDirectionsDealAHandHoldingAtLeastMiniMaxOfOneSuit()
     {
         Reset();
