@@ -61,10 +61,13 @@ public class DirectorTests
         foreach (var flag in new[] { "m_IsSaving", "m_IsLoading", "m_IsLoadingSnapshot", "m_IsResumingAfterLoad", "m_IsRecentlyLoaded" })
             SetField(saves, flag, ScriptableObject.CreateInstance<BoolVar>());
         SetField(saves, "m_PreventAutoSave", new BoolVar[0]);
-        ((BoolVar)typeof(SaveManager).GetField("m_IsLoadingSnapshot", All).GetValue(saves)).value = loadingSnapshot;
+        LoadingSnapshot(saves, loadingSnapshot);
         Resources.Register("Save Manager", saves);
         return saves;
     }
+
+    static void LoadingSnapshot(SaveManager saves, bool value) =>
+        ((BoolVar)typeof(SaveManager).GetField("m_IsLoadingSnapshot", All).GetValue(saves)).value = value;
 
     static DirectorController Controller(params Sequence[] startSequences)
     {
@@ -199,11 +202,11 @@ public class DirectorTests
         EngineLoop.RunFrame();
         Assert.Null(sequence.CurrentDirection);
 
-        // The scene loads again from the snapshot: its controller starts nothing and resumes the saved directions.
-        saves = Saves(loadingSnapshot: true);
-        controller = Controller();
-        SetField(controller, "m_ResumableSequences", new List<Sequence> { sequence });
+        // The scene loads again from the snapshot: its controller starts none of its start sequences and resumes the saved directions.
+        LoadingSnapshot(saves, true);
+        controller = Controller(sequence);
         EngineLoop.RunFrame();
+        Assert.False(controller.IsSequenceRunning(sequence));
         var toResume = new HashSet<Direction>();
         SaveSystem.BeginLoad("snapshot");
         typeof(SaveManager).GetMethod("ReadDirector", All).Invoke(saves, new object[] { toResume });
