@@ -338,6 +338,33 @@ public class DirectorTests
         Assert.Equal(52, deck.value.Concat(hand.value).Select(c => c.id).Distinct().Count());
     }
 
+    [Fact]
+    public void AwardWinningsPaysTheWinnerTwiceTheBetAndKeepsTheNetProfit()
+    {
+        Reset();
+        var won = ScriptableObject.CreateInstance<BoolVar>();
+        var player = ScriptableObject.CreateInstance<IntVar>();
+        var opponent = ScriptableObject.CreateInstance<IntVar>();
+        var profit = ScriptableObject.CreateInstance<IntVar>();
+        var sequence = NewSequence("Round");
+        var award = Dir(sequence, "AwardWinnings", ("playerWon", Of(won)), ("singleBetAmount", new IntRef { _constant = 10 }),
+            ("playerMoney", player), ("opponentMoney", opponent), ("netProfit", profit), ("roundCount", ScriptableObject.CreateInstance<IntVar>()),
+            ("ignoreSuspicion", true), ("invertAwardedWinnings", Const(false)));
+        Chain(award, Dir(sequence, "ExitSequence"));
+        sequence.StartDirection = award;
+        var controller = Controller();
+        EngineLoop.RunFrame();
+
+        won.value = true;
+        controller.StartSequence(sequence);
+        Assert.Equal((20, 0, 10), (player.value, opponent.value, profit.value));
+
+        won.value = false;
+        controller.StartSequence(sequence);
+        Assert.Equal((20, 20, 0), (player.value, opponent.value, profit.value));
+        Assert.False(controller.IsSequenceRunning(sequence));
+    }
+
     // ---- Techniques: each direction runs its act on the active mini scene and waits for the act's finished event.
 
     /// <summary>The managers' assets, the suspicion system and the technique-finished event an act needs when it turns on.</summary>
