@@ -221,6 +221,54 @@ public class DirectorTests
     }
 
     [Fact]
+    public void ResumedStartSequenceWaitsForItsResumedSequenceWithoutStartingItAgain()
+    {
+        Reset();
+        var saves = Saves(loadingSnapshot: false);
+        var go = ScriptableObject.CreateInstance<GameEvent>();
+        var done = ScriptableObject.CreateInstance<BoolVar>();
+        var betPlaced = ScriptableObject.CreateInstance<BoolVar>();
+        var inner = NewSequence("Bet");
+        var bet = Dir(inner, "SetBoolVar", ("var", betPlaced), ("value", Const(true)));
+        inner.StartDirection = bet;
+        var hold = Dir(inner, "HoldForEvent", ("continueAfter", go));
+        Chain(bet, hold, Dir(inner, "ExitSequence"));
+        var outer = NewSequence("Round");
+        var start = Dir(outer, "StartSequence", ("sequenceToStart", inner));
+        Chain(start, Dir(outer, "SetBoolVar", ("var", done), ("value", Const(true))));
+        outer.StartDirection = start;
+        var controller = Controller(outer);
+        EngineLoop.RunFrame();
+        SaveSystem.BeginSave("snapshot");
+        typeof(SaveManager).GetMethod("WriteDirector", All).Invoke(saves, null);
+        SaveSystem.EndSave("snapshot");
+        Object.Destroy(controller.gameObject);
+        EngineLoop.RunFrame();
+
+        // Loading: the saved directions are read into the save manager's list, then resumed while it says so.
+        betPlaced.value = false;
+        LoadingSnapshot(saves, true);
+        controller = Controller(outer);
+        SetField(controller, "m_ResumableSequences", new List<Sequence> { inner });
+        EngineLoop.RunFrame();
+        var toResume = (HashSet<Direction>)typeof(SaveManager).GetField("m_DirectionsToResume", All).GetValue(saves);
+        SaveSystem.BeginLoad("snapshot");
+        typeof(SaveManager).GetMethod("ReadDirector", All).Invoke(saves, new object[] { toResume });
+        SaveSystem.EndLoad("snapshot");
+        var resuming = (BoolVar)typeof(SaveManager).GetField("m_IsResumingAfterLoad", All).GetValue(saves);
+        resuming.value = true;
+        controller.ResumeDirections(toResume.OrderBy(d => d.Sequence == inner).ToArray());
+        resuming.value = false;
+        Assert.Same(hold, inner.CurrentDirection);
+
+        go.Raise();
+        EngineLoop.RunFrame();
+        Assert.True(done.value);
+        Assert.False(betPlaced.value);
+        Assert.False(controller.IsSequenceRunning(inner));
+    }
+
+    [Fact]
     public void StartSequenceWaitsForTheSequenceItStartsToEnd()
     {
         Reset();
