@@ -113,7 +113,7 @@ public class MoneyDropAct : Technique
             m_LostBannerAnims.Ref()?.Apply(m_settings.m_SurpriseLoseBannerState);
             // On a surprise loss only the lost sound plays, after the configured delay, and
             // neither banner is shown.
-            m_settings.m_LostSfx.Ref()?.Play(delayInSeconds: m_settings.m_SurpriseLoseSfxDelay);
+            m_settings.m_LostSfx.Ref()?.Play(delay: m_settings.m_SurpriseLoseSfxDelay);
         }
         else
         {
