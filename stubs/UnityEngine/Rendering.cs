@@ -11,7 +11,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public string sortingLayerName { get => SortingLayer.IDToName(sortingLayerID); set => sortingLayerID = SortingLayer.NameToID(value); }
         public Material sharedMaterial { get => shared; set { shared = value; materialInstance = null; } }
         /// <summary>As the engine does, the first read makes this renderer its own copy of the shared material.</summary>
         public Material material
@@ -19,13 +18,11 @@ namespace UnityEngine
             get { if (materialInstance == null && shared != null) { materialInstance = new Material(shared); shared = materialInstance; } return materialInstance; }
             set { shared = materialInstance = value; }
         }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
     }
 
     public class MeshRenderer : Renderer { }
 
     public enum SpriteMaskInteraction { None = 0, VisibleInsideMask = 1, VisibleOutsideMask = 2 }
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
 
     public class SpriteRenderer : Renderer
     {
@@ -55,7 +52,6 @@ namespace UnityEngine
         static readonly List<string> names = new List<string> { "Default" };
         /// <summary>Sorting layers are named in the project's settings; here a name gets its id the first time it is asked for.</summary>
         public static int NameToID(string name) { if (!names.Contains(name)) names.Add(name); return names.IndexOf(name); }
-        public static string IDToName(int id) => id >= 0 && id < names.Count ? names[id] : "";
     }
 
     public class Shader : Object
@@ -76,10 +72,13 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => values[name] = value;
         public void SetColor(int id, Color value) => SetColor(Shader.IDToName(id), value);
         public Color GetColor(string name) => values.TryGetValue(name, out var v) ? (Color)v : Color.white;
+        public void SetInt(string name, int value) => values[name] = value;
         public void SetFloat(string name, float value) => values[name] = value;
         public void SetFloat(int id, float value) => SetFloat(Shader.IDToName(id), value);
         public float GetFloat(string name) => Get<float>(name);
         public float GetFloat(int id) => GetFloat(Shader.IDToName(id));
+        /// <summary>The engine keeps integer properties as floats.</summary>
+        public void SetInt(string name, int value) => values[name] = (float)value;
         public void SetVector(string name, Vector4 value) => values[name] = value;
         public void SetVector(int id, Vector4 value) => SetVector(Shader.IDToName(id), value);
     }
@@ -97,13 +96,11 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         Color[] pixels;
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            this.width = width; this.height = height; format = textureFormat;
+            this.width = width; this.height = height;
             pixels = new Color[width * height];
         }
-        public TextureFormat format { get; }
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public void SetPixels(Color[] colors) { if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height"); pixels = (Color[])colors.Clone(); }
         public void Apply() { }
