@@ -125,7 +125,7 @@ public class IntroShuffleUIAltAct : Technique
 
         ObjectExtensions.Ref(m_BottomToTopSfx)?.Play();
         //Then at the same time, the bottom card from the bottom deck flies to the first card from the stack 
-        yield return StartCoroutine(m_bottomUiDisplay.MoveCards(topUIPlacements, m_settings.m_cardMoveSpeed, m_settings.topScale));
+        yield return StartCoroutine(m_bottomUiDisplay.MoveCards(topUIPlacements, m_settings.m_cardMoveSpeed, m_settings.topScale, false));
         yield return techPhaseController.CompletedPhase("cards-up");
 
         ObjectExtensions.Ref(m_TopToBottomSfx)?.Play();
@@ -148,7 +148,7 @@ public class IntroShuffleUIAltAct : Technique
 
     private IEnumerator WithOffset(int offset)
     {
-        var bottomUITransforms = m_bottomUiDisplay.GetCardUIRectTransforms();
+        var bottomUITransforms = m_bottomUiDisplay.GetTransforms();
         var swapPositions = new List<Vector3>();
 
         // Gathers the destination of each tracked slot shifted by offset, wrapping past the last

@@ -874,8 +874,8 @@ public class MarkingDaubAct : Technique, IGameEventListener
             m_interactionBlack.FlushState();
             m_interactionRed.FlushState();
 
-            m_interactionBlack.Activate();
-            m_interactionRed.Activate();
+            m_interactionBlack.Activate(InteractionFlags.Pressed);
+            m_interactionRed.Activate(InteractionFlags.Pressed);
         }
 
         while (true)
@@ -895,8 +895,8 @@ public class MarkingDaubAct : Technique, IGameEventListener
                     m_interactionBlack.FlushState();
                     m_interactionRed.FlushState();
 
-                    m_interactionBlack.Activate();
-                    m_interactionRed.Activate();
+                    m_interactionBlack.Activate(InteractionFlags.Pressed);
+                    m_interactionRed.Activate(InteractionFlags.Pressed);
                 }
 
                 // Black is checked first, so if both are pressed in the same frame black wins.
@@ -1215,28 +1215,28 @@ public class MarkingDaubAct : Technique, IGameEventListener
                             markAnim = this.m_settings.m_playTRAnim[m_index];
                             m_hand[m_hand.Count - 1].MarkDaubCard(
                                 m_pickedColor == ColorPicked.Black ?
-                                    Daub.CardBlackTopRight : Daub.CardTopRight);
+                                    Daub.BlackTopRight : Daub.RedTopRight);
                             break;
 
                         case SelectionDirection.Right:
                             markAnim = this.m_settings.m_playBRAnim[m_index];
                             m_hand[m_hand.Count - 1].MarkDaubCard(
                                 m_pickedColor == ColorPicked.Black ?
-                                    Daub.CardBlackBottomRight : Daub.CardBottomRight);
+                                    Daub.BlackBottomRight : Daub.RedBottomRight);
                             break;
 
                         case SelectionDirection.Bottom:
                             markAnim = this.m_settings.m_playBLAnim[m_index];
                             m_hand[m_hand.Count - 1].MarkDaubCard(
                                 m_pickedColor == ColorPicked.Black ?
-                                    Daub.CardBlackBottomLeft : Daub.CardBottomLeft);
+                                    Daub.BlackBottomLeft : Daub.RedBottomLeft);
                             break;
 
                         case SelectionDirection.Left:
                             markAnim = this.m_settings.m_playTLAnim[m_index];
                             m_hand[m_hand.Count - 1].MarkDaubCard(
                                 m_pickedColor == ColorPicked.Black ?
-                                    Daub.CardBlackTopLeft : Daub.CardTopLeft);
+                                    Daub.BlackTopLeft : Daub.RedTopLeft);
                             break;
                     }
 

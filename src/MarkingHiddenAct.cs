@@ -309,7 +309,7 @@ public class MarkingHiddenAct : Technique {
         scrollSpeed = 0;
         state = State.Stable;
 
-        m_singleCardUI.Initialise(new CardConstraint(CardValue.Ace, Suit.All), flipped:true, showCard:true);
+        m_singleCardUI.Initialise(new CardConstraint(CardValue.Ace, Suit.All), mysteryConstraint:true, displayConstraint:true);
 
         m_playerSkin = SpineSkinSelector.Instance.GetCharacterSkin("Player", skeletonAnim.Skeleton);
         skeletonAnim.Initialize(false);
@@ -444,7 +444,7 @@ public class MarkingHiddenAct : Technique {
                 m_cardInteraction.Deactivate();
 
                 Card card = cards[cardIndex, false];
-                m_singleCardUI.UpdateCardUI(card, smooth:true, animate:false);
+                m_singleCardUI.UpdateCardUI(card, fade:true, limbo:false);
                 // Marking a non-ace sets the failed flag once; it is never cleared here.
                 if (cards[cardIndex, false].value != CardValue.Ace)
                 {

@@ -164,7 +164,7 @@ public class SlipSpringAct : Technique, IGameEventListener
         m_settings.exitTechnique.RegisterListener(this);
         m_settings.m_resetTechnique.RegisterListener(this);
 
-        if(InputManager.Instance.ActiveScheme == GameControlScheme.Controller)
+        if(InputManager.Instance.ActiveScheme == InputManager.Scheme.Gamepad)
         {
             m_controllerInputDevice = true;
             // A controller has no pointer press, so it counts as always pressed and the swipe loop

@@ -159,7 +159,7 @@ public class SpringInjogAct : Technique, IGameEventListener
         // The device scheme is read once here, and the same flag decides which handlers are
         // removed in _OnDisable. Changing device while enabled would leave the handler sets
         // mismatched.
-        if (InputManager.Instance.ActiveScheme == InputData.SchemeEnum.Controller)
+        if (InputManager.Instance.ActiveScheme == InputManager.Scheme.Gamepad)
         {
             m_controllerInputDevice = true;
             // On controller there is no press-and-hold, so the loop treats input as always pressed

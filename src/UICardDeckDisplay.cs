@@ -641,6 +641,20 @@ public class UICardDeckDisplay : MonoBehaviour, IGameEventListener
         yield return new WaitForSeconds(moveSpeed);
     }
 
+    /// <summary>
+    /// Moves and scales one mini card, in its parent's space when local is set, and waits until
+    /// the move is done.
+    /// </summary>
+    public IEnumerator MoveCard(int index, Vector3 cardPosition, float moveSpeed, float scale, bool local)
+    {
+        RectTransform targetTrans = m_deckDisplay[index].GetComponent<RectTransform>();
+        targetTrans.DOComplete();
+        if(local) targetTrans.DOLocalMove(cardPosition, moveSpeed);
+        else targetTrans.DOMove(cardPosition, moveSpeed);
+        targetTrans.DOScale(new Vector3(scale, scale, scale), moveSpeed);
+        yield return new WaitForSeconds(moveSpeed);
+    }
+
     public List<RectTransform> GetTransforms()
     {
         List<RectTransform> tempList = new List<RectTransform>();

@@ -124,6 +124,12 @@ namespace UnityEngine.InputSystem
         public void Press(GamepadButton button) => this[button].Press();
         public void Release(GamepadButton button) => this[button].Release();
 
+        /// <summary>The rumble motors' speeds, kept until reset.</summary>
+        public float lowFrequencyMotorSpeed { get; private set; }
+        public float highFrequencyMotorSpeed { get; private set; }
+        public void SetMotorSpeeds(float lowFrequency, float highFrequency) { lowFrequencyMotorSpeed = lowFrequency; highFrequencyMotorSpeed = highFrequency; }
+        public void ResetHaptics() => SetMotorSpeeds(0f, 0f);
+
         internal override void MakeCurrent() => s_Current = this;
         internal override void OnRemoved() { if (s_Current == this) s_Current = null; }
     }

@@ -34,6 +34,8 @@ namespace Yarn.Unity
         public string currentNodeName { get; private set; }
 
         bool m_Running;
+        /// <summary>True from StartDialogue until the node walk ends or Stop is called.</summary>
+        public bool isDialogueRunning => m_Running;
         string m_NextNode;
         readonly List<(string text, string node)> m_Links = new List<(string, string)>();
 
