@@ -1,0 +1,426 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using DirectorSystem;
+using Spine;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using Animation = Spine.Animation;
+
+/// <summary>
+/// The techniques from the indiscreet deal to the wine spy: each direction runs its act on the active mini scene, the
+/// act plays through over frames (with the player's input where it takes some), and the act's finished event stops
+/// the direction.
+/// </summary>
+[Collection("Engine")]
+public class TechniquesBTests
+{
+    // ---- Fixture: a direction and its act on a MiniScene, wired as the engine loads them ----
+
+    const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+    sealed class CompleteHandler : IDirectionCompleteHandler
+    {
+        public int Completed;
+        public void DirectionComplete(Direction direction) => Completed++;
+    }
+
+    static FieldInfo Field(Type type, string name)
+    {
+        for (var t = type; t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, Fields);
+            if (f != null) return f;
+        }
+        throw new MissingFieldException(type.Name, name);
+    }
+
+    static void Set(object target, string name, object value) => Field(target.GetType(), name).SetValue(target, value);
+    static T Get<T>(object target, string name) => (T)Field(target.GetType(), name).GetValue(target);
+
+    /// <summary>
+    /// What a saved scene or asset holds where the test sets nothing: an asset for each asset reference (vars, events,
+    /// settings, systems), an instance for each serializable class, and empty arrays and lists.
+    /// </summary>
+    static void Fill(object target, int depth = 2)
+    {
+        for (var t = target.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
+            foreach (var f in t.GetFields(Fields).Where(f => !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)))
+            {
+                var type = f.FieldType;
+                var value = f.GetValue(target);
+                if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && value as ScriptableObject == null)
+                {
+                    var asset = ScriptableObject.CreateInstance(type);
+                    asset.name = f.Name;
+                    f.SetValue(target, asset);
+                    if (depth > 0) Fill(asset, depth - 1);
+                }
+                else if (value == null && type.IsArray) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                else if (value == null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(type));
+                else if (value == null && type.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type != typeof(string)
+                         && type.IsSerializable && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null && depth > 0)
+                {
+                    var instance = Activator.CreateInstance(type);
+                    f.SetValue(target, instance);
+                    Fill(instance, depth - 1);
+                }
+            }
+    }
+
+    /// <summary>A skeleton under <paramref name="parent"/> whose data holds a root bone, the "default" skin the skin selector
+    /// dresses characters in, and the named animations (0.5 s each), skins and bones.</summary>
+    static SkeletonAnimation Skeleton(Component parent, string name, string[] animations, string[] skins = null, string[] bones = null)
+    {
+        var data = new SkeletonData { Name = name };
+        data.AddBone("root");
+        foreach (var bone in bones ?? new string[0]) data.AddBone(bone, "root");
+        foreach (var skin in new[] { "default" }.Concat(skins ?? new string[0])) data.Skins.Add(new Skin(skin));
+        foreach (var animation in animations) data.Animations.Add(new Animation(animation, 0.5f));
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        var skeleton = go.AddComponent<SkeletonAnimation>();
+        skeleton.skeletonDataAsset = SkeletonDataAsset.CreateRuntimeInstance(data);
+        return skeleton;
+    }
+
+    static IntRef Int(int value) => new IntRef { _mode = RefMode.Constant, _constant = value };
+    static BoolRef Bool(bool value) => new BoolRef { _mode = RefMode.Constant, _constant = value };
+    static FloatRef Float(float value) => new FloatRef { _mode = RefMode.Constant, _constant = value };
+    static FloatRef Float(FloatVar var) => new FloatRef { _mode = RefMode.Variable, _var = var };
+
+    /// <summary>The input manager asset as the engine loads it from Resources, started as the engine does.</summary>
+    static void StartInput()
+    {
+        if (InputManager.Instance == null)
+        {
+            var manager = ScriptableObject.CreateInstance<InputManager>();
+            foreach (var flag in new[] { "m_BlockGameplayInput", "m_BlockInputForDebug", "m_BlockInputForPause", "m_BlockInputForLoading" })
+                Set(manager, flag, ScriptableObject.CreateInstance<BoolVar>());
+            Set(manager, "m_AllowControlSchemeSwitching", true);
+            manager.Reload();
+            Resources.Register("Input Manager", manager);
+        }
+        typeof(InputManager).GetMethod("InitializeInputManager", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+    }
+
+    /// <summary>The act on its mini scene and the direction that runs it, joined by one finished event.</summary>
+    sealed class Stage<TAct> where TAct : MonoBehaviour
+    {
+        public GameObject Scene;
+        public TAct Act;
+        public Direction Direction;
+        public SyncEvent Finished;
+        public readonly CompleteHandler Handler = new CompleteHandler();
+
+        /// <summary>Runs frames until the direction completes, at most <paramref name="count"/>.</summary>
+        public void Frames(int count, float dt = 1f / 30f)
+        {
+            for (int i = 0; i < count && Handler.Completed == 0; i++) EngineLoop.RunFrame(dt);
+        }
+    }
+
+    /// <summary>
+    /// Makes the mini scene (inactive while it is wired, as a loading scene is) with the act on it, disabled until
+    /// it runs, every serialized field filled; the skin selector that dresses the player and the accomplice; and the
+    /// direction, whose <paramref name="eventField"/> holds the same finished event as a technique act. The mini
+    /// scene becomes the active one through the Mini Scene Manager asset. <paramref name="wire"/> sets what a test
+    /// needs beyond that (skeletons, settings) before the scene wakes.
+    /// </summary>
+    static Stage<TAct> Play<TAct>(string direction, Action<Stage<TAct>> wire, string eventField = "finishedTechnique") where TAct : MonoBehaviour
+    {
+        EngineLoop.Reset();
+        StartInput();
+        var stage = new Stage<TAct> { Scene = new GameObject(typeof(TAct).Name), Finished = ScriptableObject.CreateInstance<SyncEvent>() };
+        stage.Scene.SetActive(false);
+        stage.Scene.AddComponent<MiniScene>();
+        stage.Act = stage.Scene.AddComponent<TAct>();
+        stage.Act.enabled = false;
+        Fill(stage.Act);
+        if (stage.Act is Technique) Set(stage.Act, "finishedTechnique", stage.Finished);
+
+        var skins = new GameObject("Skins");
+        skins.SetActive(false);
+        var selector = skins.AddComponent<SpineSkinSelector>();
+        Fill(selector);
+        var characters = Field(typeof(SpineSkinSelector), "m_Characters");
+        var array = Array.CreateInstance(characters.FieldType.GetElementType(), 2);
+        foreach (var (name, i) in new[] { ("Player", 0), ("Accomplice", 1) })
+        {
+            var library = ScriptableObject.CreateInstance<ActorSkinLibrary>();
+            library.fallbackSkin = "default";
+            library.entries = new ActorSkinLibrary.Entry[0];
+            var character = Activator.CreateInstance(characters.FieldType.GetElementType());
+            Set(character, "name", name);
+            Set(character, "skins", library);
+            array.SetValue(character, i);
+        }
+        characters.SetValue(selector, array);
+        skins.SetActive(true);
+
+        stage.Direction = (Direction)ScriptableObject.CreateInstance(typeof(Direction).Assembly.GetType("DirectorSystem." + direction, true));
+        Fill(stage.Direction);
+        Set(stage.Direction, eventField, stage.Finished);
+        stage.Direction.CompleteHandler = stage.Handler;
+
+        var manager = MiniSceneManager.Instance;
+        if (manager == null)
+        {
+            manager = ScriptableObject.CreateInstance<MiniSceneManager>();
+            manager.m_activeMiniScene = ScriptableObject.CreateInstance<GameObjectVar>();
+            Resources.Register("Mini Scene Manager", manager);
+        }
+        MiniSceneManager.ActiveMiniScene = stage.Scene;
+
+        wire(stage);
+        stage.Scene.SetActive(true);
+        return stage;
+    }
+
+    /// <summary>
+    /// A wine pour act on a child of the mini scene, with its four skeletons and its settings: the pour rate climbs
+    /// from nothing at half lean to full at full lean, half a cup a second, and a cup under half full is too little.
+    /// </summary>
+    static WinePourAct WinePour(Component parent, SyncEvent finished)
+    {
+        var go = new GameObject("Wine Pour");
+        go.transform.SetParent(parent.transform);
+        var pour = go.AddComponent<WinePourAct>();
+        pour.enabled = false;
+        Fill(pour);
+        Set(pour, "finishedTechnique", finished);
+        Set(pour, "winePourLoopPlayer", go.AddComponent<Fentafen.Audio.PlaySfxWhileEnabled>());
+        var suspicion = Get<SuspicionSystem>(pour, "suspicionSystem");
+        Set(suspicion, "slideTimeCurve", AnimationCurve.Linear(0f, 0.2f, 1f, 0.2f));
+
+        var settings = Get<WinePourSettings>(pour, "m_settings");
+        settings.winePourRateCurve = AnimationCurve.Linear(0.5f, 0f, 1f, 1f);
+        settings.baseWinePourSpeed = 0.5f;
+        settings.inputSmoothingRate = 5f;
+        settings.lowWineThreshold = 0.5f;
+        settings.stoppedLeaningThreshold = Float(0.1f);
+        settings.leanSensitivity = 100f;
+        settings.isOverflowMistake = true;
+        settings.suspicionPerMistake = 0.25f;
+        settings.wineStreamSkins = new[] { "thin", "steady", "gush" };
+        settings.wineCupFillingAnim = "filling";
+        settings.wineCupOverflowingAnim = "overflowing";
+        settings.wineFillingUpSkin = "filling up";
+        settings.wineStopSkin = "still";
+
+        pour.pourAnim = "pour";
+        Set(pour, "player", Skeleton(pour, "player", new[] { "pour" }, bones: new[] { "BottleMouth" }));
+        Set(pour, "opponent", Skeleton(pour, "opponent", new string[0]));
+        Set(pour, "wineStream", Skeleton(pour, "wine stream", new string[0], settings.wineStreamSkins));
+        Set(pour, "wineCup", Skeleton(pour, "wine cup", new[] { "filling", "overflowing" }, new[] { "filling up", "still" }));
+        return pour;
+    }
+
+    /// <summary>The player leans the bottle with the right arrow until the cup holds <paramref name="wine"/>, then lets go.</summary>
+    static void PourUntil(WinePourSettings settings, float wine, Action frame)
+    {
+        Keyboard.current.Press(Key.RightArrow);
+        for (int i = 0; i < 300 && settings.wineAmount.value < wine; i++) frame();
+        Keyboard.current.Release(Key.RightArrow);
+    }
+
+    // ---- Techniques ----
+
+    [Fact]
+    public void PlayerDealPlaysTheDealForTheTableAndStopsTheDirection()
+    {
+        var stage = Play<PlayerDealAct>("PlayerDeal", s =>
+        {
+            Set(s.Act, "dealAnims", new[] { "deal 3", "deal 4" });
+            Set(s.Act, "skeletonAnimation", Skeleton(s.Act, "player", new[] { "deal 3", "deal 4" }));
+            Set(s.Direction, "playerCount", Int(4));
+        });
+        var skeleton = Get<SkeletonAnimation>(stage.Act, "skeletonAnimation");
+
+        stage.Direction.Start();
+        Assert.True(stage.Act.enabled);
+        Assert.Equal("deal 4", skeleton.AnimationState.GetCurrent(0).Animation.Name);
+        stage.Frames(10);
+        Assert.Equal(0, stage.Handler.Completed);
+
+        stage.Frames(30);
+        Assert.False(stage.Act.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+    }
+
+    [Fact]
+    public void OpponentDealDressesTheDealerAndStopsTheDirectionWhenTheBodyIsDone()
+    {
+        var stage = Play<OpponentDealAct>("OpponentDeal", s =>
+        {
+            Set(s.Act, "bodyAnims", new[] { "body 3" });
+            Set(s.Act, "handAnims", new[] { "hand 3" });
+            Set(s.Act, "dealerSkin", "dealer");
+            Set(s.Act, "dealerHandSkin", "dealer hand");
+            Set(s.Act, "noCardDealtSkin", "no card");
+            Set(s.Act, "body", Skeleton(s.Act, "body", new[] { "body 3" }, new[] { "dealer" }));
+            Set(s.Act, "hand", Skeleton(s.Act, "hand", new[] { "hand 3" }, new[] { "dealer hand", "no card" }));
+            Set(s.Direction, "playerCount", Int(3));
+        });
+        var hand = Get<SkeletonAnimation>(stage.Act, "hand");
+        var dealerHand = hand.Skeleton.Data.FindSkin("dealer hand");
+        dealerHand.SetAttachment(0, "hand", new Attachment("dealer's hand"));
+
+        stage.Direction.Start();
+        Assert.Equal("displaySkin", hand.Skeleton.Skin.Name);
+        Assert.Equal("dealer's hand", hand.Skeleton.Skin.GetAttachment(0, "hand").Name);
+        stage.Frames(10);
+        Assert.Equal(0, stage.Handler.Completed);
+
+        stage.Frames(30);
+        Assert.False(stage.Act.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+    }
+
+    [Fact]
+    public void MoneyExchangeBetDropsTheBetsChipsThenWaitsBeforeStopping()
+    {
+        var stage = Play<MoneyDropAct>("MoneyExchangeBet", s =>
+        {
+            var settings = Get<MoneyDropSettings>(s.Act, "m_settings");
+            settings.m_betSkin = new[] { "one chip", "two chips" };
+            settings.m_betAnim = new[] { "drop one", "drop two" };
+            settings.m_moneyBetCurve = AnimationCurve.Linear(0f, 1f, 4f, 2f);
+            settings.m_postAnimWait = 0.5f;
+            Set(s.Act, "m_moneySkeletonData", Skeleton(s.Act, "money", settings.m_betAnim, settings.m_betSkin));
+            Set(s.Direction, "betAmount", Int(5));
+            Set(s.Direction, "allIn", Bool(false));
+        });
+        var money = Get<SkeletonAnimation>(stage.Act, "m_moneySkeletonData");
+
+        stage.Direction.Start();
+        Assert.Equal("drop two", money.AnimationState.GetCurrent(0).Animation.Name);
+        stage.Frames(24);
+        Assert.Equal(0, stage.Handler.Completed);
+
+        stage.Frames(30);
+        Assert.False(stage.Act.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+    }
+
+    [Fact]
+    public void WineSpyingShowsTheHandWhileThePlayerPoursAndStopsOnAGoodPour()
+    {
+        WinePourAct pour = null;
+        var stage = Play<WineSpyAct>("WineSpying", s =>
+        {
+            pour = WinePour(s.Act, s.Finished);
+            Set(s.Act, "winePour", pour);
+            var settings = Get<WineSpySettings>(s.Act, "m_settings");
+            settings.leanAmount = Float(Get<WinePourSettings>(pour, "m_settings").leanAmount);
+            settings.leanThreshold = 0.5f;
+            settings.windowTransitionDuration = 0.2f;
+            settings.peakAnim = "peek";
+            settings.idleAnim = "idle";
+            Set(s.Act, "skeletonAnim", Skeleton(s.Act, "spy", new[] { "peek", "idle" }));
+            foreach (var name in new[] { "window", "shown", "hidden" })
+            {
+                var t = new GameObject(name).transform;
+                t.SetParent(s.Scene.transform);
+                Set(s.Act, "window" + (name == "window" ? "Transform" : char.ToUpper(name[0]) + name.Substring(1) + "Transform"), t);
+            }
+            Get<Transform>(s.Act, "windowShownTransform").position = new Vector3(0f, 5f, 0f);
+            var deck = new Cards();
+            deck.FreshDeck();
+            var hand = new Cards();
+            deck.DealTo(hand, 5);
+            Set(s.Direction, "hand", new CardsRef { _mode = RefMode.Constant, _constant = hand });
+        }, "finishedWineSpying");
+        var pourSettings = Get<WinePourSettings>(pour, "m_settings");
+        var window = Get<Transform>(stage.Act, "windowTransform");
+
+        pourSettings.state.value = WinePourState.OverFlowed;
+
+        stage.Direction.Start();
+        Assert.True(pour.enabled);
+        PourUntil(pourSettings, 0.7f, () => stage.Frames(1));
+        Assert.Equal(5f, window.position.y, 3);
+        Assert.Equal(0, stage.Handler.Completed);
+
+        stage.Frames(300);
+        Assert.Equal(WinePourState.WellPoured, pourSettings.state.value);
+        Assert.False(pour.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+    }
+
+    [Fact]
+    public void AnOverflowingPourIsAMistakeThatRaisesSuspicion()
+    {
+        WinePourAct pour = null;
+        var stage = Play<WineSpyAct>("WineSpying", s =>
+        {
+            pour = WinePour(s.Act, s.Finished);
+            Set(s.Act, "winePour", pour);
+            Set(s.Direction, "spyCards", false);
+        }, "finishedWineSpying");
+        var pourSettings = Get<WinePourSettings>(pour, "m_settings");
+        var suspicion = Get<FloatVar>(Get<SuspicionSystem>(pour, "suspicionSystem"), "suspicion");
+
+        stage.Direction.Start();
+        PourUntil(pourSettings, 1.01f, () => stage.Frames(1));
+        stage.Frames(300);
+        EngineLoop.RunSeconds(0.5f);
+
+        Assert.Equal(WinePourState.OverFlowed, pourSettings.state.value);
+        Assert.Equal(1, pourSettings.overflowVar.value);
+        Assert.True(Get<BoolVar>(pour, "failedTechniqueVar").value);
+        Assert.Equal(0.25f, suspicion.value, 3);
+        Assert.Equal(1, stage.Handler.Completed);
+    }
+
+    [Fact]
+    public void StealDeckDropsTheDeckInTheWindowAndStopsOnceThePourAndTheWindowAreDone()
+    {
+        WinePourAct pour = null;
+        var stage = Play<StealDeckAct>("StealDeck", s =>
+        {
+            pour = WinePour(s.Act, s.Finished);
+            Set(s.Act, "winePour", pour);
+            var settings = Get<StealDeckSettings>(s.Act, "m_settings");
+            settings.finishedTechnique = s.Finished;
+            settings.leanAmount = Float(Get<WinePourSettings>(pour, "m_settings").leanAmount);
+            settings.leanThreshold = 0.5f;
+            settings.windowTransitionDuration = 0.2f;
+            settings.dropAnim = "drop";
+            Set(s.Act, "skeletonAnim", Skeleton(s.Act, "thief", new[] { "drop", "retrieve" }));
+            Set(s.Act, "retrieveAnim", "retrieve");
+            foreach (var name in new[] { "windowTransform", "windowShownTransform", "windowHiddenTransform" })
+            {
+                var t = new GameObject(name).transform;
+                t.SetParent(s.Scene.transform);
+                Set(s.Act, name, t);
+            }
+            Get<Transform>(s.Act, "windowShownTransform").position = new Vector3(0f, 5f, 0f);
+            Set(s.Direction, "isStealing", Bool(true));
+            Set(s.Direction, "isReturning", Bool(false));
+        });
+        var thief = Get<SkeletonAnimation>(stage.Act, "skeletonAnim");
+        var window = Get<Transform>(stage.Act, "windowTransform");
+
+        stage.Direction.Start();
+        Assert.Equal(0f, thief.timeScale);
+        float top = 0f;
+        bool dropped = false;
+        PourUntil(Get<WinePourSettings>(pour, "m_settings"), 0.6f, () =>
+        {
+            stage.Frames(1);
+            top = Mathf.Max(top, window.position.y);
+            dropped |= thief.timeScale == 1f && thief.AnimationState.GetCurrent(0).Animation.Name == "drop";
+        });
+        stage.Frames(300);
+
+        Assert.Equal(5f, top, 3);
+        Assert.True(dropped);
+        Assert.False(pour.enabled);
+        Assert.Equal(0f, window.position.y, 3);
+        Assert.Equal(1, stage.Handler.Completed);
+    }
+}
