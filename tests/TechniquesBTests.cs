@@ -72,19 +72,40 @@ public class TechniquesBTests
     }
 
     /// <summary>A skeleton under <paramref name="parent"/> whose data holds a root bone, the "default" skin the skin selector
-    /// dresses characters in, and the named animations (0.5 s each), skins and bones.</summary>
-    static SkeletonAnimation Skeleton(Component parent, string name, string[] animations, string[] skins = null, string[] bones = null)
+    /// dresses characters in, and the named animations (0.5 s each), skins and bones; with <paramref name="cardSlots"/>,
+    /// it starts in a "cards" skin holding a blank card attachment (named as its slot) in each of those slots.</summary>
+    static SkeletonAnimation Skeleton(Component parent, string name, string[] animations, string[] skins = null, string[] bones = null, string[] cardSlots = null)
     {
         var data = new SkeletonData { Name = name };
         data.AddBone("root");
         foreach (var bone in bones ?? new string[0]) data.AddBone(bone, "root");
         foreach (var skin in new[] { "default" }.Concat(skins ?? new string[0])) data.Skins.Add(new Skin(skin));
         foreach (var animation in animations) data.Animations.Add(new Animation(animation, 0.5f));
+        var cards = new Skin("cards");
+        foreach (var slot in cardSlots ?? new string[0]) cards.SetAttachment(data.AddSlot(slot, "root", slot).Index, slot, new Attachment(slot));
+        data.Skins.Add(cards);
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform);
         var skeleton = go.AddComponent<SkeletonAnimation>();
+        if (cardSlots != null) skeleton.initialSkinName = "cards";
         skeleton.skeletonDataAsset = SkeletonDataAsset.CreateRuntimeInstance(data);
         return skeleton;
+    }
+
+    /// <summary>The card faces' sprite atlas as the engine loads it from Resources, one sprite a card.</summary>
+    static void CardSprites()
+    {
+        if (Resources.Load<UnityEngine.U2D.SpriteAtlas>("Card Sprites") != null) return;
+        var deck = new Cards();
+        deck.FreshDeck();
+        var sprites = new List<Sprite>();
+        for (int i = 0; i < deck.Count; i++)
+        {
+            var sprite = Sprite.Create(null, new Rect(0f, 0f, 64f, 96f), Vector2.zero);
+            sprite.name = deck[i, false].spritePath;
+            sprites.Add(sprite);
+        }
+        Resources.Register("Card Sprites", new UnityEngine.U2D.SpriteAtlas(sprites.ToArray()));
     }
 
     static IntRef Int(int value) => new IntRef { _mode = RefMode.Constant, _constant = value };
@@ -92,9 +113,11 @@ public class TechniquesBTests
     static FloatRef Float(float value) => new FloatRef { _mode = RefMode.Constant, _constant = value };
     static FloatRef Float(FloatVar var) => new FloatRef { _mode = RefMode.Variable, _var = var };
 
-    /// <summary>The input manager asset as the engine loads it from Resources, started as the engine does.</summary>
+    /// <summary>The input manager asset as the engine loads it from Resources, started as the engine does (the binding
+    /// composites registered first).</summary>
     static void StartInput()
     {
+        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSplashScreen);
         if (InputManager.Instance == null)
         {
             var manager = ScriptableObject.CreateInstance<InputManager>();
@@ -115,6 +138,8 @@ public class TechniquesBTests
         public Direction Direction;
         public SyncEvent Finished;
         public readonly CompleteHandler Handler = new CompleteHandler();
+        /// <summary>Errors and exceptions logged while the stage plays (the engine logs what a frame throws).</summary>
+        public readonly List<string> Errors = new List<string>();
 
         /// <summary>Runs frames until the direction completes, at most <paramref name="count"/>.</summary>
         public void Frames(int count, float dt = 1f / 30f)
@@ -130,11 +155,17 @@ public class TechniquesBTests
     /// scene becomes the active one through the Mini Scene Manager asset. <paramref name="wire"/> sets what a test
     /// needs beyond that (skeletons, settings) before the scene wakes.
     /// </summary>
+    static Application.LogCallback s_Errors;
+
     static Stage<TAct> Play<TAct>(string direction, Action<Stage<TAct>> wire, string eventField = "finishedTechnique") where TAct : MonoBehaviour
     {
         EngineLoop.Reset();
         StartInput();
+        CardSprites();
         var stage = new Stage<TAct> { Scene = new GameObject(typeof(TAct).Name), Finished = ScriptableObject.CreateInstance<SyncEvent>() };
+        if (s_Errors != null) Application.logMessageReceived -= s_Errors;
+        s_Errors = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) stage.Errors.Add(text + stack); };
+        Application.logMessageReceived += s_Errors;
         stage.Scene.SetActive(false);
         stage.Scene.AddComponent<MiniScene>();
         stage.Act = stage.Scene.AddComponent<TAct>();
@@ -249,6 +280,7 @@ public class TechniquesBTests
         stage.Frames(30);
         Assert.False(stage.Act.enabled);
         Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
 
     [Fact]
@@ -278,6 +310,7 @@ public class TechniquesBTests
         stage.Frames(30);
         Assert.False(stage.Act.enabled);
         Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
 
     [Fact]
@@ -304,6 +337,7 @@ public class TechniquesBTests
         stage.Frames(30);
         Assert.False(stage.Act.enabled);
         Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
 
     [Fact]
@@ -320,7 +354,7 @@ public class TechniquesBTests
             settings.windowTransitionDuration = 0.2f;
             settings.peakAnim = "peek";
             settings.idleAnim = "idle";
-            Set(s.Act, "skeletonAnim", Skeleton(s.Act, "spy", new[] { "peek", "idle" }));
+            Set(s.Act, "skeletonAnim", Skeleton(s.Act, "spy", new[] { "peek", "idle" }, cardSlots: Enumerable.Range(1, 5).Select(i => "card0" + i).ToArray()));
             foreach (var name in new[] { "window", "shown", "hidden" })
             {
                 var t = new GameObject(name).transform;
@@ -349,6 +383,7 @@ public class TechniquesBTests
         Assert.Equal(WinePourState.WellPoured, pourSettings.state.value);
         Assert.False(pour.enabled);
         Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
 
     [Fact]
@@ -374,6 +409,7 @@ public class TechniquesBTests
         Assert.True(Get<BoolVar>(pour, "failedTechniqueVar").value);
         Assert.Equal(0.25f, suspicion.value, 3);
         Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
 
     [Fact]
@@ -422,5 +458,6 @@ public class TechniquesBTests
         Assert.False(pour.enabled);
         Assert.Equal(0f, window.position.y, 3);
         Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
 }
