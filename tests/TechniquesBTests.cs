@@ -41,9 +41,13 @@ public class TechniquesBTests
     static void Set(object target, string name, object value) => Field(target.GetType(), name).SetValue(target, value);
     static T Get<T>(object target, string name) => (T)Field(target.GetType(), name).GetValue(target);
 
+    /// <summary>Awake and OnEnable, as the engine runs them on an asset once its fields are loaded.</summary>
+    static readonly MethodInfo Load = typeof(ScriptableObject).GetMethod("Load", BindingFlags.Instance | BindingFlags.NonPublic);
+
     /// <summary>
     /// What a saved scene or asset holds where the test sets nothing: an asset for each asset reference (vars, events,
-    /// settings, systems), an instance for each serializable class, and empty arrays and lists.
+    /// settings, systems; each loaded once its own fields are), an instance for each serializable class, and empty arrays
+    /// and lists.
     /// </summary>
     static void Fill(object target, int depth = 2)
     {
@@ -54,10 +58,11 @@ public class TechniquesBTests
                 var value = f.GetValue(target);
                 if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && value as ScriptableObject == null)
                 {
-                    var asset = ScriptableObject.CreateInstance(type);
+                    var asset = (ScriptableObject)Activator.CreateInstance(type, true);
                     asset.name = f.Name;
                     f.SetValue(target, asset);
                     if (depth > 0) Fill(asset, depth - 1);
+                    Load.Invoke(asset, null);
                 }
                 else if (value == null && type.IsArray) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
                 else if (value == null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(type));
@@ -73,8 +78,9 @@ public class TechniquesBTests
 
     /// <summary>A skeleton under <paramref name="parent"/> whose data holds a root bone, the "default" skin the skin selector
     /// dresses characters in, and the named animations (0.5 s each), skins and bones; with <paramref name="cardSlots"/>,
-    /// it starts in a "cards" skin holding a blank card attachment (named as its slot) in each of those slots.</summary>
-    static SkeletonAnimation Skeleton(Component parent, string name, string[] animations, string[] skins = null, string[] bones = null, string[] cardSlots = null)
+    /// it starts in a "cards" skin holding a blank card attachment in each of those slots (under <paramref name="cardKeys"/>, or
+    /// the slot's name).</summary>
+    static SkeletonAnimation Skeleton(Component parent, string name, string[] animations, string[] skins = null, string[] bones = null, string[] cardSlots = null, string[] cardKeys = null)
     {
         var data = new SkeletonData { Name = name };
         data.AddBone("root");
@@ -82,7 +88,8 @@ public class TechniquesBTests
         foreach (var skin in new[] { "default" }.Concat(skins ?? new string[0])) data.Skins.Add(new Skin(skin));
         foreach (var animation in animations) data.Animations.Add(new Animation(animation, 0.5f));
         var cards = new Skin("cards");
-        foreach (var slot in cardSlots ?? new string[0]) cards.SetAttachment(data.AddSlot(slot, "root", slot).Index, slot, new Attachment(slot));
+        for (int i = 0; cardSlots != null && i < cardSlots.Length; i++)
+            cards.SetAttachment(data.AddSlot(cardSlots[i], "root", cardSlots[i]).Index, cardKeys?[i] ?? cardSlots[i], new Attachment(cardSlots[i]));
         data.Skins.Add(cards);
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform);
@@ -171,7 +178,11 @@ public class TechniquesBTests
         stage.Act = stage.Scene.AddComponent<TAct>();
         stage.Act.enabled = false;
         Fill(stage.Act);
-        if (stage.Act is Technique) Set(stage.Act, "finishedTechnique", stage.Finished);
+        if (stage.Act is Technique technique)
+        {
+            Set(technique, "finishedTechnique", stage.Finished);
+            SuspicionMeter(technique);
+        }
 
         var skins = new GameObject("Skins");
         skins.SetActive(false);
@@ -211,6 +222,17 @@ public class TechniquesBTests
         return stage;
     }
 
+    /// <summary>The suspicion meter of the main scene, which runs the technique's suspicion system (its slides take 0.2 s).</summary>
+    static void SuspicionMeter(Technique technique)
+    {
+        var system = Get<SuspicionSystem>(technique, "suspicionSystem");
+        Set(system, "slideTimeCurve", AnimationCurve.Linear(0f, 0.2f, 1f, 0.2f));
+        var meter = new GameObject("Suspicion");
+        meter.SetActive(false);
+        Set(meter.AddComponent<SuspicionController>(), "system", system);
+        meter.SetActive(true);
+    }
+
     /// <summary>
     /// A wine pour act on a child of the mini scene, with its four skeletons and its settings: the pour rate climbs
     /// from nothing at half lean to full at full lean, half a cup a second, and a cup under half full is too little.
@@ -224,8 +246,7 @@ public class TechniquesBTests
         Fill(pour);
         Set(pour, "finishedTechnique", finished);
         Set(pour, "winePourLoopPlayer", go.AddComponent<Fentafen.Audio.PlaySfxWhileEnabled>());
-        var suspicion = Get<SuspicionSystem>(pour, "suspicionSystem");
-        Set(suspicion, "slideTimeCurve", AnimationCurve.Linear(0f, 0.2f, 1f, 0.2f));
+        SuspicionMeter(pour);
 
         var settings = Get<WinePourSettings>(pour, "m_settings");
         settings.winePourRateCurve = AnimationCurve.Linear(0.5f, 0f, 1f, 1f);
@@ -457,6 +478,129 @@ public class TechniquesBTests
         Assert.True(dropped);
         Assert.False(pour.enabled);
         Assert.Equal(0f, window.position.y, 3);
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
+
+    [Fact]
+    public void IntroduceSuitCountsRaisesEachCardOfTheCommonestSuitThenStopsWhenTheActExits()
+    {
+        string[] slots = { "Common/cardblank0", "Common/cardblank1", "Common/cardblank2", "Common/cardblank3", "Common/cardblank4", "Common/cardblank5", "TopCard" };
+        string[] keys = { "Card 0", "Card 1", "Card 2", "Card 3", "Card 4", "Card 5", "TopCard" };
+        var stage = Play<IntroduceSuitCountAct>("IntroduceSuitCounts", s =>
+        {
+            var animations = typeof(IntroduceSuitCountAct).GetFields(Fields).Where(f => f.Name.StartsWith("m_5")).ToList();
+            foreach (var f in animations) f.SetValue(s.Act, f.Name);
+            Set(s.Act, "m_initSkin", "cards");
+            Set(s.Act, "m_playerSkeleton", Skeleton(s.Act, "player", animations.Select(f => f.Name).ToArray(), cardSlots: slots, cardKeys: keys));
+            var hand = new Cards();
+            foreach (var suit in new[] { Suit.Hearts, Suit.Spades, Suit.Hearts, Suit.Clubs, Suit.Hearts }) hand.Add(new Card(CardValue.Five, suit));
+            Get<CardsVar>(s.Direction, "hand").value = hand;
+        });
+        var raised = new List<string>();
+        var player = Get<SkeletonAnimation>(stage.Act, "m_playerSkeleton");
+        EngineLoop.AfterLateUpdate += Watch;
+        void Watch()
+        {
+            var name = player.AnimationState.GetCurrent(0)?.Animation.Name;
+            if (name != null && name.StartsWith("m_5CardUpper") && !raised.Contains(name)) raised.Add(name);
+        }
+        var completed = Get<StringVar>(Get<TechniquePhaseController>(stage.Act, "techPhaseController"), "completed");
+
+        try
+        {
+            stage.Direction.Start();
+            stage.Frames(150);
+        }
+        finally { EngineLoop.AfterLateUpdate -= Watch; }
+        Assert.Equal(new[] { "m_5CardUpperCard_01", "m_5CardUpperCard_03", "m_5CardUpperCard_05" }, raised);
+        Assert.Equal("end", completed.value);
+        Assert.Equal(0, stage.Handler.Completed);
+
+        stage.Act.ExitTechnique();
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
+
+    [Fact]
+    public void IndiscreetDealsFiveRoundsToEveryHandAndStopsTheDirection()
+    {
+        var stage = Play<IndiscreetAct>("Indiscreet", s =>
+        {
+            var deals = new[] { "deal to 2" };
+            var selfDeals = Enumerable.Range(1, 5).Select(i => "deal self " + i).ToArray();
+            var dealt = Enumerable.Range(1, 5).Select(i => "dealt " + i).ToArray();
+            Set(s.Act, "dealAnims", new[] { "deal to 1", "deal to 2", "deal to 3" });
+            Set(s.Act, "dealSelfAnims", selfDeals);
+            Set(s.Act, "dealtSkins", dealt);
+            Set(s.Act, "handsSkeletonAnim", Skeleton(s.Act, "hands", new[] { "deal to 1", "deal to 2", "deal to 3" }.Concat(selfDeals).ToArray(), dealt, cardSlots: new[] { "Common/cardblank" }, cardKeys: new[] { "cardblank" }));
+            Set(s.Act, "bodySkeletonAnim", Skeleton(s.Act, "body", new[] { "deal to 1", "deal to 2", "deal to 3" }.Concat(selfDeals).ToArray()));
+            var deck = new Cards();
+            deck.FreshDeck();
+            Set(s.Direction, "deck", new CardsRef { _mode = RefMode.Constant, _constant = deck });
+            Set(s.Direction, "spiedHand", new CardsRef { _mode = RefMode.Constant, _constant = new Cards() });
+            Set(s.Direction, "playerHand", new CardsRef { _mode = RefMode.Constant, _constant = new Cards() });
+            Set(s.Direction, "otherHands", new List<CardsRef> { new CardsRef { _mode = RefMode.Constant, _constant = new Cards() }, new CardsRef { _mode = RefMode.Constant, _constant = new Cards() } });
+        });
+        var hands = Get<SkeletonAnimation>(stage.Act, "handsSkeletonAnim").Skeleton.Data;
+        foreach (var skin in Get<string[]>(stage.Act, "dealtSkins")) hands.FindSkin(skin).SetAttachment(0, "cardblank", new Attachment("dealt card"));
+        var direction = stage.Direction;
+        var spied = Get<CardsRef>(direction, "spiedHand").value;
+        var self = Get<CardsRef>(direction, "playerHand").value;
+        var others = Get<List<CardsRef>>(direction, "otherHands").Select(r => r.value).ToList();
+
+        direction.Start();
+        Assert.Equal(1, spied.Count);
+        stage.Frames(20);
+        Assert.Equal(1, self.Count);
+        Assert.Equal(0, stage.Handler.Completed);
+
+        stage.Frames(200);
+        Assert.Equal(new[] { 5, 5, 5, 5 }, new[] { spied.Count, self.Count, others[0].Count, others[1].Count });
+        Assert.Equal(52 - 20, Get<CardsRef>(direction, "deck").value.Count);
+        Assert.False(stage.Act.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
+
+    [Fact]
+    public void OpponentPlayCardsShowsEachOpponentInTurnThenStopsTheDirection()
+    {
+        var stage = Play<OpponentPlayCardsAct>("OpponentPlayCards", s =>
+        {
+            var opponents = Enumerable.Range(1, 4).Select(i => new GameObject("opponent " + i)).ToArray();
+            foreach (var o in opponents) o.transform.SetParent(s.Scene.transform);
+            Set(s.Act, "m_opponents", opponents);
+            Set(s.Act, "m_oppSkeleton_01", Skeleton(opponents[0].transform, "opponent 1", new[] { "play" }, cardSlots: new[] { "CardBlank" }));
+            Set(s.Act, "m_oppSkeleton_02_body", Skeleton(opponents[1].transform, "opponent 2 body", new[] { "play body" }));
+            Set(s.Act, "m_oppSkeleton_02_hands", Skeleton(opponents[1].transform, "opponent 2 hands", new[] { "play hands" }, cardSlots: new[] { "Common/cardblank" }, cardKeys: new[] { "cardblank" }));
+            Set(s.Act, "m_oppSkeleton_03", Skeleton(opponents[2].transform, "opponent 3", new[] { "play" }, cardSlots: new[] { "Common/cardblank" }));
+            Set(s.Act, "m_oppSkeleton_04", Skeleton(opponents[3].transform, "opponent 4", new[] { "play" }, cardSlots: new[] { "cardblank", "cardblank2", "cardblank3", "cardblank4" }, cardKeys: Enumerable.Repeat("cardblank", 4).ToArray()));
+            foreach (var (field, value) in new[] { ("m_oppAnim_01", "play"), ("m_oppAnim_02_body", "play body"), ("m_oppAnim_02_hands", "play hands"), ("m_oppAnim_03", "play"), ("m_oppAnim_04", "play"),
+                ("m_opponentTwoSkin", "default"), ("m_opponentThreeSkin", "default"), ("m_opponentFourSkin", "default"), ("m_opponentTwoDealSkin", "cards"), ("m_opponentThreeDealSkin", "cards"),
+                ("m_opponentFourCardOneSkin", "cards"), ("m_opponentFourCardTwoSkin", "cards"), ("m_opponentFourCardThreeSkin", "cards"), ("m_opponentFourCardFourSkin", "cards") })
+                Set(s.Act, field, value);
+            var deck = new Cards();
+            deck.FreshDeck();
+            Set(s.Direction, "deck", new CardsRef { _mode = RefMode.Constant, _constant = deck });
+            Set(s.Direction, "playerCount", Int(4));
+        });
+        var opponents = Get<GameObject[]>(stage.Act, "m_opponents");
+        var shown = new List<int>();
+
+        stage.Direction.Start();
+        for (int i = 0; i < 120 && stage.Handler.Completed == 0; i++)
+        {
+            var active = Enumerable.Range(0, 4).Where(o => opponents[o].activeSelf).ToList();
+            Assert.True(active.Count <= 1);
+            if (active.Count == 1 && (shown.Count == 0 || shown[shown.Count - 1] != active[0])) shown.Add(active[0]);
+            stage.Frames(1);
+        }
+
+        Assert.Equal(new[] { 0, 1, 2, 3 }, shown);
+        Assert.All(opponents, o => Assert.False(o.activeSelf));
+        Assert.Equal(52, Get<CardsRef>(stage.Direction, "deck").value.Count);
+        Assert.False(stage.Act.enabled);
         Assert.Equal(1, stage.Handler.Completed);
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
