@@ -604,4 +604,71 @@ public class TechniquesBTests
         Assert.Equal(1, stage.Handler.Completed);
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
+
+    /// <summary>A prompt of the scene, answering the gamepad button (and its keyboard key) given.</summary>
+    static Interactions.InteractionController Prompt(Component parent, InputUIManager.Buttons button)
+    {
+        var go = new GameObject(button + " prompt");
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        var prompt = go.AddComponent<Interactions.InteractionController>();
+        Set(prompt, "m_Behaviours", new Interactions.InteractionBehaviour[0]);
+        Set(prompt, "m_GamepadButton", button);
+        Set(prompt, "m_IgnoreGamepadStick", true);
+        go.SetActive(true);
+        return prompt;
+    }
+
+    [Fact]
+    public void PickCardsTakesTheCardTheKeyPointsToUntilAllFourAreInHand()
+    {
+        var stage = Play<PickCardsAct>("PickCards", s =>
+        {
+            var picks = new[] { "m_pickUpCard_01", "m_pickUpCard_02", "m_pickUpCard_03", "m_pickUpCard_04" };
+            foreach (var f in typeof(PickCardsAct).GetFields(Fields).Where(f => f.FieldType == typeof(string) && f.GetCustomAttribute<SpineAttributeBase>() != null))
+                f.SetValue(s.Act, f.Name);
+            Set(s.Act, "m_playerSkinOverride", true);
+            Set(s.Act, "m_playerOverrideSkin", "cards");
+            var player = Skeleton(s.Act, "player", new[] { "m_handIdleAnim", "m_handFinishAnim" }.Concat(picks).ToArray(),
+                new[] { "m_emptyHandSkin", "m_cardHandSkin", "m_cardSkin", "m_card_01_Skin", "m_card_02_Skin", "m_card_03_Skin", "m_card_04_Skin" },
+                cardSlots: new[] { "cardblank", "cardblank2", "cardblank3", "cardblank4", "cardblank6" }, cardKeys: Enumerable.Repeat("cardblank", 5).ToArray());
+            var data = player.skeletonDataAsset.GetSkeletonData(false);
+            var pickUp = new EventData("m_pickUpEvent");
+            data.Events.Add(pickUp);
+            foreach (var pick in picks) data.Animations[data.Animations.FindIndex(a => a.Name == pick)] = new Animation(pick, 0.5f, new Spine.Event(0.25f, pickUp));
+            Set(s.Act, "m_playerSkeleton", player);
+            Set(s.Act, "m_nInteraction", Prompt(s.Act, InputUIManager.Buttons.North));
+            Set(s.Act, "m_eInteraction", Prompt(s.Act, InputUIManager.Buttons.East));
+            Set(s.Act, "m_sInteraction", Prompt(s.Act, InputUIManager.Buttons.South));
+            Set(s.Act, "m_wInteraction", Prompt(s.Act, InputUIManager.Buttons.West));
+        });
+        var player = Get<SkeletonAnimation>(stage.Act, "m_playerSkeleton");
+        var phases = new List<string>();
+        var completed = Get<StringVar>(Get<TechniquePhaseController>(stage.Act, "techPhaseController"), "completed");
+        void Tap(Key key)
+        {
+            Keyboard.current.Press(key);
+            stage.Frames(1);
+            Keyboard.current.Release(key);
+            stage.Frames(30);
+            phases.Add(completed.value);
+        }
+
+        stage.Direction.Start();
+        stage.Frames(2);
+        Tap(Key.E);
+        Tap(Key.E);
+        Assert.Equal(new[] { "pick-card0", "pick-card0" }, phases);
+        Tap(Key.Space);
+        Tap(Key.Q);
+        Assert.Equal(0, stage.Handler.Completed);
+        Tap(Key.Escape);
+
+        Assert.Equal(new[] { "pick-card0", "pick-card0", "pick-card2", "pick-card3", "pick-card1" }, phases);
+        stage.Frames(30);
+        Assert.Equal("end", completed.value);
+        Assert.False(stage.Act.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
 }
