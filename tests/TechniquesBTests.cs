@@ -671,4 +671,52 @@ public class TechniquesBTests
         Assert.Equal(1, stage.Handler.Completed);
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
+
+    [Fact]
+    public void InverseThreeCardMonteDemonstratesTheSecretSwapThenStopsTheDirection()
+    {
+        var stage = Play<Inverse3CMAct>("InverseThreeCardMonte", s =>
+        {
+            var left = typeof(Inverse3CMAct).GetFields(Fields).Where(f => f.Name.StartsWith("left") && f.FieldType == typeof(string)).ToList();
+            var right = typeof(Inverse3CMAct).GetFields(Fields).Where(f => f.Name.StartsWith("right") && f.FieldType == typeof(string)).ToList();
+            foreach (var f in left.Concat(right)) f.SetValue(s.Act, f.Name);
+            foreach (var skin in new[] { "queenSkin", "spadesSkin", "clubsSkin", "startSkin" }) Set(s.Act, skin, skin);
+            var skins = new[] { "queenSkin", "spadesSkin", "clubsSkin", "startSkin" };
+            Set(s.Act, "leftSkeletonAnim", Skeleton(s.Act, "left hand", left.Select(f => f.Name).ToArray(), skins));
+            Set(s.Act, "rightSkeletonAnim", Skeleton(s.Act, "right hand", right.Select(f => f.Name).ToArray(), skins));
+            foreach (var card in new[] { "cardA", "cardB", "cardC", "cardBackA", "cardBackB", "cardBackC" })
+            {
+                var go = new GameObject(card);
+                go.transform.SetParent(s.Scene.transform);
+                var renderer = go.AddComponent<SpriteRenderer>();
+                renderer.sprite = Sprite.Create(null, new Rect(0f, 0f, 64f, 96f), Vector2.zero);
+                renderer.sprite.name = card;
+                Set(s.Act, card, renderer);
+            }
+            foreach (var prompt in new[] { "interactionA", "interactionB", "interactionC" }) Set(s.Act, prompt, Prompt(s.Act, InputUIManager.Buttons.South));
+            var rounds = Field(typeof(Inverse3CMAct), "roundSettings");
+            var round = Activator.CreateInstance(rounds.FieldType.GetGenericArguments()[0]);
+            Set(round, "maxHandSpeed", 1f);
+            ((System.Collections.IList)rounds.GetValue(s.Act)).Add(round);
+            Set(s.Direction, "performCheat", Bool(true));
+            Set(s.Direction, "round", Int(0));
+            Set(s.Direction, "guaranteeLoss", Bool(false));
+            Set(s.Direction, "demonstrateSecret", Bool(true));
+        });
+        var completed = Get<StringVar>(Get<TechniquePhaseController>(stage.Act, "techPhaseController"), "completed");
+        var right = Get<SkeletonAnimation>(stage.Act, "rightSkeletonAnim");
+
+        stage.Direction.Start();
+        stage.Frames(60);
+        Assert.Equal(0, stage.Handler.Completed);
+        stage.Frames(120);
+
+        // The cheat's swap: the left card shows what the middle one did, the middle the right's, the right the left's.
+        Assert.Equal(new[] { "cardB", "cardC", "cardA" }, new[] { "cardA", "cardB", "cardC" }.Select(c => Get<SpriteRenderer>(stage.Act, c).sprite.name));
+        Assert.Equal("queenSkin", right.Skeleton.Skin.Name);
+        Assert.Equal("demonstrate-secret", completed.value);
+        Assert.False(stage.Act.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
 }
