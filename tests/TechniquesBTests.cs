@@ -719,4 +719,39 @@ public class TechniquesBTests
         Assert.Equal(1, stage.Handler.Completed);
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
+
+    [Fact]
+    public void MoneyExchangeCollectGivesThePlayerTheChipsOfALossTheyWanted()
+    {
+        var stage = Play<MoneyDropAct>("MoneyExchangeCollect", s =>
+        {
+            var settings = Get<MoneyDropSettings>(s.Act, "m_settings");
+            settings.m_betSkin = new[] { "one chip" };
+            settings.m_moneyBetCurve = AnimationCurve.Linear(0f, 1f, 4f, 1f);
+            settings.m_collectAnimThresholds = new[] { 1 };
+            settings.m_playerCollectAnim = new[] { "player collects" };
+            settings.m_opponentCollectAnim = new[] { "opponent collects" };
+            settings.m_preCollectAnimWait = 0.2f;
+            settings.m_postAnimWait = 0.2f;
+            Set(s.Act, "m_winCollectionSkin", "won");
+            Set(s.Act, "m_opponentSkin", "lost");
+            Set(s.Act, "m_moneySkeletonData", Skeleton(s.Act, "money", new[] { "player collects", "opponent collects" }, new[] { "one chip", "won", "lost" }));
+            Set(s.Direction, "roundResult", Bool(false));
+            Set(s.Direction, "invertAwardedWinnings", Bool(true));
+            Set(s.Direction, "surpriseLoseRound", Bool(false));
+        });
+        var money = Get<SkeletonAnimation>(stage.Act, "m_moneySkeletonData");
+        money.Skeleton.Data.FindSkin("won").SetAttachment(0, "chips", new Attachment("chips to the player"));
+
+        stage.Direction.Start();
+        Assert.Equal("player collects", money.AnimationState.GetCurrent(0).Animation.Name);
+        Assert.Equal("chips to the player", money.Skeleton.Skin.GetAttachment(0, "chips").Name);
+        stage.Frames(20);
+        Assert.Equal(0, stage.Handler.Completed);
+
+        stage.Frames(20);
+        Assert.False(stage.Act.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
 }
