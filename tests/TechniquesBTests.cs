@@ -754,4 +754,79 @@ public class TechniquesBTests
         Assert.Equal(1, stage.Handler.Completed);
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
+
+    [Fact]
+    public void ThreeCardMonteEndsOnAMissedBeatAsAMistakeThatRaisesSuspicion()
+    {
+        var stage = Play<ThreeCardMonteAct>("ThreeCardMonte", s =>
+        {
+            var settings = Get<ThreeCardMonteSettings>(s.Act, "m_settings");
+            var names = typeof(ThreeCardMonteSettings).GetFields().Where(f => f.FieldType == typeof(string)).ToList();
+            foreach (var f in names) f.SetValue(settings, f.Name);
+            settings.m_rhythmSignalDuration = 1f;
+            settings.suspicionPerMistake = 0.2f;
+            settings.roundSettings.Add(new ThreeCardMonteSettings.RoundSettings { maxInteractionCount = 3 });
+            Set(s.Act, "m_bettingOpponentSkin", "opponent");
+            var skins = names.Where(f => f.Name.EndsWith("Skin")).Select(f => f.Name).Concat(new[] { "opponent" }).ToArray();
+            foreach (var side in new[] { "left", "right" })
+            {
+                var hand = Skeleton(s.Act, side + " hand", names.Where(f => f.Name.StartsWith(side)).Select(f => f.Name).ToArray(), skins);
+                var data = hand.skeletonDataAsset.GetSkeletonData(false);
+                foreach (var (animation, name) in new[] { (side + "Drop", "Mistake"), (side + "Grab", side == "left" ? "Hide_B" : "Hide_C") })
+                {
+                    var e = new EventData(name);
+                    data.Events.Add(e);
+                    data.Animations[data.Animations.FindIndex(a => a.Name == animation)] = new Animation(animation, 0.5f, new Spine.Event(0.25f, e));
+                }
+                hand.Initialize(false);
+                Set(s.Act, side + "SkeletonAnim", hand);
+            }
+            foreach (var card in new[] { "cardA", "cardB", "cardC", "cardBackA", "cardBackB", "cardBackC" })
+            {
+                var go = new GameObject(card);
+                go.transform.SetParent(s.Scene.transform);
+                Set(s.Act, card, go.AddComponent<SpriteRenderer>());
+            }
+            foreach (var beat in new[] { "interactionA", "interactionB", "interactionC", "interactionNormal", "interactionCheat", "interactionEast", "interactionWest" })
+            {
+                var go = new GameObject(beat);
+                go.SetActive(false);
+                go.transform.SetParent(s.Scene.transform);
+                var interaction = go.AddComponent<Interaction>();
+                Fill(interaction);
+                Set(interaction, "m_desiredButton", InputUIManager.Buttons.North);
+                go.SetActive(true);
+                Set(s.Act, beat, interaction);
+            }
+            foreach (var press in new[] { "interactionAPress", "interactionBPress", "interactionCPress" }) Set(s.Act, press, Prompt(s.Act, InputUIManager.Buttons.North));
+            Set(s.Act, "startInteraction", Prompt(s.Act, InputUIManager.Buttons.South));
+            var label = new GameObject("cheat label");
+            label.transform.SetParent(s.Scene.transform);
+            Set(s.Act, "cheatLabel", label);
+            Set(s.Direction, "round", Int(0));
+            Set(s.Direction, "explainCheat", Bool(false));
+        });
+        var settings = Get<ThreeCardMonteSettings>(stage.Act, "m_settings");
+        var suspicion = Get<FloatVar>(Get<SuspicionSystem>(stage.Act, "suspicionSystem"), "suspicion");
+
+        stage.Direction.Start();
+        stage.Frames(20);
+        Keyboard.current.Press(Key.Space);
+        stage.Frames(1);
+        Keyboard.current.Release(Key.Space);
+        stage.Frames(20);
+        Assert.Equal("rightInitialGrab", Get<SkeletonAnimation>(stage.Act, "rightSkeletonAnim").AnimationState.GetCurrent(0).Animation.Name);
+        Assert.Equal(0, stage.Handler.Completed);
+
+        // The player lets the beat pass.
+        stage.Frames(30);
+        EngineLoop.RunSeconds(0.5f);
+
+        Assert.True(settings.hasMadeRhythmMistake.value);
+        Assert.True(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+        Assert.Equal(0.2f, suspicion.value, 3);
+        Assert.False(stage.Act.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
 }
