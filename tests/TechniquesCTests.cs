@@ -678,4 +678,44 @@ public class TechniquesCTests
         Assert.NotNull(Get<AtlasRegion>(shown.Skin.GetAttachment("card01", "card01", shown), "region"));
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
+    [Fact]
+    public void TouchResponseShowsAResponseWhereTheScreenIsTouchedOnMobileAndItsCopiesDoNotAnswer()
+    {
+        EngineLoop.Reset();
+        StartInput();
+        var screen = InputSystem.AddDevice<Touchscreen>();
+        try
+        {
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Mobile);
+            var prefab = new GameObject("Touch Response UI");
+            prefab.AddComponent<RectTransform>();
+            prefab.AddComponent<TouchResponseAct>().enabled = false;
+            var manager = new GameObject("Touch Response");
+            manager.SetActive(false);
+            manager.AddComponent<RectTransform>();
+            Set(manager.AddComponent<TouchResponseAct>(), "touchResponseUI", prefab);
+            manager.SetActive(true);
+            void Touch(Vector2 at)
+            {
+                screen.primaryTouch.position.Set(at);
+                screen.primaryTouch.press.Press();
+                EngineLoop.RunFrame(1f / 30f);
+                screen.primaryTouch.press.Release();
+                EngineLoop.RunFrame(1f / 30f);
+            }
+
+            Touch(new Vector2(120f, 80f));
+            Assert.Equal(1, manager.transform.childCount);
+            var shown = (RectTransform)manager.transform.GetChild(0);
+            Assert.Equal(new Vector2(120f, 80f), shown.anchoredPosition);
+
+            Touch(new Vector2(30f, 40f));
+            Assert.Equal(2, manager.transform.childCount);
+            shown.GetComponent<TouchResponseAct>().AnimationFinished();
+            EngineLoop.RunFrame(1f / 30f);
+            Assert.Equal(1, manager.transform.childCount);
+            Assert.Equal(new Vector2(30f, 40f), ((RectTransform)manager.transform.GetChild(0)).anchoredPosition);
+        }
+        finally { InputSystem.RemoveDevice(screen); }
+    }
 }
