@@ -335,8 +335,10 @@ public class TechniquesCTests
         Assert.Equal(1, stage.Handler.Completed);
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
-    [Fact]
-    public void StackingHiddenSendsTheChosenCardToTheBottomThenClosesTheDeckAndStopsTheDirection()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void StackingHiddenSendsTheChosenCardToTheBottomThenClosesTheDeckAndStopsTheDirection(bool chosenIsWanted)
     {
         var pad = InputSystem.AddDevice<Gamepad>();
         try
@@ -344,6 +346,7 @@ public class TechniquesCTests
             var deck = new Cards();
             deck.FreshDeck();
             var chosen = deck[0];
+            var wanted = chosenIsWanted ? chosen : deck[1];
             var stage = Play<StackHiddenAct>("StackingHidden", s =>
             {
                 ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
@@ -365,7 +368,7 @@ public class TechniquesCTests
                 ui.gameObject.SetActive(false);
                 Set(s.Act, "m_handStackUI", ui);
                 Set(s.Direction, "cards", new CardsRef { _mode = RefMode.Constant, _constant = deck });
-                Set(s.Direction, "constraint", new StackConstraintsRef { _mode = RefMode.Constant, _constant = new IndexedStackWithCustomDepthConstraint(0, new CardConstraint(chosen.value, chosen.suit), 1) });
+                Set(s.Direction, "constraint", new StackConstraintsRef { _mode = RefMode.Constant, _constant = new IndexedStackWithCustomDepthConstraint(0, new CardConstraint(wanted.value, wanted.suit), 1) });
             }, "finishedMinigame");
 
             stage.Direction.Start();
@@ -379,15 +382,17 @@ public class TechniquesCTests
 
             stage.Frames(200);
             Assert.Equal(52, deck.Count);
-            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.Equal(!chosenIsWanted, Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
             Assert.False(stage.Act.enabled);
             Assert.Equal(1, stage.Handler.Completed);
             Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
-    [Fact]
-    public void TableWipingUpAndDownSignalsDiamondsAndStopsTheDirectionWhenTheButtonIsLetGo()
+    [Theory]
+    [InlineData(Suit.Diamonds, GamepadButton.DpadDown, GamepadButton.DpadUp)]
+    [InlineData(Suit.Clubs, GamepadButton.DpadLeft, GamepadButton.DpadRight, GamepadButton.DpadLeft)]
+    public void TableWipingStrokesSignalASuitAndStopTheDirectionWhenTheButtonIsLetGo(Suit signalled, params GamepadButton[] strokes)
     {
         var pad = InputSystem.AddDevice<Gamepad>();
         try
@@ -434,16 +439,17 @@ public class TechniquesCTests
             stage.Direction.Start();
             pad.Press(GamepadButton.South);
             stage.Frames(45);
-            Tap(GamepadButton.DpadDown);
-            Tap(GamepadButton.DpadUp);
-            Assert.Equal(1f, settings.suitScores[2].value);
+            foreach (var stroke in strokes) Tap(stroke);
+            Assert.Equal(1f, settings.suitScores[signalled == Suit.Diamonds ? 2 : 3].value);
             Assert.Equal(0, stage.Handler.Completed);
 
             pad.Release(GamepadButton.South);
             stage.Frames(30);
-            Assert.Equal(Suit.Diamonds, settings.suit.value);
-            Assert.True(settings.tableWipeResult.value);
-            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            // Diamonds are the suit the direction wants.
+            Assert.Equal(signalled, settings.suit.value);
+            Assert.Equal(signalled == Suit.Diamonds, settings.tableWipeResult.value);
+            Assert.Equal(signalled != Suit.Diamonds, Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.Equal(signalled == Suit.Diamonds, Get<GameObject>(stage.Act, "suitCorrect").activeSelf);
             Assert.False(stage.Act.enabled);
             Assert.Equal(1, stage.Handler.Completed);
             Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
@@ -488,14 +494,15 @@ public class TechniquesCTests
         Parts(act);
     }
 
-    /// <summary>The player presses South to start, charges the toss with the stick held at 0.8 down, and lets it fly with South.</summary>
-    static void Toss(Gamepad pad, Action<int> frames)
+    /// <summary>The player presses South to start, charges the toss with the stick held <paramref name="stick"/> down (0.8: a
+    /// force of 80), and lets it fly with South.</summary>
+    static void Toss(Gamepad pad, Action<int> frames, float stick = 0.8f)
     {
         pad.Press(GamepadButton.South);
         frames(1);
         pad.Release(GamepadButton.South);
         frames(30);
-        pad.leftStick.Set(new Vector2(0f, -0.8f));
+        pad.leftStick.Set(new Vector2(0f, -stick));
         frames(30);
         pad.Press(GamepadButton.South);
         frames(1);
@@ -547,8 +554,10 @@ public class TechniquesCTests
         go.SetActive(true);
         return prompt;
     }
-    [Fact]
-    public void HonestManTossesTheCardOntoTheChairWhileTheOpponentStandsAndStopsTheDirectionWhenHeSits()
+    [Theory]
+    [InlineData(0.8f, true)]
+    [InlineData(0.3f, false)]
+    public void HonestManTossesTheCardWhileTheOpponentStandsAndStopsTheDirectionWhenHeSits(float stick, bool onChair)
     {
         var pad = InputSystem.AddDevice<Gamepad>();
         try
@@ -572,14 +581,15 @@ public class TechniquesCTests
 
             stage.Direction.Start();
             stage.Frames(50);
-            Toss(pad, n => stage.Frames(n));
+            Toss(pad, n => stage.Frames(n), stick);
             stage.Frames(10);
             Assert.Equal(51, deck.Count);
             Assert.Equal(0, stage.Handler.Completed);
 
             stage.Frames(60);
-            Assert.True(Get<BoolVar>(act, "m_plantSuccessful").value);
-            Assert.False(Get<BoolVar>(act, "failedTechniqueVar").value);
+            // Only tosses between 50 and 100 land on the chair.
+            Assert.Equal(onChair, Get<BoolVar>(act, "m_plantSuccessful").value);
+            Assert.Equal(!onChair, Get<BoolVar>(act, "failedTechniqueVar").value);
             Assert.False(act.enabled);
             Assert.Equal(1, stage.Handler.Completed);
             Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
