@@ -245,4 +245,57 @@ public class ScreensTests
         Assert.Equal(new[] { Color.red, Color.green, Color.blue, Color.white, Color.white, Color.white },
             entries.Select(e => e.GetComponent<TMPro.TMP_Text>().color));
     }
+
+    [Fact]
+    public void ScreenManager_AnExclusiveScreenHidesTheOnesBelowUntilItCloses()
+    {
+        var canvas = StartUI();
+        var map = Panel<UIScreen>("Map", canvas);
+        var journal = Panel<UIScreen>("Journal", canvas);
+        Set(journal, "m_IsExclusive", true);
+        Run(canvas);
+        var screens = UIScreenManager.Instance;
+
+        Assert.True(screens.ShowScreen("Map"));
+        Assert.True(screens.ShowScreen("Journal"));
+        EngineLoop.RunSeconds(0.5f);
+        Assert.False(map.IsShown);
+        Assert.True(journal.IsShown && journal.IsFocused);
+        Assert.Same(journal, screens.CurrentScreen);
+
+        screens.CloseScreen("Journal");
+        EngineLoop.RunSeconds(0.5f);
+        Assert.False(journal.IsShown);
+        Assert.True(map.IsShown && map.IsFocused);
+        Assert.Same(map, screens.CurrentScreen);
+        Assert.False(screens.ShowScreen("Nowhere"));
+    }
+
+    [Fact]
+    public void ScreenManager_GoBackClosesTheDialogFirstAndReportsWhenThereIsNothingToGoBackTo()
+    {
+        var canvas = StartUI();
+        var title = Panel<UIScreen>("Title", canvas);
+        Set(title, "m_CanGoBack", false);
+        var dialog = Panel<UIDialog>("Quit", canvas);
+        Run(canvas);
+        var screens = UIScreenManager.Instance;
+        int cannot = 0;
+        screens.CannotGoBack += () => cannot++;
+
+        screens.ShowScreen("Title", false);
+        screens.ShowDialog("Quit");
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(title.IsShown && !title.IsFocused);
+        screens.GoBack();
+        EngineLoop.RunSeconds(0.5f);
+        Assert.False(dialog.IsShown);
+        Assert.True(title.IsFocused);
+        Assert.Equal(0, cannot);
+
+        screens.GoBack();
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(title.IsShown);
+        Assert.Equal(1, cannot);
+    }
 }
