@@ -298,4 +298,32 @@ public class ScreensTests
         Assert.True(title.IsShown);
         Assert.Equal(1, cannot);
     }
+
+    [Fact]
+    public void Stepper_StepsWithTheArrowsAndStopsAtItsEndsUnlessItWraps()
+    {
+        var canvas = StartUI();
+        var stepper = Add<UIStepper>("Difficulty", canvas);
+        stepper.gameObject.AddComponent<UINavigable>();
+        var label = Add<TMPro.TextMeshProUGUI>("Value", stepper);
+        Set(stepper, "m_ValueLabel", label);
+        Set(stepper, "m_ValueLabels", new System.Collections.Generic.List<string> { "EASY", "NORMAL", "HARD" });
+        Set(stepper, "m_Count", 3);
+        var changes = new System.Collections.Generic.List<int>();
+        stepper.ValueChanged += (s, v) => changes.Add(v);
+        Run(canvas);
+        EventSystem.current.SetSelectedGameObject(stepper.gameObject);
+
+        EventSystem.current.Move(MoveDirection.Right);
+        EventSystem.current.Move(MoveDirection.Right);
+        EventSystem.current.Move(MoveDirection.Right);
+        Assert.Equal(new[] { 1, 2 }, changes);
+        Assert.Equal("HARD", label.text);
+
+        stepper.CanWrap = true;
+        EventSystem.current.Move(MoveDirection.Right);
+        Assert.Equal("EASY", label.text);
+        EventSystem.current.Move(MoveDirection.Left);
+        Assert.Equal(new[] { 1, 2, 0, 2 }, changes);
+    }
 }
