@@ -124,6 +124,11 @@ namespace UnityEngine.InputSystem
         public void Press(GamepadButton button) => this[button].Press();
         public void Release(GamepadButton button) => this[button].Release();
 
+        /// <summary>The rumble motors' speeds, kept until reset.</summary>
+        public (float low, float high) motorSpeeds { get; private set; }
+        public void SetMotorSpeeds(float lowFrequency, float highFrequency) => motorSpeeds = (lowFrequency, highFrequency);
+        public void ResetHaptics() => motorSpeeds = (0f, 0f);
+
         internal override void MakeCurrent() => s_Current = this;
         internal override void OnRemoved() { if (s_Current == this) s_Current = null; }
     }

@@ -72,7 +72,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => values[name] = value;
         public void SetColor(int id, Color value) => SetColor(Shader.IDToName(id), value);
         public Color GetColor(string name) => values.TryGetValue(name, out var v) ? (Color)v : Color.white;
-        public void SetInt(string name, int value) => values[name] = value;
         public void SetFloat(string name, float value) => values[name] = value;
         public void SetFloat(int id, float value) => SetFloat(Shader.IDToName(id), value);
         public float GetFloat(string name) => Get<float>(name);
