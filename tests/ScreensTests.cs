@@ -326,4 +326,55 @@ public class ScreensTests
         EventSystem.current.Move(MoveDirection.Left);
         Assert.Equal(new[] { 1, 2, 0, 2 }, changes);
     }
+
+    /// <summary>The save and audio managers' assets as loaded: their state vars and mixers are there.</summary>
+    static void StartManagers()
+    {
+        var save = Save.SaveManager.Instance;
+        if (save == null) Resources.Register("Save Manager", save = ScriptableObject.CreateInstance<Save.SaveManager>());
+        foreach (var flag in new[] { "m_IsSaving", "m_IsLoading", "m_IsLoadingSnapshot", "m_IsResumingAfterLoad", "m_IsRecentlyLoaded" })
+            Set(save, flag, ScriptableObject.CreateInstance<BoolVar>());
+        var audio = Fentafen.Audio.AudioManager.Instance;
+        if (audio == null) Resources.Register("Audio Manager", audio = ScriptableObject.CreateInstance<Fentafen.Audio.AudioManager>());
+        Set(audio, "m_SfxMixer", new Fentafen.Audio.SfxMixer());
+    }
+
+    [Fact]
+    public void PauseMenu_OpensOnThePauseButtonStoppingTimeAndResumesOnTheNextPress()
+    {
+        var canvas = StartUI();
+        StartManagers();
+        Add<PauseManager>("PauseManager");
+        var screen = Panel<UIScreen>("Pause", canvas);
+        Set(screen.gameObject.AddComponent<PauseMenuVM>(), "m_Screen", screen);
+        Run(canvas);
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+            EngineLoop.RunFrame();
+
+            pad.Press(GamepadButton.Start);
+            EngineLoop.RunFrame();
+            pad.Release(GamepadButton.Start);
+            EngineLoop.RunSeconds(0.5f);
+            Assert.True(PauseManager.Instance.IsPaused);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(screen.IsShown && screen.IsFocused);
+            Assert.Same(screen, UIScreenManager.Instance.CurrentScreen);
+
+            pad.Press(GamepadButton.Start);
+            EngineLoop.RunFrame();
+            pad.Release(GamepadButton.Start);
+            EngineLoop.RunSeconds(0.5f);
+            Assert.False(PauseManager.Instance.IsPaused);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(screen.IsShown);
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.MouseAndKeyboard);
+        }
+    }
 }
