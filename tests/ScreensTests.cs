@@ -377,4 +377,50 @@ public class ScreensTests
             ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.MouseAndKeyboard);
         }
     }
+
+    [Fact]
+    public void Settings_AVolumeChangedOnItsSliderIsAppliedToTheMixerAndKept()
+    {
+        var canvas = StartUI();
+        StartManagers();
+        if (Fentafen.Localisation.LocalisationManager.Instance == null)
+            Resources.Register("Localisation Manager", ScriptableObject.CreateInstance<Fentafen.Localisation.LocalisationManager>());
+        var mixer = new UnityEngine.Audio.AudioMixer();
+        mixer.exposedParameters["Master.Volume"] = 0f;
+        var master = new Fentafen.Audio.MasterMixer();
+        Set(master, "m_Mixer", mixer);
+        Set(Fentafen.Audio.AudioManager.Instance, "m_MasterMixer", master);
+        PlayerPrefs.SetFloat("Settings.MasterVolume", 0.5f);
+
+        // The prefabs the menu fills itself from.
+        var prefabs = Add<RectTransform>("Prefabs", canvas);
+        prefabs.gameObject.SetActive(false);
+        var slider = Add<UISlider>("Slider", prefabs);
+        slider.gameObject.AddComponent<UINavigable>();
+        Set(slider.gameObject.AddComponent<SettingsSlider>(), "m_Slider", slider);
+        var stepper = Add<UIStepper>("Stepper", prefabs);
+        Set(stepper, "m_ValueLabels", new System.Collections.Generic.List<string>());
+        Set(stepper.gameObject.AddComponent<SettingsStepper>(), "m_Stepper", stepper);
+        var menu = Add<SettingsVM>("Options", canvas);
+        Set(menu, "m_CanQuitToTitle", false);
+        Set(menu, "m_CanEditGameplay", false);
+        Set(menu, "m_DividerPrefab", Add<RectTransform>("Divider", prefabs).gameObject);
+        Set(menu, "m_SliderPrefab", slider.GetComponent<SettingsSlider>());
+        Set(menu, "m_StepperPrefab", stepper.GetComponent<SettingsStepper>());
+        Set(menu, "m_Container", Add<RectTransform>("Controls", menu));
+        Set(menu, "m_LockDifficultyToHard", new BoolRef());
+        Run(canvas);
+
+        var volume = menu.GetComponentsInChildren<SettingsSlider>().Single(c => c.name.EndsWith("OPTIONS_MASTERVOLUME")).Slider;
+        Assert.Equal(0.5f, volume.Value, 3);
+        EventSystem.current.SetSelectedGameObject(volume.gameObject);
+        EventSystem.current.Move(MoveDirection.Left);
+        Assert.Equal(0.4f, volume.Value, 3);
+        Assert.Equal(0.4f, Fentafen.Audio.AudioManager.MasterMixer.Volume, 3);
+
+        // Closing the menu writes the settings out.
+        menu.gameObject.SetActive(false);
+        var kept = System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
+        Assert.Equal(0.4f, kept.RootElement.GetProperty("Settings.MasterVolume").GetSingle(), 3);
+    }
 }
