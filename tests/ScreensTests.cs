@@ -423,4 +423,81 @@ public class ScreensTests
         var kept = System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
         Assert.Equal(0.4f, kept.RootElement.GetProperty("Settings.MasterVolume").GetSingle(), 3);
     }
+
+    static SaveSlotButton SlotButton(int slot, Component parent)
+    {
+        var toggle = Add<UIToggle>("Slot " + slot, parent);
+        toggle.gameObject.AddComponent<UIClickable>();
+        Loaded(toggle.GetComponent<UIAnimations>() ?? toggle.gameObject.AddComponent<UIAnimations>());
+        var button = toggle.gameObject.AddComponent<SaveSlotButton>();
+        Set(button, "m_SlotButton", toggle);
+        Set(button, "m_EmptyContainer", Add<RectTransform>("Empty", toggle).gameObject);
+        Set(button, "m_OccupiedContainer", Add<RectTransform>("Occupied", toggle).gameObject);
+        Set(button, "m_CoinsLabel", Add<TMPro.TextMeshProUGUI>("Coins", toggle));
+        return button;
+    }
+
+    [Fact]
+    public void SaveSlots_ListTheSlotsWithTheirSavesAndLoadTheOneClicked()
+    {
+        var canvas = StartUI();
+        Host.Scenes.AddAssets();
+        StartManagers();
+        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
+        var map = MapManager.Instance;
+        var tavern = TestKit.Get<MapLocation>(map, "m_Tavern");
+        var visits = typeof(MapLocation).GetField("m_Visits", BindingFlags.Instance | BindingFlags.NonPublic);
+        visits.SetValue(tavern, Array.CreateInstance(visits.FieldType.GetElementType(), 0));
+        Set(map.Data, "m_Locations", new[] { tavern });
+        var vars = ScriptableObject.CreateInstance<VarAssetTypeManager>();
+        vars.GlobalState = ScriptableObject.CreateInstance<VarAssetType>();
+        vars.SceneState = ScriptableObject.CreateInstance<VarAssetType>();
+        Set(Save.SaveManager.Instance, "m_VarAssets", vars);
+        Set(Save.SaveManager.Instance, "m_GlobalVars", vars.GlobalState);
+        Set(Save.SaveManager.Instance, "m_SceneVars", vars.SceneState);
+        UnityEngine.SceneManagement.SceneManager.AddScene("tavern", () => new GameObject("Tavern"));
+        // A campaign saved in the second slot, as SaveManager writes one; the others empty.
+        for (int slot = 0; slot < SaveSlots.NumSlots; slot++) SaveSlots.DeleteAllFiles(slot);
+        SaveSystem.SetSlotID(1);
+        SaveSystem.BeginSave("Campaign.sav");
+        SaveSystem.WriteString("type", "campaign");
+        SaveSystem.WriteLong("timestamp", new DateTime(2026, 12, 1).Ticks);
+        SaveSystem.WriteString("location", "tavern");
+        SaveSystem.WriteInt("visit", 0);
+        SaveSystem.WriteInt("money", 250);
+        SaveSystem.EndSave("Campaign.sav");
+        SaveSystem.SetSlotID(0);
+        try
+        {
+            var screen = Panel<UIScreen>("SaveSlots", canvas);
+            var buttons = new[] { SlotButton(0, screen), SlotButton(1, screen), SlotButton(2, screen) };
+            var vm = screen.gameObject.AddComponent<SaveSlotVM>();
+            Set(vm, "m_Screen", screen);
+            Set(vm, "m_SlotButtons", buttons);
+            Set(vm, "m_InputPrompts", Prompts("Prompts", screen));
+            Run(canvas);
+
+            UIScreenManager.Instance.ShowScreen("SaveSlots");
+            EngineLoop.RunSeconds(0.5f);
+            Assert.Equal(new[] { false, true, false }, buttons.Select(b => b.SaveID != null));
+            Assert.True(buttons[1].transform.Find("Occupied").gameObject.activeSelf);
+            Assert.True(buttons[0].transform.Find("Empty").gameObject.activeSelf);
+            Assert.EndsWith(" 250", buttons[1].GetComponentInChildren<TMPro.TMP_Text>().text);
+
+            EventSystem.current.SetSelectedGameObject(buttons[1].gameObject);
+            EventSystem.current.Submit();
+            Assert.Equal(1, SaveSystem.SlotID);
+            Assert.True(Save.SaveManager.Instance.IsLoading);
+            // A campaign goes on in the tavern until the tavern is done.
+            Assert.True(EngineLoop.RunUntil(() => !Save.SaveManager.Instance.IsLoading, 600));
+            Assert.Equal("tavern", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+        finally
+        {
+            SaveSlots.DeleteAllFiles(1);
+            SaveSystem.SetSlotID(0);
+        }
+    }
 }
+
+
