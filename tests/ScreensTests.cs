@@ -31,23 +31,6 @@ public class ScreensTests
         return go.AddComponent<T>();
     }
 
-    /// <summary>The input manager asset as the engine loads it from Resources, set up at start-up as the engine does.</summary>
-    static InputManager StartInputManager()
-    {
-        var manager = InputManager.Instance;
-        if (manager == null)
-        {
-            manager = ScriptableObject.CreateInstance<InputManager>();
-            foreach (var flag in new[] { "m_BlockGameplayInput", "m_BlockInputForDebug", "m_BlockInputForPause", "m_BlockInputForLoading" })
-                Set(manager, flag, ScriptableObject.CreateInstance<BoolVar>());
-            Set(manager, "m_AllowControlSchemeSwitching", true);
-            manager.Reload();
-            Resources.Register("Input Manager", manager);
-        }
-        typeof(InputManager).GetMethod("InitializeInputManager", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        return InputManager.Instance;
-    }
-
     /// <summary>A saved UIAnimations holds empty effect lists where a new one holds none.</summary>
     static void Loaded(UIAnimations animations)
     {
@@ -57,12 +40,23 @@ public class ScreensTests
                     f.SetValue(data, Array.CreateInstance(f.FieldType.GetElementType(), 0));
     }
 
-    /// <summary>A scene's UI root: the event system, the screen manager and a canvas, with the input manager started.
+    /// <summary>The save and audio managers' assets as loaded: their state vars and mixers are there.</summary>
+    static void StartManagers()
+    {
+        var save = Save.SaveManager.Instance;
+        foreach (var flag in new[] { "m_IsSaving", "m_IsLoading", "m_IsLoadingSnapshot", "m_IsResumingAfterLoad", "m_IsRecentlyLoaded" })
+            Set(save, flag, ScriptableObject.CreateInstance<BoolVar>());
+        Set(Fentafen.Audio.AudioManager.Instance, "m_SfxMixer", new Fentafen.Audio.SfxMixer());
+    }
+
+    /// <summary>A scene's UI root: the event system, the screen manager and a canvas, after the game's start-up with the managers' assets.
     /// The canvas stays inactive while the test fills it, as a scene is loaded before its objects wake; Run wakes it.</summary>
     static Canvas StartUI()
     {
         EngineLoop.Reset();
-        StartInputManager();
+        Host.Scenes.AddAssets();
+        StartManagers();
+        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
         Add<EventSystem>("EventSystem").gameObject.AddComponent<RegisterUIInput>();
         Add<UIScreenManager>("UIScreenManager");
         var canvas = Add<Canvas>("Canvas");
@@ -327,23 +321,10 @@ public class ScreensTests
         Assert.Equal(new[] { 1, 2, 0, 2 }, changes);
     }
 
-    /// <summary>The save and audio managers' assets as loaded: their state vars and mixers are there.</summary>
-    static void StartManagers()
-    {
-        var save = Save.SaveManager.Instance;
-        if (save == null) Resources.Register("Save Manager", save = ScriptableObject.CreateInstance<Save.SaveManager>());
-        foreach (var flag in new[] { "m_IsSaving", "m_IsLoading", "m_IsLoadingSnapshot", "m_IsResumingAfterLoad", "m_IsRecentlyLoaded" })
-            Set(save, flag, ScriptableObject.CreateInstance<BoolVar>());
-        var audio = Fentafen.Audio.AudioManager.Instance;
-        if (audio == null) Resources.Register("Audio Manager", audio = ScriptableObject.CreateInstance<Fentafen.Audio.AudioManager>());
-        Set(audio, "m_SfxMixer", new Fentafen.Audio.SfxMixer());
-    }
-
     [Fact]
     public void PauseMenu_OpensOnThePauseButtonStoppingTimeAndResumesOnTheNextPress()
     {
         var canvas = StartUI();
-        StartManagers();
         Add<PauseManager>("PauseManager");
         var screen = Panel<UIScreen>("Pause", canvas);
         Set(screen.gameObject.AddComponent<PauseMenuVM>(), "m_Screen", screen);
@@ -382,7 +363,6 @@ public class ScreensTests
     public void Settings_AVolumeChangedOnItsSliderIsAppliedToTheMixerAndKept()
     {
         var canvas = StartUI();
-        StartManagers();
         if (Fentafen.Localisation.LocalisationManager.Instance == null)
             Resources.Register("Localisation Manager", ScriptableObject.CreateInstance<Fentafen.Localisation.LocalisationManager>());
         var mixer = new UnityEngine.Audio.AudioMixer();
@@ -441,9 +421,6 @@ public class ScreensTests
     public void SaveSlots_ListTheSlotsWithTheirSavesAndLoadTheOneClicked()
     {
         var canvas = StartUI();
-        Host.Scenes.AddAssets();
-        StartManagers();
-        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
         var map = MapManager.Instance;
         var tavern = TestKit.Get<MapLocation>(map, "m_Tavern");
         var visits = typeof(MapLocation).GetField("m_Visits", BindingFlags.Instance | BindingFlags.NonPublic);
