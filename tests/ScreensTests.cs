@@ -213,11 +213,10 @@ public class ScreensTests
         return item;
     }
 
-    [Fact]
-    public void CreditsCrawl_FillsTheListFromItsTextLineByLine()
+    /// <summary>The credits crawl with its scroll view, one template per kind of line, and its text.</summary>
+    static CreditsCrawl Crawl(Component parent, string credits)
     {
-        var canvas = StartUI();
-        var crawl = Add<CreditsCrawl>("Credits", canvas);
+        var crawl = Add<CreditsCrawl>("Credits", parent);
         var scroll = Add<UnityEngine.UI.ScrollRect>("Scroll", crawl);
         var viewport = Add<RectTransform>("Viewport", scroll);
         var content = Add<RectTransform>("Content", viewport);
@@ -229,7 +228,15 @@ public class ScreensTests
         Set(crawl, "m_HeaderTemplate", CreditsTemplate("Header", content, Color.green));
         Set(crawl, "m_RoleTemplate", CreditsTemplate("Role", content, Color.blue));
         Set(crawl, "m_NameTemplate", CreditsTemplate("Name", content, Color.white));
-        Set(crawl, "m_CreditsList", new TextAsset("**The Game\n// not shown\n*Programming\n!Lead\nAda\n\nGrace"));
+        Set(crawl, "m_CreditsList", new TextAsset(credits));
+        return crawl;
+    }
+
+    [Fact]
+    public void CreditsCrawl_FillsTheListFromItsTextLineByLine()
+    {
+        var canvas = StartUI();
+        var content = Crawl(canvas, "**The Game\n// not shown\n*Programming\n!Lead\nAda\n\nGrace").transform.Find("Scroll/Viewport/Content");
         Run(canvas);
 
         var entries = content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<CreditsItemVM>()).ToList();
@@ -475,6 +482,27 @@ public class ScreensTests
             SaveSystem.SetSlotID(0);
         }
     }
+
+    [Fact]
+    public void Credits_ContinueSkipsTheCrawlAndClosesTheScreen()
+    {
+        var canvas = StartUI();
+        var screen = Panel<UIScreen>("Credits", canvas);
+        var crawl = Crawl(screen, "**The Game\nAda");
+        var skip = Button("Continue", screen);
+        var vm = screen.gameObject.AddComponent<CreditsMenuVM>();
+        Set(vm, "m_Screen", screen);
+        Set(vm, "m_CreditsCrawl", crawl);
+        Set(vm, "m_ContinueButton", skip);
+        Run(canvas);
+
+        UIScreenManager.Instance.ShowScreen("Credits");
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(screen.IsShown);
+        Assert.Same(skip.gameObject, EventSystem.current.currentSelectedGameObject);
+        EventSystem.current.Submit();
+        EngineLoop.RunSeconds(0.5f);
+        Assert.False(screen.IsShown);
+        Assert.Null(UIScreenManager.Instance.CurrentScreen);
+    }
 }
-
-
