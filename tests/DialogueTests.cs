@@ -1,10 +1,16 @@
 // Dialogue: variables set by a running dialogue land in the project's DialogueVariables, and a dialogue
-// achievement fires on its line.
+// achievement fires on its line. The dialogue scene (controller, act, view, options) runs its nodes: lines reach the
+// view with their talkers, a chosen option goes down its branch, commands run, and a director's dialogue waits on them.
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using Achievements;
+using Fentafen.Localisation;
+using TMPro;
+using UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using Xunit;
 using Yarn;
 using Yarn.Unity;
@@ -83,5 +89,180 @@ public class DialogueTests
         achievement.OnDeactivated();
         lineID.value = "barkeep_07";
         Assert.Equal(1, awarded);
+    }
+
+    /// <summary>The dialogue part of a scene as loaded: the controller with its act, one view and the options with two buttons.</summary>
+    sealed class Scene
+    {
+        public DialogueController controller;
+        public TMP_Text text, name;
+        public UIButton[] buttons;
+    }
+
+    static T Child<T>(string name, Component parent) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+
+    static Talker TalkerAsset(string name) =>
+        TestKit.Asset<Talker>("Talkers/" + name, ("characterName", name), ("portraits", new List<Portrait>()));
+
+    /// <summary>
+    /// The managers' assets registered with Resources (input started as at start-up), the talkers, and the dialogue objects
+    /// made under an inactive root that then wakes, as a loaded scene does; the node source is the controller's TextAsset.
+    /// </summary>
+    static Scene Load(string source)
+    {
+        EngineLoop.Reset();
+        Resources.Clear();
+        TestKit.Asset<InputManager>("Input Manager", ("m_BlockGameplayInput", TestKit.Asset<BoolVar>()), ("m_BlockInputForDebug", TestKit.Asset<BoolVar>()),
+            ("m_BlockInputForPause", TestKit.Asset<BoolVar>()), ("m_BlockInputForLoading", TestKit.Asset<BoolVar>()), ("m_AllowControlSchemeSwitching", true));
+        TestKit.Call(typeof(InputManager), "InitializeInputManager");
+        TestKit.Asset<LocalisationManager>("Localisation Manager");
+        Resources.Register("en/en.Tavern.yarn", new TextAsset(""));
+        TalkerAsset("player");
+        TalkerAsset("Sam");
+        TalkerAsset("Ada");
+
+        var root = new GameObject("Dialogue");
+        root.SetActive(false);
+        new GameObject("EventSystem").AddComponent<EventSystem>().transform.SetParent(root.transform);
+        Child<UIScreenManager>("UIScreenManager", root.transform);
+        var scene = new Scene();
+
+        var view = Child<DialogueView>("View", root.transform);
+        view.gameObject.AddComponent<UIShowable>();
+        scene.text = Child<TextMeshProUGUI>("Text", view);
+        scene.name = Child<TextMeshProUGUI>("Name", view);
+        TestKit.Set(view, "m_Showable", view.GetComponent<UIShowable>());
+        TestKit.Set(view, "m_DialogueText", scene.text);
+        TestKit.Set(view, "m_LocalisedDialogueText", scene.text.gameObject.AddComponent<LocalisedText>());
+        TestKit.Set(view, "m_NameText", scene.name);
+        TestKit.Set(view, "m_LocalisedNameText", scene.name.gameObject.AddComponent<LocalisedText>());
+
+        var options = Child<DialogueOptionsView>("Options", root.transform);
+        var screen = Child<UIScreen>("Choices", options);
+        TestKit.Set(screen, "m_PanelID", "Choices");
+        var optionUIs = new List<DialogueOptionUI>();
+        scene.buttons = new UIButton[2];
+        for (int i = 0; i < 2; i++)
+        {
+            var option = Child<DialogueOptionUI>("Option " + i, screen);
+            option.gameObject.AddComponent<UIInteractable>();
+            scene.buttons[i] = option.gameObject.AddComponent<UIButton>();
+            TestKit.Set(option, "m_Text", option.gameObject.AddComponent<TextMeshProUGUI>());
+            TestKit.Set(option, "m_LocalisedText", option.gameObject.AddComponent<LocalisedText>());
+            TestKit.Set(option, "m_Icon", option.gameObject.AddComponent<UnityEngine.UI.Image>());
+            TestKit.Set(option, "m_Button", scene.buttons[i]);
+            optionUIs.Add(option);
+        }
+        TestKit.Set(options, "m_Screen", screen);
+        TestKit.Set(options, "m_Buttons", optionUIs);
+
+        var storage = Child<DialogueVariableInterface>("Variables", root.transform);
+        var library = TestKit.Asset<DialogueVariableLibrary>();
+        library.variables = new DialogueVariables();
+        TestKit.Set(storage, "sharedVariableLibrary", library);
+        TestKit.Set(storage, "sceneSpecificVariables", new DialogueVariables());
+
+        var act = Child<DialogueAct>("Act", root.transform);
+        TestKit.Set(act, "m_DialogueViews", new[] { view });
+        TestKit.Set(act, "m_OptionsView", options);
+        TestKit.Set(act, "m_DialogueViewID", TestKit.Asset<DialogueStyleVar>());
+        TestKit.Set(act, "m_HideBetweenTechPhases", new BoolRef());
+
+        var controller = scene.controller = Child<DialogueController>("Controller", root.transform);
+        controller.variableStorage = storage;
+        controller.dialogueUI = act;
+        controller.sourceText = new[] { new TextAsset(source) { name = "Tavern.yarn" } };
+        TestKit.Set(controller, "dialogueComplete", TestKit.Asset<SyncEvent>());
+        TestKit.Set(controller, "m_blockGameplayInput", TestKit.Asset<BoolVar>());
+        foreach (var e in new[] { "showDialogueUI", "showDialogueChoiceUI", "dialogueMoodChange" }) TestKit.Set(controller, e, TestKit.Asset<GameEvent>());
+        foreach (var v in new[] { "dialogueEvent", "dialogueEventAlt", "dialogueLineID", "objectiveText", "tutorialPromptController" }) TestKit.Set(controller, v, TestKit.Asset<StringVar>());
+        foreach (var v in new[] { "isDialogueShowing", "onlyWaitIfPassive", "hidePlayerMoney", "hideOpponentMoney", "hideCampMoney" }) TestKit.Set(controller, v, TestKit.Asset<BoolVar>());
+
+        TestKit.Loaded(root);
+        foreach (Transform child in root.transform) TestKit.Loaded(child.gameObject);
+        foreach (var s in root.GetComponentsInChildren<UIAnimations>(true)) TestKit.Loaded(s.gameObject);
+        root.SetActive(true);
+        EngineLoop.RunFrame();
+        return scene;
+    }
+
+    /// <summary>A press of the dialogue's Next key (space), a frame down and a frame up.</summary>
+    static void PressNext()
+    {
+        Keyboard.current.Press(Key.Space);
+        EngineLoop.RunFrame();
+        Keyboard.current.Release(Key.Space);
+        EngineLoop.RunFrame();
+    }
+
+    [Fact]
+    public void LinesReachTheViewInOrderWithTheirTalkers()
+    {
+        var scene = Load("title: Bar\n---\nSam: Deal me in.\nAda: Cut first.\n===\n");
+        scene.controller.StartDialogue("Bar", Talker.GetTalkerByName("Sam"));
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(("Deal me in.", "Sam"), (scene.text.text, scene.name.text));
+
+        PressNext();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(("Cut first.", "Ada"), (scene.text.text, scene.name.text));
+    }
+
+    [Fact]
+    public void AnOptionChosenInTheViewGoesDownItsBranch()
+    {
+        var scene = Load("title: Bar\n---\nSam: Stay for a hand?\n-> positive: Deal me in.\n    Sam: Sit down.\n-> negative: Not tonight.\n    Sam: Suit yourself.\n===\n");
+        scene.controller.StartDialogue("Bar", Talker.GetTalkerByName("Sam"));
+        EngineLoop.RunSeconds(1f);
+        PressNext();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("Not tonight.", scene.buttons[1].GetComponent<TMP_Text>().text);
+
+        EventSystem.current.SetSelectedGameObject(scene.buttons[1].gameObject);
+        EventSystem.current.Submit();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("Suit yourself.", scene.text.text);
+    }
+
+    [Fact]
+    public void ACommandRunsItsHandlerAfterTheLineBeforeIt()
+    {
+        var scene = Load("title: Bar\n---\nSam: Watch the deck.\n<<event deck-watched>>\nSam: Hm.\n===\n");
+        scene.controller.StartDialogue("Bar", Talker.GetTalkerByName("Sam"));
+        EngineLoop.RunSeconds(1f);
+        Assert.Null(scene.controller.dialogueEvent.value);
+
+        PressNext();
+        Assert.Equal("deck-watched", scene.controller.dialogueEvent.value);
+    }
+
+    class Completion : DirectorSystem.IDirectionCompleteHandler
+    {
+        public int count;
+        public void DirectionComplete(DirectorSystem.Direction direction) => count++;
+    }
+
+    [Fact]
+    public void ADialogueDirectionStartsItsNodeAndStopsWhenTheDialogueCompletes()
+    {
+        var scene = Load("title: Bar\n---\nSam: Last call.\n===\n");
+        var direction = TestKit.Asset<DirectorSystem.Dialogue>(null, ("dialogueComplete", TestKit.Get<SyncEvent>(scene.controller, "dialogueComplete")),
+            ("node", "Bar"), ("defaultTalker", Talker.GetTalkerByName("Sam")));
+        var completion = new Completion();
+        direction.CompleteHandler = completion;
+
+        direction.Start();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("Last call.", scene.text.text);
+        Assert.Equal(0, completion.count);
+
+        PressNext();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(1, completion.count);
     }
 }
