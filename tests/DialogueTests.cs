@@ -181,6 +181,7 @@ public class DialogueTests
         TestKit.Set(controller, "m_blockGameplayInput", TestKit.Asset<BoolVar>());
         foreach (var e in new[] { "showDialogueUI", "showDialogueChoiceUI", "dialogueMoodChange" }) TestKit.Set(controller, e, TestKit.Asset<GameEvent>());
         foreach (var v in new[] { "dialogueEvent", "dialogueEventAlt", "dialogueLineID", "objectiveText", "tutorialPromptController" }) TestKit.Set(controller, v, TestKit.Asset<StringVar>());
+        TestKit.Set(controller, "techniquePhaseController", TestKit.Asset<TechniquePhaseController>(null, ("barrier", TestKit.Asset<StringVar>()), ("completed", TestKit.Asset<StringVar>())));
         foreach (var v in new[] { "isDialogueShowing", "onlyWaitIfPassive", "hidePlayerMoney", "hideOpponentMoney", "hideCampMoney" }) TestKit.Set(controller, v, TestKit.Asset<BoolVar>());
 
         TestKit.Loaded(root);
@@ -264,5 +265,75 @@ public class DialogueTests
         PressNext();
         EngineLoop.RunSeconds(1f);
         Assert.Equal(1, completion.count);
+    }
+
+    static DirectorSystem.Direction Direction(string type, params (string field, object value)[] fields) =>
+        (DirectorSystem.Direction)Host.Scenes.Asset(null, "DirectorSystem." + type, fields);
+
+    [Fact]
+    public void GameplayDialogueIgnoresTheNextKeyAndMovesOnWhenGameplayAdvancesIt()
+    {
+        var scene = Load("title: Tip\n---\nSam: Cut the deck.\nSam: Good.\n===\n");
+        Direction("GameplayDialogue", ("node", "Tip"), ("defaultTalker", Talker.GetTalkerByName("Sam"))).Start();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("Cut the deck.", scene.text.text);
+        Assert.False(TestKit.Get<BoolVar>(scene.controller, "m_blockGameplayInput").value);
+
+        PressNext();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("Cut the deck.", scene.text.text);
+
+        Direction("AdvanceGameplayDialogue").Start();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("Good.", scene.text.text);
+    }
+
+    [Fact]
+    public void StopDialogueEndsTheNodeAtOnceAndCountsItVisited()
+    {
+        var scene = Load("title: Bar\n---\nSam: Deal me in.\nAda: Cut first.\n===\n");
+        scene.controller.StartDialogue("Bar", Talker.GetTalkerByName("Sam"));
+        EngineLoop.RunSeconds(1f);
+        var stop = Direction("StopDialogue", ("dialogueComplete", TestKit.Get<SyncEvent>(scene.controller, "dialogueComplete")));
+        var completion = new Completion();
+        stop.CompleteHandler = completion;
+
+        stop.Start();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(1, completion.count);
+        Assert.Equal("Deal me in.", scene.text.text);
+        Assert.Equal(1, scene.controller.dialogue.visitedNodeCount["Bar"]);
+    }
+
+    class Raised : IGameEventListener
+    {
+        public int count;
+        public void OnEventRaised(GameEvent raisedEvent) => count++;
+    }
+
+    [Fact]
+    public void AMoodOnALineShowsItsPortraitAndRaisesTheMoodChange()
+    {
+        var scene = Load("title: Bar\n---\nSam: Evening.\nSam>angry: You cheat!\n===\n");
+        Sprite neutral = Sprite.Create(null, default, default), angry = Sprite.Create(null, default, default);
+        var sam = Talker.GetTalkerByName("Sam");
+        foreach (var (mood, sprite) in new[] { ("neutral", neutral), ("angry", angry) })
+        {
+            var portrait = new Portrait { name = mood };
+            TestKit.Set(portrait, "portraits", new List<Sprite> { sprite });
+            sam.portraits.Add(portrait);
+        }
+        var image = new GameObject("Portrait").AddComponent<UnityEngine.UI.Image>();
+        TestKit.Set(Object.FindObjectOfType<DialogueView>(), "m_Portrait", image);
+        var moodChanges = new Raised();
+        scene.controller.dialogueMoodChange.RegisterListener(moodChanges);
+
+        scene.controller.StartDialogue("Bar", sam);
+        EngineLoop.RunSeconds(1f);
+        Assert.Same(neutral, image.sprite);
+        PressNext();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(("You cheat!", 1), (scene.text.text, moodChanges.count));
+        Assert.Same(angry, image.sprite);
     }
 }
