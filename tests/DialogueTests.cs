@@ -111,9 +111,10 @@ public class DialogueTests
 
     /// <summary>
     /// The managers' assets registered with Resources (input started as at start-up), the talkers, and the dialogue objects
-    /// made under an inactive root that then wakes, as a loaded scene does; the node source is the controller's TextAsset.
+    /// made under an inactive root that then wakes, as a loaded scene does; the node source is the controller's TextAsset, and
+    /// <paramref name="localised"/> its English lines file (id, speaker and text by tabs).
     /// </summary>
-    static Scene Load(string source)
+    static Scene Load(string source, string localised = "")
     {
         EngineLoop.Reset();
         Resources.Clear();
@@ -121,7 +122,7 @@ public class DialogueTests
             ("m_BlockInputForPause", TestKit.Asset<BoolVar>()), ("m_BlockInputForLoading", TestKit.Asset<BoolVar>()), ("m_AllowControlSchemeSwitching", true));
         TestKit.Call(typeof(InputManager), "InitializeInputManager");
         TestKit.Asset<LocalisationManager>("Localisation Manager");
-        Resources.Register("en/en.Tavern.yarn", new TextAsset(""));
+        Resources.Register("en/en.Tavern.yarn", new TextAsset(localised));
         TalkerAsset("player");
         TalkerAsset("Sam");
         TalkerAsset("Ada");
@@ -335,5 +336,37 @@ public class DialogueTests
         EngineLoop.RunSeconds(1f);
         Assert.Equal(("You cheat!", 1), (scene.text.text, moodChanges.count));
         Assert.Same(angry, image.sprite);
+    }
+
+    [Fact]
+    public void ALocalisedLineShowsItsEnglishTextWithVariablesFilledAndSetsItsLineID()
+    {
+        var scene = Load("title: Bar\n---\n<<set $pot to 40>>\nSam: Pot's {$pot}. @bar_01\n===\n", "bar_01\tSam\tThe pot holds {$pot} coins.\n");
+        scene.controller.StartDialogue("Bar", Talker.GetTalkerByName("Sam"));
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("The pot holds 40 coins.", scene.text.text);
+        Assert.Equal("bar_01", scene.controller.dialogueLineID.value);
+    }
+
+    [Fact]
+    public void AnObjectiveCommandShowsInTheCentralTextUntilCleared()
+    {
+        var scene = Load("title: Bar\n---\nSam: Find him.\n<<objective \"Spot the cheat\">>\nSam: Go.\n<<clear-objective>>\n===\n");
+        var container = new GameObject("Objective");
+        var text = Child<TextMeshProUGUI>("Text", container.transform);
+        TestKit.Make<CentralTextUIController>("Central Text", ("message", scene.controller.objectiveText), ("container", container), ("text", text),
+            ("localisedText", text.gameObject.AddComponent<LocalisedText>()));
+        scene.controller.StartDialogue("Bar", Talker.GetTalkerByName("Sam"));
+        EngineLoop.RunSeconds(1f);
+        Assert.False(container.activeSelf);
+
+        PressNext();
+        EngineLoop.RunSeconds(1f);
+        Assert.True(container.activeSelf);
+        Assert.Equal("Spot the cheat", text.text);
+
+        PressNext();
+        EngineLoop.RunSeconds(1f);
+        Assert.False(container.activeSelf);
     }
 }
