@@ -369,4 +369,21 @@ public class DialogueTests
         EngineLoop.RunSeconds(1f);
         Assert.False(container.activeSelf);
     }
+
+    [Fact]
+    public void PassiveDialogueMovesOnByItselfAndWaitsOnlyForItsWaitCommands()
+    {
+        var scene = Load("title: Aside\n---\nSam: Psst.\n<<wait 1>>\nAda: What?\n===\n");
+        var completion = new Completion();
+        var passive = Direction("PassiveDialogue", ("node", "Aside"));
+        passive.CompleteHandler = completion;
+        passive.Start();
+        Assert.Equal(1, completion.count);
+        Assert.False(TestKit.Get<BoolVar>(scene.controller, "m_blockGameplayInput").value);
+
+        EngineLoop.RunSeconds(0.6f);
+        Assert.Equal("Psst.", scene.text.text);
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("What?", scene.text.text);
+    }
 }
