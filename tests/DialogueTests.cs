@@ -185,9 +185,7 @@ public class DialogueTests
         TestKit.Set(controller, "techniquePhaseController", TestKit.Asset<TechniquePhaseController>(null, ("barrier", TestKit.Asset<StringVar>()), ("completed", TestKit.Asset<StringVar>())));
         foreach (var v in new[] { "isDialogueShowing", "onlyWaitIfPassive", "hidePlayerMoney", "hideOpponentMoney", "hideCampMoney" }) TestKit.Set(controller, v, TestKit.Asset<BoolVar>());
 
-        TestKit.Loaded(root);
-        foreach (Transform child in root.transform) TestKit.Loaded(child.gameObject);
-        foreach (var s in root.GetComponentsInChildren<UIAnimations>(true)) TestKit.Loaded(s.gameObject);
+        foreach (var t in root.GetComponentsInChildren<Transform>(true)) TestKit.Loaded(t.gameObject);
         root.SetActive(true);
         EngineLoop.RunFrame();
         return scene;
