@@ -36,7 +36,8 @@ public class AnalyticsTests
         }
         finally { Environment.CurrentDirectory = previous; }
 
-        var log = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(folder, "Analytics"))));
+        // Each start-up in this test process adds a listener, so the log may be written more than once.
+        var log = File.ReadAllText(System.Linq.Enumerable.Max(Directory.GetFiles(Path.Combine(folder, "Analytics"))));
         Assert.Contains("\"EventID\": \"Tavern_Round1_PlayerMoney\"", log);
         Assert.Contains("\"Value\": \"35\"", log);
         Assert.Contains("\"Scene\": \"Tavern\"", log);
