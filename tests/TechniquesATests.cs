@@ -1,5 +1,3 @@
-// Rename to TechniquesATests.cs once the acts build in main: they wait for "own" (CardState members, Util.Unpack, Cards.FreshDeck's
-// default, StackOfKindConstraint), Activatable (SaveManager) and the input stand-in's Gamepad.SetMotorSpeeds/ResetHaptics (HapticsManager).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,10 +80,7 @@ public class TechniquesATests
             }
             else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && value as ScriptableObject == null)
             {
-                var asset = ScriptableObject.CreateInstance(type);
-                asset.name = f.Name;
-                f.SetValue(target, asset);
-                if (depth > 0) Fill(asset, null, depth - 1);
+                f.SetValue(target, Asset(type, f.Name, asset => { if (depth > 0) Fill(asset, null, depth - 1); }));
             }
             else if (value == null && type.IsArray) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
             else if (value == null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(type));
@@ -97,6 +92,16 @@ public class TechniquesATests
                 Fill(instance, null, depth - 1);
             }
         }
+    }
+
+    /// <summary>An asset as loading makes it: its fields set by <paramref name="fill"/> first, then Awake and OnEnable.</summary>
+    static ScriptableObject Asset(Type type, string name, Action<ScriptableObject> fill)
+    {
+        var asset = (ScriptableObject)Activator.CreateInstance(type, true);
+        asset.name = name;
+        fill(asset);
+        typeof(ScriptableObject).GetMethod("Load", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(asset, null);
+        return asset;
     }
 
     static SkeletonAnimation Skeleton(object owner, string field, List<FieldInfo> fields, Transform parent)
@@ -206,10 +211,12 @@ public class TechniquesATests
         Fill(selector, null);
         skins.SetActive(true);
 
-        stage.Direction = (Direction)ScriptableObject.CreateInstance(typeof(Direction).Assembly.GetType("DirectorSystem." + direction, true));
-        Fill(stage.Direction, null);
         stage.Finished = ScriptableObject.CreateInstance<SyncEvent>();
-        Set(stage.Direction, "finishedTechnique", stage.Finished);
+        stage.Direction = (Direction)Asset(typeof(Direction).Assembly.GetType("DirectorSystem." + direction, true), direction, d =>
+        {
+            Set(d, "finishedTechnique", stage.Finished);
+            Fill(d, null);
+        });
         if (stage.Act is Technique) Set(stage.Act, "finishedTechnique", stage.Finished);
         stage.Direction.CompleteHandler = stage.Handler;
 
