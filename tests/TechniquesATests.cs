@@ -109,31 +109,38 @@ public class TechniquesATests
         var data = new SkeletonData { Name = field };
         data.AddBone("root");
         data.Skins.Add(new Skin("player"));
-        foreach (var f in fields.Where(f => f.FieldType == typeof(string) || f.FieldType == typeof(string[])))
-        {
-            var attribute = f.GetCustomAttribute<SpineAttributeBase>();
-            if (attribute == null || attribute.dataField != field) continue;
-            var names = f.FieldType == typeof(string) ? new[] { (string)f.GetValue(owner) } : (string[])f.GetValue(owner) ?? new string[0];
-            if (names.Length == 1 && string.IsNullOrEmpty(names[0])) f.SetValue(owner, names[0] = f.Name);
-            foreach (var name in names.Where(n => !string.IsNullOrEmpty(n)))
-            {
-                if (attribute is SpineAnimation && data.FindAnimation(name) == null) data.Animations.Add(new Animation(name, 0.5f));
-                if (attribute is SpineSkin && data.FindSkin(name) == null) data.Skins.Add(new Skin(name));
-            }
-        }
         var go = new GameObject(field);
         go.transform.SetParent(parent);
         var skeleton = go.AddComponent<SkeletonAnimation>();
         skeleton.skeletonDataAsset = SkeletonDataAsset.CreateRuntimeInstance(data);
+        var named = new Dictionary<Type, List<string>> { [typeof(SpineAnimation)] = new List<string>(), [typeof(SpineSkin)] = new List<string>(), [typeof(SpineEvent)] = new List<string>() };
+        foreach (var f in fields.Where(f => f.FieldType == typeof(string) || f.FieldType == typeof(string[])))
+        {
+            var attribute = f.GetCustomAttribute<SpineAttributeBase>();
+            if (attribute == null || attribute.dataField != field || !named.ContainsKey(attribute.GetType())) continue;
+            var names = f.FieldType == typeof(string) ? new[] { (string)f.GetValue(owner) } : (string[])f.GetValue(owner) ?? new string[0];
+            if (names.Length == 1 && string.IsNullOrEmpty(names[0])) f.SetValue(owner, names[0] = f.Name);
+            named[attribute.GetType()].AddRange(names.Where(n => !string.IsNullOrEmpty(n)));
+        }
+        AddToSkeleton(skeleton, named[typeof(SpineAnimation)], named[typeof(SpineSkin)], named[typeof(SpineEvent)]);
         return skeleton;
     }
 
-    /// <summary>Adds animations (0.5 s each) and skins named elsewhere, such as in the act's settings, to a skeleton's data.</summary>
-    static void AddToSkeleton(SkeletonAnimation skeleton, IEnumerable<string> animations, IEnumerable<string> skins = null)
+    /// <summary>
+    /// Adds animations (0.5 s each) and skins named elsewhere, such as in the act's settings, to a skeleton's data; each
+    /// event given is raised by every animation of the skeleton at 0.25 s.
+    /// </summary>
+    static void AddToSkeleton(SkeletonAnimation skeleton, IEnumerable<string> animations, IEnumerable<string> skins = null, IEnumerable<string> events = null)
     {
         var data = skeleton.skeletonDataAsset.GetSkeletonData(true);
-        foreach (var name in animations) if (data.FindAnimation(name) == null) data.Animations.Add(new Animation(name, 0.5f));
+        foreach (var name in animations) if (data.FindAnimation(name) == null) data.Animations.Add(new Animation(name, 0.5f, data.Events.Select(e => new Spine.Event(0.25f, e)).ToArray()));
         foreach (var name in skins ?? new string[0]) if (data.FindSkin(name) == null) data.Skins.Add(new Skin(name));
+        foreach (var name in events ?? new string[0])
+        {
+            if (data.FindEvent(name) != null) continue;
+            data.Events.Add(new EventData(name));
+            foreach (var animation in data.Animations) animation.Timelines.Add(new EventTimeline(new Spine.Event(0.25f, data.Events.Last())));
+        }
     }
 
     /// <summary>The input manager asset as the engine loads it from Resources, started as the engine does.</summary>
@@ -300,6 +307,57 @@ public class TechniquesATests
         Assert.Equal((1, 0), (onTime, late));
         Assert.True(settings.cutCard.value.isMarked);
         Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+        Assert.Equal(1, stage.Handler.Completed);
+    }
+
+    [Fact]
+    public void DemonstrationDealDealsEachHandItsCardsAndPutsThemBackWhenItEnds()
+    {
+        var deck = new Cards();
+        deck.FreshDeck(false);
+        var stage = Play<DemonstrationDealAct>("DemonstrationDeal", s =>
+        {
+            var deals = Enumerable.Range(1, 5).Select(i => "deal" + i).ToArray();
+            Set(s.Act, "m_leftDealAnims", deals);
+            Set(s.Act, "m_rightDealAnims", deals);
+            var left = Get<SkeletonAnimation>(s.Act, "m_leftHandSkeleton");
+            var right = Get<SkeletonAnimation>(s.Act, "m_rightHandSkeleton");
+            AddToSkeleton(left, deals);
+            AddToSkeleton(right, deals);
+            // The left hand shows the deck's top card; the right lays each card at its seat (two hands, two cards each).
+            var leftData = left.skeletonDataAsset.GetSkeletonData(true);
+            Set(s.Act, "m_cardSlotName", "card");
+            Set(s.Act, "m_cardAttachmentName", "card");
+            leftData.FindSkin("m_leftInitSkin").SetAttachment(leftData.AddSlot("card", "root").Index, "card", new Attachment("card"));
+            var rightData = right.skeletonDataAsset.GetSkeletonData(true);
+            foreach (var seat in new[] { "02", "04" })
+                foreach (var position in new[] { "04", "05" })
+                {
+                    var slot = rightData.AddSlot($"Player{seat}_Card{position}", "root");
+                    var skin = new Skin($"StackDeal/Player{seat}/Card{position}");
+                    skin.SetAttachment(slot.Index, slot.Name, new Attachment(slot.Name));
+                    rightData.Skins.Add(skin);
+                }
+            Set(s.Direction, "deck", Asset(typeof(CardsVar), "deck", v => ((CardsVar)v).value = deck));
+            Get<IntRef>(s.Direction, "handsToDeal")._constant = 2;
+            Get<IntRef>(s.Direction, "cardsToDeal")._constant = 2;
+            CardAtlases();
+        });
+        var phases = new List<string>();
+        Get<StringVar>(Get<TechniquePhaseController>(stage.Act, "techPhaseController"), "completed").RegisterListener(new Listener(e => phases.Add(((StringVar)e).value)));
+        var top = deck[deck.Count - 1];
+
+        stage.Direction.Start();
+        stage.Frames(8);
+        Assert.Equal(51, deck.Count);
+        stage.Frames(120);
+
+        stage.NoErrors();
+        Assert.Equal(new[] { "run", "deal-card", "deal-card", "deal-cycle", "deal-card", "deal-card", "deal-cycle", "deal-complete" }, phases);
+        var dealt = Get<SkeletonAnimation>(stage.Act, "m_rightHandSkeleton").Skeleton.Skin;
+        var first = dealt.GetAttachment(Get<SkeletonAnimation>(stage.Act, "m_rightHandSkeleton").Skeleton.Data.FindSlotIndex("Player02_Card04"), "Player02_Card04");
+        Assert.Equal(top.spritePath, Get<AtlasRegion>(first, "region").name);
+        Assert.Equal(52, deck.Count);
         Assert.Equal(1, stage.Handler.Completed);
     }
 
