@@ -82,6 +82,7 @@ public class TechniquesATests
             {
                 f.SetValue(target, Asset(type, f.Name, asset => { if (depth > 0) Fill(asset, null, depth - 1); }));
             }
+            else if (value == null && type == typeof(AnimationCurve)) f.SetValue(target, new AnimationCurve());
             else if (value == null && type.IsArray) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
             else if (value == null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(type));
             else if (value == null && type.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type != typeof(string)
@@ -141,6 +142,21 @@ public class TechniquesATests
             data.Events.Add(new EventData(name));
             foreach (var animation in data.Animations) animation.Timelines.Add(new EventTimeline(new Spine.Event(0.25f, data.Events.Last())));
         }
+    }
+
+    /// <summary>Names each Spine animation and skin a settings asset lists after its field, and puts them on the skeleton.</summary>
+    static void SettingsOnSkeleton(object settings, SkeletonAnimation skeleton)
+    {
+        var animations = new List<string>();
+        var skins = new List<string>();
+        foreach (var f in SerializedFields(settings.GetType()).Where(f => f.FieldType == typeof(string)))
+        {
+            var attribute = f.GetCustomAttribute<SpineAttributeBase>();
+            if (!(attribute is SpineAnimation || attribute is SpineSkin)) continue;
+            if (string.IsNullOrEmpty((string)f.GetValue(settings))) f.SetValue(settings, f.Name);
+            (attribute is SpineAnimation ? animations : skins).Add((string)f.GetValue(settings));
+        }
+        AddToSkeleton(skeleton, animations, skins);
     }
 
     /// <summary>The input manager asset as the engine loads it from Resources, started as the engine does.</summary>
@@ -209,11 +225,15 @@ public class TechniquesATests
         library.fallbackSkin = "player";
         library.entries = new ActorSkinLibrary.Entry[0];
         var characters = Field(typeof(SpineSkinSelector), "m_Characters");
-        var character = Activator.CreateInstance(characters.FieldType.GetElementType());
-        Set(character, "name", "Player");
-        Set(character, "skins", library);
-        var array = Array.CreateInstance(characters.FieldType.GetElementType(), 1);
-        array.SetValue(character, 0);
+        var names = new[] { "Player", "King", "Magician" };
+        var array = Array.CreateInstance(characters.FieldType.GetElementType(), names.Length);
+        for (int i = 0; i < names.Length; i++)
+        {
+            var character = Activator.CreateInstance(characters.FieldType.GetElementType());
+            Set(character, "name", names[i]);
+            Set(character, "skins", library);
+            array.SetValue(character, i);
+        }
         characters.SetValue(selector, array);
         Fill(selector, null);
         skins.SetActive(true);
@@ -359,6 +379,49 @@ public class TechniquesATests
         Assert.Equal(top.spritePath, Get<AtlasRegion>(first, "region").name);
         Assert.Equal(52, deck.Count);
         Assert.Equal(1, stage.Handler.Completed);
+    }
+
+    [Fact]
+    public void CutNullifyStallWithItsBeatMissedIsAMistakeAndStillFinishes()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var stage = Play<CutNullifyAct>("CutNullify", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<CutNullifySettings>(s.Act, "m_settings");
+                SettingsOnSkeleton(settings, Get<SkeletonAnimation>(s.Act, "m_handsSkeleton"));
+                settings.m_techniquesData = new List<CutNullifyAct.Pattern>
+                {
+                    new CutNullifyAct.Pattern { cutType = CutNullifyAct.CutNullify.Stall, inputOrder = new List<CutNullifyAct.InteractionPoint> { CutNullifyAct.InteractionPoint.N } },
+                };
+                settings.m_rhythmSignalDuration = 1f;
+                settings.m_mistakeSuspicion = 0.2f;
+            });
+            var settingsAsset = Get<CutNullifySettings>(stage.Act, "m_settings");
+            int mistakes = 0;
+            Get<GameEvent>(Get<SuspicionSystem>(stage.Act, "suspicionSystem"), "mistakeEvent").RegisterListener(new Listener(_ => mistakes++));
+
+            stage.Direction.Start();
+            stage.Frames(30);
+            // The player picks the stall with the south button, then lets its beat pass.
+            pad.Press(GamepadButton.South);
+            EngineLoop.RunFrame(1f / 30f);
+            pad.Release(GamepadButton.South);
+            stage.Frames(150);
+
+            stage.NoErrors();
+            Assert.Equal(1, mistakes);
+            Assert.True(settingsAsset.m_hasMadeRhythmMistake.value);
+            Assert.True(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.Equal("m_stallPart_03", Get<SkeletonAnimation>(stage.Act, "m_handsSkeleton").AnimationState.GetCurrent(0).Animation.Name);
+            Assert.Equal(1, stage.Handler.Completed);
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+        }
     }
 
     /// <summary>The card sprite atlases as the engine loads them from Resources: one sprite per card, plain and bent.</summary>
