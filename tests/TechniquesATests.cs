@@ -283,8 +283,8 @@ public class TechniquesATests
         Assert.Equal(1, stage.Handler.Completed);
     }
 
-    [Fact]
-    public void CuttingMarkedCutOnTheSnappedMarkedCardIsOnTimeAndStopsTheDirection()
+    /// <summary>The cut of a fresh deck with card 30 marked; the feedback events raised are counted by name.</summary>
+    static Stage<CuttingMarkedAct> CuttingMarked(Dictionary<string, int> feedback)
     {
         var deck = new Cards();
         deck.FreshDeck(false);
@@ -308,25 +308,55 @@ public class TechniquesATests
             Dialogue();
             CardAtlases();
         });
-        var settings = Get<CuttingMarkedSettings>(stage.Act, "m_settings");
-        int onTime = 0, late = 0;
-        settings.feedbackOnTime.RegisterListener(new Listener(_ => onTime++));
-        settings.feedbackTooLate.RegisterListener(new Listener(_ => late++));
-        settings.feedbackTooEarly.RegisterListener(new Listener(_ => late++));
+        var settingsAsset = Get<CuttingMarkedSettings>(stage.Act, "m_settings");
+        foreach (var e in new[] { settingsAsset.feedbackOnTime, settingsAsset.feedbackTooEarly, settingsAsset.feedbackTooLate })
+            e.RegisterListener(new Listener(raised => feedback[raised.name] = feedback.TryGetValue(raised.name, out var n) ? n + 1 : 1));
+        return stage;
+    }
+
+    static void PressSpace()
+    {
+        Keyboard.current.Press(Key.Space);
+        EngineLoop.RunFrame(1f / 60f);
+        Keyboard.current.Release(Key.Space);
+    }
+
+    [Fact]
+    public void CuttingMarkedCutOnTheSnappedMarkedCardIsOnTimeAndStopsTheDirection()
+    {
+        var feedback = new Dictionary<string, int>();
+        var stage = CuttingMarked(feedback);
 
         stage.Direction.Start();
         // The hand sweeps along the deck until it snaps to the marked card; the player cuts there.
         for (int i = 0; i < 300 && !Get<bool>(stage.Act, "isSnapped"); i++) EngineLoop.RunFrame(1f / 60f);
         Assert.True(Get<bool>(stage.Act, "isSnapped"));
-        Keyboard.current.Press(Key.Space);
-        EngineLoop.RunFrame(1f / 60f);
-        Keyboard.current.Release(Key.Space);
+        PressSpace();
         stage.Frames(60);
 
         stage.NoErrors();
-        Assert.Equal((1, 0), (onTime, late));
-        Assert.True(settings.cutCard.value.isMarked);
+        Assert.Equal(new Dictionary<string, int> { ["feedbackOnTime"] = 1 }, feedback);
+        Assert.True(Get<CuttingMarkedSettings>(stage.Act, "m_settings").cutCard.value.isMarked);
         Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+        Assert.Equal(1, stage.Handler.Completed);
+    }
+
+    [Fact]
+    public void CuttingMarkedCutBeforeTheHandReachesTheMarkedCardIsTooEarlyAndFailsTheTechnique()
+    {
+        var feedback = new Dictionary<string, int>();
+        var stage = CuttingMarked(feedback);
+
+        stage.Direction.Start();
+        // The enter animation takes 0.5 s; a quarter second later the hand is about five cards in, far short of card 30.
+        stage.Frames(45, 1f / 60f);
+        PressSpace();
+        stage.Frames(60);
+
+        stage.NoErrors();
+        Assert.Equal(new Dictionary<string, int> { ["feedbackTooEarly"] = 1 }, feedback);
+        Assert.False(Get<CuttingMarkedSettings>(stage.Act, "m_settings").cutCard.value.isMarked);
+        Assert.True(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
         Assert.Equal(1, stage.Handler.Completed);
     }
 
