@@ -66,7 +66,7 @@ public class TechniquesATests
                 f.SetValue(target, Skeleton(target, f.Name, fields, parent));
             else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform) && value as Component == null && parent != null && depth > 0)
             {
-                var go = new GameObject(f.Name);
+                var go = new GameObject(f.Name, typeof(RectTransform));
                 go.transform.SetParent(parent);
                 var component = go.AddComponent(type);
                 f.SetValue(target, component);
@@ -144,19 +144,23 @@ public class TechniquesATests
         }
     }
 
-    /// <summary>Names each Spine animation and skin a settings asset lists after its field, and puts them on the skeleton.</summary>
+    /// <summary>
+    /// Names each Spine animation, skin and event a settings asset lists after its field (a list of one, for arrays left
+    /// empty), and puts them on the skeleton.
+    /// </summary>
     static void SettingsOnSkeleton(object settings, SkeletonAnimation skeleton)
     {
-        var animations = new List<string>();
-        var skins = new List<string>();
-        foreach (var f in SerializedFields(settings.GetType()).Where(f => f.FieldType == typeof(string)))
+        var named = new Dictionary<Type, List<string>> { [typeof(SpineAnimation)] = new List<string>(), [typeof(SpineSkin)] = new List<string>(), [typeof(SpineEvent)] = new List<string>() };
+        foreach (var f in SerializedFields(settings.GetType()))
         {
             var attribute = f.GetCustomAttribute<SpineAttributeBase>();
-            if (!(attribute is SpineAnimation || attribute is SpineSkin)) continue;
-            if (string.IsNullOrEmpty((string)f.GetValue(settings))) f.SetValue(settings, f.Name);
-            (attribute is SpineAnimation ? animations : skins).Add((string)f.GetValue(settings));
+            if (attribute == null || !named.ContainsKey(attribute.GetType())) continue;
+            if (f.FieldType == typeof(string) && string.IsNullOrEmpty((string)f.GetValue(settings))) f.SetValue(settings, f.Name);
+            if (f.FieldType == typeof(string[]) && ((string[])f.GetValue(settings) ?? new string[0]).Length == 0) f.SetValue(settings, new[] { f.Name });
+            var value = f.GetValue(settings);
+            named[attribute.GetType()].AddRange(value as string[] ?? (value is string one ? new[] { one } : new string[0]));
         }
-        AddToSkeleton(skeleton, animations, skins);
+        AddToSkeleton(skeleton, named[typeof(SpineAnimation)], named[typeof(SpineSkin)], named[typeof(SpineEvent)]);
     }
 
     /// <summary>The input manager asset as the engine loads it from Resources, started as the engine does.</summary>
@@ -244,7 +248,15 @@ public class TechniquesATests
             Set(d, "finishedTechnique", stage.Finished);
             Fill(d, null);
         });
-        if (stage.Act is Technique) Set(stage.Act, "finishedTechnique", stage.Finished);
+        if (stage.Act is Technique)
+        {
+            Set(stage.Act, "finishedTechnique", stage.Finished);
+            // The scene's suspicion controller runs the suspicion system's timing.
+            var suspicion = new GameObject("Suspicion");
+            suspicion.SetActive(false);
+            Set(suspicion.AddComponent<SuspicionController>(), "system", Get<SuspicionSystem>(stage.Act, "suspicionSystem"));
+            suspicion.SetActive(true);
+        }
         stage.Direction.CompleteHandler = stage.Handler;
 
         var manager = MiniSceneManager.Instance;
@@ -262,6 +274,68 @@ public class TechniquesATests
     }
 
     // ---- Techniques ----
+
+    [Fact]
+    public void BabyFalseShuffleEnoughSingleShufflesThenExitIsWellDoneAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck(false);
+            deck[deck.Count - 1, false].SetState(CardState.Tracked);
+            var stage = Play<BabyFalseShuffleAct>("BabyFalseShuffle", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<BabyFalseShuffleSettings>(s.Act, "m_settings");
+                settings.m_convincingShuffleThreshold = 5;
+                foreach (var (hand, skin) in new[] { ("m_leftHandSkeleton", "m_cardsLeftSkin"), ("m_rightHandSkeleton", "m_cardsRightSkin") })
+                {
+                    var skeleton = Get<SkeletonAnimation>(s.Act, hand);
+                    SettingsOnSkeleton(settings, skeleton);
+                    // One packet skin per hand, whose card back shows the card last moved.
+                    var data = skeleton.skeletonDataAsset.GetSkeletonData(true);
+                    data.FindSkin(skin).SetAttachment(data.AddSlot("Cards 1-4", "root").Index, "Back", new Attachment("Back"));
+                }
+                var display = Get<UICardDeckDisplay>(s.Act, "m_deckDisplay");
+                var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
+                Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
+                Set(display, "m_deckPrefab", card);
+                Set(s.Direction, "deck", Asset(typeof(CardsVar), "deck", v => ((CardsVar)v).value = deck));
+                Dialogue();
+                CardAtlases();
+            });
+            var settingsAsset = Get<BabyFalseShuffleSettings>(stage.Act, "m_settings");
+            var feedback = new List<string>();
+            foreach (var e in new[] { settingsAsset.wellDoneFeedback, settingsAsset.notEnoughFeedback, settingsAsset.tooMuchFeedback })
+                e.RegisterListener(new Listener(raised => feedback.Add(raised.name)));
+
+            stage.Direction.Start();
+            stage.Frames(5);
+            // Six single shuffles on the d-pad, the stick at rest in between, then the player stops.
+            for (int i = 0; i < 6; i++)
+            {
+                pad.Press(GamepadButton.DpadUp);
+                stage.Frames(2);
+                pad.Release(GamepadButton.DpadUp);
+                stage.Frames(25);
+            }
+            stage.NoErrors();
+            Assert.Equal(6, deck.cardIndex);
+            settingsAsset.exitTechnique.Raise();
+            stage.Frames(90);
+
+            stage.NoErrors();
+            Assert.Equal(new[] { "wellDoneFeedback" }, feedback);
+            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.Equal(deck.Count, deck.cardIndex);
+            Assert.Equal(1, stage.Handler.Completed);
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+        }
+    }
 
     [Fact]
     public void BendTutorialPlaysItsThreeBendsAndStopsTheDirection()
