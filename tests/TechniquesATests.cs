@@ -128,19 +128,21 @@ public class TechniquesATests
     }
 
     /// <summary>
-    /// Adds animations (0.5 s each) and skins named elsewhere, such as in the act's settings, to a skeleton's data; each
-    /// event given is raised by every animation of the skeleton at 0.25 s.
+    /// Adds animations (0.5 s each) and skins named elsewhere, such as in the act's settings, to a skeleton's data; every
+    /// animation of the skeleton raises each event given, in the order they were named, from 0.1 s on.
     /// </summary>
+    static float EventTime(int index) => 0.1f + 0.05f * index;
+
     static void AddToSkeleton(SkeletonAnimation skeleton, IEnumerable<string> animations, IEnumerable<string> skins = null, IEnumerable<string> events = null)
     {
         var data = skeleton.skeletonDataAsset.GetSkeletonData(true);
-        foreach (var name in animations) if (data.FindAnimation(name) == null) data.Animations.Add(new Animation(name, 0.5f, data.Events.Select(e => new Spine.Event(0.25f, e)).ToArray()));
+        foreach (var name in animations) if (data.FindAnimation(name) == null) data.Animations.Add(new Animation(name, 0.5f, data.Events.Select((e, i) => new Spine.Event(EventTime(i), e)).ToArray()));
         foreach (var name in skins ?? new string[0]) if (data.FindSkin(name) == null) data.Skins.Add(new Skin(name));
         foreach (var name in events ?? new string[0])
         {
             if (data.FindEvent(name) != null) continue;
             data.Events.Add(new EventData(name));
-            foreach (var animation in data.Animations) animation.Timelines.Add(new EventTimeline(new Spine.Event(0.25f, data.Events.Last())));
+            foreach (var animation in data.Animations) animation.Timelines.Add(new EventTimeline(new Spine.Event(EventTime(data.Events.Count - 1), data.Events.Last())));
         }
     }
 
@@ -355,6 +357,64 @@ public class TechniquesATests
         Assert.Equal(new[] { "start", "part-1", "part-2", "part-3", "end" }, phases);
         Assert.False(stage.Act.enabled);
         Assert.Equal(1, stage.Handler.Completed);
+    }
+
+    [Fact]
+    public void CutNullifyCrimpShuffleEndedOnTheGamepadIsCutCombinedAndJudged()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck(false);
+            deck[deck.Count - 1, false].SetState(CardState.Tracked);
+            var stage = Play<CutNullifyCrimpAct>("CutNullifyCrimp", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<CutNullifyCrimpSettings>(s.Act, "m_settings");
+                // The cut deck is drawn in thirteen packets of four.
+                settings.m_cardSkin = Enumerable.Range(1, 13).Select(i => "deck" + i).ToArray();
+                foreach (var field in new[] { "m_leftHandAnim", "m_rightHandAnim", "m_playerAnim", "m_opponentAnim", "m_deckAnim_01", "m_deckAnim_02" })
+                {
+                    var skeleton = Get<SkeletonAnimation>(s.Act, field);
+                    SettingsOnSkeleton(settings, skeleton);
+                    skeleton.gameObject.AddComponent<MeshRenderer>();
+                }
+                var display = Get<UICardDeckDisplay>(s.Act, "m_shuffleDeckUI");
+                var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
+                Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
+                Set(display, "m_deckPrefab", card);
+                Set(s.Direction, "cards", Asset(typeof(CardsVar), "cards", v => ((CardsVar)v).value = deck));
+                Dialogue();
+                CardAtlases();
+            });
+            var phases = new List<string>();
+            var settingsAsset = Get<CutNullifyCrimpSettings>(stage.Act, "m_settings");
+            Get<StringVar>(settingsAsset.techPhaseController, "completed").RegisterListener(new Listener(e => phases.Add(((StringVar)e).value)));
+
+            stage.Direction.Start();
+            stage.Frames(5);
+            // One single shuffle on the d-pad, then the south button ends the shuffle.
+            pad.Press(GamepadButton.DpadUp);
+            stage.Frames(2);
+            pad.Release(GamepadButton.DpadUp);
+            stage.Frames(25);
+            pad.Press(GamepadButton.South);
+            stage.Frames(2);
+            pad.Release(GamepadButton.South);
+            stage.Frames(150);
+
+            stage.NoErrors();
+            Assert.Equal(new[] { "start", "single", "endshuffle", "shuffle", "cut-entry", "cut", "combine" }, phases);
+            Assert.Equal(52, deck.Count);
+            // The crimp holds only while a card is still plainly tracked after the combine.
+            Assert.Equal(!deck.Any(c => c.cardState == CardState.Tracked), Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.Equal(1, stage.Handler.Completed);
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+        }
     }
 
     /// <summary>The cut of a fresh deck with card 30 marked; the feedback events raised are counted by name.</summary>
