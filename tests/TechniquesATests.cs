@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -10,6 +9,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.U2D;
 using Xunit;
+using static TestKit;
 using Animation = Spine.Animation;
 
 /// <summary>
@@ -28,19 +28,6 @@ public class TechniquesATests
         public int Completed;
         public void DirectionComplete(Direction direction) => Completed++;
     }
-
-    static FieldInfo Field(Type type, string name)
-    {
-        for (var t = type; t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, Fields);
-            if (f != null) return f;
-        }
-        throw new MissingFieldException(type.Name, name);
-    }
-
-    static void Set(object target, string name, object value) => Field(target.GetType(), name).SetValue(target, value);
-    static T Get<T>(object target, string name) => (T)Field(target.GetType(), name).GetValue(target);
 
     static IEnumerable<FieldInfo> SerializedFields(Type type)
     {
@@ -230,7 +217,7 @@ public class TechniquesATests
         var library = ScriptableObject.CreateInstance<ActorSkinLibrary>();
         library.fallbackSkin = "player";
         library.entries = new ActorSkinLibrary.Entry[0];
-        var characters = Field(typeof(SpineSkinSelector), "m_Characters");
+        var characters = typeof(SpineSkinSelector).GetField("m_Characters", BindingFlags.Instance | BindingFlags.NonPublic);
         var names = new[] { "Player", "King", "Magician" };
         var array = Array.CreateInstance(characters.FieldType.GetElementType(), names.Length);
         for (int i = 0; i < names.Length; i++)
