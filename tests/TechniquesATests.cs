@@ -575,6 +575,58 @@ public class TechniquesATests
         }
     }
 
+    [Fact]
+    public void FingersTutorialSignalsTheSuitOnTheDpadAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var hand = new Cards();
+            hand.FreshDeck(false);
+            while (hand.Count > 1) hand.Take(hand.Count - 1);
+            var stage = Play<FingersAltAct>("Fingers", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<FingersSettings>(s.Act, "m_fingersSettings");
+                settings._signalSkins = Enumerable.Range(0, 5).Select(i => "signal" + i).ToArray();
+                settings._suitsIcons = Enumerable.Range(0, 5).Select(_ => Sprite.Create(null, default, default)).ToArray();
+                var cards = Get<SkeletonAnimation>(s.Act, "_cardsSkeletonAnim");
+                SettingsOnSkeleton(settings, cards);
+                // The top card of the hand shows on the player's hand skin.
+                var data = cards.skeletonDataAsset.GetSkeletonData(true);
+                data.FindSkin("player").SetAttachment(data.AddSlot("TopCard", "root").Index, "TopCard", new Attachment("TopCard"));
+                Set(s.Direction, "tutorialRun", true);
+                Get<SuitRef>(s.Direction, "suitToSignal")._constant = Suit.Hearts;
+                Get<CardValueRef>(s.Direction, "valueToSignal")._constant = CardValue.Ace;
+                Get<CardsRef>(s.Direction, "playerHand")._constant = hand;
+                Dialogue();
+                CardAtlases();
+            });
+
+            stage.Direction.Start();
+            stage.Frames(5);
+            // Two steps down on the d-pad go past clubs to hearts; the south button signals it.
+            foreach (var button in new[] { GamepadButton.DpadDown, GamepadButton.DpadDown, GamepadButton.South })
+            {
+                pad.Press(button);
+                stage.Frames(3);
+                pad.Release(button);
+                stage.Frames(3);
+            }
+            stage.Frames(30);
+
+            stage.NoErrors();
+            Assert.Equal(Suit.Hearts, Get<FingersSettings>(stage.Act, "m_fingersSettings")._suit.value);
+            Assert.True(Get<GameObject>(stage.Act, "correctSuit").activeSelf);
+            Assert.False(Get<GameObject>(stage.Act, "wrongSuit").activeSelf);
+            Assert.Equal(1, stage.Handler.Completed);
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+        }
+    }
+
     /// <summary>The card sprite atlases as the engine loads them from Resources: one sprite per card, plain and bent.</summary>
     static void CardAtlases()
     {
