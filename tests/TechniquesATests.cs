@@ -116,28 +116,29 @@ public class TechniquesATests
 
     /// <summary>
     /// Adds animations (0.5 s each) and skins named elsewhere, such as in the act's settings, to a skeleton's data; every
-    /// animation of the skeleton raises each event given, in the order they were named, from 0.1 s on.
+    /// animation of the skeleton raises each event given (see <see cref="EventTimes"/>).
     /// </summary>
-    static float EventTime(int index) => 0.1f + 0.05f * index;
+    /// <summary>Each event fires twice in an animation, in the order the events were named, so a wait begun after the first round still sees it.</summary>
+    static float[] EventTimes(int index) => new[] { 0.05f + 0.02f * index, 0.25f + 0.02f * index };
 
     static void AddToSkeleton(SkeletonAnimation skeleton, IEnumerable<string> animations, IEnumerable<string> skins = null, IEnumerable<string> events = null)
     {
         var data = skeleton.skeletonDataAsset.GetSkeletonData(true);
-        foreach (var name in animations) if (data.FindAnimation(name) == null) data.Animations.Add(new Animation(name, 0.5f, data.Events.Select((e, i) => new Spine.Event(EventTime(i), e)).ToArray()));
+        foreach (var name in animations) if (data.FindAnimation(name) == null) data.Animations.Add(new Animation(name, 0.5f, data.Events.SelectMany((e, i) => EventTimes(i).Select(t => new Spine.Event(t, e))).ToArray()));
         foreach (var name in skins ?? new string[0]) if (data.FindSkin(name) == null) data.Skins.Add(new Skin(name));
         foreach (var name in events ?? new string[0])
         {
             if (data.FindEvent(name) != null) continue;
             data.Events.Add(new EventData(name));
-            foreach (var animation in data.Animations) animation.Timelines.Add(new EventTimeline(new Spine.Event(EventTime(data.Events.Count - 1), data.Events.Last())));
+            foreach (var animation in data.Animations) animation.Timelines.Add(new EventTimeline(EventTimes(data.Events.Count - 1).Select(t => new Spine.Event(t, data.Events.Last())).ToArray()));
         }
     }
 
     /// <summary>
-    /// Names each Spine animation, skin and event a settings asset lists after its field (a list of one, for arrays left
-    /// empty), and puts them on the skeleton.
+    /// Names each Spine animation, skin and event a settings asset lists after its field (<paramref name="length"/> names,
+    /// for arrays left empty), and puts them on the skeleton.
     /// </summary>
-    static void SettingsOnSkeleton(object settings, SkeletonAnimation skeleton)
+    static void SettingsOnSkeleton(object settings, SkeletonAnimation skeleton, int length = 1)
     {
         var named = new Dictionary<Type, List<string>> { [typeof(SpineAnimation)] = new List<string>(), [typeof(SpineSkin)] = new List<string>(), [typeof(SpineEvent)] = new List<string>() };
         foreach (var f in SerializedFields(settings.GetType()))
@@ -145,7 +146,7 @@ public class TechniquesATests
             var attribute = f.GetCustomAttribute<SpineAttributeBase>();
             if (attribute == null || !named.ContainsKey(attribute.GetType())) continue;
             if (f.FieldType == typeof(string) && string.IsNullOrEmpty((string)f.GetValue(settings))) f.SetValue(settings, f.Name);
-            if (f.FieldType == typeof(string[]) && ((string[])f.GetValue(settings) ?? new string[0]).Length == 0) f.SetValue(settings, new[] { f.Name });
+            if (f.FieldType == typeof(string[]) && ((string[])f.GetValue(settings) ?? new string[0]).Length == 0) f.SetValue(settings, Enumerable.Range(0, length).Select(i => f.Name + i).ToArray());
             var value = f.GetValue(settings);
             named[attribute.GetType()].AddRange(value as string[] ?? (value is string one ? new[] { one } : new string[0]));
         }
@@ -284,7 +285,7 @@ public class TechniquesATests
                     SettingsOnSkeleton(settings, skeleton);
                     // One packet skin per hand, whose card back shows the card last moved.
                     var data = skeleton.skeletonDataAsset.GetSkeletonData(true);
-                    data.FindSkin(skin).SetAttachment(data.AddSlot("Cards 1-4", "root").Index, "Back", new Attachment("Back"));
+                    data.FindSkin(skin + "0").SetAttachment(data.AddSlot("Cards 1-4", "root").Index, "Back", new Attachment("Back"));
                 }
                 var display = Get<UICardDeckDisplay>(s.Act, "m_deckDisplay");
                 var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
@@ -619,6 +620,61 @@ public class TechniquesATests
             Assert.Equal(Suit.Hearts, Get<FingersSettings>(stage.Act, "m_fingersSettings")._suit.value);
             Assert.True(Get<GameObject>(stage.Act, "correctSuit").activeSelf);
             Assert.False(Get<GameObject>(stage.Act, "wrongSuit").activeSelf);
+            Assert.Equal(1, stage.Handler.Completed);
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+        }
+    }
+
+    [Fact]
+    public void HaymowShuffleShuffledThroughInPacksOnTheDpadIsJudgedByItsStack()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck(true);
+            var stack = new StackOfKindConstraint(1, new CardConstraint(CardValue.Face, Suit.All));
+            var stage = Play<HaymowShuffleAct>("HaymowShuffle", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<HaymowShuffleSettings>(s.Act, "m_settings");
+                foreach (var hand in new[] { "m_leftHandSkeleton", "m_rightHandSkeleton" })
+                    SettingsOnSkeleton(settings, Get<SkeletonAnimation>(s.Act, hand), 13);
+                var display = Get<UICardDeckDisplay>(s.Act, "m_deckDisplay");
+                var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
+                Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
+                Set(display, "m_deckPrefab", card);
+                // The hand stack display stays hidden; it skips its updates while inactive.
+                Get<HandStackUIController>(s.Act, "m_handStackUI").gameObject.SetActive(false);
+                Set(s.Direction, "cards", Asset(typeof(CardsVar), "cards", v => ((CardsVar)v).value = deck));
+                Get<StackConstraintsRef>(s.Direction, "constraintsRef")._constant = stack;
+                Dialogue();
+                CardAtlases();
+            });
+            var phases = new List<string>();
+            Get<StringVar>(Get<HaymowShuffleSettings>(stage.Act, "m_settings").techPhaseController, "completed").RegisterListener(new Listener(e => phases.Add(((StringVar)e).value)));
+
+            stage.Direction.Start();
+            stage.Frames(5);
+            // Packs are shuffled off with the d-pad until too few cards are left for another.
+            for (int i = 0; i < 10 && stage.Handler.Completed == 0; i++)
+            {
+                pad.Press(GamepadButton.DpadDown);
+                stage.Frames(2);
+                pad.Release(GamepadButton.DpadDown);
+                stage.Frames(25);
+            }
+            stage.Frames(60);
+
+            stage.NoErrors();
+            Assert.Equal("start", phases.First());
+            Assert.Contains("pack", phases);
+            Assert.Equal("end", phases.Last());
+            Assert.Equal(52, deck.Count);
+            Assert.Equal(!stack.IsSatisfiedBy(deck), Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
             Assert.Equal(1, stage.Handler.Completed);
         }
         finally
