@@ -577,6 +577,62 @@ public class TechniquesATests
     }
 
     [Fact]
+    public void ExpertShuffleShuffledThroughWithoutAJogFails()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck(true);
+            var stage = Play<ExpertShuffleAct>("ExpertShuffle", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<ExpertShuffleSettings>(s.Act, "m_settings");
+                foreach (var hand in new[] { "m_leftHandSkeleton", "m_rightHandSkeleton" })
+                    SettingsOnSkeleton(settings, Get<SkeletonAnimation>(s.Act, hand), 13);
+                var display = Get<UICardDeckDisplay>(s.Act, "m_deckDisplay");
+                var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
+                Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
+                Set(display, "m_deckPrefab", card);
+                // The hand stack display stays hidden; it skips its updates while inactive.
+                Get<HandStackUIController>(s.Act, "m_handStackUI").gameObject.SetActive(false);
+                Set(s.Direction, "cards", Asset(typeof(CardsVar), "cards", v => ((CardsVar)v).value = deck));
+                Get<StackConstraintsRef>(s.Direction, "stackConstraints")._constant = new StackOfKindConstraint(1, new CardConstraint(CardValue.Face, Suit.All));
+                settings.m_activeTable.value = new TableData(Enumerable.Range(0, 4).Select(_ => new TableData.Seat()).ToArray());
+                settings.m_initialShuffleSize = new IntRange { min = 5, max = 10 };
+                Dialogue();
+                CardAtlases();
+            });
+            var phases = new List<string>();
+            Get<StringVar>(Get<ExpertShuffleSettings>(stage.Act, "m_settings").techPhaseController, "completed").RegisterListener(new Listener(e => phases.Add(((StringVar)e).value)));
+
+            stage.Direction.Start();
+            stage.Frames(5);
+            // Packs only, no injog or outjog to hold the stack: the deck runs out.
+            for (int i = 0; i < 30 && stage.Handler.Completed == 0; i++)
+            {
+                pad.Press(GamepadButton.DpadDown);
+                stage.Frames(2);
+                pad.Release(GamepadButton.DpadDown);
+                stage.Frames(25);
+            }
+            stage.Frames(60);
+
+            stage.NoErrors();
+            Assert.Equal("start", phases.First());
+            Assert.Contains("pack", phases);
+            Assert.Equal(new[] { "begin-end", "end" }, phases.Skip(phases.Count - 2));
+            Assert.Equal(52, deck.Count);
+            Assert.True(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.Equal(1, stage.Handler.Completed);
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+        }
+    }
+
+    [Fact]
     public void FingersTutorialSignalsTheSuitOnTheDpadAndStopsTheDirection()
     {
         var pad = InputSystem.AddDevice<Gamepad>();
