@@ -31,23 +31,6 @@ public class ScreensTests
         return go.AddComponent<T>();
     }
 
-    /// <summary>The input manager asset as the engine loads it from Resources, set up at start-up as the engine does.</summary>
-    static InputManager StartInputManager()
-    {
-        var manager = InputManager.Instance;
-        if (manager == null)
-        {
-            manager = ScriptableObject.CreateInstance<InputManager>();
-            foreach (var flag in new[] { "m_BlockGameplayInput", "m_BlockInputForDebug", "m_BlockInputForPause", "m_BlockInputForLoading" })
-                Set(manager, flag, ScriptableObject.CreateInstance<BoolVar>());
-            Set(manager, "m_AllowControlSchemeSwitching", true);
-            manager.Reload();
-            Resources.Register("Input Manager", manager);
-        }
-        typeof(InputManager).GetMethod("InitializeInputManager", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        return InputManager.Instance;
-    }
-
     /// <summary>A saved UIAnimations holds empty effect lists where a new one holds none.</summary>
     static void Loaded(UIAnimations animations)
     {
@@ -57,12 +40,23 @@ public class ScreensTests
                     f.SetValue(data, Array.CreateInstance(f.FieldType.GetElementType(), 0));
     }
 
-    /// <summary>A scene's UI root: the event system, the screen manager and a canvas, with the input manager started.
+    /// <summary>The save and audio managers' assets as loaded: their state vars and mixers are there.</summary>
+    static void StartManagers()
+    {
+        var save = Save.SaveManager.Instance;
+        foreach (var flag in new[] { "m_IsSaving", "m_IsLoading", "m_IsLoadingSnapshot", "m_IsResumingAfterLoad", "m_IsRecentlyLoaded" })
+            Set(save, flag, ScriptableObject.CreateInstance<BoolVar>());
+        Set(Fentafen.Audio.AudioManager.Instance, "m_SfxMixer", new Fentafen.Audio.SfxMixer());
+    }
+
+    /// <summary>A scene's UI root: the event system, the screen manager and a canvas, after the game's start-up with the managers' assets.
     /// The canvas stays inactive while the test fills it, as a scene is loaded before its objects wake; Run wakes it.</summary>
     static Canvas StartUI()
     {
         EngineLoop.Reset();
-        StartInputManager();
+        Host.Scenes.AddAssets();
+        StartManagers();
+        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
         Add<EventSystem>("EventSystem").gameObject.AddComponent<RegisterUIInput>();
         Add<UIScreenManager>("UIScreenManager");
         var canvas = Add<Canvas>("Canvas");
@@ -219,11 +213,10 @@ public class ScreensTests
         return item;
     }
 
-    [Fact]
-    public void CreditsCrawl_FillsTheListFromItsTextLineByLine()
+    /// <summary>The credits crawl with its scroll view, one template per kind of line, and its text.</summary>
+    static CreditsCrawl Crawl(Component parent, string credits)
     {
-        var canvas = StartUI();
-        var crawl = Add<CreditsCrawl>("Credits", canvas);
+        var crawl = Add<CreditsCrawl>("Credits", parent);
         var scroll = Add<UnityEngine.UI.ScrollRect>("Scroll", crawl);
         var viewport = Add<RectTransform>("Viewport", scroll);
         var content = Add<RectTransform>("Content", viewport);
@@ -235,7 +228,15 @@ public class ScreensTests
         Set(crawl, "m_HeaderTemplate", CreditsTemplate("Header", content, Color.green));
         Set(crawl, "m_RoleTemplate", CreditsTemplate("Role", content, Color.blue));
         Set(crawl, "m_NameTemplate", CreditsTemplate("Name", content, Color.white));
-        Set(crawl, "m_CreditsList", new TextAsset("**The Game\n// not shown\n*Programming\n!Lead\nAda\n\nGrace"));
+        Set(crawl, "m_CreditsList", new TextAsset(credits));
+        return crawl;
+    }
+
+    [Fact]
+    public void CreditsCrawl_FillsTheListFromItsTextLineByLine()
+    {
+        var canvas = StartUI();
+        var content = Crawl(canvas, "**The Game\n// not shown\n*Programming\n!Lead\nAda\n\nGrace").transform.Find("Scroll/Viewport/Content");
         Run(canvas);
 
         var entries = content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<CreditsItemVM>()).ToList();
@@ -244,5 +245,264 @@ public class ScreensTests
         // Each line is copied from the template its mark names: ** title, * header, ! role, else a name.
         Assert.Equal(new[] { Color.red, Color.green, Color.blue, Color.white, Color.white, Color.white },
             entries.Select(e => e.GetComponent<TMPro.TMP_Text>().color));
+    }
+
+    [Fact]
+    public void ScreenManager_AnExclusiveScreenHidesTheOnesBelowUntilItCloses()
+    {
+        var canvas = StartUI();
+        var map = Panel<UIScreen>("Map", canvas);
+        var journal = Panel<UIScreen>("Journal", canvas);
+        Set(journal, "m_IsExclusive", true);
+        Run(canvas);
+        var screens = UIScreenManager.Instance;
+
+        Assert.True(screens.ShowScreen("Map"));
+        Assert.True(screens.ShowScreen("Journal"));
+        EngineLoop.RunSeconds(0.5f);
+        Assert.False(map.IsShown);
+        Assert.True(journal.IsShown && journal.IsFocused);
+        Assert.Same(journal, screens.CurrentScreen);
+
+        screens.CloseScreen("Journal");
+        EngineLoop.RunSeconds(0.5f);
+        Assert.False(journal.IsShown);
+        Assert.True(map.IsShown && map.IsFocused);
+        Assert.Same(map, screens.CurrentScreen);
+        Assert.False(screens.ShowScreen("Nowhere"));
+    }
+
+    [Fact]
+    public void ScreenManager_GoBackClosesTheDialogFirstAndReportsWhenThereIsNothingToGoBackTo()
+    {
+        var canvas = StartUI();
+        var title = Panel<UIScreen>("Title", canvas);
+        Set(title, "m_CanGoBack", false);
+        var dialog = Panel<UIDialog>("Quit", canvas);
+        Run(canvas);
+        var screens = UIScreenManager.Instance;
+        int cannot = 0;
+        screens.CannotGoBack += () => cannot++;
+
+        screens.ShowScreen("Title", false);
+        screens.ShowDialog("Quit");
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(title.IsShown && !title.IsFocused);
+        screens.GoBack();
+        EngineLoop.RunSeconds(0.5f);
+        Assert.False(dialog.IsShown);
+        Assert.True(title.IsFocused);
+        Assert.Equal(0, cannot);
+
+        screens.GoBack();
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(title.IsShown);
+        Assert.Equal(1, cannot);
+    }
+
+    [Fact]
+    public void Stepper_StepsWithTheArrowsAndStopsAtItsEndsUnlessItWraps()
+    {
+        var canvas = StartUI();
+        var stepper = Add<UIStepper>("Difficulty", canvas);
+        stepper.gameObject.AddComponent<UINavigable>();
+        var label = Add<TMPro.TextMeshProUGUI>("Value", stepper);
+        Set(stepper, "m_ValueLabel", label);
+        Set(stepper, "m_ValueLabels", new System.Collections.Generic.List<string> { "EASY", "NORMAL", "HARD" });
+        Set(stepper, "m_Count", 3);
+        var changes = new System.Collections.Generic.List<int>();
+        stepper.ValueChanged += (s, v) => changes.Add(v);
+        Run(canvas);
+        EventSystem.current.SetSelectedGameObject(stepper.gameObject);
+
+        EventSystem.current.Move(MoveDirection.Right);
+        EventSystem.current.Move(MoveDirection.Right);
+        EventSystem.current.Move(MoveDirection.Right);
+        Assert.Equal(new[] { 1, 2 }, changes);
+        Assert.Equal("HARD", label.text);
+
+        stepper.CanWrap = true;
+        EventSystem.current.Move(MoveDirection.Right);
+        Assert.Equal("EASY", label.text);
+        EventSystem.current.Move(MoveDirection.Left);
+        Assert.Equal(new[] { 1, 2, 0, 2 }, changes);
+    }
+
+    [Fact]
+    public void PauseMenu_OpensOnThePauseButtonStoppingTimeAndResumesOnTheNextPress()
+    {
+        var canvas = StartUI();
+        Add<PauseManager>("PauseManager");
+        var screen = Panel<UIScreen>("Pause", canvas);
+        Set(screen.gameObject.AddComponent<PauseMenuVM>(), "m_Screen", screen);
+        Run(canvas);
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+            EngineLoop.RunFrame();
+
+            pad.Press(GamepadButton.Start);
+            EngineLoop.RunFrame();
+            pad.Release(GamepadButton.Start);
+            EngineLoop.RunSeconds(0.5f);
+            Assert.True(PauseManager.Instance.IsPaused);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(screen.IsShown && screen.IsFocused);
+            Assert.Same(screen, UIScreenManager.Instance.CurrentScreen);
+
+            pad.Press(GamepadButton.Start);
+            EngineLoop.RunFrame();
+            pad.Release(GamepadButton.Start);
+            EngineLoop.RunSeconds(0.5f);
+            Assert.False(PauseManager.Instance.IsPaused);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(screen.IsShown);
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.MouseAndKeyboard);
+        }
+    }
+
+    [Fact]
+    public void Settings_AVolumeChangedOnItsSliderIsAppliedToTheMixerAndKept()
+    {
+        var canvas = StartUI();
+        if (Fentafen.Localisation.LocalisationManager.Instance == null)
+            Resources.Register("Localisation Manager", ScriptableObject.CreateInstance<Fentafen.Localisation.LocalisationManager>());
+        var mixer = new UnityEngine.Audio.AudioMixer();
+        mixer.exposedParameters["Master.Volume"] = 0f;
+        var master = new Fentafen.Audio.MasterMixer();
+        Set(master, "m_Mixer", mixer);
+        Set(Fentafen.Audio.AudioManager.Instance, "m_MasterMixer", master);
+        PlayerPrefs.SetFloat("Settings.MasterVolume", 0.5f);
+
+        // The prefabs the menu fills itself from.
+        var prefabs = Add<RectTransform>("Prefabs", canvas);
+        prefabs.gameObject.SetActive(false);
+        var slider = Add<UISlider>("Slider", prefabs);
+        slider.gameObject.AddComponent<UINavigable>();
+        Set(slider.gameObject.AddComponent<SettingsSlider>(), "m_Slider", slider);
+        var stepper = Add<UIStepper>("Stepper", prefabs);
+        Set(stepper, "m_ValueLabels", new System.Collections.Generic.List<string>());
+        Set(stepper.gameObject.AddComponent<SettingsStepper>(), "m_Stepper", stepper);
+        var menu = Add<SettingsVM>("Options", canvas);
+        Set(menu, "m_CanQuitToTitle", false);
+        Set(menu, "m_CanEditGameplay", false);
+        Set(menu, "m_DividerPrefab", Add<RectTransform>("Divider", prefabs).gameObject);
+        Set(menu, "m_SliderPrefab", slider.GetComponent<SettingsSlider>());
+        Set(menu, "m_StepperPrefab", stepper.GetComponent<SettingsStepper>());
+        Set(menu, "m_Container", Add<RectTransform>("Controls", menu));
+        Set(menu, "m_LockDifficultyToHard", new BoolRef());
+        Run(canvas);
+
+        var volume = menu.GetComponentsInChildren<SettingsSlider>().Single(c => c.name.EndsWith("OPTIONS_MASTERVOLUME")).Slider;
+        Assert.Equal(0.5f, volume.Value, 3);
+        EventSystem.current.SetSelectedGameObject(volume.gameObject);
+        EventSystem.current.Move(MoveDirection.Left);
+        Assert.Equal(0.4f, volume.Value, 3);
+        Assert.Equal(0.4f, Fentafen.Audio.AudioManager.MasterMixer.Volume, 3);
+
+        // Closing the menu writes the settings out.
+        menu.gameObject.SetActive(false);
+        var kept = System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
+        Assert.Equal(0.4f, kept.RootElement.GetProperty("Settings.MasterVolume").GetSingle(), 3);
+    }
+
+    static SaveSlotButton SlotButton(int slot, Component parent)
+    {
+        var toggle = Add<UIToggle>("Slot " + slot, parent);
+        toggle.gameObject.AddComponent<UIClickable>();
+        Loaded(toggle.GetComponent<UIAnimations>() ?? toggle.gameObject.AddComponent<UIAnimations>());
+        var button = toggle.gameObject.AddComponent<SaveSlotButton>();
+        Set(button, "m_SlotButton", toggle);
+        Set(button, "m_EmptyContainer", Add<RectTransform>("Empty", toggle).gameObject);
+        Set(button, "m_OccupiedContainer", Add<RectTransform>("Occupied", toggle).gameObject);
+        Set(button, "m_CoinsLabel", Add<TMPro.TextMeshProUGUI>("Coins", toggle));
+        return button;
+    }
+
+    [Fact]
+    public void SaveSlots_ListTheSlotsWithTheirSavesAndLoadTheOneClicked()
+    {
+        var canvas = StartUI();
+        var map = MapManager.Instance;
+        var tavern = TestKit.Get<MapLocation>(map, "m_Tavern");
+        var visits = typeof(MapLocation).GetField("m_Visits", BindingFlags.Instance | BindingFlags.NonPublic);
+        visits.SetValue(tavern, Array.CreateInstance(visits.FieldType.GetElementType(), 0));
+        Set(map.Data, "m_Locations", new[] { tavern });
+        var vars = ScriptableObject.CreateInstance<VarAssetTypeManager>();
+        vars.GlobalState = ScriptableObject.CreateInstance<VarAssetType>();
+        vars.SceneState = ScriptableObject.CreateInstance<VarAssetType>();
+        Set(Save.SaveManager.Instance, "m_VarAssets", vars);
+        Set(Save.SaveManager.Instance, "m_GlobalVars", vars.GlobalState);
+        Set(Save.SaveManager.Instance, "m_SceneVars", vars.SceneState);
+        UnityEngine.SceneManagement.SceneManager.AddScene("tavern", () => new GameObject("Tavern"));
+        // A campaign saved in the second slot, as SaveManager writes one; the others empty.
+        for (int slot = 0; slot < SaveSlots.NumSlots; slot++) SaveSlots.DeleteAllFiles(slot);
+        SaveSystem.SetSlotID(1);
+        SaveSystem.BeginSave("Campaign.sav");
+        SaveSystem.WriteString("type", "campaign");
+        SaveSystem.WriteLong("timestamp", new DateTime(2026, 12, 1).Ticks);
+        SaveSystem.WriteString("location", "tavern");
+        SaveSystem.WriteInt("visit", 0);
+        SaveSystem.WriteInt("money", 250);
+        SaveSystem.EndSave("Campaign.sav");
+        SaveSystem.SetSlotID(0);
+        try
+        {
+            var screen = Panel<UIScreen>("SaveSlots", canvas);
+            var buttons = new[] { SlotButton(0, screen), SlotButton(1, screen), SlotButton(2, screen) };
+            var vm = screen.gameObject.AddComponent<SaveSlotVM>();
+            Set(vm, "m_Screen", screen);
+            Set(vm, "m_SlotButtons", buttons);
+            Set(vm, "m_InputPrompts", Prompts("Prompts", screen));
+            Run(canvas);
+
+            UIScreenManager.Instance.ShowScreen("SaveSlots");
+            EngineLoop.RunSeconds(0.5f);
+            Assert.Equal(new[] { false, true, false }, buttons.Select(b => b.SaveID != null));
+            Assert.True(buttons[1].transform.Find("Occupied").gameObject.activeSelf);
+            Assert.True(buttons[0].transform.Find("Empty").gameObject.activeSelf);
+            Assert.EndsWith(" 250", buttons[1].GetComponentInChildren<TMPro.TMP_Text>().text);
+
+            EventSystem.current.SetSelectedGameObject(buttons[1].gameObject);
+            EventSystem.current.Submit();
+            Assert.Equal(1, SaveSystem.SlotID);
+            Assert.True(Save.SaveManager.Instance.IsLoading);
+            // A campaign goes on in the tavern until the tavern is done.
+            Assert.True(EngineLoop.RunUntil(() => !Save.SaveManager.Instance.IsLoading, 600));
+            Assert.Equal("tavern", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+        finally
+        {
+            SaveSlots.DeleteAllFiles(1);
+            SaveSystem.SetSlotID(0);
+        }
+    }
+
+    [Fact]
+    public void Credits_ContinueSkipsTheCrawlAndClosesTheScreen()
+    {
+        var canvas = StartUI();
+        var screen = Panel<UIScreen>("Credits", canvas);
+        var crawl = Crawl(screen, "**The Game\nAda");
+        var skip = Button("Continue", screen);
+        var vm = screen.gameObject.AddComponent<CreditsMenuVM>();
+        Set(vm, "m_Screen", screen);
+        Set(vm, "m_CreditsCrawl", crawl);
+        Set(vm, "m_ContinueButton", skip);
+        Run(canvas);
+
+        UIScreenManager.Instance.ShowScreen("Credits");
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(screen.IsShown);
+        Assert.Same(skip.gameObject, EventSystem.current.currentSelectedGameObject);
+        EventSystem.current.Submit();
+        EngineLoop.RunSeconds(0.5f);
+        Assert.False(screen.IsShown);
+        Assert.Null(UIScreenManager.Instance.CurrentScreen);
     }
 }
