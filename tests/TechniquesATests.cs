@@ -114,13 +114,13 @@ public class TechniquesATests
         return skeleton;
     }
 
+    /// <summary>Each event fires twice in an animation, in the order the events were named, so a wait begun after the first round still sees it.</summary>
+    static float[] EventTimes(int index) => new[] { 0.05f + 0.02f * index, 0.25f + 0.02f * index };
+
     /// <summary>
     /// Adds animations (0.5 s each) and skins named elsewhere, such as in the act's settings, to a skeleton's data; every
     /// animation of the skeleton raises each event given (see <see cref="EventTimes"/>).
     /// </summary>
-    /// <summary>Each event fires twice in an animation, in the order the events were named, so a wait begun after the first round still sees it.</summary>
-    static float[] EventTimes(int index) => new[] { 0.05f + 0.02f * index, 0.25f + 0.02f * index };
-
     static void AddToSkeleton(SkeletonAnimation skeleton, IEnumerable<string> animations, IEnumerable<string> skins = null, IEnumerable<string> events = null)
     {
         var data = skeleton.skeletonDataAsset.GetSkeletonData(true);
@@ -287,10 +287,7 @@ public class TechniquesATests
                     var data = skeleton.skeletonDataAsset.GetSkeletonData(true);
                     data.FindSkin(skin + "0").SetAttachment(data.AddSlot("Cards 1-4", "root").Index, "Back", new Attachment("Back"));
                 }
-                var display = Get<UICardDeckDisplay>(s.Act, "m_deckDisplay");
-                var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
-                Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
-                Set(display, "m_deckPrefab", card);
+                MiniCards(Get<UICardDeckDisplay>(s.Act, "m_deckDisplay"));
                 Set(s.Direction, "deck", Asset(typeof(CardsVar), "deck", v => ((CardsVar)v).value = deck));
                 Dialogue();
                 CardAtlases();
@@ -368,10 +365,7 @@ public class TechniquesATests
                     SettingsOnSkeleton(settings, skeleton);
                     skeleton.gameObject.AddComponent<MeshRenderer>();
                 }
-                var display = Get<UICardDeckDisplay>(s.Act, "m_shuffleDeckUI");
-                var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
-                Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
-                Set(display, "m_deckPrefab", card);
+                MiniCards(Get<UICardDeckDisplay>(s.Act, "m_shuffleDeckUI"));
                 Set(s.Direction, "cards", Asset(typeof(CardsVar), "cards", v => ((CardsVar)v).value = deck));
                 Dialogue();
                 CardAtlases();
@@ -590,10 +584,7 @@ public class TechniquesATests
                 var settings = Get<ExpertShuffleSettings>(s.Act, "m_settings");
                 foreach (var hand in new[] { "m_leftHandSkeleton", "m_rightHandSkeleton" })
                     SettingsOnSkeleton(settings, Get<SkeletonAnimation>(s.Act, hand), 13);
-                var display = Get<UICardDeckDisplay>(s.Act, "m_deckDisplay");
-                var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
-                Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
-                Set(display, "m_deckPrefab", card);
+                MiniCards(Get<UICardDeckDisplay>(s.Act, "m_deckDisplay"));
                 // The hand stack display stays hidden; it skips its updates while inactive.
                 Get<HandStackUIController>(s.Act, "m_handStackUI").gameObject.SetActive(false);
                 Set(s.Direction, "cards", Asset(typeof(CardsVar), "cards", v => ((CardsVar)v).value = deck));
@@ -699,10 +690,7 @@ public class TechniquesATests
                 var settings = Get<HaymowShuffleSettings>(s.Act, "m_settings");
                 foreach (var hand in new[] { "m_leftHandSkeleton", "m_rightHandSkeleton" })
                     SettingsOnSkeleton(settings, Get<SkeletonAnimation>(s.Act, hand), 13);
-                var display = Get<UICardDeckDisplay>(s.Act, "m_deckDisplay");
-                var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
-                Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
-                Set(display, "m_deckPrefab", card);
+                MiniCards(Get<UICardDeckDisplay>(s.Act, "m_deckDisplay"));
                 // The hand stack display stays hidden; it skips its updates while inactive.
                 Get<HandStackUIController>(s.Act, "m_handStackUI").gameObject.SetActive(false);
                 Set(s.Direction, "cards", Asset(typeof(CardsVar), "cards", v => ((CardsVar)v).value = deck));
@@ -737,6 +725,14 @@ public class TechniquesATests
         {
             InputSystem.RemoveDevice(pad);
         }
+    }
+
+    /// <summary>The deck display's mini card prefab: an image with its fading border.</summary>
+    static void MiniCards(UICardDeckDisplay display)
+    {
+        var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
+        Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
+        Set(display, "m_deckPrefab", card);
     }
 
     /// <summary>The card sprite atlases as the engine loads them from Resources: one sprite per card, plain and bent.</summary>
