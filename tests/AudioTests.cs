@@ -272,4 +272,47 @@ public class AudioTests
         Assert.Empty(steam.Triggered);
         Assert.Empty(gog.Triggered);
     }
+
+    /// <summary>
+    /// A session of the game up to its first scene, in save slot 2: two achievements (IDs 5 and 6), the stores, and the
+    /// managers' assets with what the save manager writes (as loading leaves them: empty arrays), started as the engine does.
+    /// </summary>
+    static (AchievementsManager manager, Achievement achievement, Achievement other, SteamManager steam, GogGalaxyManager gog) StartSession()
+    {
+        EngineLoop.Reset();
+        var achievement = TestKit.Asset<Achievement>(null, ("m_ID", 5));
+        var other = TestKit.Asset<Achievement>(null, ("m_ID", 6));
+        var manager = TestKit.Asset<AchievementsManager>("Achievements Manager", ("m_Achievements", new System.Collections.Generic.List<Achievement> { achievement, other }));
+        TestKit.Asset<Save.SaveManager>("Save Manager", ("m_IsSaving", TestKit.Asset<BoolVar>()), ("m_PlayerMoney", TestKit.Asset<IntVar>()),
+            ("m_StrategyManager", TestKit.Asset<StrategyManager>(null, ("strategies", new Strategy[0]), ("unlockStates", new bool[0]), ("unlockedStrategy", TestKit.Asset<StrategyVar>()))));
+        Host.Scenes.AddAssets();
+        TestKit.Set(MapManager.Instance.Data, "m_Locations", new MapLocation[0]);
+        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
+        Host.Boot.RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
+        Assert.True(SaveSystem.SetSlotID(2));
+        return (manager, achievement, other, new GameObject("Steam").AddComponent<SteamManager>(), new GameObject("Gog").AddComponent<GogGalaxyManager>());
+    }
+
+    [Fact]
+    public void AnAchievementSavedWithTheSlotIsRestoredNextSessionAndToldToTheStoresOnce()
+    {
+        var first = StartSession();
+        Save.SaveManager.Instance.ResetSlot(2);
+        TestKit.Make<TriggerAchievement>("Award", ("m_Achievement", first.achievement));
+        EngineLoop.RunFrame();
+        Save.SaveManager.Instance.SaveCampaign();
+
+        // The next session starts with nothing recorded until the slot data is loaded.
+        var (manager, achievement, other, steam, gog) = StartSession();
+        Assert.False(manager.IsAchieved(achievement));
+        TestKit.Make<Save.DoSlotDataLoad>("Slot Data");
+        Assert.True(manager.IsAchieved(achievement));
+        Assert.False(manager.IsAchieved(other));
+        Assert.Equal(new[] { achievement }, steam.Triggered.ToArray());
+
+        // Loading the slot data again (back at the title) tells the stores nothing new.
+        TestKit.Make<Save.DoSlotDataLoad>("Slot Data");
+        Assert.Equal(new[] { achievement }, steam.Triggered.ToArray());
+        Assert.Equal(new[] { achievement }, gog.Triggered.ToArray());
+    }
 }
