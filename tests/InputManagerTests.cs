@@ -1,6 +1,8 @@
 // Rename to InputTests.Pending.cs once InputManager builds (it waits for the core's Resources, Cursor and Texture2D, the
 // UI's TMP_SpriteAsset.spriteGlyphTable for InputUIManager, and the vars: BoolVar).
 using System.Reflection;
+using Fentafen.Localisation;
+using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -11,16 +13,9 @@ public class InputPendingTests
     /// <summary>The input manager asset as the engine loads it from Resources, set up at start-up as the engine does.</summary>
     static InputManager StartInputManager()
     {
-        var manager = InputManager.Instance;
-        if (manager == null)
-        {
-            manager = ScriptableObject.CreateInstance<InputManager>();
-            foreach (var flag in new[] { "m_BlockGameplayInput", "m_BlockInputForDebug", "m_BlockInputForPause", "m_BlockInputForLoading" })
-                typeof(InputManager).GetField(flag, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, ScriptableObject.CreateInstance<BoolVar>());
-            typeof(InputManager).GetField("m_AllowControlSchemeSwitching", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, true);
-            manager.Reload();
-            Resources.Register("Input Manager", manager);
-        }
+        if (InputManager.Instance == null)
+            TestKit.Asset<InputManager>("Input Manager", ("m_BlockGameplayInput", TestKit.Asset<BoolVar>()), ("m_BlockInputForDebug", TestKit.Asset<BoolVar>()),
+                ("m_BlockInputForPause", TestKit.Asset<BoolVar>()), ("m_BlockInputForLoading", TestKit.Asset<BoolVar>()), ("m_AllowControlSchemeSwitching", true));
         typeof(InputManager).GetMethod("InitializeInputManager", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         return InputManager.Instance;
     }
@@ -95,6 +90,47 @@ public class InputPendingTests
         finally
         {
             InputSystem.RemoveDevice(pad);
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.MouseAndKeyboard);
+        }
+    }
+
+    [Fact]
+    public void SwitchingFromKeyboardToGamepadChangesTheInstructionShown()
+    {
+        EngineLoop.Reset();
+        Resources.Register("en/en.Hints", new TextAsset("hint.cut.mouse = Click to cut\nhint.cut.pad = Press <sprite name=ButtonSouth> to cut\n"));
+        var localisation = TestKit.Asset<LocalisationManager>("Localisation Manager");
+        localisation.SetLanguage(Languages.English);
+        localisation.LoadFiles(new[] { new TextAsset("") { name = "Hints" } });
+        var padIcons = ScriptableObject.CreateInstance<TMP_SpriteAsset>();
+        TestKit.Asset<InputUIManager>("Xbox InputUI", ("m_Sprites", padIcons));
+        var manager = StartInputManager();
+        TestKit.Call(typeof(ControlSchemeSwitcher), "Create");
+        var panel = new GameObject("Panel");
+        var text = panel.AddComponent<TextMeshProUGUI>();
+        TestKit.Make<InputInstructionUI>("Cut Instruction", ("mouse", new StringRef { _constant = "hint.cut.mouse" }),
+            ("touch", new StringRef()), ("gamepad", new StringRef { _constant = "hint.cut.pad" }),
+            ("container", panel), ("text", text), ("localisedText", panel.AddComponent<LocalisedText>()));
+        Assert.Equal(InputManager.Scheme.MouseAndKeyboard, manager.ActiveScheme);
+        Assert.Equal("Click to cut", text.text);
+
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            pad.Press(GamepadButton.South);
+            EngineLoop.RunFrame();
+            Assert.Equal(InputManager.Scheme.Gamepad, manager.ActiveScheme);
+            Assert.Equal("Press <sprite name=ButtonSouth> to cut", text.text);
+            Assert.Same(padIcons, text.spriteAsset);
+
+            Keyboard.current.Press(Key.Space);
+            EngineLoop.RunFrame();
+            Assert.Equal("Click to cut", text.text);
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+            InputSystem.ResetDevice(Keyboard.current);
             ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.MouseAndKeyboard);
         }
     }
