@@ -1,0 +1,229 @@
+// The techniques' fixture: a direction and its act on a MiniScene, wired as the engine loads them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using DirectorSystem;
+using Spine;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using Animation = Spine.Animation;
+
+static class TechniqueKit
+{
+
+    internal const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+    internal sealed class CompleteHandler : IDirectionCompleteHandler
+    {
+        public int Completed;
+        public void DirectionComplete(Direction direction) => Completed++;
+    }
+
+    internal static FieldInfo Field(Type type, string name)
+    {
+        for (var t = type; t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, Fields);
+            if (f != null) return f;
+        }
+        throw new MissingFieldException(type.Name, name);
+    }
+
+    internal static void Set(object target, string name, object value) => Field(target.GetType(), name).SetValue(target, value);
+    internal static T Get<T>(object target, string name) => (T)Field(target.GetType(), name).GetValue(target);
+
+    /// <summary>Awake and OnEnable, as the engine runs them on an asset once its fields are loaded.</summary>
+    internal static readonly MethodInfo Load = typeof(ScriptableObject).GetMethod("Load", BindingFlags.Instance | BindingFlags.NonPublic);
+
+    /// <summary>
+    /// What a saved scene or asset holds where the test sets nothing: an asset for each asset reference (vars, events,
+    /// settings, systems; each loaded once its own fields are), an instance for each serializable class, and empty arrays
+    /// and lists.
+    /// </summary>
+    internal static void Fill(object target, int depth = 2)
+    {
+        for (var t = target.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
+            foreach (var f in t.GetFields(Fields).Where(f => !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)))
+            {
+                var type = f.FieldType;
+                var value = f.GetValue(target);
+                if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && value as ScriptableObject == null)
+                {
+                    var asset = (ScriptableObject)Activator.CreateInstance(type, true);
+                    asset.name = f.Name;
+                    f.SetValue(target, asset);
+                    if (depth > 0) Fill(asset, depth - 1);
+                    Load.Invoke(asset, null);
+                }
+                else if (value == null && type.IsArray) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                else if (value == null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(type));
+                else if (value == null && type.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type != typeof(string)
+                         && type.IsSerializable && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null && depth > 0)
+                {
+                    var instance = Activator.CreateInstance(type);
+                    f.SetValue(target, instance);
+                    Fill(instance, depth - 1);
+                }
+            }
+    }
+
+    /// <summary>A skeleton under <paramref name="parent"/> whose data holds a root bone, the "default" skin the skin selector
+    /// dresses characters in, and the named animations (0.5 s each), skins and bones; with <paramref name="cardSlots"/>,
+    /// it starts in a "cards" skin holding a blank card attachment in each of those slots (under <paramref name="cardKeys"/>, or
+    /// the slot's name).</summary>
+    internal static SkeletonAnimation Skeleton(Component parent, string name, string[] animations, string[] skins = null, string[] bones = null, string[] cardSlots = null, string[] cardKeys = null)
+    {
+        var data = new SkeletonData { Name = name };
+        data.AddBone("root");
+        foreach (var bone in bones ?? new string[0]) data.AddBone(bone, "root");
+        foreach (var skin in new[] { "default" }.Concat(skins ?? new string[0])) data.Skins.Add(new Skin(skin));
+        foreach (var animation in animations) data.Animations.Add(new Animation(animation, 0.5f));
+        var cards = new Skin("cards");
+        for (int i = 0; cardSlots != null && i < cardSlots.Length; i++)
+            cards.SetAttachment(data.AddSlot(cardSlots[i], "root", cardSlots[i]).Index, cardKeys?[i] ?? cardSlots[i], new Attachment(cardSlots[i]));
+        data.Skins.Add(cards);
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        var skeleton = go.AddComponent<SkeletonAnimation>();
+        if (cardSlots != null) skeleton.initialSkinName = "cards";
+        skeleton.skeletonDataAsset = SkeletonDataAsset.CreateRuntimeInstance(data);
+        return skeleton;
+    }
+
+    /// <summary>The card faces' sprite atlas as the engine loads it from Resources, one sprite a card.</summary>
+    internal static void CardSprites()
+    {
+        if (Resources.Load<UnityEngine.U2D.SpriteAtlas>("Card Sprites") != null) return;
+        var deck = new Cards();
+        deck.FreshDeck();
+        var sprites = new List<Sprite>();
+        for (int i = 0; i < deck.Count; i++)
+        {
+            var sprite = Sprite.Create(null, new Rect(0f, 0f, 64f, 96f), Vector2.zero);
+            sprite.name = deck[i, false].spritePath;
+            sprites.Add(sprite);
+        }
+        Resources.Register("Card Sprites", new UnityEngine.U2D.SpriteAtlas(sprites.ToArray()));
+    }
+
+    internal static IntRef Int(int value) => new IntRef { _mode = RefMode.Constant, _constant = value };
+    internal static BoolRef Bool(bool value) => new BoolRef { _mode = RefMode.Constant, _constant = value };
+    internal static FloatRef Float(float value) => new FloatRef { _mode = RefMode.Constant, _constant = value };
+    internal static FloatRef Float(FloatVar var) => new FloatRef { _mode = RefMode.Variable, _var = var };
+
+    /// <summary>The input manager asset as the engine loads it from Resources, started as the engine does (the binding
+    /// composites registered first).</summary>
+    internal static void StartInput()
+    {
+        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSplashScreen);
+        if (InputManager.Instance == null)
+        {
+            var manager = ScriptableObject.CreateInstance<InputManager>();
+            foreach (var flag in new[] { "m_BlockGameplayInput", "m_BlockInputForDebug", "m_BlockInputForPause", "m_BlockInputForLoading" })
+                Set(manager, flag, ScriptableObject.CreateInstance<BoolVar>());
+            Set(manager, "m_AllowControlSchemeSwitching", true);
+            manager.Reload();
+            Resources.Register("Input Manager", manager);
+        }
+        typeof(InputManager).GetMethod("InitializeInputManager", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+    }
+
+    /// <summary>The act on its mini scene and the direction that runs it, joined by one finished event.</summary>
+    internal sealed class Stage<TAct> where TAct : MonoBehaviour
+    {
+        public GameObject Scene;
+        public TAct Act;
+        public Direction Direction;
+        public SyncEvent Finished;
+        public readonly CompleteHandler Handler = new CompleteHandler();
+        /// <summary>Errors and exceptions logged while the stage plays (the engine logs what a frame throws).</summary>
+        public readonly List<string> Errors = new List<string>();
+
+        /// <summary>Runs frames until the direction completes, at most <paramref name="count"/>.</summary>
+        public void Frames(int count, float dt = 1f / 30f)
+        {
+            for (int i = 0; i < count && Handler.Completed == 0; i++) EngineLoop.RunFrame(dt);
+        }
+    }
+
+    /// <summary>
+    /// Makes the mini scene (inactive while it is wired, as a loading scene is) with the act on it, disabled until
+    /// it runs, every serialized field filled; the skin selector that dresses the player and the accomplice; and the
+    /// direction, whose <paramref name="eventField"/> holds the same finished event as a technique act. The mini
+    /// scene becomes the active one through the Mini Scene Manager asset. <paramref name="wire"/> sets what a test
+    /// needs beyond that (skeletons, settings) before the scene wakes.
+    /// </summary>
+    internal static Application.LogCallback s_Errors;
+
+    internal static Stage<TAct> Play<TAct>(string direction, Action<Stage<TAct>> wire, string eventField = "finishedTechnique") where TAct : MonoBehaviour
+    {
+        EngineLoop.Reset();
+        StartInput();
+        CardSprites();
+        var stage = new Stage<TAct> { Scene = new GameObject(typeof(TAct).Name), Finished = ScriptableObject.CreateInstance<SyncEvent>() };
+        if (s_Errors != null) Application.logMessageReceived -= s_Errors;
+        s_Errors = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) stage.Errors.Add(text + stack); };
+        Application.logMessageReceived += s_Errors;
+        stage.Scene.SetActive(false);
+        stage.Scene.AddComponent<MiniScene>();
+        stage.Act = stage.Scene.AddComponent<TAct>();
+        stage.Act.enabled = false;
+        Fill(stage.Act);
+        if (stage.Act is Technique technique)
+        {
+            Set(technique, "finishedTechnique", stage.Finished);
+            SuspicionMeter(technique);
+        }
+
+        var skins = new GameObject("Skins");
+        skins.SetActive(false);
+        var selector = skins.AddComponent<SpineSkinSelector>();
+        Fill(selector);
+        var characters = Field(typeof(SpineSkinSelector), "m_Characters");
+        var array = Array.CreateInstance(characters.FieldType.GetElementType(), 2);
+        foreach (var (name, i) in new[] { ("Player", 0), ("Accomplice", 1) })
+        {
+            var library = ScriptableObject.CreateInstance<ActorSkinLibrary>();
+            library.fallbackSkin = "default";
+            library.entries = new ActorSkinLibrary.Entry[0];
+            var character = Activator.CreateInstance(characters.FieldType.GetElementType());
+            Set(character, "name", name);
+            Set(character, "skins", library);
+            array.SetValue(character, i);
+        }
+        characters.SetValue(selector, array);
+        skins.SetActive(true);
+
+        stage.Direction = (Direction)ScriptableObject.CreateInstance(typeof(Direction).Assembly.GetType("DirectorSystem." + direction, true));
+        Fill(stage.Direction);
+        Set(stage.Direction, eventField, stage.Finished);
+        stage.Direction.CompleteHandler = stage.Handler;
+
+        var manager = MiniSceneManager.Instance;
+        if (manager == null)
+        {
+            manager = ScriptableObject.CreateInstance<MiniSceneManager>();
+            manager.m_activeMiniScene = ScriptableObject.CreateInstance<GameObjectVar>();
+            Resources.Register("Mini Scene Manager", manager);
+        }
+        MiniSceneManager.ActiveMiniScene = stage.Scene;
+
+        wire(stage);
+        stage.Scene.SetActive(true);
+        return stage;
+    }
+
+    /// <summary>The suspicion meter of the main scene, which runs the technique's suspicion system (its slides take 0.2 s).</summary>
+    internal static void SuspicionMeter(Technique technique)
+    {
+        var system = Get<SuspicionSystem>(technique, "suspicionSystem");
+        Set(system, "slideTimeCurve", AnimationCurve.Linear(0f, 0.2f, 1f, 0.2f));
+        var meter = new GameObject("Suspicion");
+        meter.SetActive(false);
+        Set(meter.AddComponent<SuspicionController>(), "system", system);
+        meter.SetActive(true);
+    }
+}
