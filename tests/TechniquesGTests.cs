@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using DirectorSystem;
+using Spine;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using static TechniqueKit;
+
+/// <summary>
+/// The slip spring, spring injog, peeking bubble, special limbo hand, and the played (not previewed) sticky hand and
+/// gatherer: each direction runs its act on the active mini scene, the player's input plays it through over frames,
+/// and the act's finished event stops the direction.
+/// </summary>
+[Collection("Engine")]
+public class TechniquesGTests
+{
+    /// <summary>A child of the mini scene with the component <typeparamref name="T"/>, its serialized fields filled.</summary>
+    static T Child<T>(Component parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        var c = go.AddComponent<T>();
+        Fill(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    /// <summary>The deck's row of mini cards: its prefab is an image with its fading border.</summary>
+    static UICardDeckDisplay DeckDisplay(Component parent)
+    {
+        var go = new GameObject("Deck Display", typeof(RectTransform));
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        var display = go.AddComponent<UICardDeckDisplay>();
+        Fill(display);
+        var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
+        Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
+        Set(display, "m_deckPrefab", card);
+        Set(display, "m_displayParent", go.transform);
+        go.SetActive(true);
+        return display;
+    }
+
+    [Fact]
+    public void SlipSpringMarksTheFirstCardOnTheGamepadSlipsItToTheTopAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck();
+            var first = deck[0, false];
+            var stage = Play<SlipSpringAct>("SlipSpring", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<SlipSpringSettings>(s.Act, "m_settings");
+                settings.m_rightEmptySkin = settings.m_rightNoSelectionSkin = settings.m_rightStartSelectionSkin = settings.m_rightEndSelectionSkin = "cards";
+                settings.m_leftHandSkin = "cards";
+                foreach (var name in new[] { "m_rightEntryAnimation", "m_rightExitAnimation", "m_leftEntryAnimation", "m_leftExitAnimation", "m_leftStartSpringAnimation", "m_leftEndSpringAnimation", "m_leftSpringAnimation", "m_leftSwitchAnimation" })
+                    typeof(SlipSpringSettings).GetField(name).SetValue(settings, name);
+                settings.m_dpadSpeedModifier = 1f;
+                settings.m_swipeCurveSpeedController = settings.m_swipeSelectionCurveSpeed = AnimationCurve.Linear(0f, 0.05f, 1f, 0.05f);
+                settings.m_minSwipeSpeed = 0.1f;
+                settings.m_maxSwipeSpeed = 0.01f;
+                Set(s.Act, "m_leftHand", Skeleton(s.Act, "left hand", new[] { "m_leftEntryAnimation", "m_leftExitAnimation", "m_leftStartSpringAnimation", "m_leftEndSpringAnimation", "m_leftSpringAnimation", "m_leftSwitchAnimation" }, cardSlots: new[] { "BottomCard" }, cardKeys: new[] { "cardblank" }));
+                Set(s.Act, "m_rightHand", Skeleton(s.Act, "right hand", new[] { "m_rightEntryAnimation", "m_rightExitAnimation" }, cardSlots: new[] { "Cards 49-52" }, cardKeys: new[] { "cardblank" }));
+                Set(s.Act, "m_cardMarkInteraction", Child<Interaction>(s.Act, "mark"));
+                Set(s.Act, "m_uiDeckDisplay", DeckDisplay(s.Act));
+                // The hand stack UI has its own tests: here it stays disabled, so it ignores the act's refreshes.
+                var ui = Child<HandStackUIController>(s.Act, "hand stack UI");
+                ui.enabled = false;
+                Set(s.Act, "handStackUI", ui);
+                Get<CardsVar>(s.Direction, "cards").value = deck;
+                Set(s.Direction, "stackConstraints", new StackConstraintsRef { _mode = RefMode.Constant, _constant = new IndexedStackWithCustomDepthConstraint(0, new CardConstraint(first.value, first.suit), 1) });
+            });
+
+            stage.Direction.Start();
+            stage.Frames(60);
+            pad.Press(GamepadButton.South);
+            stage.Frames(2);
+            pad.Release(GamepadButton.South);
+            stage.Frames(5);
+            Assert.Equal(CardState.TrackedAndInjog, first.cardState);
+            Assert.Equal(0, stage.Handler.Completed);
+
+            pad.Press(GamepadButton.DpadLeft);
+            stage.Frames(2);
+            pad.Release(GamepadButton.DpadLeft);
+            stage.Frames(120);
+            Assert.Same(first, deck[0, true]);
+            Assert.Equal(CardState.Tracked, first.cardState);
+            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+}
