@@ -101,4 +101,67 @@ public class TechniquesGTests
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
+
+    [Fact]
+    public void SpringInjogInjogsACardOnTheGamepadShufflesTheDeckAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck();
+            var first = deck[0, false];
+            var top = deck[0, true];
+            var stage = Play<SpringInjogAct>("SpringInjog", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<SpringInjogSettings>(s.Act, "m_settings");
+                var names = typeof(SpringInjogSettings).GetFields().Where(f => f.FieldType == typeof(string)).ToList();
+                foreach (var f in names) f.SetValue(settings, f.Name.EndsWith("Skin") ? "cards" : f.Name);
+                foreach (var f in typeof(SpringInjogSettings).GetFields().Where(f => f.FieldType == typeof(string[]))) f.SetValue(settings, Enumerable.Repeat("cards", 13).ToArray());
+                var animations = names.Where(f => f.Name.Contains("Anim")).Select(f => f.Name).ToArray();
+                settings.m_dpadSpeedModifier = 1f;
+                settings.m_swipeCurveSpeedController = settings.m_swipeSelectionCurveSpeed = AnimationCurve.Linear(0f, 0.05f, 1f, 0.05f);
+                var rightSlots = Enumerable.Range(0, 13).Select(i => $"Cards {4 * i + 1}-{4 * i + 4}").SelectMany(n => new[] { n, n + " Injogged" }).ToArray();
+                Set(s.Act, "m_leftHand", Skeleton(s.Act, "left hand", animations, cardSlots: new[] { "BottomCard" }, cardKeys: new[] { "cardblank" }));
+                Set(s.Act, "m_rightHand", Skeleton(s.Act, "right hand", animations, cardSlots: rightSlots, cardKeys: rightSlots.Select(n => "cardblank").ToArray()));
+                foreach (var name in new[] { "m_skeletonA", "m_skeletonB" })
+                {
+                    var skeleton = Skeleton(s.Act, name, animations);
+                    var transfer = new EventData("m_transferDownEvent");
+                    foreach (var drop in new[] { "m_shuffleDropAnim", "m_shuffleDropLastAnim" })
+                        skeleton.skeletonDataAsset.GetSkeletonData(true).FindAnimation(drop).Timelines.Add(new EventTimeline(new Spine.Event(0.25f, transfer)));
+                    Set(s.Act, name, skeleton);
+                }
+                Set(s.Act, "m_cardMarkInteraction", Child<Interaction>(s.Act, "mark"));
+                Set(s.Act, "m_uiDeckDisplay", DeckDisplay(s.Act));
+                var ui = Child<HandStackUIController>(s.Act, "hand stack UI");
+                ui.enabled = false;
+                Set(s.Act, "m_handStackUI", ui);
+                foreach (var name in new[] { "m_firstPartGameObject", "m_secondPartGameObject" })
+                {
+                    var go = new GameObject(name);
+                    go.transform.SetParent(s.Scene.transform);
+                    Set(s.Act, name, go);
+                }
+                Get<CardsVar>(s.Direction, "cards").value = deck;
+                Set(s.Direction, "constraints", new StackConstraintsRef { _mode = RefMode.Constant, _constant = new IndexedStackWithCustomDepthConstraint(0, new CardConstraint(top.value, top.suit), 1) });
+            });
+
+            stage.Direction.Start();
+            stage.Frames(60);
+            Assert.Equal(0, stage.Handler.Completed);
+            pad.Press(GamepadButton.South);
+            stage.Frames(2);
+            pad.Release(GamepadButton.South);
+            stage.Frames(300);
+            Assert.Equal(CardState.Tracked, first.cardState);
+            Assert.Equal(52, deck.cardIndex);
+            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
 }
