@@ -30,6 +30,26 @@ public class TechniquesGTests
         return c;
     }
 
+    /// <summary>The scene's plain parts under <paramref name="c"/>: a child for each serialized game object, transform,
+    /// image, sprite, slider or text field the test leaves empty.</summary>
+    static void Parts(Component c)
+    {
+        foreach (var f in c.GetType().GetFields(Fields).Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
+        {
+            if (f.GetValue(c) as UnityEngine.Object != null) continue;
+            var go = new GameObject(f.Name);
+            if (f.FieldType == typeof(RectTransform)) go.AddComponent<RectTransform>();
+            go.transform.SetParent(c.transform);
+            if (f.FieldType == typeof(GameObject)) f.SetValue(c, go);
+            else if (f.FieldType == typeof(RectTransform) || f.FieldType == typeof(Transform)) f.SetValue(c, go.transform);
+            else if (f.FieldType == typeof(UnityEngine.UI.Image)) f.SetValue(c, go.AddComponent<UnityEngine.UI.Image>());
+            else if (f.FieldType == typeof(SpriteRenderer)) f.SetValue(c, go.AddComponent<SpriteRenderer>());
+            else if (f.FieldType == typeof(UnityEngine.UI.Slider)) f.SetValue(c, go.AddComponent<UnityEngine.UI.Slider>());
+            else if (f.FieldType == typeof(TMPro.TMP_Text) || f.FieldType == typeof(TMPro.TextMeshProUGUI)) f.SetValue(c, go.AddComponent<TMPro.TextMeshProUGUI>());
+            else UnityEngine.Object.Destroy(go);
+        }
+    }
+
     /// <summary>The deck's row of mini cards: its prefab is an image with its fading border.</summary>
     static UICardDeckDisplay DeckDisplay(Component parent)
     {
@@ -158,6 +178,60 @@ public class TechniquesGTests
             Assert.Equal(CardState.Tracked, first.cardState);
             Assert.Equal(52, deck.cardIndex);
             Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
+    [Fact]
+    public void PeekingPalmPeeksAtTheTopAndBottomCardsOnTheGamepadThenStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck();
+            var stage = Play<PeekingBubbleAct>("PeekingPalm", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<PeekingBubbleSettings>(s.Act, "m_settings");
+                var animations = new[] { "m_peekingBubbleAnim", "m_peekingBottomAnim", "m_palmTopAnim", "m_palmTopClumsyAnim", "m_palmBottomAnim", "m_palmBottomClumsyAnim", "m_peekTopStop", "m_peekBottomStop" };
+                foreach (var name in animations) typeof(PeekingBubbleSettings).GetField(name).SetValue(settings, name);
+                settings.m_handSkin = "cards";
+                settings.m_controllerTriggerThreshold = 0.5f;
+                settings.m_stealTextDelay = 0.1f;
+                settings.m_miniCards.cards = settings.m_miniCards.cardsBordered = new SpriteCard[0];
+                Set(s.Act, "m_handsSkeleton", Skeleton(s.Act, "hands", animations, cardSlots: new[] { "Common/cardblank" }, cardKeys: new[] { "cardblank" }));
+                Set(s.Act, "m_overrideOpponentSkin", "default");
+                Set(s.Act, "m_interaction", Child<Interaction>(s.Act, "peek"));
+                Parts(s.Act);
+                Get<CardsVar>(s.Direction, "deck").value = deck;
+            });
+            var completed = Get<StringVar>(Get<PeekingBubbleSettings>(stage.Act, "m_settings").techPhaseController, "completed");
+            void Hold(GamepadButton button)
+            {
+                pad.Press(button);
+                stage.Frames(30);
+                pad.Release(button);
+                stage.Frames(30);
+            }
+
+            stage.Direction.Start();
+            stage.Frames(10);
+            Hold(GamepadButton.DpadUp);
+            Assert.Equal(CardState.Tracked, deck[0, true].cardState);
+            Assert.Equal(CardState.None, deck[0, false].cardState);
+            Hold(GamepadButton.DpadDown);
+            Assert.Equal(CardState.Tracked, deck[0, false].cardState);
+            Assert.Equal(0, stage.Handler.Completed);
+
+            pad.Press(GamepadButton.South);
+            stage.Frames(2);
+            pad.Release(GamepadButton.South);
+            stage.Frames(60);
+            Assert.Equal("peek-success", completed.value);
             Assert.False(stage.Act.enabled);
             Assert.Equal(1, stage.Handler.Completed);
             Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
