@@ -238,4 +238,57 @@ public class TechniquesGTests
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
+
+    [Fact]
+    public void SpecialLimboHandFollowsTheStickWhileDialogueRunsThenAscendsAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var stage = Play<SpecialLimboHandAct>("SpecialLimboHand", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var hands = new[] { "m_handPickupAnim", "m_handHoldAnim", "m_handLeftStopAnim", "m_handRightStopAnim", "m_handUpStopAnim", "m_handDownStopAnim" };
+                var player = new[] { "m_playerPickupAnim", "m_playerHoldAnim", "m_playerLeftMoveAnim", "m_playerLeftStopAnim", "m_playerRightMoveAnim", "m_playerRightStopAnim", "m_playerUpMoveAnim", "m_playerUpStopAnim", "m_playerDownMoveAnim", "m_playerDownStopAnim" };
+                foreach (var name in hands.Concat(player)) Set(s.Act, name, name);
+                Set(s.Act, "m_handSkeleton", Skeleton(s.Act, "hand", hands));
+                Set(s.Act, "m_playerSkeleton", Skeleton(s.Act, "player", player));
+                Set(s.Act, "m_moveAnimSpeedRange", new FloatRange { min = 0.01f, max = 20f });
+                Set(s.Act, "m_ascensionHeight", 3f);
+                Set(s.Act, "m_ascensionDuration", 0.5f);
+                foreach (var name in new[] { "m_horizontalSoftBoundary", "m_downwardSoftBoundary", "m_upwardSoftBoundary", "m_rightXAxisBoundary", "m_upperYAxisBoundary" }) Set(s.Act, name, 5f);
+                foreach (var name in new[] { "m_leftXAxisBoundary", "m_lowerYAxisBoundary" }) Set(s.Act, name, -5f);
+                Set(s.Act, "m_pointerToHandCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+                Set(s.Act, "m_upwardPointerToHandCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+                Set(s.Act, "m_joystickSensitivity", 0.1f);
+                Set(s.Act, "m_handSmoothingRate", 10f);
+                // Dialogue is running while the player steers.
+                var dialogue = new GameObject("Dialogue");
+                dialogue.SetActive(false);
+                DialogueController.diff = dialogue.AddComponent<DialogueController>();
+                Set(DialogueController.diff, "m_Running", true);
+            });
+            var transform = Get<SkeletonAnimation>(stage.Act, "m_playerSkeleton").transform;
+
+            stage.Direction.Start();
+            stage.Frames(40);
+            pad.leftStick.Set(new Vector2(1f, 0f));
+            stage.Frames(30);
+            Assert.True(transform.position.x > 1f, transform.position.ToString());
+            Assert.Equal("m_playerRightMoveAnim", Get<SkeletonAnimation>(stage.Act, "m_playerSkeleton").AnimationState.GetCurrent(0).Animation.Name);
+            pad.leftStick.Set(Vector2.zero);
+            stage.Frames(30);
+            Assert.False(Get<BoolVar>(stage.Act, "m_hasAscended").value);
+            Assert.Equal(0, stage.Handler.Completed);
+
+            Get<GameEvent>(stage.Act, "m_dialogueCompleteEvent").Raise();
+            stage.Frames(60);
+            Assert.Equal(3f, transform.position.y, 3);
+            Assert.True(Get<BoolVar>(stage.Act, "m_hasAscended").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
 }
