@@ -50,6 +50,9 @@ public class TechniquesGTests
         }
     }
 
+    static readonly string[] HandSlots = { "Common/cardblank0", "Common/cardblank1", "Common/cardblank2", "Common/cardblank3", "Common/cardblank4", "Common/cardblank5", "TopCard" };
+    static readonly string[] HandKeys = { "Card 0", "Card 1", "Card 2", "Card 3", "Card 4", "Card 5", "TopCard" };
+
     /// <summary>The deck's row of mini cards: its prefab is an image with its fading border.</summary>
     static UICardDeckDisplay DeckDisplay(Component parent)
     {
@@ -288,6 +291,86 @@ public class TechniquesGTests
             Assert.False(stage.Act.enabled);
             Assert.Equal(1, stage.Handler.Completed);
             Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
+    [Fact]
+    public void StickyHandPlayedPicksTheTopCardOnTheGamepadStealsItOnTheBeatAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var hand = new Cards();
+            foreach (var value in new[] { CardValue.Ace, CardValue.Five, CardValue.King }) hand.Add(new Card(value, Suit.Spades));
+            var stolen = new Cards();
+            var stage = Play<StickyHandAct>("StickyHand", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<StickyHandSettings>(s.Act, "m_settings");
+                settings.m_stickyHandSkin = "cards";
+                settings.m_staticAnim = new[] { "static 1", "static 2", "static 3" };
+                settings.m_closeDeckAnim = new[] { "close 2", "close 3" };
+                settings.m_perfectStealAnim = new[] { "steal 2", "steal 3" };
+                settings.m_mistakeStealAnim = new[] { "mistake 2", "mistake 3" };
+                settings.m_discardAllAnim = new[] { "discard 2", "discard 3" };
+                settings.m_sliderCompletionTime = 1f;
+                settings.m_minimumRange = settings.m_maximumRange = 0.5f;
+                settings.m_minCorrectRange = settings.m_maxCorrectRange = 0.1f;
+                var animations = settings.m_staticAnim.Concat(settings.m_closeDeckAnim).Concat(settings.m_perfectStealAnim).Concat(settings.m_mistakeStealAnim).Concat(settings.m_discardAllAnim).ToArray();
+                Set(s.Act, "m_handSkeleton", Skeleton(s.Act, "hand", animations, cardSlots: HandSlots, cardKeys: HandKeys));
+                var cardUi = Child<SingleCardUIController>(s.Act, "Single Card UI");
+                var card = new GameObject("Card UI");
+                card.SetActive(false);
+                card.transform.SetParent(cardUi.transform);
+                var panel = card.AddComponent<CardUI>();
+                Set(panel, "cardRenderer", card.AddComponent<UnityEngine.UI.Image>());
+                Set(panel, "feedbackRenderer", new GameObject("Feedback").AddComponent<UnityEngine.UI.Image>());
+                Set(panel, "focusGO", new GameObject("Focus"));
+                card.SetActive(true);
+                Set(cardUi, "cardUI", panel);
+                Set(s.Act, "m_singleCardUI", cardUi);
+                var slider = Child<UnityEngine.UI.Slider>(s.Act, "Slider");
+                slider.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(400f, 20f);
+                Set(s.Act, "m_sliderObject", slider);
+                Set(s.Act, "m_countdownController", Child<CountdownController>(s.Act, "Countdown"));
+                Set(s.Act, "m_countdownSfx", null);
+                Set(s.Act, "m_selectionArrow", Enumerable.Range(0, 7).Select(i => Child<Interaction>(s.Act, "arrow " + i)).ToArray());
+                Parts(s.Act);
+                Get<CardsVar>(s.Direction, "hand").value = hand;
+                Get<CardsVar>(s.Direction, "stolenCards").value = stolen;
+                Set(s.Direction, "keepConstraint", new CardConstraintRef { _mode = RefMode.Constant, _constant = new CardConstraint(CardValue.All, Suit.Spades) });
+            });
+            var settings = Get<StickyHandSettings>(stage.Act, "m_settings");
+
+            stage.Direction.Start();
+            var top = hand[2];
+            stage.Frames(10);
+            // West from the first card wraps to the top card.
+            pad.Press(GamepadButton.DpadLeft);
+            stage.Frames(2);
+            pad.Release(GamepadButton.DpadLeft);
+            stage.Frames(2);
+            pad.Press(GamepadButton.South);
+            stage.Frames(2);
+            pad.Release(GamepadButton.South);
+            for (int i = 0; i < 300 && !settings.m_insideTimingWindow.value; i++) stage.Frames(1);
+            Assert.True(settings.m_insideTimingWindow.value);
+            Assert.Equal(0, stage.Handler.Completed);
+            pad.Press(GamepadButton.South);
+            stage.Frames(2);
+            pad.Release(GamepadButton.South);
+            stage.Frames(60);
+
+            Assert.Same(top, Assert.Single(stolen));
+            Assert.Equal(CardState.Tracked, top.cardState);
+            Assert.Equal(2, hand.Count);
+            Assert.False(settings.rhythmMistake.value);
+            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            // The act activates the chosen arrow again on the validating press, which the interaction logs; nothing else may.
+            Assert.True(stage.Errors.All(e => e.StartsWith("Activating already active interaction!")), string.Join("\n", stage.Errors));
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
