@@ -374,4 +374,76 @@ public class TechniquesGTests
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
+
+    [Fact]
+    public void GathererPlayedPicksUpTheBottomCentreClumpOnTheGamepadGathersTheRestAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck();
+            var table = new Cards();
+            deck.DealTo(table, 14);
+            var stage = Play<GathererAltAct>("Gatherer", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<GathererSettings>(s.Act, "m_settings");
+                var hands = new List<string>();
+                var highlights = new List<string>();
+                foreach (var f in typeof(GathererSettings).GetFields().Where(f => f.FieldType == typeof(string[])))
+                {
+                    if (f.GetCustomAttribute<SpineSkin>() != null) f.SetValue(settings, Enumerable.Repeat("cards", 4).ToArray());
+                    else
+                    {
+                        var names = Enumerable.Range(0, 6).Select(i => f.Name + " " + i).ToArray();
+                        f.SetValue(settings, names);
+                        (f.Name.Contains("Hand") ? hands : highlights).AddRange(names);
+                    }
+                }
+                settings.m_leftCardHandSkin = settings.m_rightCardHandSkin = "cards";
+                settings.m_pickupDelayTime = 0.1f;
+                var slots = Field(typeof(GathererAltAct), "m_tableCardSlotNames");
+                Set(s.Act, "m_cards", Skeleton(s.Act, "table cards", new string[0], cardSlots: (string[])slots.GetValue(s.Act)));
+                Set(s.Act, "m_cardsHighlight", Skeleton(s.Act, "highlights", highlights.ToArray(), new[] { "cards" }));
+                Set(s.Act, "m_leftHand", Skeleton(s.Act, "left hand", hands.ToArray(), cardSlots: new[] { "Left Hand card" }));
+                Set(s.Act, "m_rightHand", Skeleton(s.Act, "right hand", hands.ToArray(), cardSlots: new[] { "Right Hand card" }));
+                foreach (var spot in new[] { "m_bottomLeftInteraction", "m_bottomRightInteraction", "m_bottomCentreInteraction", "m_topLeftInteraction", "m_topRightInteraction", "m_topCentreInteraction", "m_leftInteraction" })
+                    Set(s.Act, spot, Child<Interaction>(s.Act, spot));
+                // The hand stack UI has its own tests: here it stays disabled, so it ignores the act's refreshes.
+                var ui = Child<HandStackUIController>(s.Act, "hand stack UI");
+                ui.enabled = false;
+                Set(s.Act, "m_handStackUI", ui);
+                Parts(s.Act);
+                Get<CardsVar>(s.Direction, "deck").value = deck;
+                Get<CardsVar>(s.Direction, "tableCards").value = table;
+                Set(s.Direction, "targetPosition", Int(2));
+                Set(s.Direction, "countToStack", Int(1));
+                Set(s.Direction, "dealStride", Int(4));
+                Set(s.Direction, "stackConstraints", new StackConstraintsRef { _mode = RefMode.Constant, _constant = new IndexedStackWithCustomDepthConstraint(0, CardConstraint.none, 1) });
+            });
+            var bottomCentre = Get<System.Collections.IList>(stage.Act, "m_bottomCentreCardID");
+
+            stage.Direction.Start();
+            stage.Frames(100, 0.1f);
+            Assert.Equal(0, stage.Handler.Completed);
+            var picked = bottomCentre.Cast<object>().Select(t => (Card)t.GetType().GetField("card").GetValue(t)).ToList();
+            Assert.NotEmpty(picked);
+            pad.Press(GamepadButton.South);
+            stage.Frames(2, 0.1f);
+            pad.Release(GamepadButton.South);
+            pad.Press(GamepadButton.DpadLeft);
+            stage.Frames(2, 0.1f);
+            pad.Release(GamepadButton.DpadLeft);
+            stage.Frames(600, 0.1f);
+
+            // The clump the right hand picked up lies on top of the gathered deck.
+            Assert.Equal(picked.AsEnumerable().Reverse(), Enumerable.Range(0, picked.Count).Select(i => deck[i, true]));
+            Assert.Equal(52, deck.Count);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
 }
