@@ -267,7 +267,7 @@ public class DialogueTests
     }
 
     static DirectorSystem.Direction Direction(string type, params (string field, object value)[] fields) =>
-        (DirectorSystem.Direction)Host.Scenes.Asset(null, "DirectorSystem." + type, fields);
+        (DirectorSystem.Direction)Host.Scenes.Asset(null, Host.Boot.Game.GetType("DirectorSystem." + type), fields);
 
     [Fact]
     public void GameplayDialogueIgnoresTheNextKeyAndMovesOnWhenGameplayAdvancesIt()

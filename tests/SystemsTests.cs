@@ -102,7 +102,7 @@ public class SystemsTests
         // The director pays out the round: the pot is twice the stake.
         var opponent = TestKit.Asset<IntVar>();
         var netProfit = TestKit.Asset<IntVar>();
-        var award = (DirectorSystem.Direction)Host.Scenes.Asset(null, "DirectorSystem.AwardWinnings",
+        var award = (DirectorSystem.Direction)Host.Scenes.Asset(null, Host.Boot.Game.GetType("DirectorSystem.AwardWinnings"),
             ("playerWon", Ref<BoolRef>(true)), ("singleBetAmount", Ref<IntRef>(var: spent)), ("playerMoney", money),
             ("opponentMoney", opponent), ("netProfit", netProfit), ("roundCount", TestKit.Asset<IntVar>()), ("ignoreSuspicion", true));
         award.Start();

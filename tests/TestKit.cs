@@ -18,7 +18,7 @@ static class TestKit
 
     /// <summary>An asset of type <typeparamref name="T"/> with its fields set, then Awake and OnEnable; registered with Resources under <paramref name="path"/> when given.</summary>
     public static T Asset<T>(string path = null, params (string field, object value)[] fields) where T : ScriptableObject =>
-        (T)Host.Scenes.Asset(path, typeof(T).FullName, fields);
+        (T)Host.Scenes.Asset(path, typeof(T), fields);
 
     /// <summary>A scene object with a <typeparamref name="T"/> whose fields are set before it wakes, as loading a scene does.</summary>
     public static T Make<T>(string name, params (string field, object value)[] fields) where T : Component
