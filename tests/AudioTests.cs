@@ -11,16 +11,6 @@ using Xunit;
 [Collection("Engine")]
 public class AudioTests
 {
-    static void Set(object target, string field, object value)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
-
     static void SetStatic(Type type, string field, object value) =>
         type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
 
@@ -45,23 +35,23 @@ public class AudioTests
                 Mixer.exposedParameters[p] = 0f;
 
             var manager = ScriptableObject.CreateInstance<AudioManager>();
-            Set(manager, "m_MasterMixer", Make<MasterMixer>(null));
-            Set(manager, "m_MusicMixer", Make<MusicMixer>(MusicGroup));
-            Set(manager, "m_SfxMixer", Make<SfxMixer>(SfxGroup));
-            Set(manager, "m_AmbientSfxMixer", Make<AmbientSfxMixer>(AmbientGroup));
-            Set(manager, "m_UIMixer", Make<UIMixer>(new AudioMixerGroup { name = "UI" }));
+            TestKit.Set(manager, "m_MasterMixer", Make<MasterMixer>(null));
+            TestKit.Set(manager, "m_MusicMixer", Make<MusicMixer>(MusicGroup));
+            TestKit.Set(manager, "m_SfxMixer", Make<SfxMixer>(SfxGroup));
+            TestKit.Set(manager, "m_AmbientSfxMixer", Make<AmbientSfxMixer>(AmbientGroup));
+            TestKit.Set(manager, "m_UIMixer", Make<UIMixer>(new AudioMixerGroup { name = "UI" }));
             SetStatic(typeof(AudioManager), "ms_Instance", manager);
-            Set(manager, "m_MusicManagerPrefab", new GameObject("Music Manager").AddComponent<MusicManager>());
-            Set(manager, "m_SfxManagerPrefab", new GameObject("Sfx Manager").AddComponent<SfxManager>());
-            Set(manager, "m_AmbientSfxManagerPrefab", new GameObject("Ambient Sfx Manager").AddComponent<AmbientSfxManager>());
+            TestKit.Set(manager, "m_MusicManagerPrefab", new GameObject("Music Manager").AddComponent<MusicManager>());
+            TestKit.Set(manager, "m_SfxManagerPrefab", new GameObject("Sfx Manager").AddComponent<SfxManager>());
+            TestKit.Set(manager, "m_AmbientSfxManagerPrefab", new GameObject("Ambient Sfx Manager").AddComponent<AmbientSfxManager>());
             RunStartup(typeof(AudioManager), "InitializeInputManager");
         }
 
         T Make<T>(AudioMixerGroup output) where T : BaseMixer, new()
         {
             var m = new T();
-            Set(m, "m_Mixer", Mixer);
-            Set(m, "m_Output", output);
+            TestKit.Set(m, "m_Mixer", Mixer);
+            TestKit.Set(m, "m_Output", output);
             return m;
         }
 
@@ -76,15 +66,15 @@ public class AudioTests
         var music = AudioManager.Music;
 
         var theme = ScriptableObject.CreateInstance<MusicTrack>();
-        Set(theme, "m_Clip", Clip("theme", 30f));
+        TestKit.Set(theme, "m_Clip", Clip("theme", 30f));
         var layered = ScriptableObject.CreateInstance<IntensityMusicTrack>();
         var voices = (IList)layered.GetType().GetField("m_Voices", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(layered);
         foreach (var (clip, threshold) in new[] { (Clip("base", 20f), 0f), (Clip("drums", 20f), 0.5f) })
         {
             var voice = Activator.CreateInstance(voices.GetType().GetGenericArguments()[0]);
-            Set(voice, "Clip", clip);
-            Set(voice, "Volume", 1f);
-            Set(voice, "IntensityThreshold", threshold);
+            TestKit.Set(voice, "Clip", clip);
+            TestKit.Set(voice, "Volume", 1f);
+            TestKit.Set(voice, "IntensityThreshold", threshold);
             voices.Add(voice);
         }
 
@@ -121,9 +111,9 @@ public class AudioTests
     static AmbientEffect Ambience(string clip)
     {
         var effect = ScriptableObject.CreateInstance<AmbientEffect>();
-        Set(effect, "m_Clip", Clip(clip, 10f));
-        Set(effect, "m_Volume", 0.7f);
-        Set(effect, "m_Loop", true);
+        TestKit.Set(effect, "m_Clip", Clip(clip, 10f));
+        TestKit.Set(effect, "m_Volume", 0.7f);
+        TestKit.Set(effect, "m_Loop", true);
         return effect;
     }
 
@@ -161,7 +151,7 @@ public class AudioTests
         var effect = ScriptableObject.CreateInstance<SoundEffect>();
         var clips = (IList)typeof(SoundEffect).GetField("m_Clips", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(effect);
         var data = Activator.CreateInstance(clips.GetType().GetGenericArguments()[0], true);
-        Set(data, "m_Clip", Clip(clip, seconds));
+        TestKit.Set(data, "m_Clip", Clip(clip, seconds));
         clips.Add(data);
         return effect;
     }
@@ -201,7 +191,7 @@ public class AudioTests
         EngineLoop.Reset();
         new Rig();
         var effect = Effect("step", 0.2f);
-        Set(effect, "m_MaxVoices", 2);
+        TestKit.Set(effect, "m_MaxVoices", 2);
         var longer = effect.Play(delay: 0.1f);
         effect.Play();
 
@@ -214,7 +204,7 @@ public class AudioTests
     static AchievementsManager Achievements(params Achievement[] achievements)
     {
         var manager = ScriptableObject.CreateInstance<AchievementsManager>();
-        Set(manager, "m_Achievements", achievements.ToList());
+        TestKit.Set(manager, "m_Achievements", achievements.ToList());
         manager.Reload();
         SetStatic(typeof(AchievementsManager), "ms_Instance", manager);
         return manager;
@@ -228,9 +218,9 @@ public class AudioTests
         var gog = new GameObject("Gog").AddComponent<GogGalaxyManager>();
         var metTheCaptain = ScriptableObject.CreateInstance<BoolVar>();
         var achievement = ScriptableObject.CreateInstance<VarAchievement>();
-        Set(achievement, "m_ID", 3);
-        Set(achievement, "m_Triggers", new System.Collections.Generic.List<GameEvent> { metTheCaptain });
-        Set(achievement, "m_Value", new BoolRef { _mode = RefMode.Variable, _var = metTheCaptain });
+        TestKit.Set(achievement, "m_ID", 3);
+        TestKit.Set(achievement, "m_Triggers", new System.Collections.Generic.List<GameEvent> { metTheCaptain });
+        TestKit.Set(achievement, "m_Value", new BoolRef { _mode = RefMode.Variable, _var = metTheCaptain });
         var manager = Achievements(achievement);
 
         metTheCaptain.value = false;
@@ -251,13 +241,13 @@ public class AudioTests
         var steam = new GameObject("Steam").AddComponent<SteamManager>();
         var gog = new GameObject("Gog").AddComponent<GogGalaxyManager>();
         var achievement = ScriptableObject.CreateInstance<Achievement>();
-        Set(achievement, "m_ID", 7);
+        TestKit.Set(achievement, "m_ID", 7);
         var other = ScriptableObject.CreateInstance<Achievement>();
-        Set(other, "m_ID", 8);
+        TestKit.Set(other, "m_ID", 8);
         var manager = Achievements(achievement, other);
 
         // Two scene objects award the same achievement: the second finds it achieved and tells no store.
-        for (int i = 0; i < 2; i++) Set(new GameObject("Award").AddComponent<TriggerAchievement>(), "m_Achievement", achievement);
+        for (int i = 0; i < 2; i++) TestKit.Set(new GameObject("Award").AddComponent<TriggerAchievement>(), "m_Achievement", achievement);
         EngineLoop.RunFrame();
 
         Assert.True(manager.IsAchieved(achievement));

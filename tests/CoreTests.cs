@@ -11,17 +11,6 @@ using Xunit;
 [Collection("Engine")]
 public class CoreTests
 {
-    /// <summary>Sets a serialised field as the engine does when it loads an object.</summary>
-    static void SetField(object target, string name, object value)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new System.MissingFieldException(target.GetType().Name, name);
-    }
-
     class CountingListener : IGameEventListener
     {
         public int calls;
@@ -46,8 +35,8 @@ public class CoreTests
         int calls = 0;
         var response = new UnityEvent();
         response.AddListener(() => calls++);
-        SetField(listener, "gameEvent", flag);
-        SetField(listener, "response", response);
+        TestKit.Set(listener, "gameEvent", flag);
+        TestKit.Set(listener, "response", response);
         go.SetActive(true);
 
         flag.value = true;
@@ -117,8 +106,8 @@ public class CoreTests
     {
         EngineLoop.Reset();
         var lives = ScriptableObject.CreateInstance<IntVar>();
-        SetField(lives, "_value", 3);
-        SetField(lives, "readOnly", true);
+        TestKit.Set(lives, "_value", 3);
+        TestKit.Set(lives, "readOnly", true);
         var listener = new CountingListener();
         lives.RegisterListener(listener);
 
@@ -135,7 +124,7 @@ public class CoreTests
         EngineLoop.Reset();
         var sync = ScriptableObject.CreateInstance<SyncEvent>();
         var manager = ScriptableObject.CreateInstance<SyncEventManager>();
-        SetField(manager, "m_Events", new List<SyncEvent> { sync });
+        TestKit.Set(manager, "m_Events", new List<SyncEvent> { sync });
         Resources.Register("SyncEvent Manager", manager);
         var listener = new CountingListener();
         sync.RegisterListener(listener);

@@ -13,17 +13,6 @@ using Xunit;
 [Collection("Engine")]
 public class ScreensTests
 {
-    /// <summary>Sets a serialised field, as the engine does when it loads a scene.</summary>
-    static void Set(object target, string field, object value)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
-
     static T Add<T>(string name, Component parent = null) where T : Component
     {
         var go = new GameObject(name);
@@ -45,8 +34,8 @@ public class ScreensTests
     {
         var save = Save.SaveManager.Instance;
         foreach (var flag in new[] { "m_IsSaving", "m_IsLoading", "m_IsLoadingSnapshot", "m_IsResumingAfterLoad", "m_IsRecentlyLoaded" })
-            Set(save, flag, ScriptableObject.CreateInstance<BoolVar>());
-        Set(Fentafen.Audio.AudioManager.Instance, "m_SfxMixer", new Fentafen.Audio.SfxMixer());
+            TestKit.Set(save, flag, ScriptableObject.CreateInstance<BoolVar>());
+        TestKit.Set(Fentafen.Audio.AudioManager.Instance, "m_SfxMixer", new Fentafen.Audio.SfxMixer());
     }
 
     /// <summary>A scene's UI root: the event system, the screen manager and a canvas, after the game's start-up with the managers' assets.
@@ -75,7 +64,7 @@ public class ScreensTests
     static T Panel<T>(string id, Component parent) where T : UIBasePanel
     {
         var panel = Add<T>(id, parent);
-        Set(panel, "m_PanelID", id);
+        TestKit.Set(panel, "m_PanelID", id);
         Loaded(panel.GetComponent<UIAnimations>());
         return panel;
     }
@@ -95,9 +84,9 @@ public class ScreensTests
         var confirm = Button("Yes", dialog);
         var cancel = Button("No", dialog);
         var vm = dialog.gameObject.AddComponent<ConfirmDialogVM>();
-        Set(vm, "m_Dialog", dialog);
-        Set(vm, "m_ConfirmButton", confirm);
-        Set(vm, "m_CancelButton", cancel);
+        TestKit.Set(vm, "m_Dialog", dialog);
+        TestKit.Set(vm, "m_ConfirmButton", confirm);
+        TestKit.Set(vm, "m_CancelButton", cancel);
         int confirmed = 0, cancelled = 0;
         vm.Confirmed.AddListener(d => confirmed++);
         vm.Canceled.AddListener(d => cancelled++);
@@ -132,14 +121,14 @@ public class ScreensTests
         foreach (var (i, scheme, rows) in new[] { (0, InputManager.Scheme.MouseAndKeyboard, keyboardRows), (1, InputManager.Scheme.Gamepad, gamepadRows) })
         {
             var c = Activator.CreateInstance(controlsType);
-            Set(c, "m_Scheme", scheme);
+            TestKit.Set(c, "m_Scheme", scheme);
             var list = new HintUIState.InputRow[rows];
-            for (int r = 0; r < rows; r++) { list[r] = new HintUIState.InputRow(); Set(list[r], "m_Label", scheme + " " + r); }
-            Set(c, "m_Rows", list);
+            for (int r = 0; r < rows; r++) { list[r] = new HintUIState.InputRow(); TestKit.Set(list[r], "m_Label", scheme + " " + r); }
+            TestKit.Set(c, "m_Rows", list);
             controls.SetValue(c, i);
         }
-        Set(hint, "m_Controls", controls);
-        Set(hint, "m_Glossaries", new[] { "GLOSSARY_FALSE_SHUFFLE" });
+        TestKit.Set(hint, "m_Controls", controls);
+        TestKit.Set(hint, "m_Glossaries", new[] { "GLOSSARY_FALSE_SHUFFLE" });
         return hint;
     }
 
@@ -148,7 +137,7 @@ public class ScreensTests
         var prompts = Add<UIInputPrompts>(name, parent);
         var template = Add<UIInputPrompt>("Prompt", prompts);
         template.gameObject.SetActive(false);
-        Set(prompts, "m_Template", template);
+        TestKit.Set(prompts, "m_Template", template);
         return prompts;
     }
 
@@ -157,20 +146,20 @@ public class ScreensTests
     {
         var canvas = StartUI();
         var binding = Add<HintBinding>("Technique", canvas);
-        Set(binding, "m_State", Hint(keyboardRows: 2, gamepadRows: 3));
+        TestKit.Set(binding, "m_State", Hint(keyboardRows: 2, gamepadRows: 3));
         var menu = Add<HintMenuVM>("HintMenu", canvas);
         var controls = Add<HintControlsVM>("Controls", menu);
         var showable = controls.gameObject.AddComponent<UIShowable>();
         Loaded(showable.GetComponent<UIAnimations>() ?? showable.gameObject.AddComponent<UIAnimations>());
-        Set(controls, "m_Showable", showable);
+        TestKit.Set(controls, "m_Showable", showable);
         var row = Add<HintInputRowVM>("Row", Add<RectTransform>("Rows", controls));
         row.gameObject.SetActive(false);
-        Set(controls, "m_InputItemTemplate", row);
+        TestKit.Set(controls, "m_InputItemTemplate", row);
         var controlsButton = Button("ControlsButton", menu);
-        Set(menu, "m_Controls", controls);
-        Set(menu, "m_ControlsButton", controlsButton);
-        Set(menu, "m_ShowPanelsPrompts", Prompts("ShowPanelsPrompts", menu));
-        Set(menu, "m_BackPrompts", Prompts("BackPrompts", menu));
+        TestKit.Set(menu, "m_Controls", controls);
+        TestKit.Set(menu, "m_ControlsButton", controlsButton);
+        TestKit.Set(menu, "m_ShowPanelsPrompts", Prompts("ShowPanelsPrompts", menu));
+        TestKit.Set(menu, "m_BackPrompts", Prompts("BackPrompts", menu));
         Run(canvas);
         int Rows() => row.transform.parent.Cast<Transform>().Count(t => t.gameObject.activeSelf);
 
@@ -208,7 +197,7 @@ public class ScreensTests
         var item = Add<CreditsItemVM>(name, parent);
         var text = item.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
         text.color = colour;
-        Set(item, "m_Text", text);
+        TestKit.Set(item, "m_Text", text);
         item.gameObject.SetActive(false);
         return item;
     }
@@ -220,15 +209,15 @@ public class ScreensTests
         var scroll = Add<UnityEngine.UI.ScrollRect>("Scroll", crawl);
         var viewport = Add<RectTransform>("Viewport", scroll);
         var content = Add<RectTransform>("Content", viewport);
-        Set(scroll, "m_Viewport", viewport);
-        Set(scroll, "m_Content", content);
-        Set(crawl, "m_ScrollRect", scroll);
-        Set(crawl, "m_Content", content);
-        Set(crawl, "m_TitleTemplate", CreditsTemplate("Title", content, Color.red));
-        Set(crawl, "m_HeaderTemplate", CreditsTemplate("Header", content, Color.green));
-        Set(crawl, "m_RoleTemplate", CreditsTemplate("Role", content, Color.blue));
-        Set(crawl, "m_NameTemplate", CreditsTemplate("Name", content, Color.white));
-        Set(crawl, "m_CreditsList", new TextAsset(credits));
+        TestKit.Set(scroll, "m_Viewport", viewport);
+        TestKit.Set(scroll, "m_Content", content);
+        TestKit.Set(crawl, "m_ScrollRect", scroll);
+        TestKit.Set(crawl, "m_Content", content);
+        TestKit.Set(crawl, "m_TitleTemplate", CreditsTemplate("Title", content, Color.red));
+        TestKit.Set(crawl, "m_HeaderTemplate", CreditsTemplate("Header", content, Color.green));
+        TestKit.Set(crawl, "m_RoleTemplate", CreditsTemplate("Role", content, Color.blue));
+        TestKit.Set(crawl, "m_NameTemplate", CreditsTemplate("Name", content, Color.white));
+        TestKit.Set(crawl, "m_CreditsList", new TextAsset(credits));
         return crawl;
     }
 
@@ -253,7 +242,7 @@ public class ScreensTests
         var canvas = StartUI();
         var map = Panel<UIScreen>("Map", canvas);
         var journal = Panel<UIScreen>("Journal", canvas);
-        Set(journal, "m_IsExclusive", true);
+        TestKit.Set(journal, "m_IsExclusive", true);
         Run(canvas);
         var screens = UIScreenManager.Instance;
 
@@ -277,7 +266,7 @@ public class ScreensTests
     {
         var canvas = StartUI();
         var title = Panel<UIScreen>("Title", canvas);
-        Set(title, "m_CanGoBack", false);
+        TestKit.Set(title, "m_CanGoBack", false);
         var dialog = Panel<UIDialog>("Quit", canvas);
         Run(canvas);
         var screens = UIScreenManager.Instance;
@@ -307,9 +296,9 @@ public class ScreensTests
         var stepper = Add<UIStepper>("Difficulty", canvas);
         stepper.gameObject.AddComponent<UINavigable>();
         var label = Add<TMPro.TextMeshProUGUI>("Value", stepper);
-        Set(stepper, "m_ValueLabel", label);
-        Set(stepper, "m_ValueLabels", new System.Collections.Generic.List<string> { "EASY", "NORMAL", "HARD" });
-        Set(stepper, "m_Count", 3);
+        TestKit.Set(stepper, "m_ValueLabel", label);
+        TestKit.Set(stepper, "m_ValueLabels", new System.Collections.Generic.List<string> { "EASY", "NORMAL", "HARD" });
+        TestKit.Set(stepper, "m_Count", 3);
         var changes = new System.Collections.Generic.List<int>();
         stepper.ValueChanged += (s, v) => changes.Add(v);
         Run(canvas);
@@ -334,7 +323,7 @@ public class ScreensTests
         var canvas = StartUI();
         Add<PauseManager>("PauseManager");
         var screen = Panel<UIScreen>("Pause", canvas);
-        Set(screen.gameObject.AddComponent<PauseMenuVM>(), "m_Screen", screen);
+        TestKit.Set(screen.gameObject.AddComponent<PauseMenuVM>(), "m_Screen", screen);
         Run(canvas);
         var pad = InputSystem.AddDevice<Gamepad>();
         try
@@ -375,8 +364,8 @@ public class ScreensTests
         var mixer = new UnityEngine.Audio.AudioMixer();
         mixer.exposedParameters["Master.Volume"] = 0f;
         var master = new Fentafen.Audio.MasterMixer();
-        Set(master, "m_Mixer", mixer);
-        Set(Fentafen.Audio.AudioManager.Instance, "m_MasterMixer", master);
+        TestKit.Set(master, "m_Mixer", mixer);
+        TestKit.Set(Fentafen.Audio.AudioManager.Instance, "m_MasterMixer", master);
         PlayerPrefs.SetFloat("Settings.MasterVolume", 0.5f);
 
         // The prefabs the menu fills itself from.
@@ -384,18 +373,18 @@ public class ScreensTests
         prefabs.gameObject.SetActive(false);
         var slider = Add<UISlider>("Slider", prefabs);
         slider.gameObject.AddComponent<UINavigable>();
-        Set(slider.gameObject.AddComponent<SettingsSlider>(), "m_Slider", slider);
+        TestKit.Set(slider.gameObject.AddComponent<SettingsSlider>(), "m_Slider", slider);
         var stepper = Add<UIStepper>("Stepper", prefabs);
-        Set(stepper, "m_ValueLabels", new System.Collections.Generic.List<string>());
-        Set(stepper.gameObject.AddComponent<SettingsStepper>(), "m_Stepper", stepper);
+        TestKit.Set(stepper, "m_ValueLabels", new System.Collections.Generic.List<string>());
+        TestKit.Set(stepper.gameObject.AddComponent<SettingsStepper>(), "m_Stepper", stepper);
         var menu = Add<SettingsVM>("Options", canvas);
-        Set(menu, "m_CanQuitToTitle", false);
-        Set(menu, "m_CanEditGameplay", false);
-        Set(menu, "m_DividerPrefab", Add<RectTransform>("Divider", prefabs).gameObject);
-        Set(menu, "m_SliderPrefab", slider.GetComponent<SettingsSlider>());
-        Set(menu, "m_StepperPrefab", stepper.GetComponent<SettingsStepper>());
-        Set(menu, "m_Container", Add<RectTransform>("Controls", menu));
-        Set(menu, "m_LockDifficultyToHard", new BoolRef());
+        TestKit.Set(menu, "m_CanQuitToTitle", false);
+        TestKit.Set(menu, "m_CanEditGameplay", false);
+        TestKit.Set(menu, "m_DividerPrefab", Add<RectTransform>("Divider", prefabs).gameObject);
+        TestKit.Set(menu, "m_SliderPrefab", slider.GetComponent<SettingsSlider>());
+        TestKit.Set(menu, "m_StepperPrefab", stepper.GetComponent<SettingsStepper>());
+        TestKit.Set(menu, "m_Container", Add<RectTransform>("Controls", menu));
+        TestKit.Set(menu, "m_LockDifficultyToHard", new BoolRef());
         Run(canvas);
 
         var volume = menu.GetComponentsInChildren<SettingsSlider>().Single(c => c.name.EndsWith("OPTIONS_MASTERVOLUME")).Slider;
@@ -417,10 +406,10 @@ public class ScreensTests
         toggle.gameObject.AddComponent<UIClickable>();
         Loaded(toggle.GetComponent<UIAnimations>() ?? toggle.gameObject.AddComponent<UIAnimations>());
         var button = toggle.gameObject.AddComponent<SaveSlotButton>();
-        Set(button, "m_SlotButton", toggle);
-        Set(button, "m_EmptyContainer", Add<RectTransform>("Empty", toggle).gameObject);
-        Set(button, "m_OccupiedContainer", Add<RectTransform>("Occupied", toggle).gameObject);
-        Set(button, "m_CoinsLabel", Add<TMPro.TextMeshProUGUI>("Coins", toggle));
+        TestKit.Set(button, "m_SlotButton", toggle);
+        TestKit.Set(button, "m_EmptyContainer", Add<RectTransform>("Empty", toggle).gameObject);
+        TestKit.Set(button, "m_OccupiedContainer", Add<RectTransform>("Occupied", toggle).gameObject);
+        TestKit.Set(button, "m_CoinsLabel", Add<TMPro.TextMeshProUGUI>("Coins", toggle));
         return button;
     }
 
@@ -432,13 +421,13 @@ public class ScreensTests
         var tavern = TestKit.Get<MapLocation>(map, "m_Tavern");
         var visits = typeof(MapLocation).GetField("m_Visits", BindingFlags.Instance | BindingFlags.NonPublic);
         visits.SetValue(tavern, Array.CreateInstance(visits.FieldType.GetElementType(), 0));
-        Set(map.Data, "m_Locations", new[] { tavern });
+        TestKit.Set(map.Data, "m_Locations", new[] { tavern });
         var vars = ScriptableObject.CreateInstance<VarAssetTypeManager>();
         vars.GlobalState = ScriptableObject.CreateInstance<VarAssetType>();
         vars.SceneState = ScriptableObject.CreateInstance<VarAssetType>();
-        Set(Save.SaveManager.Instance, "m_VarAssets", vars);
-        Set(Save.SaveManager.Instance, "m_GlobalVars", vars.GlobalState);
-        Set(Save.SaveManager.Instance, "m_SceneVars", vars.SceneState);
+        TestKit.Set(Save.SaveManager.Instance, "m_VarAssets", vars);
+        TestKit.Set(Save.SaveManager.Instance, "m_GlobalVars", vars.GlobalState);
+        TestKit.Set(Save.SaveManager.Instance, "m_SceneVars", vars.SceneState);
         UnityEngine.SceneManagement.SceneManager.AddScene("tavern", () => new GameObject("Tavern"));
         // A campaign saved in the second slot, as SaveManager writes one; the others empty.
         for (int slot = 0; slot < SaveSlots.NumSlots; slot++) SaveSlots.DeleteAllFiles(slot);
@@ -456,9 +445,9 @@ public class ScreensTests
             var screen = Panel<UIScreen>("SaveSlots", canvas);
             var buttons = new[] { SlotButton(0, screen), SlotButton(1, screen), SlotButton(2, screen) };
             var vm = screen.gameObject.AddComponent<SaveSlotVM>();
-            Set(vm, "m_Screen", screen);
-            Set(vm, "m_SlotButtons", buttons);
-            Set(vm, "m_InputPrompts", Prompts("Prompts", screen));
+            TestKit.Set(vm, "m_Screen", screen);
+            TestKit.Set(vm, "m_SlotButtons", buttons);
+            TestKit.Set(vm, "m_InputPrompts", Prompts("Prompts", screen));
             Run(canvas);
 
             UIScreenManager.Instance.ShowScreen("SaveSlots");
@@ -491,9 +480,9 @@ public class ScreensTests
         var crawl = Crawl(screen, "**The Game\nAda");
         var skip = Button("Continue", screen);
         var vm = screen.gameObject.AddComponent<CreditsMenuVM>();
-        Set(vm, "m_Screen", screen);
-        Set(vm, "m_CreditsCrawl", crawl);
-        Set(vm, "m_ContinueButton", skip);
+        TestKit.Set(vm, "m_Screen", screen);
+        TestKit.Set(vm, "m_CreditsCrawl", crawl);
+        TestKit.Set(vm, "m_ContinueButton", skip);
         Run(canvas);
 
         UIScreenManager.Instance.ShowScreen("Credits");

@@ -11,17 +11,6 @@ using Xunit;
 [Collection("Engine")]
 public class UITests
 {
-    /// <summary>Sets a serialised field, as the engine does when it loads a scene.</summary>
-    static void SetField(object target, string field, object value)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
-
     static RectTransform Rect(string name, Transform parent, Vector2 size)
     {
         var rt = new GameObject(name).AddComponent<RectTransform>();
@@ -62,7 +51,7 @@ public class UITests
         var proxy = new GameObject("Proxy");
         proxy.SetActive(false);
         var participation = proxy.AddComponent<LayoutParticipationProxy>();
-        SetField(participation, "target", grid.transform.GetChild(4).gameObject.AddComponent<LayoutElement>());
+        TestKit.Set(participation, "target", grid.transform.GetChild(4).gameObject.AddComponent<LayoutElement>());
         proxy.SetActive(true);
         proxy.SetActive(false);
 
@@ -109,8 +98,8 @@ public class UITests
         Set("m_TimeFactor", 100f);
         var list = Array.CreateInstance(dataType, 1);
         list.SetValue(data, 0);
-        SetField(anims, "m_Animations", list);
-        SetField(anims, "m_RestoreOnDisable", true);
+        TestKit.Set(anims, "m_Animations", list);
+        TestKit.Set(anims, "m_RestoreOnDisable", true);
         looped.SetActive(true);
 
         EngineLoop.RunSeconds(1f);
