@@ -26,6 +26,109 @@ public class TechniquesFTests
         return go;
     }
 
+    /// <summary>A prompt of the scene, answering the gamepad button given.</summary>
+    static Interactions.InteractionController Prompt(Component parent, InputUIManager.Buttons button)
+    {
+        var go = new GameObject(button + " prompt");
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        var prompt = go.AddComponent<Interactions.InteractionController>();
+        Set(prompt, "m_Behaviours", new Interactions.InteractionBehaviour[0]);
+        Set(prompt, "m_GamepadButton", button);
+        Set(prompt, "m_IgnoreGamepadStick", true);
+        go.SetActive(true);
+        return prompt;
+    }
+
+    /// <summary>An interaction of the scene (a selection arrow, a drag area), its serialized fields filled.</summary>
+    static Interaction Beat(Component parent, string name)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        var interaction = go.AddComponent<Interaction>();
+        Fill(interaction);
+        go.SetActive(true);
+        return interaction;
+    }
+
+    static void Tap(Stage<MarkingDaubAct> stage, Gamepad pad, GamepadButton button)
+    {
+        pad.Press(button);
+        stage.Frames(2);
+        pad.Release(button);
+        stage.Frames(2);
+    }
+
+    static readonly string[] HandSlots = { "Common/cardblank0", "Common/cardblank1", "Common/cardblank2", "Common/cardblank3", "Common/cardblank4", "Common/cardblank5", "TopCard" };
+    static readonly string[] HandKeys = { "Card 0", "Card 1", "Card 2", "Card 3", "Card 4", "Card 5", "TopCard" };
+
+    [Fact]
+    public void MarkingDaubMarksTheChosenTopCardInTheChosenInkAndCornerThenStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var hand = new Cards();
+            hand.Add(new Card(CardValue.Ace, Suit.Clubs));
+            hand.Add(new Card(CardValue.Ace, Suit.Hearts));
+            var stage = Play<MarkingDaubAct>("MarkingDaub", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<MarkingDaubSettings>(s.Act, "m_settings");
+                settings.m_initSkin = settings.m_redSkin = settings.m_blackSkin = "cards";
+                settings.m_staticAnim = new[] { "static 1", "static 2" };
+                settings.m_selectAnim = new[] { "select 1", "select 2" };
+                settings.m_redSelectAnim = new[] { "red 1", "red 2" };
+                settings.m_blackSelectAnim = new[] { "black 1", "black 2" };
+                settings.m_playTRAnim = new[] { "top right 1", "top right 2" };
+                settings.m_moveBr_TrAnim = new[] { "to top 1", "to top 2" };
+                var animations = settings.m_staticAnim.Concat(settings.m_selectAnim).Concat(settings.m_redSelectAnim).Concat(settings.m_blackSelectAnim)
+                    .Concat(settings.m_playTRAnim).Concat(settings.m_moveBr_TrAnim).ToArray();
+                Set(s.Act, "m_handSkeleton", Skeleton(s.Act, "hand", animations, cardSlots: HandSlots, cardKeys: HandKeys));
+                Set(s.Act, "m_interactionRed", Prompt(s.Act, InputUIManager.Buttons.East));
+                Set(s.Act, "m_interactionBlack", Prompt(s.Act, InputUIManager.Buttons.West));
+                Set(s.Act, "m_interactionMain", Beat(s.Act, "main"));
+                Set(s.Act, "m_selectionArrow", new[] { Beat(s.Act, "arrow 0"), Beat(s.Act, "arrow 1") });
+                var ui = new GameObject("ui");
+                ui.SetActive(false);
+                ui.transform.SetParent(s.Scene.transform);
+                var uiController = ui.AddComponent<MarkingDaubUI>();
+                Fill(uiController);
+                Set(uiController, "m_fillCircle", ui.AddComponent<UnityEngine.UI.Image>());
+                Set(uiController, "m_uiHolder", new GameObject("holder").AddComponent<RectTransform>());
+                ui.SetActive(true);
+                Set(s.Act, "m_uiController", uiController);
+                Get<CardsVar>(s.Direction, "cards").value = hand;
+            }, "finishedMinigame");
+            var deck = Get<CardsVar>(stage.Direction, "deck");
+            var top = hand[1];
+
+            stage.Direction.Start();
+            stage.Frames(2);
+            Tap(stage, pad, GamepadButton.DpadRight);
+            Tap(stage, pad, GamepadButton.South);
+            stage.Frames(20);
+            Tap(stage, pad, GamepadButton.East);
+            stage.Frames(20);
+            Assert.Equal("scroll", Get<MarkingDaubSettings>(stage.Act, "m_settings").m_objectiveText.value);
+            Tap(stage, pad, GamepadButton.DpadUp);
+            stage.Frames(20);
+            Assert.Equal("to top 2", Get<SkeletonAnimation>(stage.Act, "m_handSkeleton").AnimationState.GetCurrent(0).Animation.Name);
+            Tap(stage, pad, GamepadButton.South);
+            Assert.Equal(0, stage.Handler.Completed);
+            stage.Frames(20);
+
+            Assert.Equal(Daub.RedTopRight, top.DaubMark);
+            Assert.Equal(top, deck.value[deck.value.Count - 1]);
+            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
     [Fact]
     public void MirrorMovesWithTheDraggedPointerThenStopsTheDirectionWhenThePlayerExits()
     {
