@@ -129,6 +129,108 @@ public class TechniquesFTests
         finally { InputSystem.RemoveDevice(pad); }
     }
 
+    /// <summary>A child of the mini scene with the component <typeparamref name="T"/>, its serialized fields filled.</summary>
+    static T Child<T>(Component parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        var c = go.AddComponent<T>();
+        Fill(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    /// <summary>The single card UI: a card panel with a card image and a feedback image.</summary>
+    static SingleCardUIController SingleCardUI(Component parent)
+    {
+        var ui = Child<SingleCardUIController>(parent, "Single Card UI");
+        var go = new GameObject("Card UI");
+        go.SetActive(false);
+        go.transform.SetParent(ui.transform);
+        var card = go.AddComponent<CardUI>();
+        Set(card, "cardRenderer", go.AddComponent<UnityEngine.UI.Image>());
+        Set(card, "feedbackRenderer", new GameObject("Feedback").AddComponent<UnityEngine.UI.Image>());
+        Set(card, "focusGO", new GameObject("Focus"));
+        go.SetActive(true);
+        Set(ui, "cardUI", card);
+        return ui;
+    }
+
+    /// <summary>The bent card faces' sprite atlas as the engine loads it from Resources, one sprite a marked card.</summary>
+    static void BentCardSprites()
+    {
+        if (Resources.Load<UnityEngine.U2D.SpriteAtlas>("Bent Card Sprites") != null) return;
+        var deck = new Cards();
+        deck.FreshDeck();
+        var sprites = new List<Sprite>();
+        for (int i = 0; i < deck.Count; i++)
+        {
+            deck[i, false].Mark();
+            var sprite = Sprite.Create(null, new Rect(0f, 0f, 64f, 96f), Vector2.zero);
+            sprite.name = deck[i, false].spritePath;
+            sprites.Add(sprite);
+        }
+        Resources.Register("Bent Card Sprites", new UnityEngine.U2D.SpriteAtlas(sprites.ToArray()));
+    }
+
+    [Theory]
+    [InlineData(CardValue.Ace, false)]
+    [InlineData(CardValue.Two, true)]
+    public void MarkingHiddenBendsTheChosenCardThenClosesTheDeckAndStopsTheDirection(CardValue chosenValue, bool mistake)
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            for (int i = 0; i < 10; i++) deck.Add(new Card(i == 0 ? chosenValue : CardValue.Nine, Suit.Spades));
+            var chosen = deck[0, false];
+            var stage = Play<MarkingHiddenAct>("MarkingHidden", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                BentCardSprites();
+                var settings = Get<MarkingHiddenSettings>(s.Act, "m_markingHiddenSettings");
+                settings.entryAnim = "entry";
+                settings.advanceAnim = "advance";
+                settings.markAnim = "mark";
+                settings.exitAnim = "exit";
+                settings.bendEvent = "bend";
+                settings.packSkins = new[] { "cards", "cards", "cards" };
+                settings.onlyMarkOne = Bool(true);
+                settings.m_autoScrollDuration = 0.2f;
+                var deckSkeleton = Skeleton(s.Act, "deck", new[] { "entry", "advance", "exit" }, cardSlots: HandSlots, cardKeys: HandKeys);
+                var data = deckSkeleton.skeletonDataAsset.GetSkeletonData(false);
+                var bend = new EventData("bend");
+                data.Events.Add(bend);
+                data.Animations.Add(new Spine.Animation("mark", 0.5f, new Spine.Event(0.25f, bend)));
+                Set(s.Act, "skeletonAnim", deckSkeleton);
+                Set(s.Act, "cardColliders", Enumerable.Range(0, 6).Select(i => (Collider2D)Child<BoxCollider2D>(s.Act, "card " + i)).ToArray());
+                Set(s.Act, "topCardCollider", Child<BoxCollider2D>(s.Act, "top card"));
+                Set(s.Act, "m_cardInteraction", Child<Interaction>(s.Act, "card interaction"));
+                Set(s.Act, "m_swipeInteraction", Child<Interaction>(s.Act, "swipe interaction"));
+                Set(s.Act, "m_singleCardUI", SingleCardUI(s.Act));
+                Set(s.Direction, "cards", new CardsRef { _mode = RefMode.Constant, _constant = deck });
+            }, "finishedMinigame");
+
+            stage.Direction.Start();
+            stage.Frames(30);
+            pad.Press(GamepadButton.South);
+            stage.Frames(1);
+            pad.Release(GamepadButton.South);
+            stage.Frames(12);
+            Assert.True(chosen.isMarked);
+            Assert.Equal(0, stage.Handler.Completed);
+
+            stage.Frames(60);
+            Assert.Equal(1, deck.Count(c => c.isMarked));
+            Assert.Equal(mistake, Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
     [Fact]
     public void MirrorMovesWithTheDraggedPointerThenStopsTheDirectionWhenThePlayerExits()
     {
