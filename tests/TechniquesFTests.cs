@@ -231,6 +231,61 @@ public class TechniquesFTests
         finally { InputSystem.RemoveDevice(pad); }
     }
 
+    /// <summary>The scene's plain parts under <paramref name="c"/>: a child for each serialized game object, transform or
+    /// image field the test leaves empty.</summary>
+    static void Parts(Component c)
+    {
+        foreach (var f in c.GetType().GetFields(Fields).Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
+        {
+            if (f.GetValue(c) as UnityEngine.Object != null) continue;
+            if (f.FieldType == typeof(GameObject)) f.SetValue(c, Part(c, f.Name));
+            else if (f.FieldType == typeof(Transform)) f.SetValue(c, Part(c, f.Name).transform);
+            else if (f.FieldType == typeof(UnityEngine.UI.Image)) f.SetValue(c, Part(c, f.Name).AddComponent<UnityEngine.UI.Image>());
+        }
+    }
+
+    [Fact]
+    public void MarkHiddenPaintFreeExplanationPreviewShowsTheMarkIconsThenStopsTheDirection()
+    {
+        var stage = Play<MarkHiddenPaintAct>("MarkHiddenPaint", s =>
+        {
+            var settings = Get<MarkHiddenPaintSettings>(s.Act, "m_settings");
+            settings.m_entryAnim = "entry";
+            settings.m_selectAnim = "select";
+            settings.m_use52 = true;
+            settings.m_packSkins = new[] { "cards", "cards", "cards" };
+            settings.m_brushHandPosition = new Vector3(1f, 2f, 0f);
+            Set(s.Act, "m_handsSkeleton", Skeleton(s.Act, "hands", new[] { "entry", "select" }, cardSlots: HandSlots, cardKeys: HandKeys));
+            Set(s.Act, "m_cardColliders", Enumerable.Range(0, 6).Select(i => (Collider2D)Child<BoxCollider2D>(s.Act, "card " + i)).ToArray());
+            Set(s.Act, "m_topCardCollider", Child<BoxCollider2D>(s.Act, "top card"));
+            Set(s.Act, "m_brushSkeleton", Skeleton(s.Act, "brush", new[] { "brush" }));
+            Set(s.Act, "m_painterUI", Child<PainterUI>(s.Act, "painter UI"));
+            Set(s.Act, "m_interaction", Child<Interaction>(s.Act, "interaction"));
+            Set(s.Act, "m_explanationIcons", Enumerable.Range(0, 3).Select(i => { var icon = Part(s.Act, "icon " + i); icon.AddComponent<UnityEngine.UI.Image>(); return icon; }).ToArray());
+            Parts(s.Act);
+            var deck = new Cards();
+            deck.FreshDeck();
+            Get<CardsVar>(s.Direction, "deck").value = deck;
+            Set(s.Direction, "painterExplanation", true);
+            Set(s.Direction, "painterFreeModeExplanation", true);
+        });
+        var icons = Get<GameObject[]>(stage.Act, "m_explanationIcons");
+        var hands = Get<SkeletonAnimation>(stage.Act, "m_handsSkeleton");
+
+        stage.Direction.Start();
+        stage.Frames(10);
+        Assert.Equal(new[] { true, true, false }, icons.Select(i => i.activeSelf));
+        Assert.Equal(new Vector3(1f, 2f, 0f), hands.transform.localPosition);
+        Assert.Equal("select", hands.AnimationState.GetCurrent(0).Animation.Name);
+        Assert.Equal(0, stage.Handler.Completed);
+
+        stage.Frames(30);
+        Assert.All(icons, i => Assert.True(i.activeSelf));
+        Assert.False(stage.Act.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
+
     [Fact]
     public void MirrorMovesWithTheDraggedPointerThenStopsTheDirectionWhenThePlayerExits()
     {
