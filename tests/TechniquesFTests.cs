@@ -287,6 +287,80 @@ public class TechniquesFTests
     }
 
     [Fact]
+    public void PalmingHiddenPalmsTheChosenCardForEachSeatThenStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck();
+            var first = deck[0, false];
+            var second = deck[1, false];
+            var palm = ScriptableObject.CreateInstance<CardsVar>();
+            palm.value = new Cards();
+            var stage = Play<PalmingHiddenAct>("PalmHidden", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<PalmingHiddenSettings>(s.Act, "m_settings");
+                settings.m_entryAnim = "entry";
+                settings.m_advanceAnim = "advance";
+                settings.m_selectAnim = "select";
+                settings.m_palmAnim = "palm";
+                settings.m_use52 = true;
+                settings.m_packSkins = new[] { "cards", "cards", "cards" };
+                settings.m_palmSkins = new[] { "cards", "cards" };
+                settings.m_autoScrollDuration = 0.2f;
+                var palmSlots = new[] { "PalmSelect1", "PalmSelect2" };
+                Set(s.Act, "m_skeletonAnim", Skeleton(s.Act, "deck", new[] { "entry", "advance", "select", "palm" }, cardSlots: HandSlots.Concat(palmSlots).ToArray(), cardKeys: HandKeys.Concat(palmSlots).ToArray()));
+                Set(s.Act, "m_bodyAnim", Skeleton(s.Act, "body", new[] { "cut" }));
+                Set(s.Act, "m_handAnim", Skeleton(s.Act, "hand", new[] { "cut" }));
+                Set(s.Act, "m_cardColliders", Enumerable.Range(0, 6).Select(i => (Collider2D)Child<BoxCollider2D>(s.Act, "card " + i)).ToArray());
+                Set(s.Act, "m_topCardCollider", Child<BoxCollider2D>(s.Act, "top card"));
+                Set(s.Act, "m_interaction", Child<Interaction>(s.Act, "interaction"));
+                var ui = Child<HandStackUIController>(s.Act, "hand stack UI");
+                ui.gameObject.SetActive(false);
+                Set(s.Act, "m_handStackUI", ui);
+                if (Fentafen.Localisation.LocalisationManager.Instance == null)
+                    Resources.Register("Localisation Manager", ScriptableObject.CreateInstance<Fentafen.Localisation.LocalisationManager>());
+                var count = Child<RequiredActionCountUI>(s.Act, "action count");
+                Parts(count);
+                Set(count, "localisedLabel", Child<Fentafen.Localisation.LocalisedText>(count, "label"));
+                Set(s.Act, "m_requiredActionCountUI", count);
+                var hint = Child<DuplicateCardHintUI>(s.Act, "hint");
+                Parts(hint);
+                Set(s.Act, "m_hintUI", hint);
+                Parts(s.Act);
+                Get<CardsVar>(s.Direction, "cards").value = deck;
+                Set(s.Direction, "palmedCards", palm);
+                Get<TableDataVar>(s.Direction, "tableData").value = new TableData(Enumerable.Range(0, 2).Select(_ => new TableData.Seat()).ToArray());
+                var mode = Field(s.Direction.GetType(), "mode");
+                mode.SetValue(s.Direction, Enum.ToObject(mode.FieldType, 1));
+            });
+
+            stage.Direction.Start();
+            stage.Frames(30);
+            pad.Press(GamepadButton.South);
+            stage.Frames(1);
+            pad.Release(GamepadButton.South);
+            stage.Frames(30);
+            Assert.Equal(new[] { first }, palm.value);
+            pad.Press(GamepadButton.South);
+            stage.Frames(1);
+            pad.Release(GamepadButton.South);
+            stage.Frames(20);
+            Assert.Equal(new[] { first, second }, palm.value);
+            Assert.Equal(50, deck.Count);
+            Assert.Equal(0, stage.Handler.Completed);
+
+            stage.Frames(30);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
+    [Fact]
     public void MirrorMovesWithTheDraggedPointerThenStopsTheDirectionWhenThePlayerExits()
     {
         var spy = ScriptableObject.CreateInstance<Talker>();
