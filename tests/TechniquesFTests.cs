@@ -19,10 +19,11 @@ using static TechniqueKit;
 public class TechniquesFTests
 {
     /// <summary>A plain child object of the mini scene.</summary>
-    static GameObject Part(Component parent, string name)
+    static GameObject Part(Component parent, string name) => Part(parent.transform, name);
+    static GameObject Part(Transform parent, string name)
     {
         var go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
+        go.transform.SetParent(parent);
         return go;
     }
 
@@ -353,6 +354,102 @@ public class TechniquesFTests
             Assert.Equal(0, stage.Handler.Completed);
 
             stage.Frames(30);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
+    [Fact]
+    public void ShinerDealsACardToEachSpotTheHandIsSteeredToThenStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck();
+            var tossed = deck[deck.Count - 1, false];
+            var dropped = deck[deck.Count - 2, false];
+            var other = ScriptableObject.CreateInstance<CardsVar>();
+            other.value = new Cards();
+            var stage = Play<ShinerAct>("Shiner", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<ShinerSettings>(s.Act, "m_settings");
+                foreach (var f in typeof(ShinerSettings).GetFields().Where(f => f.FieldType == typeof(string))) f.SetValue(settings, f.Name);
+                settings.m_defaultSkin = settings.m_cardSkin = "cards";
+                settings.m_handSmoothingRate = settings.m_autoMoveToTargetSmoothingRate = 5f;
+                settings.m_leftXAxisBoundary = settings.m_lowerYAxisBoundary = -10f;
+                settings.m_rightXAxisBoundary = settings.m_upperYAxisBoundary = 10f;
+                settings.m_tableSoftBoundaryRange = 5f;
+                settings.m_playerDealIndex = 1;
+                var anims = typeof(ShinerSettings).GetFields().Where(f => f.Name.EndsWith("Anim")).Select(f => f.Name).ToArray();
+                Set(s.Act, "m_leftHandSkeleton", Skeleton(s.Act, "left hand", anims));
+                var right = Skeleton(s.Act, "right hand", anims);
+                var data = right.skeletonDataAsset.GetSkeletonData(false);
+                var down = new EventData("m_downEvent");
+                data.Events.Add(down);
+                data.Animations[data.Animations.FindIndex(a => a.Name == "m_rightDealDownAnim")] = new Spine.Animation("m_rightDealDownAnim", 0.5f, new Spine.Event(0.25f, down));
+                Set(s.Act, "m_rightHandSkeleton", right);
+                Set(s.Act, "m_reflectionSkeleton", Skeleton(s.Act, "reflection", anims, cardSlots: new[] { "card_A" }, cardKeys: new[] { "Card_A" }));
+                var hand = Part(s.Act, "hand");
+                Set(s.Act, "m_hand", hand.transform);
+                Set(s.Act, "m_handCollider", hand.AddComponent<BoxCollider2D>());
+                Set(s.Act, "m_cardCollider", Child<BoxCollider2D>(s.Act, "card"));
+                Set(s.Act, "m_shinerCollider", Child<BoxCollider2D>(s.Act, "shiner"));
+                var spots = new[] { 5f, -5f }.Select((x, i) =>
+                {
+                    var spot = Part(s.Act, "spot " + i);
+                    spot.SetActive(false);
+                    spot.transform.position = new Vector3(x, 0f, 0f);
+                    spot.AddComponent<BoxCollider2D>();
+                    var ui = spot.AddComponent<ShinerDealSpotUI>();
+                    Fill(ui);
+                    Set(ui, "m_portraitContainer", Part(spot.transform, "portrait").AddComponent<RectTransform>());
+                    var bg = Part(spot.transform, "bg");
+                    bg.AddComponent<RectTransform>();
+                    Set(ui, "m_bgPartToFade", bg.AddComponent<UnityEngine.UI.Image>());
+                    Parts(ui);
+                    return spot;
+                }).ToArray();
+                Set(s.Act, "m_dealOrder", spots);
+                Set(s.Act, "m_portraits", spots.Select(spot => Part(spot.transform, "portrait image").AddComponent<UnityEngine.UI.Image>()).ToArray());
+                Set(s.Act, "m_selfDealtCards", new[] { Child<SpriteRenderer>(s.Act, "self dealt") });
+                Parts(s.Act);
+                var seats = spots.Select(_ =>
+                {
+                    var talker = ScriptableObject.CreateInstance<Talker>();
+                    var portrait = new Portrait { name = "neutral" };
+                    Set(portrait, "portraits", new List<Sprite> { Sprite.Create(null, new Rect(0f, 0f, 1f, 1f), Vector2.zero) });
+                    talker.portraits = new List<Portrait> { portrait };
+                    return new TableData.Seat { talker = talker };
+                }).ToArray();
+                Set(s.Act, "table", new TableDataRef { _mode = RefMode.Constant, _constant = new TableData(seats) });
+                Get<CardsVar>(s.Direction, "deck").value = deck;
+                Get<CardsVar>(s.Direction, "playerHand").value = new Cards();
+                Set(s.Direction, "cardsPerPlayer", Int(1));
+                Set(s.Direction, "useTableData", false);
+                Set(s.Direction, "otherHands", new List<CardsVar> { other });
+            });
+            var player = Get<CardsVar>(stage.Direction, "playerHand");
+            void Steer(GamepadButton button)
+            {
+                pad.Press(button);
+                stage.Frames(60);
+                pad.Release(button);
+                stage.Frames(90);
+            }
+
+            stage.Direction.Start();
+            stage.Frames(40);
+            Steer(GamepadButton.DpadRight);
+            Assert.Equal(new[] { tossed }, other.value);
+            Steer(GamepadButton.DpadLeft);
+            Assert.Equal(new[] { dropped }, player.value);
+            Assert.Equal(50, deck.Count);
+
+            stage.Frames(120);
             Assert.False(stage.Act.enabled);
             Assert.Equal(1, stage.Handler.Completed);
             Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
