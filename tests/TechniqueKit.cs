@@ -226,4 +226,36 @@ static class TechniqueKit
         Set(meter.AddComponent<SuspicionController>(), "system", system);
         meter.SetActive(true);
     }
+
+    /// <summary>A child of the mini scene with the component <typeparamref name="T"/>, its serialized fields filled.</summary>
+    internal static T Child<T>(Component parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        var c = go.AddComponent<T>();
+        Fill(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    /// <summary>The scene's plain parts under <paramref name="c"/>: a child for each serialized game object, transform,
+    /// image, sprite, slider or text field the test leaves empty.</summary>
+    internal static void Parts(Component c)
+    {
+        foreach (var f in c.GetType().GetFields(Fields).Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
+        {
+            if (f.GetValue(c) as UnityEngine.Object != null) continue;
+            var go = new GameObject(f.Name);
+            if (f.FieldType == typeof(RectTransform)) go.AddComponent<RectTransform>();
+            go.transform.SetParent(c.transform);
+            if (f.FieldType == typeof(GameObject)) f.SetValue(c, go);
+            else if (f.FieldType == typeof(RectTransform) || f.FieldType == typeof(Transform)) f.SetValue(c, go.transform);
+            else if (f.FieldType == typeof(UnityEngine.UI.Image)) f.SetValue(c, go.AddComponent<UnityEngine.UI.Image>());
+            else if (f.FieldType == typeof(SpriteRenderer)) f.SetValue(c, go.AddComponent<SpriteRenderer>());
+            else if (f.FieldType == typeof(UnityEngine.UI.Slider)) f.SetValue(c, go.AddComponent<UnityEngine.UI.Slider>());
+            else if (f.FieldType == typeof(TMPro.TMP_Text) || f.FieldType == typeof(TMPro.TextMeshProUGUI)) f.SetValue(c, go.AddComponent<TMPro.TextMeshProUGUI>());
+            else UnityEngine.Object.Destroy(go);
+        }
+    }
 }

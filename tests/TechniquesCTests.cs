@@ -21,18 +21,6 @@ public class TechniquesCTests
 {
     // ---- Techniques ----
 
-    /// <summary>A child of the mini scene with the component <typeparamref name="T"/>, its serialized fields filled.</summary>
-    static T Child<T>(Component parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        go.transform.SetParent(parent.transform);
-        var c = go.AddComponent<T>();
-        Fill(c);
-        go.SetActive(true);
-        return c;
-    }
-
     /// <summary>A card panel of the hand's UI: a card image and a feedback image.</summary>
     static CardUI CardPanel(Component parent)
     {
@@ -49,25 +37,6 @@ public class TechniquesCTests
 
     static readonly string[] HandSlots = { "Common/cardblank0", "Common/cardblank1", "Common/cardblank2", "Common/cardblank3", "Common/cardblank4", "Common/cardblank5", "TopCard" };
     static readonly string[] HandKeys = { "Card 0", "Card 1", "Card 2", "Card 3", "Card 4", "Card 5", "TopCard" };
-
-    /// <summary>The scene's plain parts under <paramref name="c"/>: a child for each serialized game object, transform,
-    /// image or text field the test leaves empty.</summary>
-    static void Parts(Component c)
-    {
-        foreach (var f in c.GetType().GetFields(Fields).Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
-        {
-            if (f.GetValue(c) as UnityEngine.Object != null) continue;
-            var go = new GameObject(f.Name);
-            if (f.FieldType == typeof(RectTransform)) go.AddComponent<RectTransform>();
-            go.transform.SetParent(c.transform);
-            if (f.FieldType == typeof(GameObject)) f.SetValue(c, go);
-            else if (f.FieldType == typeof(RectTransform)) f.SetValue(c, go.transform);
-            else if (f.FieldType == typeof(Transform)) f.SetValue(c, go.transform);
-            else if (f.FieldType == typeof(UnityEngine.UI.Image)) f.SetValue(c, go.AddComponent<UnityEngine.UI.Image>());
-            else if (f.FieldType == typeof(TMPro.TMP_Text) || f.FieldType == typeof(TMPro.TextMeshProUGUI)) f.SetValue(c, go.AddComponent<TMPro.TextMeshProUGUI>());
-            else UnityEngine.Object.Destroy(go);
-        }
-    }
 
     [Fact]
     public void StickyHandPreviewShowsTheHandClosingAndThePerfectStealThenStopsTheDirection()

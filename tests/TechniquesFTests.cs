@@ -130,18 +130,6 @@ public class TechniquesFTests
         finally { InputSystem.RemoveDevice(pad); }
     }
 
-    /// <summary>A child of the mini scene with the component <typeparamref name="T"/>, its serialized fields filled.</summary>
-    static T Child<T>(Component parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        go.transform.SetParent(parent.transform);
-        var c = go.AddComponent<T>();
-        Fill(c);
-        go.SetActive(true);
-        return c;
-    }
-
     /// <summary>The single card UI: a card panel with a card image and a feedback image.</summary>
     static SingleCardUIController SingleCardUI(Component parent)
     {
@@ -230,19 +218,6 @@ public class TechniquesFTests
             Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
         }
         finally { InputSystem.RemoveDevice(pad); }
-    }
-
-    /// <summary>The scene's plain parts under <paramref name="c"/>: a child for each serialized game object, transform or
-    /// image field the test leaves empty.</summary>
-    static void Parts(Component c)
-    {
-        foreach (var f in c.GetType().GetFields(Fields).Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
-        {
-            if (f.GetValue(c) as UnityEngine.Object != null) continue;
-            if (f.FieldType == typeof(GameObject)) f.SetValue(c, Part(c, f.Name));
-            else if (f.FieldType == typeof(Transform)) f.SetValue(c, Part(c, f.Name).transform);
-            else if (f.FieldType == typeof(UnityEngine.UI.Image)) f.SetValue(c, Part(c, f.Name).AddComponent<UnityEngine.UI.Image>());
-        }
     }
 
     [Fact]
