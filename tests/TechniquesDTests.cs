@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using DirectorSystem;
+using Spine;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using static TechniqueKit;
+using Animation = Spine.Animation;
+
+/// <summary>
+/// The techniques of the middle of the list (coin flip, choosing a suit or value, cop cut, false cut, false second deal,
+/// fan): each direction runs its act on the active mini scene, the player plays it through over frames, and the act's
+/// finished event stops the direction.
+/// </summary>
+[Collection("Engine")]
+public class TechniquesDTests
+{
+    /// <summary>A child of the mini scene with the component <typeparamref name="T"/>, its serialized fields filled.</summary>
+    static T Child<T>(Component parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        go.AddComponent<RectTransform>();
+        var c = go.AddComponent<T>();
+        Fill(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    /// <summary>The scene's plain parts under <paramref name="c"/>: a child for each serialized game object, transform,
+    /// image or text field the test leaves empty.</summary>
+    static void Parts(Component c)
+    {
+        foreach (var f in c.GetType().GetFields(Fields).Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
+        {
+            if (f.GetValue(c) as UnityEngine.Object != null) continue;
+            var go = new GameObject(f.Name);
+            go.AddComponent<RectTransform>();
+            go.transform.SetParent(c.transform);
+            if (f.FieldType == typeof(GameObject)) f.SetValue(c, go);
+            else if (f.FieldType == typeof(RectTransform)) f.SetValue(c, go.transform);
+            else if (f.FieldType == typeof(Transform)) f.SetValue(c, go.transform);
+            else if (f.FieldType == typeof(UnityEngine.UI.Image)) f.SetValue(c, go.AddComponent<UnityEngine.UI.Image>());
+            else if (f.FieldType == typeof(TMPro.TMP_Text) || f.FieldType == typeof(TMPro.TextMeshProUGUI)) f.SetValue(c, go.AddComponent<TMPro.TextMeshProUGUI>());
+            else UnityEngine.Object.Destroy(go);
+        }
+    }
+
+    static void Tap(Gamepad pad, GamepadButton button, Action<int> frames)
+    {
+        pad.Press(button);
+        frames(2);
+        pad.Release(button);
+        frames(2);
+    }
+
+    [Fact]
+    public void CoinFlipPicksHeadsAndTossesItOnTheBeatOnTheGamepadThenStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var stage = Play<CoinFlipAct>("CoinFlip", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<CoinFlipSettings>(s.Act, "m_settings");
+                var names = typeof(CoinFlipSettings).GetFields().Where(f => f.Name.EndsWith("Anim")).ToArray();
+                foreach (var f in names) f.SetValue(settings, f.Name);
+                settings.m_minimumMoveSpeed = new[] { 0.5f };
+                settings.m_maximumMoveSpeed = 1f;
+                settings.m_initialCorrectZoneArea = new[] { 0.1f };
+                settings.m_minimumCorrectZoneArea = 0.05f;
+                settings.m_decrementTime = 2f;
+                settings.m_coinAnimationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+                Set(s.Act, "m_handSkin", "cards");
+                Set(s.Act, "m_coinSkeleton", Skeleton(s.Act, "coin", names.Select(f => f.Name).ToArray()));
+                Set(s.Act, "m_pressUIInteraction", Child<Interactions.InteractionController>(s.Act, "press UI"));
+                Set(s.Act, "m_pressInteraction", Child<Interaction>(s.Act, "press"));
+                if (Fentafen.Localisation.LocalisationManager.Instance == null) TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
+                Set(s.Act, "m_sideText", Child<Fentafen.Localisation.LocalisedText>(s.Act, "side text"));
+                Set(s.Act, "m_movementSlider", Child<UnityEngine.UI.Slider>(s.Act, "slider"));
+                Parts(s.Act);
+                Set(s.Direction, "wantsHeads", Bool(true));
+            });
+            var coin = Get<SkeletonAnimation>(stage.Act, "m_coinSkeleton");
+            string Playing() => coin.AnimationState.GetCurrent(0)?.Animation.Name;
+
+            stage.Direction.Start();
+            stage.Frames(5);
+            Assert.Equal("m_tailsSetAnim", Playing());
+            Tap(pad, GamepadButton.DpadRight, n => stage.Frames(n));
+            stage.Frames(30);
+            Assert.Equal("m_headsSetAnim", Playing());
+            Tap(pad, GamepadButton.South, n => stage.Frames(n));
+            Assert.Equal("m_headsSwingAnim", Playing());
+            // The swing starts at 0, inside the first window: a press straight away tosses it well.
+            Tap(pad, GamepadButton.South, n => stage.Frames(n));
+            stage.Frames(20);
+            Assert.StartsWith("m_heads", Playing());
+            Assert.Matches("Good|Perfect", Playing());
+            Assert.Equal(0, stage.Handler.Completed);
+
+            stage.Frames(120);
+            Assert.True(Get<BoolVar>(stage.Direction, "roundResult").value);
+            Assert.True(Get<GameObject>(stage.Act, "m_correctFeedbackLabel").activeSelf);
+            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+}
