@@ -115,4 +115,70 @@ public class TechniquesDTests
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
+
+    static readonly string[] HandSlots = { "Common/cardblank0", "Common/cardblank1", "Common/cardblank2", "Common/cardblank3", "Common/cardblank4", "Common/cardblank5", "TopCard" };
+    static readonly string[] HandKeys = { "Card 0", "Card 1", "Card 2", "Card 3", "Card 4", "Card 5", "TopCard" };
+
+    /// <summary>Every string field of <paramref name="target"/> ending in "Anim" or holding a card's raise or lowering
+    /// gets its own name, and those names are the animations returned.</summary>
+    static string[] NameAnimations(object target, Func<string, bool> isAnimation)
+    {
+        var fields = target.GetType().GetFields(Fields).Where(f => f.FieldType == typeof(string) && isAnimation(f.Name)).ToArray();
+        foreach (var f in fields) f.SetValue(target, f.Name);
+        return fields.Select(f => f.Name).ToArray();
+    }
+
+    /// <summary>The phases the technique's phase controller completes, in order, watched after every frame until
+    /// <paramref name="stop"/> is called.</summary>
+    static List<string> Phases(TechniquePhaseController controller, out Action stop)
+    {
+        var completed = Get<StringVar>(controller, "completed");
+        var phases = new List<string>();
+        void Watch()
+        {
+            if (completed.value != null && (phases.Count == 0 || phases[phases.Count - 1] != completed.value)) phases.Add(completed.value);
+        }
+        EngineLoop.AfterLateUpdate += Watch;
+        stop = () => EngineLoop.AfterLateUpdate -= Watch;
+        return phases;
+    }
+
+    [Fact]
+    public void ChooseSuitPicksACardOfTheLeadingSuitOnTheGamepadThenStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        Action unwatch = null;
+        try
+        {
+            var stage = Play<ChooseSuitAct>("ChoosingSuit", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var animations = NameAnimations(s.Act, n => n.EndsWith("Anim") || n.Contains("Card_0"));
+                Set(s.Act, "m_initSkin", "cards");
+                Set(s.Act, "m_playerSkeleton", Skeleton(s.Act, "player", animations, cardSlots: HandSlots, cardKeys: HandKeys));
+                Set(s.Act, "m_selectionArrow", Enumerable.Range(0, 5).Select(i => Child<Interaction>(s.Act, "arrow " + i)).ToArray());
+                Set(s.Direction, "skipExplanation", true);
+            });
+            var phases = Phases(Get<TechniquePhaseController>(stage.Act, "techPhaseController"), out unwatch);
+
+            stage.Direction.Start();
+            stage.Frames(30);
+            Assert.Equal("begin-test", phases.Last());
+            var hand = Get<Cards>(stage.Act, "m_cardSelectionCards");
+            var leading = Get<Suit>(stage.Act, "m_selectionHighestSuit");
+            var card = Enumerable.Range(0, 5).Last(i => hand[i].suit == leading);
+            for (int i = 0; i < card; i++) Tap(pad, GamepadButton.DpadRight, n => stage.Frames(n));
+            Assert.True(Get<Interaction[]>(stage.Act, "m_selectionArrow")[card].isActive);
+            Tap(pad, GamepadButton.South, n => stage.Frames(n));
+            Assert.Equal(0, stage.Handler.Completed);
+
+            stage.Frames(200);
+            Assert.Contains("correct-" + leading.ToString().ToLower(), phases);
+            Assert.Equal("end", phases.Last());
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); unwatch?.Invoke(); }
+    }
 }
