@@ -221,4 +221,92 @@ public class TechniquesDTests
         }
         finally { InputSystem.RemoveDevice(pad); unwatch?.Invoke(); }
     }
+
+    /// <summary>An interaction of the scene answering the gamepad <paramref name="button"/>, its rhythm window the last
+    /// half of the signal and its perfect window the last fifth.</summary>
+    static Interaction Button(Component parent, InputUIManager.Buttons button)
+    {
+        var interaction = Child<Interaction>(parent, button + " interaction");
+        Set(interaction, "m_desiredButton", button);
+        Set(interaction, "m_controllerIgnoreStick", true);
+        var settings = Get<ScriptableObject>(interaction, "m_settings");
+        Set(settings, "m_wellTimedWindow", 0.5f);
+        Set(settings, "m_perfectTimeWindow", 0.2f);
+        return interaction;
+    }
+
+    /// <summary>Adds <paramref name="name"/> to the characters the skin selector dresses (in the "default" skin).</summary>
+    static void Character(string name)
+    {
+        var characters = Field(typeof(SpineSkinSelector), "m_Characters");
+        var old = (Array)characters.GetValue(SpineSkinSelector.Instance);
+        var array = Array.CreateInstance(old.GetType().GetElementType(), old.Length + 1);
+        old.CopyTo(array, 0);
+        var library = ScriptableObject.CreateInstance<ActorSkinLibrary>();
+        library.fallbackSkin = "default";
+        library.entries = new ActorSkinLibrary.Entry[0];
+        var character = Activator.CreateInstance(array.GetType().GetElementType());
+        Set(character, "name", name);
+        Set(character, "skins", library);
+        array.SetValue(character, old.Length);
+        characters.SetValue(SpineSkinSelector.Instance, array);
+    }
+
+    static readonly (InputUIManager.Buttons ui, GamepadButton pad)[] FaceButtons =
+        { (InputUIManager.Buttons.North, GamepadButton.North), (InputUIManager.Buttons.West, GamepadButton.West), (InputUIManager.Buttons.East, GamepadButton.East) };
+
+    [Fact]
+    public void CopCutStealsABentCardOnAPerfectBeatOnTheGamepadAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck();
+            var bent = deck[7];
+            bent.BendBackwards();
+            var stage = Play<CopCutAct>("CopCut", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<CopCutSettings>(s.Act, "m_settings");
+                var animations = NameAnimations(settings, n => n.StartsWith("m_anim"));
+                settings.m_handSkin = "cards";
+                Character("King");
+                settings.m_rhythmSignalDuration = 1f;
+                settings.m_perfectRhythmReduction = 0.1f;
+                Set(s.Act, "m_handsSkeleton", Skeleton(s.Act, "hands", animations, cardSlots: new[] { "Common/cardblank" }, cardKeys: new[] { "cardblank" }));
+                var start = Child<Interactions.InteractionController>(s.Act, "start");
+                Set(start, "m_Behaviours", new Interactions.InteractionBehaviour[0]);
+                Set(start, "m_GamepadButton", InputUIManager.Buttons.South);
+                Set(start, "m_IgnoreGamepadStick", true);
+                Set(s.Act, "m_interaction", start);
+                foreach (var (name, button) in new[] { ("m_sInteraction", InputUIManager.Buttons.South), ("m_nInteraction", InputUIManager.Buttons.North), ("m_wInteraction", InputUIManager.Buttons.West), ("m_eInteraction", InputUIManager.Buttons.East) })
+                    Set(s.Act, name, Button(s.Act, button));
+                Get<CardsVar>(s.Direction, "cards").value = deck;
+                Get<CardsVar>(s.Direction, "takenCard").value = new Cards();
+            });
+            var suspicion = Get<SuspicionSystem>(stage.Act, "suspicionSystem");
+            suspicion.SetSuspicion(0.5f);
+
+            stage.Direction.Start();
+            stage.Frames(20);
+            Tap(pad, GamepadButton.South, n => stage.Frames(n));
+            var (_, button) = FaceButtons.Single(b => Get<Interaction>(stage.Act, "m_" + b.ui.ToString().ToLower()[0] + "Interaction").isActive);
+            // The signal lasts 1 s; its last fifth is the perfect window.
+            stage.Frames(25);
+            Tap(pad, button, n => stage.Frames(n));
+            Assert.Equal(0, stage.Handler.Completed);
+
+            stage.Frames(60);
+            Assert.Equal(new[] { bent }, Get<CardsVar>(stage.Direction, "takenCard").value);
+            Assert.Equal(51, deck.Count);
+            Assert.True(suspicion.Suspicion < 0.5f);
+            Assert.Equal("success", Get<StringVar>(Get<CopCutSettings>(stage.Act, "m_settings").techPhaseController, "completed").value);
+            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
 }
