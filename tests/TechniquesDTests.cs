@@ -309,4 +309,62 @@ public class TechniquesDTests
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
+
+    [Fact]
+    public void FalseCutFollowsTheBottomBluffGestureOnTheDpadAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        Action unwatch = null;
+        try
+        {
+            var stage = Play<FalseCutAct>("FalseCut", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<FalseCutSettings>(s.Act, "m_settings");
+                var animations = NameAnimations(settings, n => n.Contains("Anim"));
+                settings.m_tutorialPointTime = 0.1f;
+                settings.m_interactionFailureTime = 2f;
+                // Right, left, up, down: one part of the cut each.
+                settings.m_gestures = new List<Gesture> { new Gesture { cutType = FalseCutType.BluffBottom, gestureOrder = new List<int> { 1, 5, 7, 3 }, animationProgressPoint = new List<int> { 1, 2, 3, 4 } } };
+                Set(s.Act, "m_handsSkeleton", Skeleton(s.Act, "hands", animations));
+                Set(s.Act, "m_interactions", Enumerable.Range(0, 8).Select(i => Child<Interaction>(s.Act, "point " + i)).ToArray());
+                Set(s.Act, "m_interactionPoints", Enumerable.Range(0, 8).Select(i => Child<InteractionSelected>(s.Act, "selected " + i)).ToArray());
+                Set(s.Act, "m_interactionPointsImage", Enumerable.Range(0, 8).Select(i => Child<UnityEngine.UI.Image>(s.Act, "image " + i)).ToArray());
+                Set(s.Act, "m_interaction_centre", Child<Interaction>(s.Act, "centre"));
+                Set(s.Act, "m_interactionCentralPoint", Child<InteractionSelected>(s.Act, "centre selected"));
+                Set(s.Act, "m_trailLine", Child<LineRenderer>(s.Act, "trail"));
+                Set(s.Act, "iconSprite", Child<SpriteRenderer>(s.Act, "icon"));
+                Parts(s.Act);
+                Get<CardsVar>(s.Direction, "deck").value = new Cards();
+                Set(s.Direction, "requiredCut", new FalseCutTypeRef { _mode = RefMode.Constant, _constant = FalseCutType.BluffBottom });
+            });
+            var settings = Get<FalseCutSettings>(stage.Act, "m_settings");
+            var phases = Phases(settings.techPhaseController, out unwatch);
+            var hands = Get<SkeletonAnimation>(stage.Act, "m_handsSkeleton");
+            var played = new List<string>();
+            void Watch()
+            {
+                var name = hands.AnimationState.GetCurrent(0)?.Animation.Name;
+                if (name != null && (played.Count == 0 || played[played.Count - 1] != name)) played.Add(name);
+            }
+
+            stage.Direction.Start();
+            stage.Frames(60);
+            Assert.Equal(new[] { "run" }, phases);
+            EngineLoop.AfterLateUpdate += Watch;
+            unwatch += () => EngineLoop.AfterLateUpdate -= Watch;
+            foreach (var stroke in new[] { GamepadButton.DpadRight, GamepadButton.DpadLeft, GamepadButton.DpadUp, GamepadButton.DpadDown })
+                Tap(pad, stroke, n => stage.Frames(n));
+            stage.Frames(90);
+
+            Assert.Equal(new[] { "m_falseCutAnim_Part01", "m_falseCutAnim_Part02", "m_falseCutAnim_Part03", "m_falseCutAnim_Part04" }, played);
+            Assert.Equal(new[] { "run", "bluff-bottom" }, phases);
+            Assert.Equal(FalseCutType.BluffBottom, settings.m_performedFalseCut.value);
+            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); unwatch?.Invoke(); }
+    }
 }
