@@ -367,4 +367,60 @@ public class TechniquesDTests
         }
         finally { InputSystem.RemoveDevice(pad); unwatch?.Invoke(); }
     }
+
+    [Fact]
+    public void FanSignalsHeartsAndThreeOnTheDpadAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var stage = Play<FanAct>("Fan", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<FanSettings>(s.Act, "m_settings");
+                var animations = NameAnimations(settings, n => n.Contains("Fan_0") || n.Contains("fanning_0") || n.EndsWith("Anim"));
+                settings.m_fanTriggerThreshold = 1f;
+                settings.m_suitToSignal.value = Suit.Hearts;
+                settings.m_countToSignal.value = 3;
+                Set(s.Act, "m_fanSkeleton", Skeleton(s.Act, "fan", animations));
+                Set(s.Act, "m_interaction", Child<Interaction>(s.Act, "swipe"));
+                var indicator = Child<FanGestureIndicator>(s.Act, "gesture indicator");
+                Set(indicator, "suitIcons", Enumerable.Range(0, 4).Select(i => Sprite.Create(null, new Rect(0f, 0f, 8f, 8f), Vector2.zero)).ToArray());
+                Set(indicator, "m_counterIcons", Enumerable.Range(0, 7).Select(i => Sprite.Create(null, new Rect(0f, 0f, 8f, 8f), Vector2.zero)).ToArray());
+                Parts(indicator);
+                Set(s.Act, "m_gestureIndicatorUI", indicator);
+                Parts(s.Act);
+                Set(s.Direction, "winningSuits", new SuitRef { _mode = RefMode.Constant, _constant = Suit.Hearts });
+                Set(s.Direction, "winningCount", Int(3));
+            });
+            var settings = Get<FanSettings>(stage.Act, "m_settings");
+            Action<int> frames = n => stage.Frames(n);
+
+            stage.Direction.Start();
+            stage.Frames(5);
+            Assert.Equal("x3", Get<TMPro.TMP_Text>(stage.Act, "hintUICount").text);
+            // Up twice opens the fan to its second pose, hearts.
+            Tap(pad, GamepadButton.DpadUp, frames);
+            stage.Frames(20);
+            Tap(pad, GamepadButton.DpadUp, frames);
+            stage.Frames(20);
+            Assert.Equal(Suit.Hearts, settings.m_suit.value);
+            Tap(pad, GamepadButton.South, frames);
+            stage.Frames(20);
+            // Three strokes down fan three cards.
+            for (int i = 0; i < 3; i++) Tap(pad, GamepadButton.DpadDown, frames);
+            Assert.Equal(3, Get<FanGestureIndicator>(stage.Act, "m_gestureIndicatorUI").countAmount);
+            Tap(pad, GamepadButton.South, frames);
+            Assert.Equal(0, stage.Handler.Completed);
+
+            stage.Frames(120);
+            Assert.Equal(3, settings.m_count.value);
+            Assert.True(Get<GameObject>(stage.Act, "m_correctFeedback").activeSelf);
+            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
 }
