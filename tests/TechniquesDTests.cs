@@ -19,8 +19,8 @@ using Animation = Spine.Animation;
 [Collection("Engine")]
 public class TechniquesDTests
 {
-    /// <summary>A child of the mini scene with the component <typeparamref name="T"/>, its serialized fields filled.</summary>
-    static T Child<T>(Component parent, string name) where T : Component
+    /// <summary>A child of the mini scene on a rect transform with the component <typeparamref name="T"/>, its serialized fields filled.</summary>
+    static T RectChild<T>(Component parent, string name) where T : Component
     {
         var go = new GameObject(name);
         go.SetActive(false);
@@ -34,7 +34,7 @@ public class TechniquesDTests
 
     /// <summary>The scene's plain parts under <paramref name="c"/>: a child for each serialized game object, transform,
     /// image or text field the test leaves empty.</summary>
-    static void Parts(Component c)
+    static void RectParts(Component c)
     {
         foreach (var f in c.GetType().GetFields(Fields).Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
         {
@@ -79,12 +79,12 @@ public class TechniquesDTests
                 settings.m_coinAnimationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
                 Set(s.Act, "m_handSkin", "cards");
                 Set(s.Act, "m_coinSkeleton", Skeleton(s.Act, "coin", names.Select(f => f.Name).ToArray()));
-                Set(s.Act, "m_pressUIInteraction", Child<Interactions.InteractionController>(s.Act, "press UI"));
-                Set(s.Act, "m_pressInteraction", Child<Interaction>(s.Act, "press"));
+                Set(s.Act, "m_pressUIInteraction", RectChild<Interactions.InteractionController>(s.Act, "press UI"));
+                Set(s.Act, "m_pressInteraction", RectChild<Interaction>(s.Act, "press"));
                 if (Fentafen.Localisation.LocalisationManager.Instance == null) TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
-                Set(s.Act, "m_sideText", Child<Fentafen.Localisation.LocalisedText>(s.Act, "side text"));
-                Set(s.Act, "m_movementSlider", Child<UnityEngine.UI.Slider>(s.Act, "slider"));
-                Parts(s.Act);
+                Set(s.Act, "m_sideText", RectChild<Fentafen.Localisation.LocalisedText>(s.Act, "side text"));
+                Set(s.Act, "m_movementSlider", RectChild<UnityEngine.UI.Slider>(s.Act, "slider"));
+                RectParts(s.Act);
                 Set(s.Direction, "wantsHeads", Bool(true));
             });
             var coin = Get<SkeletonAnimation>(stage.Act, "m_coinSkeleton");
@@ -156,7 +156,7 @@ public class TechniquesDTests
                 var animations = NameAnimations(s.Act, n => n.EndsWith("Anim") || n.Contains("Card_0"));
                 Set(s.Act, "m_initSkin", "cards");
                 Set(s.Act, "m_playerSkeleton", Skeleton(s.Act, "player", animations, cardSlots: HandSlots, cardKeys: HandKeys));
-                Set(s.Act, "m_selectionArrow", Enumerable.Range(0, 5).Select(i => Child<Interaction>(s.Act, "arrow " + i)).ToArray());
+                Set(s.Act, "m_selectionArrow", Enumerable.Range(0, 5).Select(i => RectChild<Interaction>(s.Act, "arrow " + i)).ToArray());
                 Set(s.Direction, "skipExplanation", true);
             });
             var phases = Phases(Get<TechniquePhaseController>(stage.Act, "techPhaseController"), out unwatch);
@@ -198,7 +198,7 @@ public class TechniquesDTests
                 Set(s.Act, "m_scrollSpeed", 0.2f);
                 Set(s.Act, "m_handSkeleton", Skeleton(s.Act, "hand", animations, cardSlots: HandSlots, cardKeys: HandKeys));
                 Set(s.Act, "m_highValuesSkeleton", Skeleton(s.Act, "high values", animations, cardSlots: HandSlots, cardKeys: HandKeys));
-                Set(s.Act, "m_selectionArrow", Enumerable.Range(0, 4).Select(i => Child<Interaction>(s.Act, "arrow " + i)).ToArray());
+                Set(s.Act, "m_selectionArrow", Enumerable.Range(0, 4).Select(i => RectChild<Interaction>(s.Act, "arrow " + i)).ToArray());
             });
             var phases = Phases(Get<TechniquePhaseController>(stage.Act, "techPhaseController"), out unwatch);
 
@@ -226,7 +226,7 @@ public class TechniquesDTests
     /// half of the signal and its perfect window the last fifth.</summary>
     static Interaction Button(Component parent, InputUIManager.Buttons button)
     {
-        var interaction = Child<Interaction>(parent, button + " interaction");
+        var interaction = RectChild<Interaction>(parent, button + " interaction");
         Set(interaction, "m_desiredButton", button);
         Set(interaction, "m_controllerIgnoreStick", true);
         var settings = Get<ScriptableObject>(interaction, "m_settings");
@@ -275,7 +275,7 @@ public class TechniquesDTests
                 settings.m_rhythmSignalDuration = 1f;
                 settings.m_perfectRhythmReduction = 0.1f;
                 Set(s.Act, "m_handsSkeleton", Skeleton(s.Act, "hands", animations, cardSlots: new[] { "Common/cardblank" }, cardKeys: new[] { "cardblank" }));
-                var start = Child<Interactions.InteractionController>(s.Act, "start");
+                var start = RectChild<Interactions.InteractionController>(s.Act, "start");
                 Set(start, "m_Behaviours", new Interactions.InteractionBehaviour[0]);
                 Set(start, "m_GamepadButton", InputUIManager.Buttons.South);
                 Set(start, "m_IgnoreGamepadStick", true);
@@ -327,14 +327,14 @@ public class TechniquesDTests
                 // Right, left, up, down: one part of the cut each.
                 settings.m_gestures = new List<Gesture> { new Gesture { cutType = FalseCutType.BluffBottom, gestureOrder = new List<int> { 1, 5, 7, 3 }, animationProgressPoint = new List<int> { 1, 2, 3, 4 } } };
                 Set(s.Act, "m_handsSkeleton", Skeleton(s.Act, "hands", animations));
-                Set(s.Act, "m_interactions", Enumerable.Range(0, 8).Select(i => Child<Interaction>(s.Act, "point " + i)).ToArray());
-                Set(s.Act, "m_interactionPoints", Enumerable.Range(0, 8).Select(i => Child<InteractionSelected>(s.Act, "selected " + i)).ToArray());
-                Set(s.Act, "m_interactionPointsImage", Enumerable.Range(0, 8).Select(i => Child<UnityEngine.UI.Image>(s.Act, "image " + i)).ToArray());
-                Set(s.Act, "m_interaction_centre", Child<Interaction>(s.Act, "centre"));
-                Set(s.Act, "m_interactionCentralPoint", Child<InteractionSelected>(s.Act, "centre selected"));
-                Set(s.Act, "m_trailLine", Child<LineRenderer>(s.Act, "trail"));
-                Set(s.Act, "iconSprite", Child<SpriteRenderer>(s.Act, "icon"));
-                Parts(s.Act);
+                Set(s.Act, "m_interactions", Enumerable.Range(0, 8).Select(i => RectChild<Interaction>(s.Act, "point " + i)).ToArray());
+                Set(s.Act, "m_interactionPoints", Enumerable.Range(0, 8).Select(i => RectChild<InteractionSelected>(s.Act, "selected " + i)).ToArray());
+                Set(s.Act, "m_interactionPointsImage", Enumerable.Range(0, 8).Select(i => RectChild<UnityEngine.UI.Image>(s.Act, "image " + i)).ToArray());
+                Set(s.Act, "m_interaction_centre", RectChild<Interaction>(s.Act, "centre"));
+                Set(s.Act, "m_interactionCentralPoint", RectChild<InteractionSelected>(s.Act, "centre selected"));
+                Set(s.Act, "m_trailLine", RectChild<LineRenderer>(s.Act, "trail"));
+                Set(s.Act, "iconSprite", RectChild<SpriteRenderer>(s.Act, "icon"));
+                RectParts(s.Act);
                 Get<CardsVar>(s.Direction, "deck").value = new Cards();
                 Set(s.Direction, "requiredCut", new FalseCutTypeRef { _mode = RefMode.Constant, _constant = FalseCutType.BluffBottom });
             });
@@ -383,13 +383,13 @@ public class TechniquesDTests
                 settings.m_suitToSignal.value = Suit.Hearts;
                 settings.m_countToSignal.value = 3;
                 Set(s.Act, "m_fanSkeleton", Skeleton(s.Act, "fan", animations));
-                Set(s.Act, "m_interaction", Child<Interaction>(s.Act, "swipe"));
-                var indicator = Child<FanGestureIndicator>(s.Act, "gesture indicator");
+                Set(s.Act, "m_interaction", RectChild<Interaction>(s.Act, "swipe"));
+                var indicator = RectChild<FanGestureIndicator>(s.Act, "gesture indicator");
                 Set(indicator, "suitIcons", Enumerable.Range(0, 4).Select(i => Sprite.Create(null, new Rect(0f, 0f, 8f, 8f), Vector2.zero)).ToArray());
                 Set(indicator, "m_counterIcons", Enumerable.Range(0, 7).Select(i => Sprite.Create(null, new Rect(0f, 0f, 8f, 8f), Vector2.zero)).ToArray());
-                Parts(indicator);
+                RectParts(indicator);
                 Set(s.Act, "m_gestureIndicatorUI", indicator);
-                Parts(s.Act);
+                RectParts(s.Act);
                 Set(s.Direction, "winningSuits", new SuitRef { _mode = RefMode.Constant, _constant = Suit.Hearts });
                 Set(s.Direction, "winningCount", Int(3));
             });
