@@ -93,6 +93,33 @@ static class TechniqueKit
         return skeleton;
     }
 
+    /// <summary>Names each Spine animation, skin and event field of <paramref name="settings"/> left empty after the field
+    /// (<paramref name="length"/> names for an array) and adds them all to each skeleton's data: animations of 0.5 s, each
+    /// raising every event twice in the order they are named (so a wait begun after the first round still sees it).</summary>
+    internal static void Dress(object settings, int length, params SkeletonAnimation[] skeletons)
+    {
+        var named = new Dictionary<Type, List<string>> { [typeof(SpineAnimation)] = new List<string>(), [typeof(SpineSkin)] = new List<string>(), [typeof(SpineEvent)] = new List<string>() };
+        for (var t = settings.GetType(); t != null; t = t.BaseType)
+            foreach (var f in t.GetFields(Fields))
+            {
+                var attribute = f.GetCustomAttribute<SpineAttributeBase>();
+                if (attribute == null || !named.ContainsKey(attribute.GetType())) continue;
+                if (f.FieldType == typeof(string) && string.IsNullOrEmpty((string)f.GetValue(settings))) f.SetValue(settings, f.Name);
+                if (f.FieldType == typeof(string[]) && ((string[])f.GetValue(settings) ?? new string[0]).Length == 0) f.SetValue(settings, Enumerable.Range(0, length).Select(i => f.Name + i).ToArray());
+                var value = f.GetValue(settings);
+                named[attribute.GetType()].AddRange(value as string[] ?? new[] { (string)value });
+            }
+        var events = named[typeof(SpineEvent)].Distinct().Select(e => new EventData(e)).ToList();
+        foreach (var skeleton in skeletons)
+        {
+            var data = skeleton.skeletonDataAsset.GetSkeletonData(true);
+            data.Events.AddRange(events);
+            var keys = events.SelectMany((e, i) => new[] { 0.05f, 0.25f }.Select(t => new Spine.Event(t + 0.2f * i / events.Count, e))).ToArray();
+            foreach (var name in named[typeof(SpineAnimation)].Distinct()) data.Animations.Add(new Animation(name, 0.5f, keys));
+            foreach (var name in named[typeof(SpineSkin)].Distinct()) if (data.FindSkin(name) == null) data.Skins.Add(new Skin(name));
+        }
+    }
+
     /// <summary>The card faces' sprite atlas as the engine loads it from Resources, one sprite a card.</summary>
     internal static void CardSprites()
     {

@@ -22,8 +22,8 @@ public class TechniquesETests
     static readonly string[] HandKeys = { "Card 0", "Card 1", "Card 2", "Card 3", "Card 4", "Card 5", "TopCard" };
 
     /// <summary>The scene's plain parts under <paramref name="c"/>: a child for each serialized game object, transform or
-    /// component field the test leaves empty (a box for a 2D collider), its own fields filled.</summary>
-    static void Parts(Component c)
+    /// component field the test leaves empty (a box for a 2D collider; behaviours laid out as UI), its own fields and parts filled.</summary>
+    static void Parts(Component c, int depth = 0)
     {
         foreach (var f in c.GetType().GetFields(Fields).Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
         {
@@ -32,16 +32,27 @@ public class TechniquesETests
             var go = new GameObject(f.Name);
             go.SetActive(false);
             go.transform.SetParent(c.transform);
+            if (type == typeof(RectTransform) || typeof(MonoBehaviour).IsAssignableFrom(type)) go.AddComponent<RectTransform>();
             if (type == typeof(GameObject)) f.SetValue(c, go);
-            else if (type == typeof(Transform)) f.SetValue(c, go.transform);
+            else if (type == typeof(Transform) || type == typeof(RectTransform)) f.SetValue(c, go.transform);
             else
             {
                 var part = go.AddComponent(type);
                 Fill(part);
+                if (depth > 0 && part is MonoBehaviour) Parts(part, depth - 1);
                 f.SetValue(c, part);
             }
             go.SetActive(true);
         }
+    }
+
+    /// <summary>The deck display's parts and its mini card prefab: an image with its fading border.</summary>
+    static void MiniCards(UICardDeckDisplay display)
+    {
+        var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
+        Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
+        Set(display, "m_deckPrefab", card);
+        Parts(display);
     }
 
     static object Enum(object target, string field, string name) => System.Enum.Parse(Field(target.GetType(), field).FieldType, name);
@@ -122,6 +133,66 @@ public class TechniquesETests
             // A face card is bent backwards (the hand dropping to the left), any other forwards; else it is a mistake.
             Assert.Equal(side == GamepadButton.DpadRight ? BendCardAct.BendState.ForwardBig : BendCardAct.BendState.BackwardBig, stage.Act.bendState);
             Assert.Equal(failed, Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
+    /// <summary>A skeleton under <paramref name="parent"/> that draws with a mesh renderer, as the deck skeletons do.</summary>
+    static SkeletonAnimation Drawn(Component parent, string name)
+    {
+        var skeleton = Skeleton(parent, name, new string[0]);
+        skeleton.gameObject.AddComponent<MeshRenderer>();
+        return skeleton;
+    }
+
+    [Fact]
+    public void IneffectiveShuffleCutAtTheInjogBringsTheStackBackOnTopAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck(true);
+            // The stacked cards on top go off in the first pack.
+            for (int i = 0; i < 5; i++) deck[i, true].SetState(CardState.Stacked);
+            var stacked = Enumerable.Range(0, 5).Select(i => deck[i, true]).ToList();
+            // With no stack to keep, the hand stack display stays hidden.
+            var stage = Play<IneffectiveShuffleAct>("IneffectiveShuffle", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<IneffectiveShuffleSettings>(s.Act, "m_settings");
+                var skeletons = new[] { "m_leftHandAnim", "m_rightHandAnim", "m_playerAnim", "m_opponentAnim", "m_deckAnim_01", "m_deckAnim_02" }.Select(f => Drawn(s.Act, f)).ToArray();
+                Dress(settings, 10, skeletons);
+                foreach (var (skeleton, f) in skeletons.Select(k => (k, k.name))) Set(s.Act, f, skeleton);
+                foreach (var rule in new[] { "m_allowPackShuffle", "m_allowSingleCardShuffle", "m_allowInjog" }) Set(s.Act, rule, Bool(true));
+                Parts(s.Act);
+                MiniCards(Get<UICardDeckDisplay>(s.Act, "m_shuffleDeckUI"));
+                Set(s.Direction, "cards", ScriptableObject.CreateInstance<CardsVar>());
+                Get<CardsVar>(s.Direction, "cards").value = deck;
+            });
+
+            void Tap(GamepadButton button)
+            {
+                pad.Press(button);
+                stage.Frames(2);
+                pad.Release(button);
+                stage.Frames(25);
+            }
+
+            stage.Direction.Start();
+            stage.Frames(5);
+            // A pack carries the stack off, an injog marks where the cut goes, and packs shuffle off the rest.
+            Tap(GamepadButton.DpadDown);
+            Tap(GamepadButton.DpadRight);
+            for (int i = 0; i < 10 && stage.Handler.Completed == 0; i++) Tap(GamepadButton.DpadDown);
+            stage.Frames(200);
+
+            // The cut at the injog brings the stack back on top, in its order.
+            Assert.Equal(stacked, Enumerable.Range(0, 5).Select(i => deck[i, true]));
+            Assert.Equal(52, deck.Count);
             Assert.False(stage.Act.enabled);
             Assert.Equal(1, stage.Handler.Completed);
             Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
