@@ -199,4 +199,39 @@ public class TechniquesETests
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
+
+    [Fact]
+    public void IntroDeckUIAltWithOffsetTurnsTheStackedMiniCardsRoundByTheOffsetAndStopsTheDirection()
+    {
+        var deck = new Cards();
+        deck.FreshDeck(true);
+        var stack = new IndexedStackWithCustomDepthConstraint(0, new CardConstraint(CardValue.Ace, Suit.Diamonds), 5);
+        var stage = Play<IntroShuffleUIAltAct>("IntroDeckUIAltWithOffset", s =>
+        {
+            var settings = Get<IntroShuffleUISettings>(s.Act, "m_settings");
+            settings.m_cardMoveSpeed = 0.1f;
+            settings.bottomScale = 0.5f;
+            Parts(s.Act);
+            var display = Get<UICardDeckDisplay>(s.Act, "m_bottomUiDisplay");
+            MiniCards(display);
+            Set(s.Direction, "cards", ScriptableObject.CreateInstance<CardsVar>());
+            Get<CardsVar>(s.Direction, "cards").value = deck;
+            Set(s.Direction, "stackConstraints", new StackConstraintsRef { _mode = RefMode.Constant, _constant = stack });
+            Set(s.Direction, "offset", Int(3));
+        });
+
+        stage.Direction.Start();
+        stage.Frames(10);
+        // The cards move one after another, a tenth of a second each.
+        Assert.Equal(0, stage.Handler.Completed);
+        stage.Frames(20);
+
+        // The five cards from the offset on are the ones turned round, each set down at the bottom scale.
+        var cards = Get<UICardDeckDisplay>(stage.Act, "m_bottomUiDisplay").GetTransforms();
+        Assert.Equal(52, cards.Count);
+        Assert.Equal(Enumerable.Range(0, 52).Select(i => i >= 3 && i < 8 ? 0.5f : 1f), cards.Select(c => c.localScale.x));
+        Assert.False(stage.Act.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
 }
