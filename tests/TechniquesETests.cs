@@ -234,4 +234,89 @@ public class TechniquesETests
         Assert.Equal(1, stage.Handler.Completed);
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
+
+    /// <summary>A prompt of the scene, answering the gamepad button given.</summary>
+    static Interactions.InteractionController Prompt(Component parent, InputUIManager.Buttons button)
+    {
+        var go = new GameObject(button + " prompt");
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        var prompt = go.AddComponent<Interactions.InteractionController>();
+        Set(prompt, "m_Behaviours", new Interactions.InteractionBehaviour[0]);
+        Set(prompt, "m_GamepadButton", button);
+        Set(prompt, "m_IgnoreGamepadStick", true);
+        go.SetActive(true);
+        return prompt;
+    }
+
+    [Fact]
+    public void DuelClumsyCutscenePreviewShowsTheSequenceThenLosesAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var stage = Play<DuelAct>("Duel", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<DuelSettings>(s.Act, "m_settings");
+                var skeletons = new[] { "m_bgSkeleton", "m_playerSkeleton", "m_opponentSkeleton" }.Select(f => Skeleton(s.Act, f, new string[0])).ToArray();
+                Dress(settings, 5, skeletons);
+                var names = new List<string>();
+                foreach (var f in new[] { "m_PlayerAnimations", "m_OpponentAnimations" })
+                {
+                    var animations = Field(typeof(DuelSettings), f).GetValue(settings);
+                    foreach (var a in animations.GetType().GetFields()) { a.SetValue(animations, f + a.Name); names.Add(f + a.Name); }
+                    Field(typeof(DuelSettings), f).SetValue(settings, animations);
+                }
+                foreach (var skeleton in skeletons)
+                {
+                    Set(s.Act, skeleton.name, skeleton);
+                    skeleton.skeletonDataAsset.GetSkeletonData(true).Animations.AddRange(names.Select(n => new Spine.Animation(n, 0.5f)));
+                }
+                Set(s.Direction, "clumsyCutscene", true);
+                settings.m_HasCounterMoves = true;
+                settings.m_PerMoveTime = 2f;
+                settings.m_Rounds = new[] { new DuelSettings.RoundData { m_Length = 2, m_HasCounter = true } };
+                Parts(s.Act);
+                var ui = Get<DuelUI>(s.Act, "m_UIComponent");
+                Set(ui, "m_HighInteraction", Prompt(ui, InputUIManager.Buttons.North));
+                Set(ui, "m_MiddleInteraction", Prompt(ui, InputUIManager.Buttons.West));
+                Set(ui, "m_LowInteraction", Prompt(ui, InputUIManager.Buttons.South));
+                // The stage labels are speech labels.
+                foreach (var label in new[] { "m_PrepareLabel", "m_AttackLabel" })
+                {
+                    var go = new GameObject(label);
+                    go.SetActive(false);
+                    go.transform.SetParent(ui.transform);
+                    var speech = go.AddComponent<DuelSpeechLabel>();
+                    Fill(speech);
+                    Parts(speech);
+                    Set(ui, label, speech);
+                    go.SetActive(true);
+                }
+                // Only an endless duel shows its score.
+                var score = new GameObject("endless score");
+                score.SetActive(false);
+                Set(ui, "m_EndlessScoreUI", score.AddComponent<DuelEndlessScoreUI>());
+                Parts(ui, 1);
+                var indicator = new GameObject("win lose");
+                indicator.transform.SetParent(ui.transform);
+                Set(ui, "m_WinLoseIndicators", new[] { indicator.AddComponent<DuelWinLoseIndicator>() });
+                Parts(Get<DuelWinLoseIndicator[]>(ui, "m_WinLoseIndicators")[0]);
+            });
+            var settings = Get<DuelSettings>(stage.Act, "m_settings");
+
+            stage.Direction.Start();
+            stage.Frames(45);
+            // The opponent shows the sequence (the start and two strokes), then the player is disarmed at once.
+            Assert.Equal(0, stage.Handler.Completed);
+            stage.Frames(120);
+            Assert.False(settings.m_ResultVar.value);
+            Assert.Equal("end", Get<StringVar>(settings.techPhaseController, "completed").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
 }
