@@ -319,4 +319,56 @@ public class TechniquesETests
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
+
+    [Fact]
+    public void PileUnpileStartedThenRiffledOnTheDpadKeepsTheTrackedCardsAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck(true);
+            deck.Track(5, true);
+            var stage = Play<PileUnpileAct>("PileUnpile", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<PileUnpileSettings>(s.Act, "m_settings");
+                var skeletons = new[] { "m_leftHandSkeleton", "m_rightHandSkeleton", "m_shuffledDeckSkeleton" }.Select(f => Skeleton(s.Act, f, new string[0])).ToArray();
+                Dress(settings, 4, skeletons);
+                foreach (var skeleton in skeletons) Set(s.Act, skeleton.name, skeleton);
+                // A card drops every tenth of a second while the stick is pushed right up.
+                settings.m_controllerShuffleSpeedCurve = settings.m_touchShuffleSpeedCurve = settings.m_mouseShuffleSpeedCurve = AnimationCurve.Linear(0f, 0.1f, 1f, 0.1f);
+                settings.m_automaticRiffleSpeed = 0.1f;
+                Set(s.Act, "m_initIniteraction", Prompt(s.Act, InputUIManager.Buttons.South));
+                Parts(s.Act);
+                var display = Get<PileUnpileDeckDisplay>(s.Act, "m_deckDisplay");
+                var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image));
+                Set(display, "m_deckPrefab", card);
+                Parts(display);
+                Set(s.Direction, "cards", ScriptableObject.CreateInstance<CardsVar>());
+                Get<CardsVar>(s.Direction, "cards").value = deck;
+            });
+            var completed = Get<StringVar>(Get<PileUnpileSettings>(stage.Act, "m_settings").techPhaseController, "completed");
+
+            stage.Direction.Start();
+            stage.Frames(30);
+            pad.Press(GamepadButton.South);
+            stage.Frames(2);
+            pad.Release(GamepadButton.South);
+            stage.Frames(60);
+            pad.Press(GamepadButton.DpadUp);
+            stage.Frames(150);
+            pad.Release(GamepadButton.DpadUp);
+            stage.Frames(60);
+
+            Assert.True(stage.Handler.Completed == 1, completed.value + string.Join("\n", stage.Errors));
+            Assert.Equal(52, deck.Count);
+            Assert.Equal(5, deck.TrackedCount(Get<CardsVar>(stage.Direction, "cards")));
+            Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.Equal("end", completed.value);
+            Assert.False(stage.Act.enabled);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
 }
