@@ -371,4 +371,59 @@ public class TechniquesETests
         }
         finally { InputSystem.RemoveDevice(pad); }
     }
+
+    [Fact]
+    public void StackSingleCardShuffledOffInPacksDropsTheRestAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck(true);
+            var stage = Play<SingleStackCardAct>("StackSingleCard", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                var settings = Get<SingleStackCardSettings>(s.Act, "m_settings");
+                var skeletons = new[] { "m_leftHandSkeleton", "m_rightHandSkeleton" }.Select(f => Skeleton(s.Act, f, new string[0])).ToArray();
+                Dress(settings, 10, skeletons);
+                foreach (var skeleton in skeletons) Set(s.Act, skeleton.name, skeleton);
+                // With no stack to show, the hand stack display stays hidden.
+                var ui = new GameObject("hand stack UI");
+                ui.SetActive(false);
+                ui.transform.SetParent(s.Act.transform);
+                Set(s.Act, "handStackUI", ui.AddComponent<HandStackUIController>());
+                Parts(s.Act);
+                MiniCards(Get<UICardDeckDisplay>(s.Act, "m_shuffleDeck"));
+                Set(s.Direction, "cards", ScriptableObject.CreateInstance<CardsVar>());
+                Get<CardsVar>(s.Direction, "cards").value = deck;
+                Set(s.Direction, "stolenCards", new CardsRef { _mode = RefMode.Constant, _constant = new Cards() });
+                Set(s.Direction, "playerCount", Int(4));
+            }, "finishedTechnique");
+            var completed = Get<StringVar>(Get<SingleStackCardSettings>(stage.Act, "m_settings").techPhaseController, "completed");
+            var phases = new List<string>();
+            void Tap(GamepadButton button)
+            {
+                pad.Press(button);
+                stage.Frames(2);
+                pad.Release(button);
+                stage.Frames(25);
+                phases.Add(completed.value);
+            }
+
+            stage.Direction.Start();
+            stage.Frames(5);
+            for (int i = 0; i < 10 && stage.Handler.Completed == 0; i++) Tap(GamepadButton.DpadDown);
+            stage.Frames(100);
+
+            Assert.True(stage.Handler.Completed == 1, string.Join(",", phases) + completed.value + string.Join("\n", stage.Errors));
+            // Each press of the d-pad down cuts off a pack, until one would reach the end of the deck.
+            Assert.All(phases.Take(phases.Count - 1), p => Assert.Equal("pack-shuffle", p));
+            Assert.True(phases.Count > 1);
+            Assert.Equal(52, deck.Count);
+            Assert.Equal("end", completed.value);
+            Assert.False(stage.Act.enabled);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
 }
