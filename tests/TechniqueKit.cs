@@ -285,4 +285,18 @@ static class TechniqueKit
             else UnityEngine.Object.Destroy(go);
         }
     }
+
+    /// <summary>A prompt of the scene, answering the gamepad button (and its keyboard key) given.</summary>
+    internal static Interactions.InteractionController Prompt(Component parent, InputUIManager.Buttons button)
+    {
+        var go = new GameObject(button + " prompt");
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        var prompt = go.AddComponent<Interactions.InteractionController>();
+        Set(prompt, "m_Behaviours", new Interactions.InteractionBehaviour[0]);
+        Set(prompt, "m_GamepadButton", button);
+        Set(prompt, "m_IgnoreGamepadStick", true);
+        go.SetActive(true);
+        return prompt;
+    }
 }

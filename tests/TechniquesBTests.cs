@@ -391,20 +391,6 @@ public class TechniquesBTests
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
 
-    /// <summary>A prompt of the scene, answering the gamepad button (and its keyboard key) given.</summary>
-    static Interactions.InteractionController Prompt(Component parent, InputUIManager.Buttons button)
-    {
-        var go = new GameObject(button + " prompt");
-        go.SetActive(false);
-        go.transform.SetParent(parent.transform);
-        var prompt = go.AddComponent<Interactions.InteractionController>();
-        Set(prompt, "m_Behaviours", new Interactions.InteractionBehaviour[0]);
-        Set(prompt, "m_GamepadButton", button);
-        Set(prompt, "m_IgnoreGamepadStick", true);
-        go.SetActive(true);
-        return prompt;
-    }
-
     [Fact]
     public void PickCardsTakesTheCardTheKeyPointsToUntilAllFourAreInHand()
     {

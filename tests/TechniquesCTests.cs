@@ -296,19 +296,6 @@ public class TechniquesCTests
         finally { InputSystem.RemoveDevice(pad); }
     }
 
-    /// <summary>A prompt of the scene, answering the gamepad button (and its keyboard key) given.</summary>
-    static Interactions.InteractionController Prompt(Component parent, InputUIManager.Buttons button)
-    {
-        var go = new GameObject(button + " prompt");
-        go.SetActive(false);
-        go.transform.SetParent(parent.transform);
-        var prompt = go.AddComponent<Interactions.InteractionController>();
-        Set(prompt, "m_Behaviours", new Interactions.InteractionBehaviour[0]);
-        Set(prompt, "m_GamepadButton", button);
-        Set(prompt, "m_IgnoreGamepadStick", true);
-        go.SetActive(true);
-        return prompt;
-    }
     [Theory]
     [InlineData(0.8f, true)]
     [InlineData(0.3f, false)]

@@ -27,20 +27,6 @@ public class TechniquesFTests
         return go;
     }
 
-    /// <summary>A prompt of the scene, answering the gamepad button given.</summary>
-    static Interactions.InteractionController Prompt(Component parent, InputUIManager.Buttons button)
-    {
-        var go = new GameObject(button + " prompt");
-        go.SetActive(false);
-        go.transform.SetParent(parent.transform);
-        var prompt = go.AddComponent<Interactions.InteractionController>();
-        Set(prompt, "m_Behaviours", new Interactions.InteractionBehaviour[0]);
-        Set(prompt, "m_GamepadButton", button);
-        Set(prompt, "m_IgnoreGamepadStick", true);
-        go.SetActive(true);
-        return prompt;
-    }
-
     /// <summary>An interaction of the scene (a selection arrow, a drag area), its serialized fields filled.</summary>
     static Interaction Beat(Component parent, string name)
     {
