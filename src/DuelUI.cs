@@ -154,7 +154,7 @@ public class DuelUI : MonoBehaviour
 
     public void ShowReady()
     {
-        m_ReadyInteraction.Activate(InteractionFlags.Pressed);
+        m_ReadyInteraction.Activate(InteractionFlags.None);
     }
 
     public void HideReady()
@@ -248,19 +248,19 @@ public class DuelUI : MonoBehaviour
     {
         if (!m_HighInteraction.IsActive)
         {
-            m_HighInteraction.Activate(InteractionFlags.Pressed);
+            m_HighInteraction.Activate(InteractionFlags.None);
             m_HighInteraction.Duration = duration;
         }
 
         if (!m_MiddleInteraction.IsActive)
         {
-            m_MiddleInteraction.Activate(InteractionFlags.Pressed);
+            m_MiddleInteraction.Activate(InteractionFlags.None);
             m_MiddleInteraction.Duration = duration;
         }
 
         if (!m_LowInteraction.IsActive)
         {
-            m_LowInteraction.Activate(InteractionFlags.Pressed);
+            m_LowInteraction.Activate(InteractionFlags.None);
             m_LowInteraction.Duration = duration;
         }
     }
