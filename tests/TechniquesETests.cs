@@ -235,61 +235,70 @@ public class TechniquesETests
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
 
+    /// <summary>The duel's mini scene: three skeletons with every player and opponent animation, one round of two moves
+    /// whose last is a counter, two seconds a move, and the UI's prompts (high on north, middle on west, low on south,
+    /// ready on east), stage labels and one win/lose indicator.</summary>
+    static Stage<DuelAct> DuelStage(bool clumsy)
+    {
+        return Play<DuelAct>("Duel", s =>
+        {
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+            var settings = Get<DuelSettings>(s.Act, "m_settings");
+            var skeletons = new[] { "m_bgSkeleton", "m_playerSkeleton", "m_opponentSkeleton" }.Select(f => Skeleton(s.Act, f, new string[0])).ToArray();
+            Dress(settings, 5, skeletons);
+            var names = new List<string>();
+            foreach (var f in new[] { "m_PlayerAnimations", "m_OpponentAnimations" })
+            {
+                var animations = Field(typeof(DuelSettings), f).GetValue(settings);
+                foreach (var a in animations.GetType().GetFields()) { a.SetValue(animations, f + a.Name); names.Add(f + a.Name); }
+                Field(typeof(DuelSettings), f).SetValue(settings, animations);
+            }
+            foreach (var skeleton in skeletons)
+            {
+                Set(s.Act, skeleton.name, skeleton);
+                skeleton.skeletonDataAsset.GetSkeletonData(true).Animations.AddRange(names.Select(n => new Spine.Animation(n, 0.5f)));
+            }
+            Set(s.Direction, "clumsyCutscene", clumsy);
+            settings.m_HasCounterMoves = true;
+            settings.m_PerMoveTime = 2f;
+            settings.m_Rounds = new[] { new DuelSettings.RoundData { m_Length = 2, m_HasCounter = true } };
+            Parts(s.Act);
+            var ui = Get<DuelUI>(s.Act, "m_UIComponent");
+            Set(ui, "m_HighInteraction", Prompt(ui, InputUIManager.Buttons.North));
+            Set(ui, "m_MiddleInteraction", Prompt(ui, InputUIManager.Buttons.West));
+            Set(ui, "m_LowInteraction", Prompt(ui, InputUIManager.Buttons.South));
+            Set(ui, "m_ReadyInteraction", Prompt(ui, InputUIManager.Buttons.East));
+            // The stage labels are speech labels.
+            foreach (var label in new[] { "m_PrepareLabel", "m_AttackLabel" })
+            {
+                var go = new GameObject(label);
+                go.SetActive(false);
+                go.transform.SetParent(ui.transform);
+                var speech = go.AddComponent<DuelSpeechLabel>();
+                Fill(speech);
+                Parts(speech);
+                Set(ui, label, speech);
+                go.SetActive(true);
+            }
+            // Only an endless duel shows its score.
+            var score = new GameObject("endless score");
+            score.SetActive(false);
+            Set(ui, "m_EndlessScoreUI", score.AddComponent<DuelEndlessScoreUI>());
+            Parts(ui, 1);
+            var indicator = new GameObject("win lose");
+            indicator.transform.SetParent(ui.transform);
+            Set(ui, "m_WinLoseIndicators", new[] { indicator.AddComponent<DuelWinLoseIndicator>() });
+            Parts(Get<DuelWinLoseIndicator[]>(ui, "m_WinLoseIndicators")[0]);
+        });
+    }
+
     [Fact]
     public void DuelClumsyCutscenePreviewShowsTheSequenceThenLosesAndStopsTheDirection()
     {
         var pad = InputSystem.AddDevice<Gamepad>();
         try
         {
-            var stage = Play<DuelAct>("Duel", s =>
-            {
-                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
-                var settings = Get<DuelSettings>(s.Act, "m_settings");
-                var skeletons = new[] { "m_bgSkeleton", "m_playerSkeleton", "m_opponentSkeleton" }.Select(f => Skeleton(s.Act, f, new string[0])).ToArray();
-                Dress(settings, 5, skeletons);
-                var names = new List<string>();
-                foreach (var f in new[] { "m_PlayerAnimations", "m_OpponentAnimations" })
-                {
-                    var animations = Field(typeof(DuelSettings), f).GetValue(settings);
-                    foreach (var a in animations.GetType().GetFields()) { a.SetValue(animations, f + a.Name); names.Add(f + a.Name); }
-                    Field(typeof(DuelSettings), f).SetValue(settings, animations);
-                }
-                foreach (var skeleton in skeletons)
-                {
-                    Set(s.Act, skeleton.name, skeleton);
-                    skeleton.skeletonDataAsset.GetSkeletonData(true).Animations.AddRange(names.Select(n => new Spine.Animation(n, 0.5f)));
-                }
-                Set(s.Direction, "clumsyCutscene", true);
-                settings.m_HasCounterMoves = true;
-                settings.m_PerMoveTime = 2f;
-                settings.m_Rounds = new[] { new DuelSettings.RoundData { m_Length = 2, m_HasCounter = true } };
-                Parts(s.Act);
-                var ui = Get<DuelUI>(s.Act, "m_UIComponent");
-                Set(ui, "m_HighInteraction", Prompt(ui, InputUIManager.Buttons.North));
-                Set(ui, "m_MiddleInteraction", Prompt(ui, InputUIManager.Buttons.West));
-                Set(ui, "m_LowInteraction", Prompt(ui, InputUIManager.Buttons.South));
-                // The stage labels are speech labels.
-                foreach (var label in new[] { "m_PrepareLabel", "m_AttackLabel" })
-                {
-                    var go = new GameObject(label);
-                    go.SetActive(false);
-                    go.transform.SetParent(ui.transform);
-                    var speech = go.AddComponent<DuelSpeechLabel>();
-                    Fill(speech);
-                    Parts(speech);
-                    Set(ui, label, speech);
-                    go.SetActive(true);
-                }
-                // Only an endless duel shows its score.
-                var score = new GameObject("endless score");
-                score.SetActive(false);
-                Set(ui, "m_EndlessScoreUI", score.AddComponent<DuelEndlessScoreUI>());
-                Parts(ui, 1);
-                var indicator = new GameObject("win lose");
-                indicator.transform.SetParent(ui.transform);
-                Set(ui, "m_WinLoseIndicators", new[] { indicator.AddComponent<DuelWinLoseIndicator>() });
-                Parts(Get<DuelWinLoseIndicator[]>(ui, "m_WinLoseIndicators")[0]);
-            });
+            var stage = DuelStage(clumsy: true);
             var settings = Get<DuelSettings>(stage.Act, "m_settings");
 
             stage.Direction.Start();
@@ -298,6 +307,71 @@ public class TechniquesETests
             Assert.Equal(0, stage.Handler.Completed);
             stage.Frames(120);
             Assert.False(settings.m_ResultVar.value);
+            Assert.Equal("end", Get<StringVar>(settings.techPhaseController, "completed").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
+    /// <summary>The act's areas as the duel UI's prompts answer them on the gamepad.</summary>
+    static GamepadButton DuelButton(DuelAct.Areas area) =>
+        area == DuelAct.Areas.High ? GamepadButton.North : area == DuelAct.Areas.Medium ? GamepadButton.West : GamepadButton.South;
+
+    [Fact]
+    public void DuelPlayedOnTheGamepadRepeatsTheStrokeThenBreaksTheCounterWinsAndStopsTheDirection()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var stage = DuelStage(clumsy: false);
+            var settings = Get<DuelSettings>(stage.Act, "m_settings");
+            var ui = Get<DuelUI>(stage.Act, "m_UIComponent");
+            var high = Get<Interactions.InteractionController>(ui, "m_HighInteraction");
+
+            void Tap(GamepadButton button)
+            {
+                pad.Press(button);
+                stage.Frames(2);
+                pad.Release(button);
+                stage.Frames(2);
+            }
+
+            stage.Direction.Start();
+            stage.Frames(5);
+            // The ready prompt counts a press and its release.
+            ui.ShowReady();
+            stage.Frames(2);
+            Assert.False(ui.IsReadyClicked());
+            Tap(GamepadButton.East);
+            Assert.True(ui.IsReadyClicked());
+            ui.HideReady();
+
+            // The opponent shows the sequence (the start, a stroke and the counter), then the player's prompts open.
+            for (int i = 0; i < 120 && !high.IsActive; i++) stage.Frames(1);
+            Assert.True(settings.m_PlayerTurn.value);
+            Assert.Equal(0, settings.m_CurrentMoveIndex.value);
+            var sequence = Get<DuelAct.Areas[]>(stage.Act, "m_Sequence");
+            Assert.Equal(2, sequence.Length);
+
+            // The first stroke is repeated; the prompts open again for the counter.
+            Tap(DuelButton(sequence[0]));
+            for (int i = 0; i < 60 && settings.m_CurrentMoveIndex.value < 1; i++) stage.Frames(1);
+            Assert.Equal(1, settings.m_CurrentMoveIndex.value);
+            Assert.True(settings.m_ResultVar.value);
+            for (int i = 0; i < 60 && !high.IsActive; i++) stage.Frames(1);
+            Assert.True(high.IsActive);
+
+            // The counter is met in another area than the opponent's: the player wins the duel.
+            var other = new[] { DuelAct.Areas.High, DuelAct.Areas.Medium, DuelAct.Areas.Low }.First(a => a != sequence[1]);
+            Tap(DuelButton(other));
+            Assert.Equal(0, stage.Handler.Completed);
+            stage.Frames(200);
+
+            Assert.True(settings.m_ResultVar.value);
+            Assert.False(settings.m_CounteredImproperly.value);
+            Assert.True(Get<UnityEngine.UI.Image>(Get<DuelWinLoseIndicator[]>(ui, "m_WinLoseIndicators")[0], "m_WonIcon").gameObject.activeSelf);
             Assert.Equal("end", Get<StringVar>(settings.techPhaseController, "completed").value);
             Assert.False(stage.Act.enabled);
             Assert.Equal(1, stage.Handler.Completed);
