@@ -299,4 +299,32 @@ static class TechniqueKit
         go.SetActive(true);
         return prompt;
     }
+
+    /// <summary>The gatherer's table, as its scene holds it: the settings' hand and highlight animations named, the table,
+    /// highlight and hand skeletons, and an interaction for each spot of the table.</summary>
+    internal static void GathererTable(GathererAltAct act)
+    {
+        var settings = Get<GathererSettings>(act, "m_settings");
+        var hands = new List<string>();
+        var highlights = new List<string>();
+        foreach (var f in typeof(GathererSettings).GetFields().Where(f => f.FieldType == typeof(string[])))
+        {
+            if (f.GetCustomAttribute<SpineSkin>() != null) f.SetValue(settings, Enumerable.Repeat("cards", 4).ToArray());
+            else
+            {
+                var names = Enumerable.Range(0, 6).Select(i => f.Name + " " + i).ToArray();
+                f.SetValue(settings, names);
+                (f.Name.Contains("Hand") ? hands : highlights).AddRange(names);
+            }
+        }
+        settings.m_leftCardHandSkin = settings.m_rightCardHandSkin = "cards";
+        settings.m_pickupDelayTime = 0.1f;
+        var slots = Field(typeof(GathererAltAct), "m_tableCardSlotNames");
+        Set(act, "m_cards", Skeleton(act, "table cards", new string[0], cardSlots: (string[])slots.GetValue(act)));
+        Set(act, "m_cardsHighlight", Skeleton(act, "highlights", highlights.ToArray(), new[] { "cards" }));
+        Set(act, "m_leftHand", Skeleton(act, "left hand", hands.ToArray(), cardSlots: new[] { "Left Hand card" }));
+        Set(act, "m_rightHand", Skeleton(act, "right hand", hands.ToArray(), cardSlots: new[] { "Right Hand card" }));
+        foreach (var spot in new[] { "m_bottomLeftInteraction", "m_bottomRightInteraction", "m_bottomCentreInteraction", "m_topLeftInteraction", "m_topRightInteraction", "m_topCentreInteraction", "m_leftInteraction" })
+            Set(act, spot, Child<Interaction>(act, spot));
+    }
 }

@@ -479,28 +479,7 @@ public class TechniquesCTests
         deck.DealTo(table, 14);
         var stage = Play<GathererAltAct>("Gatherer", s =>
         {
-            var settings = Get<GathererSettings>(s.Act, "m_settings");
-            var hands = new List<string>();
-            var highlights = new List<string>();
-            foreach (var f in typeof(GathererSettings).GetFields().Where(f => f.FieldType == typeof(string[])))
-            {
-                if (f.GetCustomAttribute<SpineSkin>() != null) f.SetValue(settings, Enumerable.Repeat("cards", 4).ToArray());
-                else
-                {
-                    var names = Enumerable.Range(0, 6).Select(i => f.Name + " " + i).ToArray();
-                    f.SetValue(settings, names);
-                    (f.Name.Contains("Hand") ? hands : highlights).AddRange(names);
-                }
-            }
-            settings.m_leftCardHandSkin = settings.m_rightCardHandSkin = "cards";
-            settings.m_pickupDelayTime = 0.1f;
-            var slots = Field(typeof(GathererAltAct), "m_tableCardSlotNames");
-            Set(s.Act, "m_cards", Skeleton(s.Act, "table cards", new string[0], cardSlots: (string[])slots.GetValue(s.Act)));
-            Set(s.Act, "m_cardsHighlight", Skeleton(s.Act, "highlights", highlights.ToArray(), new[] { "cards" }));
-            Set(s.Act, "m_leftHand", Skeleton(s.Act, "left hand", hands.ToArray(), cardSlots: new[] { "Left Hand card" }));
-            Set(s.Act, "m_rightHand", Skeleton(s.Act, "right hand", hands.ToArray(), cardSlots: new[] { "Right Hand card" }));
-            foreach (var spot in new[] { "m_bottomLeftInteraction", "m_bottomRightInteraction", "m_bottomCentreInteraction", "m_topLeftInteraction", "m_topRightInteraction", "m_topCentreInteraction", "m_leftInteraction" })
-                Set(s.Act, spot, Child<Interaction>(s.Act, spot));
+            GathererTable(s.Act);
             var ui = Child<HandStackUIController>(s.Act, "hand stack UI");
             ui.gameObject.SetActive(false);
             Set(s.Act, "m_handStackUI", ui);
