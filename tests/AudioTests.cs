@@ -146,6 +146,20 @@ public class AudioTests
         Assert.Equal(-80f, rig.Param("Ambient.Fade"));
     }
 
+    [Fact]
+    public void ApplyAudioEffectDirectionSetsTheAmbientLevelAsALinearGain()
+    {
+        EngineLoop.Reset();
+        var rig = new Rig();
+        var effect = TestKit.Asset<AudioEffect>(null, ("m_HasAmbientLevel", true), ("m_AmbientLevel", 0.5f));
+        var direction = (DirectorSystem.Direction)Host.Scenes.Asset(null, typeof(AudioEffect).Assembly.GetType("DirectorSystem.ApplyAudioEffect"),
+            ("m_Effect", effect), ("m_Duration", TechniqueKit.Float(0.2f)));
+
+        direction.Start();
+        EngineLoop.RunSeconds(0.3f);
+        Assert.Equal(-6.02f, rig.Param("Ambient.Level"), 1);
+    }
+
     static SoundEffect Effect(string clip, float seconds)
     {
         var effect = ScriptableObject.CreateInstance<SoundEffect>();

@@ -126,7 +126,7 @@ namespace Fentafen.Audio
 
 				if (ambientLevel.HasValue)
 				{
-					m_AmbientSfxMixer?.SetLevelDb(ambientLevel.Value, duration);
+					m_AmbientSfxMixer?.SetLevel(ambientLevel.Value, duration);
 				}
 			}
 		}
