@@ -1106,6 +1106,7 @@ public class MarkingDaubAct : Technique, IGameEventListener
         // starting point.
         this.m_curDir = SelectionDirection.Right;
         CardValue chosenValue = CardValue.None;
+        Card markedCard = null;
 
         m_uiController.ResetChoice();
         m_uiController.ActivateVisuals(m_pickedColor == ColorPicked.Black);
@@ -1241,8 +1242,9 @@ public class MarkingDaubAct : Technique, IGameEventListener
                     }
 
                     // The marked top card is taken from the hand and added to the deck before the
-                    // mark animation plays.
-                    this.m_deck.value.Add(m_hand.Take(m_hand.Count - 1));
+                    // mark animation plays; it is kept to be judged below.
+                    markedCard = m_hand.Take(m_hand.Count - 1);
+                    this.m_deck.value.Add(markedCard);
 
                     this.m_handAnimState.SetAnimation(0, markAnim, false);
                     this.m_handAnimState.TimeScale = 1f;
@@ -1262,7 +1264,7 @@ public class MarkingDaubAct : Technique, IGameEventListener
         {
             if (this.m_settings.m_tutorialCheckpointIndex.value == 2)
             {
-                if (chosenValue == this.m_hand[m_hand.Count - 1].value)
+                if (chosenValue == markedCard.value)
                 {
                     yield return m_settings.techPhaseController.CompletedPhase("pass");
                 }
@@ -1291,7 +1293,7 @@ public class MarkingDaubAct : Technique, IGameEventListener
                         chosenValue = CardValue.Two;
                         break;
                 }
-                if (chosenValue == this.m_hand[m_hand.Count - 1].value)
+                if (chosenValue == markedCard.value)
                 {
                     yield return m_settings.techPhaseController.CompletedPhase("pass");
                 }
@@ -1305,15 +1307,15 @@ public class MarkingDaubAct : Technique, IGameEventListener
         // Outside the tutorial, a face card needs red ink and the matching corner. Two to Five
         // need black ink only, and the corner is not checked. Any miss sets failedTechniqueVar
         // once and never clears it.
-        if (m_tutorialMode == false && m_hand.Count > 0)
+        if (m_tutorialMode == false && markedCard != null)
         {
-            if (this.m_hand[this.m_hand.Count - 1].value == CardValue.Ace ||
-                this.m_hand[this.m_hand.Count - 1].value == CardValue.King ||
-                this.m_hand[this.m_hand.Count - 1].value == CardValue.Queen ||
-                this.m_hand[this.m_hand.Count - 1].value == CardValue.Jack)
+            if (markedCard.value == CardValue.Ace ||
+                markedCard.value == CardValue.King ||
+                markedCard.value == CardValue.Queen ||
+                markedCard.value == CardValue.Jack)
             {
                 if (m_pickedColor != ColorPicked.Red || (
-                    chosenValue != this.m_hand[this.m_hand.Count - 1].value))
+                    chosenValue != markedCard.value))
                 {
                     if (failedTechniqueVar != null && failedTechniqueVar.value == false)
                     {
@@ -1321,10 +1323,10 @@ public class MarkingDaubAct : Technique, IGameEventListener
                     }
                 }
             }
-            else if (this.m_hand[this.m_hand.Count - 1].value == CardValue.Two ||
-                this.m_hand[this.m_hand.Count - 1].value == CardValue.Three ||
-                this.m_hand[this.m_hand.Count - 1].value == CardValue.Four ||
-                this.m_hand[this.m_hand.Count - 1].value == CardValue.Five)
+            else if (markedCard.value == CardValue.Two ||
+                markedCard.value == CardValue.Three ||
+                markedCard.value == CardValue.Four ||
+                markedCard.value == CardValue.Five)
             {
                 if (m_pickedColor != ColorPicked.Black)
                 {

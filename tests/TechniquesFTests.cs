@@ -51,13 +51,13 @@ public class TechniquesFTests
     static readonly string[] HandKeys = { "Card 0", "Card 1", "Card 2", "Card 3", "Card 4", "Card 5", "TopCard" };
 
     [Fact]
-    public void MarkingDaubMarksTheChosenTopCardInTheChosenInkAndCornerThenStopsTheDirection()
+    public void MarkingDaubMarksTheChosenTopCardInTheChosenInkAndCornerJudgesThatCardThenStopsTheDirection()
     {
         var pad = InputSystem.AddDevice<Gamepad>();
         try
         {
             var hand = new Cards();
-            hand.Add(new Card(CardValue.Ace, Suit.Clubs));
+            hand.Add(new Card(CardValue.Two, Suit.Clubs));
             hand.Add(new Card(CardValue.Ace, Suit.Hearts));
             var stage = Play<MarkingDaubAct>("MarkingDaub", s =>
             {
