@@ -82,7 +82,7 @@ public class ChooseValueAct : Technique
     private Spine.AnimationState  m_handAnimState     => m_handSkeleton.AnimationState;
     private Spine.AnimationState  m_cardAnimState      => m_highValuesSkeleton.AnimationState;
 
-    private Cards       m_cards                     = null;
+    private Cards       m_cards                     = new Cards();
     private Cards       m_explanationCards          = null;
     private Cards       m_cardSelectionCards        = null;
 

@@ -182,6 +182,38 @@ public class TechniquesDTests
         finally { InputSystem.RemoveDevice(pad); unwatch?.Invoke(); }
     }
 
+    /// <summary>The ChoosingValue direction and its act on the gamepad, the explanation skipped or not.</summary>
+    static Stage<ChooseValueAct> ChooseValueStage(bool skipExplanation) => Play<ChooseValueAct>("ChoosingValue", s =>
+    {
+        ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+        var animations = NameAnimations(s.Act, n => n.EndsWith("Anim") || n.Contains("Card_0"));
+        Set(s.Act, "m_initSkin", "cards");
+        Set(s.Act, "m_packSkins", new[] { "cards", "cards", "cards" });
+        Set(s.Act, "m_scrollSpeed", 0.2f);
+        Set(s.Act, "m_handSkeleton", Skeleton(s.Act, "hand", animations, cardSlots: HandSlots, cardKeys: HandKeys));
+        Set(s.Act, "m_highValuesSkeleton", Skeleton(s.Act, "high values", animations, cardSlots: HandSlots, cardKeys: HandKeys));
+        Set(s.Act, "m_selectionArrow", Enumerable.Range(0, 4).Select(i => RectChild<Interaction>(s.Act, "arrow " + i)).ToArray());
+        Set(s.Direction, "skipExplanation", skipExplanation);
+    });
+
+    /// <summary>Picks the ace among the test's answers on the gamepad, and sees the act end and stop the direction.</summary>
+    static void PickTheAce(Stage<ChooseValueAct> stage, Gamepad pad, List<string> phases)
+    {
+        var hand = Get<Cards>(stage.Act, "m_cardSelectionCards");
+        var ace = Enumerable.Range(0, 4).Single(i => hand[i].value == CardValue.Ace);
+        for (int i = 0; i < ace; i++) Tap(pad, GamepadButton.DpadRight, n => stage.Frames(n));
+        Assert.True(Get<Interaction[]>(stage.Act, "m_selectionArrow")[ace].isActive);
+        Tap(pad, GamepadButton.South, n => stage.Frames(n));
+        Assert.Equal(0, stage.Handler.Completed);
+
+        stage.Frames(200);
+        Assert.Contains("correct-ace", phases);
+        Assert.Equal("end", phases.Last());
+        Assert.False(stage.Act.enabled);
+        Assert.Equal(1, stage.Handler.Completed);
+        Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
+
     [Fact]
     public void ChooseValueShowsTheLowThenHighCardsThenPicksTheAceOnTheGamepadAndStopsTheDirection()
     {
@@ -189,35 +221,32 @@ public class TechniquesDTests
         Action unwatch = null;
         try
         {
-            var stage = Play<ChooseValueAct>("ChoosingValue", s =>
-            {
-                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
-                var animations = NameAnimations(s.Act, n => n.EndsWith("Anim") || n.Contains("Card_0"));
-                Set(s.Act, "m_initSkin", "cards");
-                Set(s.Act, "m_packSkins", new[] { "cards", "cards", "cards" });
-                Set(s.Act, "m_scrollSpeed", 0.2f);
-                Set(s.Act, "m_handSkeleton", Skeleton(s.Act, "hand", animations, cardSlots: HandSlots, cardKeys: HandKeys));
-                Set(s.Act, "m_highValuesSkeleton", Skeleton(s.Act, "high values", animations, cardSlots: HandSlots, cardKeys: HandKeys));
-                Set(s.Act, "m_selectionArrow", Enumerable.Range(0, 4).Select(i => RectChild<Interaction>(s.Act, "arrow " + i)).ToArray());
-            });
+            var stage = ChooseValueStage(skipExplanation: false);
             var phases = Phases(Get<TechniquePhaseController>(stage.Act, "techPhaseController"), out unwatch);
 
             stage.Direction.Start();
             stage.Frames(300);
             Assert.Equal(new[] { "start", "low-cards", "begin-highlight", "highlight-jack", "highlight-queen", "highlight-king", "highlight-ace", "end-highlight", "end-explain", "begin-test" }, phases);
-            var hand = Get<Cards>(stage.Act, "m_cardSelectionCards");
-            var ace = Enumerable.Range(0, 4).Single(i => hand[i].value == CardValue.Ace);
-            for (int i = 0; i < ace; i++) Tap(pad, GamepadButton.DpadRight, n => stage.Frames(n));
-            Assert.True(Get<Interaction[]>(stage.Act, "m_selectionArrow")[ace].isActive);
-            Tap(pad, GamepadButton.South, n => stage.Frames(n));
-            Assert.Equal(0, stage.Handler.Completed);
+            PickTheAce(stage, pad, phases);
+        }
+        finally { InputSystem.RemoveDevice(pad); unwatch?.Invoke(); }
+    }
 
-            stage.Frames(200);
-            Assert.Contains("correct-ace", phases);
-            Assert.Equal("end", phases.Last());
-            Assert.False(stage.Act.enabled);
-            Assert.Equal(1, stage.Handler.Completed);
-            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    [Fact]
+    public void ChooseValueWithItsExplanationSkippedGoesStraightToTheTestAndPicksTheAce()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        Action unwatch = null;
+        try
+        {
+            var stage = ChooseValueStage(skipExplanation: true);
+            var phases = Phases(Get<TechniquePhaseController>(stage.Act, "techPhaseController"), out unwatch);
+
+            stage.Direction.Start();
+            stage.Frames(30);
+            Assert.DoesNotContain("low-cards", phases);
+            Assert.Equal("begin-test", phases.Last());
+            PickTheAce(stage, pad, phases);
         }
         finally { InputSystem.RemoveDevice(pad); unwatch?.Invoke(); }
     }
