@@ -77,7 +77,7 @@ public class GameplayInputActions : IInputActionCollection
 
         // Map: moving over the map, choosing a place, and a five-key chord that is a money cheat.
         m_Map = asset.AddActionMap("Map");
-        Bind(m_Map.AddAction("DPadInteraction", Value), ("<Gamepad>/dpad", G), ("<Gamepad>/leftStick", G));
+        Bind(m_Map.AddAction("DPadInteraction", PassThrough), ("<Gamepad>/dpad", G), ("<Gamepad>/leftStick", G));
         m_Map["DPadInteraction"].AddCompositeBinding("2DVector")
             .With("up", "<Keyboard>/upArrow", K).With("down", "<Keyboard>/downArrow", K).With("left", "<Keyboard>/leftArrow", K).With("right", "<Keyboard>/rightArrow", K);
         Bind(m_Map.AddAction("ValidateBinding", Button), ("<Gamepad>/buttonSouth", G), ("<Keyboard>/space", K), ("<Keyboard>/enter", K));
@@ -110,7 +110,7 @@ public class GameplayInputActions : IInputActionCollection
         }
 
         m_TechniqueReminder = asset.AddActionMap("TechniqueReminder");
-        Bind(m_TechniqueReminder.AddAction("Show", Button), ("<Gamepad>/buttonNorth", G), ("<Keyboard>/h", K));
+        Bind(m_TechniqueReminder.AddAction("Show", Button), ("<Gamepad>/rightShoulder", G), ("<Keyboard>/h", K));
 
         m_TechniqueReset = asset.AddActionMap("TechniqueReset");
         Bind(m_TechniqueReset.AddAction("Reset", Button), ("<Gamepad>/buttonWest", G), ("<Keyboard>/r", K));

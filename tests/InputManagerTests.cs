@@ -95,6 +95,31 @@ public class InputPendingTests
     }
 
     [Fact]
+    public void ShowHintOnTheGamepadAnswersTheRightShoulderItsIconShows()
+    {
+        EngineLoop.Reset();
+        TestKit.Asset<InputUIManager>("Xbox InputUI", ("m_Sprites", ScriptableObject.CreateInstance<TMP_SpriteAsset>()));
+        StartInputManager();
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+            var showing = TestKit.Asset<BoolVar>();
+            var icon = new GameObject("Icon").AddComponent<UnityEngine.UI.Image>();
+            TestKit.Make<ShowHintUI>("Show Hint", ("m_isShowingHint", showing), ("iconRenderer", icon), ("iconShadow", new GameObject("Shadow")), ("iconBG", new GameObject("BG")));
+
+            pad.Press(GamepadButton.RightShoulder);
+            EngineLoop.RunFrame();
+            Assert.True(showing.value);
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.MouseAndKeyboard);
+        }
+    }
+
+    [Fact]
     public void SwitchingFromKeyboardToGamepadChangesTheInstructionShown()
     {
         EngineLoop.Reset();
