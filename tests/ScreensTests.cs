@@ -494,4 +494,66 @@ public class ScreensTests
         Assert.False(screen.IsShown);
         Assert.Null(UIScreenManager.Instance.CurrentScreen);
     }
+
+    /// <summary>A map node at <paramref name="x"/> for a location whose first visit is unlocked.</summary>
+    static MapLocationUI MapNode(float x)
+    {
+        var location = TestKit.Asset<MapLocation>();
+        var visits = typeof(MapLocation).GetField("m_Visits", BindingFlags.Instance | BindingFlags.NonPublic);
+        var visit = Activator.CreateInstance(visits.FieldType.GetElementType(), true);
+        TestKit.Set(visit, "Unlocked", TechniqueKit.Bool(true));
+        TestKit.Set(visit, "MinimumBet", TechniqueKit.Int(10));
+        var array = Array.CreateInstance(visit.GetType(), 1);
+        array.SetValue(visit, 0);
+        visits.SetValue(location, array);
+        var go = new GameObject("Node " + x);
+        go.SetActive(false);
+        go.transform.position = new Vector3(x, 0f, 0f);
+        var node = go.AddComponent<MapLocationUI>();
+        node.interaction = go.AddComponent<Interaction>();
+        TechniqueKit.Fill(node.interaction);
+        foreach (var field in new[] { "localisedMainName", "localisedLocationName" }) TestKit.Set(node, field, Add<Fentafen.Localisation.LocalisedText>(field, node));
+        foreach (var field in new[] { "icon", "selectionRing" }) TestKit.Set(node, field, Add<SpriteRenderer>(field, node));
+        TestKit.Set(node, "locationData", location);
+        go.SetActive(true);
+        return node;
+    }
+
+    [Fact]
+    public void Map_OnTheGamepadEachDPadPressSelectsTheNextLocation()
+    {
+        TestKit.Started();
+        TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+            Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
+            var nodes = new[] { MapNode(0f), MapNode(2f), MapNode(4f) };
+            MapManager.Instance.State.SetLastLocation(nodes[0].location, 0);
+            var panel = Add<RectTransform>("Location Panel");
+            var map = TestKit.Make<MapController>("Map", ("map", Add<Transform>("Nodes")), ("locationPanel", panel), ("amount", Add<TMPro.TextMeshProUGUI>("Amount", panel)),
+                ("greyedAmount", Add<TMPro.TextMeshProUGUI>("Greyed", panel)), ("localisedLocationName", Add<Fentafen.Localisation.LocalisedText>("Location", panel)),
+                ("localisedCharacterName", Add<Fentafen.Localisation.LocalisedText>("Character", panel)), ("characterPortrait", Add<UnityEngine.UI.Image>("Portrait", panel)),
+                ("locationPanelButton", new GameObject("Go")), ("locationPanelGreyedButton", new GameObject("Greyed Go")), ("playerLocation", Add<Transform>("Player")),
+                ("money", TestKit.Asset<IntVar>()));
+            EngineLoop.RunFrame();
+            Assert.Same(nodes[0], TestKit.Get<MapLocationUI>(map, "selectedLocationUI"));
+
+            foreach (var next in nodes.Skip(1))
+            {
+                pad.Press(GamepadButton.DpadRight);
+                EngineLoop.RunFrame();
+                pad.Release(GamepadButton.DpadRight);
+                EngineLoop.RunFrame();
+                EngineLoop.RunFrame();
+                Assert.Same(next, TestKit.Get<MapLocationUI>(map, "selectedLocationUI"));
+            }
+        }
+        finally
+        {
+            InputSystem.RemoveDevice(pad);
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.MouseAndKeyboard);
+        }
+    }
 }
