@@ -135,14 +135,39 @@ public class CoreTests
         sync.Resolve("player");
         Assert.Equal(1, listener.calls);
 
-        SceneManager.AddScene("Core Table", () => new GameObject("Table"));
-        SceneManager.LoadScene("Core Table", LoadSceneMode.Additive);
-        EngineLoop.RunFrame();
         sync.WaitFor("dealer");
-        SceneManager.UnloadSceneAsync("Core Table");
-        EngineLoop.RunFrame();
+        LoadAndUnload("Core Table");
 
         Assert.Empty(sync.WaitingFor);
         Assert.Same(manager, SyncEventManager.Instance);
+    }
+
+    [Fact]
+    public void ASceneUnloadResetsThePhaseEventsAndIsLoggedWithTheScenesName()
+    {
+        EngineLoop.Reset();
+        var phase = ScriptableObject.CreateInstance<PhaseEvent>();
+        var manager = ScriptableObject.CreateInstance<PhaseEventManager>();
+        TestKit.Set(manager, "m_Events", new List<PhaseEvent> { phase });
+        phase.WaitFor("dealer");
+        var logs = new List<string>();
+        Application.LogCallback log = (text, stack, type) => logs.Add(text);
+        Application.logMessageReceived += log;
+
+        LoadAndUnload("Phase Table");
+        Application.logMessageReceived -= log;
+
+        Assert.Empty(phase.WaitingFor);
+        Assert.Contains("[PhaseEventManager] Scene unloaded: Phase Table", logs);
+    }
+
+    /// <summary>Loads a scene beside the others, then unloads it, each at the end of a frame as the engine does.</summary>
+    static void LoadAndUnload(string scene)
+    {
+        SceneManager.AddScene(scene, () => new GameObject("Table"));
+        SceneManager.LoadScene(scene, LoadSceneMode.Additive);
+        EngineLoop.RunFrame();
+        SceneManager.UnloadSceneAsync(scene);
+        EngineLoop.RunFrame();
     }
 }

@@ -110,8 +110,8 @@ namespace UnityEngine.SceneManagement
             var scene = new Scene(key);
             foreach (var go in scene.GetRootGameObjects()) Object.DestroyImmediate(go);
             scenes[key].loaded = false;
-            scenes.Remove(key);
             sceneUnloaded?.Invoke(scene);
+            scenes.Remove(key);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
