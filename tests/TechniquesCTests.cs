@@ -436,6 +436,9 @@ public class TechniquesCTests
         EngineLoop.Reset();
         StartInput();
         var screen = InputSystem.AddDevice<Touchscreen>();
+        var errors = new List<string>();
+        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+        Application.logMessageReceived += log;
         try
         {
             ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Mobile);
@@ -462,13 +465,15 @@ public class TechniquesCTests
             Assert.Equal(new Vector2(120f, 80f), shown.anchoredPosition);
 
             Touch(new Vector2(30f, 40f));
-            Assert.Equal(2, manager.transform.childCount);
+            Touch(new Vector2(60f, 20f));
+            Assert.Equal(3, manager.transform.childCount);
+            Assert.Empty(errors);
             shown.GetComponent<TouchResponseAct>().AnimationFinished();
             EngineLoop.RunFrame(1f / 30f);
-            Assert.Equal(1, manager.transform.childCount);
+            Assert.Equal(2, manager.transform.childCount);
             Assert.Equal(new Vector2(30f, 40f), ((RectTransform)manager.transform.GetChild(0)).anchoredPosition);
         }
-        finally { InputSystem.RemoveDevice(screen); }
+        finally { InputSystem.RemoveDevice(screen); Application.logMessageReceived -= log; }
     }
     [Fact]
     public void GathererPreviewGathersEveryClumpIntoTheDeckAndTracksTheWantedPlaceThenStopsTheDirection()

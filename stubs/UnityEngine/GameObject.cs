@@ -183,7 +183,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool enabledInternal = true;
+        internal bool enabledInternal = true;
         public bool enabled
         {
             get => enabledInternal;

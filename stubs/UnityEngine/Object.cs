@@ -133,6 +133,7 @@ namespace UnityEngine
             {
                 if (c is Transform) continue;
                 var nc = go.AddComponentSilently(c.GetType());
+                if (c is Behaviour b) ((Behaviour)nc).enabledInternal = b.enabledInternal;
                 map[c] = nc;
                 pairs.Add((c, nc));
             }
