@@ -52,6 +52,7 @@ public class MiscInputActions : IInputActionCollection
         m_DebugGUI = asset.AddActionMap("DebugGUI");
         Bind(m_DebugGUI.AddAction("ToggleUI", Button), ("<Keyboard>/f1", K));
         Bind(m_DebugGUI.AddAction("ToggleAssists", Button), ("<Keyboard>/f2", K));
+        Bind(m_DebugGUI.AddAction("ShowHide", Button), ("<Keyboard>/f3", K));
 
         m_Pause = asset.AddActionMap("Pause");
         Bind(m_Pause.AddAction("Pause", Button), ("<Gamepad>/start", G));
@@ -163,6 +164,7 @@ public class MiscInputActions : IInputActionCollection
         public DebugGUIActions(MiscInputActions wrapper) { m_Map = wrapper.m_DebugGUI; }
         public InputAction ToggleUI => m_Map["ToggleUI"];
         public InputAction ToggleAssists => m_Map["ToggleAssists"];
+        public InputAction ShowHide => m_Map["ShowHide"];
         public InputActionMap Get() => m_Map;
         public static implicit operator InputActionMap(DebugGUIActions set) => set.Get();
     }

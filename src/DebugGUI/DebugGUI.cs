@@ -118,6 +118,76 @@ namespace DebugGUI
             m_LastControl.m_ButtonID = 0;
         }
 
+        protected void OnEnable()
+        {
+            ReadState();
+
+            var inputManager = InputManager.Instance;
+            var debugInput = inputManager.MiscInputActions.DebugGUI;
+            var uiInput = inputManager.MiscInputActions.UI;
+
+            inputManager.RegisterActionMap(debugInput.Get());
+            inputManager.RegisterActionMap(uiInput.Get());
+            debugInput.ShowHide.performed += Input_ShowHidePerformed;
+            uiInput.Navigate.performed += Input_NavigatePerformed;
+            uiInput.Navigate.canceled += Input_NavigateCancelled;
+            uiInput.Submit.performed += Input_SubmitPerformed;
+        }
+
+        protected void OnDisable()
+        {
+            var inputManager = InputManager.Instance;
+            var debugInput = inputManager.MiscInputActions.DebugGUI;
+            var uiInput = inputManager.MiscInputActions.UI;
+
+            inputManager.UnregisterActionMap(debugInput.Get());
+            inputManager.UnregisterActionMap(uiInput.Get());
+            debugInput.ShowHide.performed -= Input_ShowHidePerformed;
+            uiInput.Navigate.performed -= Input_NavigatePerformed;
+            uiInput.Navigate.canceled -= Input_NavigateCancelled;
+            uiInput.Submit.performed -= Input_SubmitPerformed;
+        }
+
+        protected void OnGUI()
+        {
+            if (!IsVisible)
+            {
+                return;
+            }
+
+            // Controls are listed again on each Layout pass, and counted from the first on every
+            // pass, so an index names the same control in both passes.
+            if (Event.current.type == EventType.Layout)
+            {
+                m_Controls.Clear();
+            }
+
+            m_LastControl.m_RowID = 0;
+            m_LastControl.m_ButtonID = 0;
+            m_LastControl.m_Index = 0;
+
+            GUI.skin = m_Skin;
+            m_Scale = UIScale;
+            GUI.matrix = Matrix4x4.Scale(new Vector3(m_Scale, m_Scale, 1.0f));
+
+            foreach (var align in Enum.GetValues(typeof(Alignments)).OfType<Alignments>())
+            {
+                Draw(align);
+            }
+
+            // An index one past the last control focuses nothing.
+            GUI.FocusControl(m_Controls.ElementAtOrDefault(m_FocusedIndex).m_ControlID);
+
+            // A submit is spent by the Repaint pass, and the mouse over a control there blocks the
+            // game's input until the next Repaint.
+            if (Event.current.type == EventType.Repaint)
+            {
+                m_IsSubmitted = false;
+                m_BlockInput.value = m_WantsInput;
+                m_WantsInput = false;
+            }
+        }
+
         private void Draw(Alignments alignment)
         {
             // The safe area is measured from the bottom of the screen, but IMGUI measures from the
@@ -169,12 +239,13 @@ namespace DebugGUI
         }
 
         /// <summary>
-        /// Call this once for each focusable control, in draw order. It returns true only when
-        /// submit was pressed while this control's running index equals the focused index.
+        /// Call this once for each focusable control, in draw order. It returns true only on the
+        /// Repaint pass after submit was pressed while this control's running index equals the
+        /// focused index, so a press runs the control's handler once.
         /// </summary>
         public bool AddControl()
         {
-            var hasFocus = m_IsSubmitted && m_LastControl.m_Index == m_FocusedIndex;
+            var hasFocus = m_IsSubmitted && Event.current.type == EventType.Repaint && m_LastControl.m_Index == m_FocusedIndex;
 
             GUI.SetNextControlName($"{m_LastControl.m_RowID}.{m_LastControl.m_ButtonID}");
             // Controls are recorded only on the Layout pass, so each control is listed once per

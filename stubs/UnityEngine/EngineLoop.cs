@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    /// <summary>The engine's frame loop. <see cref="RunFrame"/> runs one frame: Start, Update, coroutines, LateUpdate, end of frame.</summary>
+    /// <summary>The engine's frame loop. <see cref="RunFrame"/> runs one frame: Start, Update, coroutines, LateUpdate, OnGUI, end of frame.</summary>
     public static class EngineLoop
     {
         public enum Phase { Immediate, Update, EndOfFrame }
@@ -60,6 +60,19 @@ namespace UnityEngine
             foreach (var mb in all)
                 if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) Lifecycle.Call(mb, "LateUpdate");
             AfterLateUpdate?.Invoke();
+
+            // OnGUI: a Layout pass then a Repaint pass, each on a fresh GUI state, the mouse in GUI space (y down).
+            foreach (var mb in all)
+                if (Lifecycle.Find(mb.GetType(), "OnGUI") != null)
+                    foreach (var type in new[] { EventType.Layout, EventType.Repaint })
+                        if (mb.started && !mb.destroyed && mb.isActiveAndEnabled)
+                        {
+                            var mouse = InputSystem.Mouse.current?.position.ReadValue() ?? Vector2.zero;
+                            Event.current = new Event { type = type, mousePosition = new Vector2(mouse.x, Screen.height - mouse.y) };
+                            GUI.skin = null;
+                            GUI.matrix = Matrix4x4.identity;
+                            Lifecycle.Call(mb, "OnGUI");
+                        }
 
             foreach (var mb in Lifecycle.Snapshot())
                 if (!mb.destroyed)

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: immediate-mode GUI and gizmos without drawing: calls return their defaults (no button is ever pressed).
+// Stand-in for the Unity engine: immediate-mode GUI and gizmos without drawing: calls return their defaults (no button is ever pressed);
+// the GUI's state (skin, matrix, control names and focus) and the current event keep their values. The engine loop calls OnGUI.
 namespace UnityEngine
 {
     public static class Gizmos
@@ -29,10 +30,21 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static GUISkin skin { get; set; } = ScriptableObject.CreateInstance<GUISkin>();
+        static GUISkin s_Skin, s_BuiltinSkin;
+        /// <summary>Null stands for the built-in skin, as in the engine; the engine loop sets it back before each OnGUI.</summary>
+        public static GUISkin skin
+        {
+            get => s_Skin != null ? s_Skin : s_BuiltinSkin != null ? s_BuiltinSkin : (s_BuiltinSkin = ScriptableObject.CreateInstance<GUISkin>());
+            set => s_Skin = value;
+        }
+        /// <summary>The transform of what is drawn; the engine loop sets it back to identity before each OnGUI.</summary>
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        /// <summary>The name given to the next control, and the name of the control with keyboard focus.</summary>
+        internal static string nextControlName, focusedControlName;
         public static void Label(Rect position, string text, GUIStyle style) { }
         public static void Label(Rect position, GUIContent content, GUIStyle style) { }
-        public static void SetNextControlName(string name) { }
+        public static void SetNextControlName(string name) => nextControlName = name;
+        public static void FocusControl(string name) => focusedControlName = name;
     }
 
     public sealed class GUILayoutOption { }
