@@ -48,6 +48,59 @@ public class SystemsTests
         gui.State = DebugGUI.DebugGUI.States.Off;
     }
 
+    /// <summary>The debug overlay as its scene holds it: the cheats and FPS monitors under it, the input manager's debug block as its block.</summary>
+    static DebugGUI.DebugGUI Overlay(BoolVar win, BoolVar lose, out DebugGUI.CheatMonitor cheats)
+    {
+        var go = new GameObject("Debug GUI");
+        go.SetActive(false);
+        var gui = go.AddComponent<DebugGUI.DebugGUI>();
+        TestKit.Set(gui, "m_BlockInput", TestKit.Get<BoolVar>(InputManager.Instance, "m_BlockInputForDebug"));
+        cheats = TestKit.Make<DebugGUI.CheatMonitor>("Cheats", ("m_AutoWin", win), ("m_AutoLose", lose));
+        cheats.transform.SetParent(go.transform);
+        TestKit.Make<DebugGUI.FPSMonitor>("FPS").transform.SetParent(go.transform);
+        go.SetActive(true);
+        return gui;
+    }
+
+    static void Tap(UnityEngine.InputSystem.Key key)
+    {
+        UnityEngine.InputSystem.Keyboard.current.Press(key);
+        EngineLoop.RunFrame();
+        UnityEngine.InputSystem.Keyboard.current.Release(key);
+        EngineLoop.RunFrame();
+    }
+
+    [Fact]
+    public void TheOverlayShowsOnItsKeyRunsTheFocusedButtonOnSubmitAndIsShownAgainByANewOverlay()
+    {
+        TestKit.Started();
+        PlayerPrefs.SetInt("DebugGUI.State", (int)DebugGUI.DebugGUI.States.Off);
+        var win = TestKit.Asset<BoolVar>();
+        var lose = TestKit.Asset<BoolVar>();
+        var gui = Overlay(win, lose, out var cheats);
+        try
+        {
+            EngineLoop.RunFrame();
+            Tap(UnityEngine.InputSystem.Key.F3);
+            Assert.Equal(DebugGUI.DebugGUI.States.All, gui.State);
+            Assert.Same(gui, cheats.Owner);
+
+            // The cheats' first row is Win then Lose: right moves the focus to Lose, and submit presses it.
+            Tap(UnityEngine.InputSystem.Key.RightArrow);
+            Tap(UnityEngine.InputSystem.Key.Enter);
+            Assert.True(lose.value);
+            Assert.False(win.value);
+
+            Object.DestroyImmediate(gui.gameObject);
+            gui = Overlay(win, lose, out cheats);
+            Assert.True(gui.IsVisible);
+            Assert.Same(gui, cheats.Owner);
+            Tap(UnityEngine.InputSystem.Key.F3);
+            Assert.False(gui.IsVisible);
+        }
+        finally { UnityEngine.InputSystem.InputSystem.ResetDevice(UnityEngine.InputSystem.Keyboard.current); }
+    }
+
     static UI.UIButton Button(string name)
     {
         var go = new GameObject(name);
