@@ -14,55 +14,15 @@ public class AudioTests
     static void SetStatic(Type type, string field, object value) =>
         type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
 
-    static void RunStartup(Type type, string method) =>
-        type.GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-
     static AudioClip Clip(string name, float seconds) => AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
 
-    /// <summary>One mixer asset with every exposed parameter at 0 dB, a group per mixer, the managers' prefabs,
-    /// and the Audio Manager asset, started as the engine starts it before the first scene.</summary>
-    sealed class Rig
-    {
-        public readonly AudioMixer Mixer = new AudioMixer();
-        public readonly AudioMixerGroup MusicGroup = new AudioMixerGroup { name = "Music" };
-        public readonly AudioMixerGroup SfxGroup = new AudioMixerGroup { name = "Sfx" };
-        public readonly AudioMixerGroup AmbientGroup = new AudioMixerGroup { name = "Ambient" };
-
-        public Rig()
-        {
-            foreach (var p in new[] { "Master.Volume", "Music.Volume", "Music.Fade", "Music.DryMix", "Music.WetMix", "Music.Pitch",
-                                      "Sfx.Volume", "Sfx.Fade", "Ambient.Volume", "Ambient.Fade", "Ambient.Level", "UI.Volume" })
-                Mixer.exposedParameters[p] = 0f;
-
-            var manager = ScriptableObject.CreateInstance<AudioManager>();
-            TestKit.Set(manager, "m_MasterMixer", Make<MasterMixer>(null));
-            TestKit.Set(manager, "m_MusicMixer", Make<MusicMixer>(MusicGroup));
-            TestKit.Set(manager, "m_SfxMixer", Make<SfxMixer>(SfxGroup));
-            TestKit.Set(manager, "m_AmbientSfxMixer", Make<AmbientSfxMixer>(AmbientGroup));
-            TestKit.Set(manager, "m_UIMixer", Make<UIMixer>(new AudioMixerGroup { name = "UI" }));
-            SetStatic(typeof(AudioManager), "ms_Instance", manager);
-            TestKit.Set(manager, "m_MusicManagerPrefab", new GameObject("Music Manager").AddComponent<MusicManager>());
-            TestKit.Set(manager, "m_SfxManagerPrefab", new GameObject("Sfx Manager").AddComponent<SfxManager>());
-            TestKit.Set(manager, "m_AmbientSfxManagerPrefab", new GameObject("Ambient Sfx Manager").AddComponent<AmbientSfxManager>());
-            RunStartup(typeof(AudioManager), "InitializeInputManager");
-        }
-
-        T Make<T>(AudioMixerGroup output) where T : BaseMixer, new()
-        {
-            var m = new T();
-            TestKit.Set(m, "m_Mixer", Mixer);
-            TestKit.Set(m, "m_Output", output);
-            return m;
-        }
-
-        public float Param(string name) { Assert.True(Mixer.GetFloat(name, out var v)); return v; }
-    }
+    /// <summary>An exposed parameter of the Audio Manager's mixer, as the host's start makes it.</summary>
+    static float Param(string name) { Assert.True(TestKit.Get<AudioMixer>(AudioManager.MasterMixer, "m_Mixer").GetFloat(name, out var v)); return v; }
 
     [Fact]
     public void MusicManagerSwitchesTrackAfterFadeAndFollowsIntensity()
     {
-        EngineLoop.Reset();
-        var rig = new Rig();
+        TestKit.Started();
         var music = AudioManager.Music;
 
         var theme = ScriptableObject.CreateInstance<MusicTrack>();
@@ -83,7 +43,7 @@ public class AudioTests
         Assert.Same(theme, music.Current);
         Assert.True(music.TryGetVoiceDetails(0, out _, out var themeSource));
         Assert.Equal("theme", themeSource.clip.name);
-        Assert.Same(rig.MusicGroup, themeSource.outputAudioMixerGroup);
+        Assert.Same(AudioManager.MusicMixer.Output, themeSource.outputAudioMixerGroup);
         EngineLoop.RunSeconds(2f);
         Assert.True(themeSource.isPlaying);
         Assert.InRange(themeSource.time, 1.9f, 2.1f);
@@ -92,7 +52,7 @@ public class AudioTests
         music.Play(layered);
         EngineLoop.RunSeconds(0.5f);
         Assert.Same(theme, music.Current);
-        Assert.InRange(rig.Param("Music.Fade"), -79f, -0.1f);
+        Assert.InRange(Param("Music.Fade"), -79f, -0.1f);
         EngineLoop.RunSeconds(0.6f);
         Assert.Same(layered, music.Current);
         Assert.Equal(2, music.NumVoices);
@@ -105,7 +65,7 @@ public class AudioTests
         EngineLoop.RunFrame();
         Assert.Equal(1f, drums.volume);
         EngineLoop.RunFrame();
-        Assert.Equal(0f, rig.Param("Music.Fade"));
+        Assert.Equal(0f, Param("Music.Fade"));
     }
 
     static AmbientEffect Ambience(string clip)
@@ -120,14 +80,13 @@ public class AudioTests
     [Fact]
     public void AmbientSfxSwapsClipOnlyOnceFadedOutAndStopsInSilence()
     {
-        EngineLoop.Reset();
-        var rig = new Rig();
+        TestKit.Started();
         var ambient = AudioManager.AmbientSfx;
         ambient.Play(Ambience("rain"));
         EngineLoop.RunSeconds(1.1f);
         Assert.True(ambient.TryGetVoiceDetails(0, out _, out var source, out var rain));
         Assert.Equal("rain", rain.name);
-        Assert.Same(rig.AmbientGroup, source.outputAudioMixerGroup);
+        Assert.Same(AudioManager.AmbientSfxMixer.Output, source.outputAudioMixerGroup);
 
         var wind = Ambience("wind");
         ambient.Play(wind);
@@ -143,7 +102,7 @@ public class AudioTests
         EngineLoop.RunSeconds(0.6f);
         Assert.False(ambient.IsPlaying);
         Assert.False(source.isPlaying);
-        Assert.Equal(-80f, rig.Param("Ambient.Fade"));
+        Assert.Equal(-80f, Param("Ambient.Fade"));
     }
 
     static SoundEffect Effect(string clip, float seconds)
@@ -159,15 +118,14 @@ public class AudioTests
     [Fact]
     public void SoundEffectPlaysOnSfxGroupAndMixerKeepsVolumeApartFromFade()
     {
-        EngineLoop.Reset();
-        var rig = new Rig();
+        TestKit.Started();
         var effect = Effect("knock", 0.5f);
 
         int id = effect.Play(volume: 0.5f);
         Assert.NotEqual(0, id);
         Assert.True(AudioManager.Sfx.TryGetVoiceDetails(id, out var played, out var source, out _));
         Assert.Same(effect, played);
-        Assert.Same(rig.SfxGroup, source.outputAudioMixerGroup);
+        Assert.Same(AudioManager.SfxMixer.Output, source.outputAudioMixerGroup);
         Assert.Equal(0.5f, source.volume);
         Assert.True(source.isPlaying);
 
@@ -175,8 +133,8 @@ public class AudioTests
         AudioManager.SfxMixer.Volume = 0.5f;
         AudioManager.SfxMixer.SetFade(0f, fadeDuration: 0.3f);
         EngineLoop.RunSeconds(0.4f);
-        Assert.Equal(-6.02f, rig.Param("Sfx.Volume"), 2);
-        Assert.Equal(-80f, rig.Param("Sfx.Fade"));
+        Assert.Equal(-6.02f, Param("Sfx.Volume"), 2);
+        Assert.Equal(-80f, Param("Sfx.Fade"));
         Assert.Equal(0.5f, AudioManager.SfxMixer.Volume, 3);
 
         // Past the clip's end the source stops, and the watchdog sweeps the voice.
@@ -188,8 +146,7 @@ public class AudioTests
     [Fact]
     public void SoundEffectRefusesVoicesBeyondItsLimitUntilOneEnds()
     {
-        EngineLoop.Reset();
-        new Rig();
+        TestKit.Started();
         var effect = Effect("step", 0.2f);
         TestKit.Set(effect, "m_MaxVoices", 2);
         var longer = effect.Play(delay: 0.1f);
@@ -265,7 +222,7 @@ public class AudioTests
 
     /// <summary>
     /// A session of the game up to its first scene, in save slot 2: two achievements (IDs 5 and 6), the stores, and the
-    /// managers' assets with what the save manager writes (as loading leaves them: empty arrays), started as the engine does.
+    /// host's assets for the rest, started as the engine does.
     /// </summary>
     static (AchievementsManager manager, Achievement achievement, Achievement other, SteamManager steam, GogGalaxyManager gog) StartSession()
     {
@@ -273,10 +230,7 @@ public class AudioTests
         var achievement = TestKit.Asset<Achievement>(null, ("m_ID", 5));
         var other = TestKit.Asset<Achievement>(null, ("m_ID", 6));
         var manager = TestKit.Asset<AchievementsManager>("Achievements Manager", ("m_Achievements", new System.Collections.Generic.List<Achievement> { achievement, other }));
-        TestKit.Asset<Save.SaveManager>("Save Manager", ("m_IsSaving", TestKit.Asset<BoolVar>()), ("m_PlayerMoney", TestKit.Asset<IntVar>()),
-            ("m_StrategyManager", TestKit.Asset<StrategyManager>(null, ("strategies", new Strategy[0]), ("unlockStates", new bool[0]), ("unlockedStrategy", TestKit.Asset<StrategyVar>()))));
         Host.Scenes.AddAssets();
-        TestKit.Set(MapManager.Instance.Data, "m_Locations", new MapLocation[0]);
         Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
         Host.Boot.RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
         Assert.True(SaveSystem.SetSlotID(2));

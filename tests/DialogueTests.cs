@@ -110,18 +110,13 @@ public class DialogueTests
         TestKit.Asset<Talker>("Talkers/" + name, ("characterName", name), ("portraits", new List<Portrait>()));
 
     /// <summary>
-    /// The managers' assets registered with Resources (input started as at start-up), the talkers, and the dialogue objects
+    /// The host's assets after its start, the talkers, and the dialogue objects
     /// made under an inactive root that then wakes, as a loaded scene does; the node source is the controller's TextAsset, and
     /// <paramref name="localised"/> its English lines file (id, speaker and text by tabs).
     /// </summary>
     static Scene Load(string source, string localised = "")
     {
-        EngineLoop.Reset();
-        Resources.Clear();
-        TestKit.Asset<InputManager>("Input Manager", ("m_BlockGameplayInput", TestKit.Asset<BoolVar>()), ("m_BlockInputForDebug", TestKit.Asset<BoolVar>()),
-            ("m_BlockInputForPause", TestKit.Asset<BoolVar>()), ("m_BlockInputForLoading", TestKit.Asset<BoolVar>()), ("m_AllowControlSchemeSwitching", true));
-        TestKit.Call(typeof(InputManager), "InitializeInputManager");
-        TestKit.Asset<LocalisationManager>("Localisation Manager");
+        TestKit.Started();
         Resources.Register("en/en.Tavern.yarn", new TextAsset(localised));
         TalkerAsset("player");
         TalkerAsset("Sam");

@@ -54,16 +54,12 @@ public class DirectorTests
         return sequence;
     }
 
-    /// <summary>The save manager asset, loadable by its path, saying whether a snapshot is loading.</summary>
+    /// <summary>The host's save manager asset, after the start, saying whether a snapshot is loading.</summary>
     static SaveManager Saves(bool loadingSnapshot)
     {
-        var saves = ScriptableObject.CreateInstance<SaveManager>();
-        foreach (var flag in new[] { "m_IsSaving", "m_IsLoading", "m_IsLoadingSnapshot", "m_IsResumingAfterLoad", "m_IsRecentlyLoaded" })
-            SetField(saves, flag, ScriptableObject.CreateInstance<BoolVar>());
-        SetField(saves, "m_PreventAutoSave", new BoolVar[0]);
-        LoadingSnapshot(saves, loadingSnapshot);
-        Resources.Register("Save Manager", saves);
-        return saves;
+        TestKit.Started();
+        LoadingSnapshot(SaveManager.Instance, loadingSnapshot);
+        return SaveManager.Instance;
     }
 
     static void LoadingSnapshot(SaveManager saves, bool value) =>

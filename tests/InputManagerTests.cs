@@ -10,21 +10,11 @@ using Xunit;
 [Collection("Engine")]
 public class InputPendingTests
 {
-    /// <summary>The input manager asset as the engine loads it from Resources, set up at start-up as the engine does.</summary>
-    static InputManager StartInputManager()
-    {
-        if (InputManager.Instance == null)
-            TestKit.Asset<InputManager>("Input Manager", ("m_BlockGameplayInput", TestKit.Asset<BoolVar>()), ("m_BlockInputForDebug", TestKit.Asset<BoolVar>()),
-                ("m_BlockInputForPause", TestKit.Asset<BoolVar>()), ("m_BlockInputForLoading", TestKit.Asset<BoolVar>()), ("m_AllowControlSchemeSwitching", true));
-        typeof(InputManager).GetMethod("InitializeInputManager", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        return InputManager.Instance;
-    }
-
     [Fact]
     public void KeyPressReachesGameplayActionThroughInputManager()
     {
-        EngineLoop.Reset();
-        var manager = StartInputManager();
+        TestKit.Started();
+        var manager = InputManager.Instance;
         Assert.Equal(InputManager.Scheme.MouseAndKeyboard, manager.ActiveScheme);
         int validations = 0;
         var pointer = manager.GameplayInputActions.Pointer;
@@ -56,8 +46,8 @@ public class InputPendingTests
     [Fact]
     public void TimedPressCompletesWhenPressedInTimeAndTimesOutOtherwise()
     {
-        EngineLoop.Reset();
-        var manager = StartInputManager();
+        TestKit.Started();
+        var manager = InputManager.Instance;
         var pad = InputSystem.AddDevice<Gamepad>();
         try
         {
@@ -97,14 +87,12 @@ public class InputPendingTests
     [Fact]
     public void SwitchingFromKeyboardToGamepadChangesTheInstructionShown()
     {
-        EngineLoop.Reset();
+        TestKit.Started();
         Resources.Register("en/en.Hints", new TextAsset("hint.cut.mouse = Click to cut\nhint.cut.pad = Press <sprite name=ButtonSouth> to cut\n"));
-        var localisation = TestKit.Asset<LocalisationManager>("Localisation Manager");
-        localisation.SetLanguage(Languages.English);
-        localisation.LoadFiles(new[] { new TextAsset("") { name = "Hints" } });
-        var padIcons = ScriptableObject.CreateInstance<TMP_SpriteAsset>();
-        TestKit.Asset<InputUIManager>("Xbox InputUI", ("m_Sprites", padIcons));
-        var manager = StartInputManager();
+        LocalisationManager.Instance.SetLanguage(Languages.English);
+        LocalisationManager.Instance.LoadFiles(new[] { new TextAsset("") { name = "Hints" } });
+        var padIcons = Resources.Load<InputUIManager>("Xbox InputUI").tmpIcons;
+        var manager = InputManager.Instance;
         TestKit.Call(typeof(ControlSchemeSwitcher), "Create");
         var panel = new GameObject("Panel");
         var text = panel.AddComponent<TextMeshProUGUI>();

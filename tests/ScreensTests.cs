@@ -29,22 +29,12 @@ public class ScreensTests
                     f.SetValue(data, Array.CreateInstance(f.FieldType.GetElementType(), 0));
     }
 
-    /// <summary>The save and audio managers' assets as loaded: their state vars and mixers are there.</summary>
-    static void StartManagers()
-    {
-        var save = Save.SaveManager.Instance;
-        foreach (var flag in new[] { "m_IsSaving", "m_IsLoading", "m_IsLoadingSnapshot", "m_IsResumingAfterLoad", "m_IsRecentlyLoaded" })
-            TestKit.Set(save, flag, ScriptableObject.CreateInstance<BoolVar>());
-        TestKit.Set(Fentafen.Audio.AudioManager.Instance, "m_SfxMixer", new Fentafen.Audio.SfxMixer());
-    }
-
     /// <summary>A scene's UI root: the event system, the screen manager and a canvas, after the game's start-up with the managers' assets.
     /// The canvas stays inactive while the test fills it, as a scene is loaded before its objects wake; Run wakes it.</summary>
     static Canvas StartUI()
     {
         EngineLoop.Reset();
         Host.Scenes.AddAssets();
-        StartManagers();
         Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
         Add<EventSystem>("EventSystem").gameObject.AddComponent<RegisterUIInput>();
         Add<UIScreenManager>("UIScreenManager");
@@ -359,13 +349,6 @@ public class ScreensTests
     public void Settings_AVolumeChangedOnItsSliderIsAppliedToTheMixerAndKept()
     {
         var canvas = StartUI();
-        if (Fentafen.Localisation.LocalisationManager.Instance == null)
-            Resources.Register("Localisation Manager", ScriptableObject.CreateInstance<Fentafen.Localisation.LocalisationManager>());
-        var mixer = new UnityEngine.Audio.AudioMixer();
-        mixer.exposedParameters["Master.Volume"] = 0f;
-        var master = new Fentafen.Audio.MasterMixer();
-        TestKit.Set(master, "m_Mixer", mixer);
-        TestKit.Set(Fentafen.Audio.AudioManager.Instance, "m_MasterMixer", master);
         PlayerPrefs.SetFloat("Settings.MasterVolume", 0.5f);
 
         // The prefabs the menu fills itself from.
@@ -422,12 +405,6 @@ public class ScreensTests
         var visits = typeof(MapLocation).GetField("m_Visits", BindingFlags.Instance | BindingFlags.NonPublic);
         visits.SetValue(tavern, Array.CreateInstance(visits.FieldType.GetElementType(), 0));
         TestKit.Set(map.Data, "m_Locations", new[] { tavern });
-        var vars = ScriptableObject.CreateInstance<VarAssetTypeManager>();
-        vars.GlobalState = ScriptableObject.CreateInstance<VarAssetType>();
-        vars.SceneState = ScriptableObject.CreateInstance<VarAssetType>();
-        TestKit.Set(Save.SaveManager.Instance, "m_VarAssets", vars);
-        TestKit.Set(Save.SaveManager.Instance, "m_GlobalVars", vars.GlobalState);
-        TestKit.Set(Save.SaveManager.Instance, "m_SceneVars", vars.SceneState);
         UnityEngine.SceneManagement.SceneManager.AddScene("tavern", () => new GameObject("Tavern"));
         // A campaign saved in the second slot, as SaveManager writes one; the others empty.
         for (int slot = 0; slot < SaveSlots.NumSlots; slot++) SaveSlots.DeleteAllFiles(slot);

@@ -66,7 +66,6 @@ public class SystemsTests
         money = TestKit.Asset<IntVar>();
         money.value = 100;
         spent = TestKit.Asset<IntVar>();
-        TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
         confirm = Button("Confirm");
         cancel = Button("Cancel");
         var bet = TestKit.Make<BettingUI>("Betting UI",
@@ -257,16 +256,7 @@ public class SystemsTests
     public void AVisitToALocationIsRecordedAndItsMapNodeShowsItCompleted()
     {
         TestKit.Started();
-        TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
-        var currentLocation = TestKit.Asset<MapLocationVar>();
-        var currentVisit = TestKit.Asset<IntVar>();
-        var revisit = TestKit.Asset<BoolVar>();
-        TestKit.Asset<SetMapVisitManager>("Set Map Visit Manager",
-            ("replay", TestKit.Asset<BoolVar>()), ("revisit", revisit), ("revisitCount", TestKit.Asset<IntVar>()),
-            ("currentLocation", currentLocation), ("currentVisit", currentVisit), ("lastLocation", TestKit.Asset<MapLocationVar>()),
-            ("lastVisit", TestKit.Asset<IntVar>()), ("currentMoney", TestKit.Asset<IntVar>()), ("lastMoney", TestKit.Asset<IntVar>()),
-            ("lastStreakLocation", TestKit.Asset<MapLocationVar>()), ("lastStreakVisit", TestKit.Asset<IntVar>()),
-            ("mainSceneAttemptStreak", TestKit.Asset<IntVar>()));
+        var (currentLocation, currentVisit, revisit) = (SetMapVisitManager.Instance.currentLocation, SetMapVisitManager.Instance.currentVisit, SetMapVisitManager.Instance.revisit);
         var visit = System.Activator.CreateInstance(typeof(MapLocation).GetNestedType("Visit", System.Reflection.BindingFlags.NonPublic));
         Host.Scenes.Loaded(visit);
         TestKit.Set(visit, "Unlocked", Ref<BoolRef>(true));
@@ -316,7 +306,6 @@ public class SystemsTests
     public void AWonVisitAddsItsJournalEntryAndThePagesShowIt()
     {
         TestKit.Started();
-        TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
         var inn = TestKit.Asset<MapLocation>(null, ("m_SaveID", "inn"));
         var entry = TestKit.Asset<Journal.JournalEntry>(null, ("m_SaveID", "inn_1"), ("m_TitleID", "JOURNAL_INN_TITLE"), ("m_Location", inn));
         TestKit.Set(Journal.JournalManager.Instance, "m_Entries", new System.Collections.Generic.List<Journal.JournalEntry> { entry });

@@ -56,6 +56,7 @@ static class TechniqueKit
                     asset.name = f.Name;
                     f.SetValue(target, asset);
                     if (depth > 0) Fill(asset, depth - 1);
+                    Audible(asset);
                     Load.Invoke(asset, null);
                 }
                 else if (value == null && type.IsArray) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
@@ -68,6 +69,16 @@ static class TechniqueKit
                     Fill(instance, depth - 1);
                 }
             }
+    }
+
+    /// <summary>A sound effect as the game's have one: with a clip (blank, a tenth of a second) for the Sfx manager to play.</summary>
+    internal static void Audible(ScriptableObject asset)
+    {
+        if (!(asset is Fentafen.Audio.SoundEffect)) return;
+        var clips = Get<System.Collections.IList>(asset, "m_Clips");
+        var clip = Activator.CreateInstance(clips.GetType().GetGenericArguments()[0]);
+        Set(clip, "m_Clip", AudioClip.Create(asset.name, 4410, 1, 44100, false));
+        clips.Add(clip);
     }
 
     /// <summary>A skeleton under <paramref name="parent"/> whose data holds a root bone, the "default" skin the skin selector
@@ -120,43 +131,10 @@ static class TechniqueKit
         }
     }
 
-    /// <summary>The card faces' sprite atlas as the engine loads it from Resources, one sprite a card.</summary>
-    internal static void CardSprites()
-    {
-        if (Resources.Load<UnityEngine.U2D.SpriteAtlas>("Card Sprites") != null) return;
-        var deck = new Cards();
-        deck.FreshDeck();
-        var sprites = new List<Sprite>();
-        for (int i = 0; i < deck.Count; i++)
-        {
-            var sprite = Sprite.Create(null, new Rect(0f, 0f, 64f, 96f), Vector2.zero);
-            sprite.name = deck[i, false].spritePath;
-            sprites.Add(sprite);
-        }
-        Resources.Register("Card Sprites", new UnityEngine.U2D.SpriteAtlas(sprites.ToArray()));
-    }
-
     internal static IntRef Int(int value) => new IntRef { _mode = RefMode.Constant, _constant = value };
     internal static BoolRef Bool(bool value) => new BoolRef { _mode = RefMode.Constant, _constant = value };
     internal static FloatRef Float(float value) => new FloatRef { _mode = RefMode.Constant, _constant = value };
     internal static FloatRef Float(FloatVar var) => new FloatRef { _mode = RefMode.Variable, _var = var };
-
-    /// <summary>The input manager asset as the engine loads it from Resources, started as the engine does (the binding
-    /// composites registered first).</summary>
-    internal static void StartInput()
-    {
-        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSplashScreen);
-        if (InputManager.Instance == null)
-        {
-            var manager = ScriptableObject.CreateInstance<InputManager>();
-            foreach (var flag in new[] { "m_BlockGameplayInput", "m_BlockInputForDebug", "m_BlockInputForPause", "m_BlockInputForLoading" })
-                Set(manager, flag, ScriptableObject.CreateInstance<BoolVar>());
-            Set(manager, "m_AllowControlSchemeSwitching", true);
-            manager.Reload();
-            Resources.Register("Input Manager", manager);
-        }
-        typeof(InputManager).GetMethod("InitializeInputManager", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-    }
 
     /// <summary>The act on its mini scene and the direction that runs it, joined by one finished event.</summary>
     internal sealed class Stage<TAct> where TAct : MonoBehaviour
@@ -187,9 +165,7 @@ static class TechniqueKit
 
     internal static Stage<TAct> Play<TAct>(string direction, Action<Stage<TAct>> wire, string eventField = "finishedTechnique") where TAct : MonoBehaviour
     {
-        EngineLoop.Reset();
-        StartInput();
-        CardSprites();
+        TestKit.Started();
         var stage = new Stage<TAct> { Scene = new GameObject(typeof(TAct).Name), Finished = ScriptableObject.CreateInstance<SyncEvent>() };
         if (s_Errors != null) Application.logMessageReceived -= s_Errors;
         s_Errors = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) stage.Errors.Add(text + stack); };
@@ -229,13 +205,6 @@ static class TechniqueKit
         Set(stage.Direction, eventField, stage.Finished);
         stage.Direction.CompleteHandler = stage.Handler;
 
-        var manager = MiniSceneManager.Instance;
-        if (manager == null)
-        {
-            manager = ScriptableObject.CreateInstance<MiniSceneManager>();
-            manager.m_activeMiniScene = ScriptableObject.CreateInstance<GameObjectVar>();
-            Resources.Register("Mini Scene Manager", manager);
-        }
         MiniSceneManager.ActiveMiniScene = stage.Scene;
 
         wire(stage);

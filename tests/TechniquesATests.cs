@@ -67,7 +67,7 @@ public class TechniquesATests
             }
             else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && value as ScriptableObject == null)
             {
-                f.SetValue(target, Asset(type, f.Name, asset => { if (depth > 0) Fill(asset, null, depth - 1); }));
+                f.SetValue(target, Asset(type, f.Name, asset => { if (depth > 0) Fill(asset, null, depth - 1); TechniqueKit.Audible(asset); }));
             }
             else if (value == null && type == typeof(AnimationCurve)) f.SetValue(target, new AnimationCurve());
             else if (value == null && type.IsArray) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
@@ -153,22 +153,6 @@ public class TechniquesATests
         AddToSkeleton(skeleton, named[typeof(SpineAnimation)], named[typeof(SpineSkin)], named[typeof(SpineEvent)]);
     }
 
-    /// <summary>The input manager asset as the engine loads it from Resources, started as the engine does.</summary>
-    static InputManager StartInput()
-    {
-        if (InputManager.Instance == null)
-        {
-            var manager = ScriptableObject.CreateInstance<InputManager>();
-            foreach (var flag in new[] { "m_BlockGameplayInput", "m_BlockInputForDebug", "m_BlockInputForPause", "m_BlockInputForLoading" })
-                Set(manager, flag, ScriptableObject.CreateInstance<BoolVar>());
-            Set(manager, "m_AllowControlSchemeSwitching", true);
-            manager.Reload();
-            Resources.Register("Input Manager", manager);
-        }
-        typeof(InputManager).GetMethod("InitializeInputManager", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        return InputManager.Instance;
-    }
-
     static List<string> s_Errors;
     static TechniquesATests() => Application.logMessageReceived += (text, stack, type) =>
     {
@@ -202,8 +186,7 @@ public class TechniquesATests
     /// </summary>
     static Stage<TAct> Play<TAct>(string direction, Action<Stage<TAct>> wire = null) where TAct : MonoBehaviour
     {
-        EngineLoop.Reset();
-        StartInput();
+        TestKit.Started();
         var stage = new Stage<TAct> { Scene = new GameObject(typeof(TAct).Name) };
         s_Errors = stage.Errors;
         stage.Scene.SetActive(false);
@@ -249,13 +232,6 @@ public class TechniquesATests
         }
         stage.Direction.CompleteHandler = stage.Handler;
 
-        var manager = MiniSceneManager.Instance;
-        if (manager == null)
-        {
-            manager = ScriptableObject.CreateInstance<MiniSceneManager>();
-            manager.m_activeMiniScene = ScriptableObject.CreateInstance<GameObjectVar>();
-            Resources.Register("Mini Scene Manager", manager);
-        }
         MiniSceneManager.ActiveMiniScene = stage.Scene;
 
         wire?.Invoke(stage);
@@ -290,7 +266,6 @@ public class TechniquesATests
                 MiniCards(Get<UICardDeckDisplay>(s.Act, "m_deckDisplay"));
                 Set(s.Direction, "deck", Asset(typeof(CardsVar), "deck", v => ((CardsVar)v).value = deck));
                 Dialogue();
-                CardAtlases();
             });
             var settingsAsset = Get<BabyFalseShuffleSettings>(stage.Act, "m_settings");
             var feedback = new List<string>();
@@ -368,7 +343,6 @@ public class TechniquesATests
                 MiniCards(Get<UICardDeckDisplay>(s.Act, "m_shuffleDeckUI"));
                 Set(s.Direction, "cards", Asset(typeof(CardsVar), "cards", v => ((CardsVar)v).value = deck));
                 Dialogue();
-                CardAtlases();
             });
             var phases = new List<string>();
             var settingsAsset = Get<CutNullifyCrimpSettings>(stage.Act, "m_settings");
@@ -422,7 +396,6 @@ public class TechniquesATests
             cards.FindSkin("cut").SetAttachment(cards.FindSlotIndex("CutMarked/CutCard"), "CutCard", new Attachment("CutCard"));
             Get<CardsRef>(s.Direction, "cardsToCut")._constant = deck;
             Dialogue();
-            CardAtlases();
         });
         var settingsAsset = Get<CuttingMarkedSettings>(stage.Act, "m_settings");
         foreach (var e in new[] { settingsAsset.feedbackOnTime, settingsAsset.feedbackTooEarly, settingsAsset.feedbackTooLate })
@@ -507,7 +480,6 @@ public class TechniquesATests
             Set(s.Direction, "deck", Asset(typeof(CardsVar), "deck", v => ((CardsVar)v).value = deck));
             Get<IntRef>(s.Direction, "handsToDeal")._constant = 2;
             Get<IntRef>(s.Direction, "cardsToDeal")._constant = 2;
-            CardAtlases();
         });
         var phases = new List<string>();
         Get<StringVar>(Get<TechniquePhaseController>(stage.Act, "techPhaseController"), "completed").RegisterListener(new Listener(e => phases.Add(((StringVar)e).value)));
@@ -592,7 +564,6 @@ public class TechniquesATests
                 settings.m_activeTable.value = new TableData(Enumerable.Range(0, 4).Select(_ => new TableData.Seat()).ToArray());
                 settings.m_initialShuffleSize = new IntRange { min = 5, max = 10 };
                 Dialogue();
-                CardAtlases();
             });
             var phases = new List<string>();
             Get<StringVar>(Get<ExpertShuffleSettings>(stage.Act, "m_settings").techPhaseController, "completed").RegisterListener(new Listener(e => phases.Add(((StringVar)e).value)));
@@ -648,7 +619,6 @@ public class TechniquesATests
                 Get<CardValueRef>(s.Direction, "valueToSignal")._constant = CardValue.Ace;
                 Get<CardsRef>(s.Direction, "playerHand")._constant = hand;
                 Dialogue();
-                CardAtlases();
             });
 
             stage.Direction.Start();
@@ -696,7 +666,6 @@ public class TechniquesATests
                 Set(s.Direction, "cards", Asset(typeof(CardsVar), "cards", v => ((CardsVar)v).value = deck));
                 Get<StackConstraintsRef>(s.Direction, "constraintsRef")._constant = stack;
                 Dialogue();
-                CardAtlases();
             });
             var phases = new List<string>();
             Get<StringVar>(Get<HaymowShuffleSettings>(stage.Act, "m_settings").techPhaseController, "completed").RegisterListener(new Listener(e => phases.Add(((StringVar)e).value)));
@@ -733,18 +702,6 @@ public class TechniquesATests
         var card = new GameObject("Mini Card", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CardUIFade));
         Set(card.GetComponent<CardUIFade>(), "m_borderImage", new GameObject("Border"));
         Set(display, "m_deckPrefab", card);
-    }
-
-    /// <summary>The card sprite atlases as the engine loads them from Resources: one sprite per card, plain and bent.</summary>
-    static void CardAtlases()
-    {
-        if (Resources.Load<SpriteAtlas>("Card Sprites") != null) return;
-        var deck = new Cards();
-        deck.FreshDeck(false);
-        Sprite Sprite(Card card) { var sprite = UnityEngine.Sprite.Create(null, default, default); sprite.name = card.spritePath; return sprite; }
-        Resources.Register("Card Sprites", new SpriteAtlas(deck.Select(Sprite).ToArray()));
-        foreach (var card in deck) card.Mark();
-        Resources.Register("Bent Card Sprites", new SpriteAtlas(deck.Select(Sprite).ToArray()));
     }
 
     /// <summary>The dialogue controller the acts ask whether dialogue is showing; none is.</summary>

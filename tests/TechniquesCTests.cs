@@ -433,8 +433,7 @@ public class TechniquesCTests
     [Fact]
     public void TouchResponseShowsAResponseWhereTheScreenIsTouchedOnMobileAndItsCopiesDoNotAnswer()
     {
-        EngineLoop.Reset();
-        StartInput();
+        TestKit.Started();
         var screen = InputSystem.AddDevice<Touchscreen>();
         try
         {

@@ -81,7 +81,6 @@ public class TechniquesDTests
                 Set(s.Act, "m_coinSkeleton", Skeleton(s.Act, "coin", names.Select(f => f.Name).ToArray()));
                 Set(s.Act, "m_pressUIInteraction", RectChild<Interactions.InteractionController>(s.Act, "press UI"));
                 Set(s.Act, "m_pressInteraction", RectChild<Interaction>(s.Act, "press"));
-                if (Fentafen.Localisation.LocalisationManager.Instance == null) TestKit.Asset<Fentafen.Localisation.LocalisationManager>("Localisation Manager");
                 Set(s.Act, "m_sideText", RectChild<Fentafen.Localisation.LocalisedText>(s.Act, "side text"));
                 Set(s.Act, "m_movementSlider", RectChild<UnityEngine.UI.Slider>(s.Act, "slider"));
                 RectParts(s.Act);

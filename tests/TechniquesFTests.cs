@@ -132,23 +132,6 @@ public class TechniquesFTests
         return ui;
     }
 
-    /// <summary>The bent card faces' sprite atlas as the engine loads it from Resources, one sprite a marked card.</summary>
-    static void BentCardSprites()
-    {
-        if (Resources.Load<UnityEngine.U2D.SpriteAtlas>("Bent Card Sprites") != null) return;
-        var deck = new Cards();
-        deck.FreshDeck();
-        var sprites = new List<Sprite>();
-        for (int i = 0; i < deck.Count; i++)
-        {
-            deck[i, false].Mark();
-            var sprite = Sprite.Create(null, new Rect(0f, 0f, 64f, 96f), Vector2.zero);
-            sprite.name = deck[i, false].spritePath;
-            sprites.Add(sprite);
-        }
-        Resources.Register("Bent Card Sprites", new UnityEngine.U2D.SpriteAtlas(sprites.ToArray()));
-    }
-
     [Theory]
     [InlineData(CardValue.Ace, false)]
     [InlineData(CardValue.Two, true)]
@@ -163,7 +146,6 @@ public class TechniquesFTests
             var stage = Play<MarkingHiddenAct>("MarkingHidden", s =>
             {
                 ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
-                BentCardSprites();
                 var settings = Get<MarkingHiddenSettings>(s.Act, "m_markingHiddenSettings");
                 settings.entryAnim = "entry";
                 settings.advanceAnim = "advance";
@@ -282,8 +264,6 @@ public class TechniquesFTests
                 var ui = Child<HandStackUIController>(s.Act, "hand stack UI");
                 ui.gameObject.SetActive(false);
                 Set(s.Act, "m_handStackUI", ui);
-                if (Fentafen.Localisation.LocalisationManager.Instance == null)
-                    Resources.Register("Localisation Manager", ScriptableObject.CreateInstance<Fentafen.Localisation.LocalisationManager>());
                 var count = Child<RequiredActionCountUI>(s.Act, "action count");
                 Parts(count);
                 Set(count, "localisedLabel", Child<Fentafen.Localisation.LocalisedText>(count, "label"));

@@ -12,7 +12,8 @@ static class TestKit
     {
         EngineLoop.Reset();
         Host.Scenes.AddAssets();
-        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
+        foreach (var kind in new[] { RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
+            Host.Boot.RunInitializers(kind);
         Host.Boot.RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
     }
 
