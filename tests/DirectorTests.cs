@@ -217,6 +217,49 @@ public class DirectorTests
     }
 
     [Fact]
+    public void AfterTheHostsStartMusicPlaysACheckpointsSnapshotLoadsBackAndAnAchievementReachesBothStores()
+    {
+        Reset();
+        Host.Scenes.AddAll();
+        Host.Scenes.AddAssets();
+        Host.Boot.Start(Host.Scenes.First);
+        var theme = TestKit.Asset<Fentafen.Audio.MusicTrack>("Theme", ("m_Clip", AudioClip.Create("theme", 441000, 1, 44100, false)));
+        var go = ScriptableObject.CreateInstance<GameEvent>();
+        var after = ScriptableObject.CreateInstance<BoolVar>();
+        var sequence = NewSequence("Tavern");
+        var wait = Dir(sequence, "WaitForSeconds", ("waitDuration", Const(0.5f)));
+        var hold = Dir(sequence, "HoldForEvent", ("continueAfter", go));
+        Chain(wait, Dir(sequence, "Checkpoint"), hold, Dir(sequence, "SetBoolVar", ("var", after), ("value", Const(true))), Dir(sequence, "ExitSequence"));
+        sequence.StartDirection = wait;
+        UnityEngine.SceneManagement.SceneManager.AddScene("tavern", () => Controller(sequence));
+        Fentafen.Audio.AudioManager.Music.Play(theme);
+        UnityEngine.SceneManagement.SceneManager.LoadScene("tavern");
+        EngineLoop.RunSeconds(1f);
+        Assert.Same(theme, Fentafen.Audio.AudioManager.Music.Current);
+        Assert.Same(hold, sequence.CurrentDirection);
+        Assert.True(SaveSystem.FileExists(SaveManager.SnapshotSaveID));
+
+        // Loading the snapshot reloads the scene, resumes the held direction and the music saved with it.
+        Fentafen.Audio.AudioManager.Music.Stop(0f);
+        var loaded = 0;
+        SaveManager.Instance.OnSnapshotLoadComplete += () => loaded++;
+        SaveManager.Instance.Load();
+        EngineLoop.RunSeconds(2f);
+        Assert.Equal(1, loaded);
+        Assert.Same(theme, Fentafen.Audio.AudioManager.Music.Current);
+        Assert.Same(hold, sequence.CurrentDirection);
+        go.Raise();
+        EngineLoop.RunFrame();
+        Assert.True(after.value);
+
+        var achievement = TestKit.Asset<Achievements.Achievement>(null, ("m_ID", 1));
+        TestKit.Make<Achievements.TriggerAchievement>("Award", ("m_Achievement", achievement));
+        EngineLoop.RunFrame();
+        Assert.Equal(new[] { achievement }, SteamManager.Instance.Triggered.ToArray());
+        Assert.Equal(new[] { achievement }, GogGalaxyManager.Instance.Triggered.ToArray());
+    }
+
+    [Fact]
     public void ResumedStartSequenceWaitsForItsResumedSequenceWithoutStartingItAgain()
     {
         Reset();
