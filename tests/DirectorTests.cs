@@ -54,16 +54,12 @@ public class DirectorTests
         return sequence;
     }
 
-    /// <summary>The save manager asset, loadable by its path, saying whether a snapshot is loading.</summary>
+    /// <summary>The host's save manager asset, after the start, saying whether a snapshot is loading.</summary>
     static SaveManager Saves(bool loadingSnapshot)
     {
-        var saves = ScriptableObject.CreateInstance<SaveManager>();
-        foreach (var flag in new[] { "m_IsSaving", "m_IsLoading", "m_IsLoadingSnapshot", "m_IsResumingAfterLoad", "m_IsRecentlyLoaded" })
-            SetField(saves, flag, ScriptableObject.CreateInstance<BoolVar>());
-        SetField(saves, "m_PreventAutoSave", new BoolVar[0]);
-        LoadingSnapshot(saves, loadingSnapshot);
-        Resources.Register("Save Manager", saves);
-        return saves;
+        TestKit.Started();
+        LoadingSnapshot(SaveManager.Instance, loadingSnapshot);
+        return SaveManager.Instance;
     }
 
     static void LoadingSnapshot(SaveManager saves, bool value) =>
@@ -218,6 +214,49 @@ public class DirectorTests
         EngineLoop.RunFrame();
         Assert.True(after.value);
         Assert.False(controller.IsSequenceRunning(sequence));
+    }
+
+    [Fact]
+    public void AfterTheHostsStartMusicPlaysACheckpointsSnapshotLoadsBackAndAnAchievementReachesBothStores()
+    {
+        Reset();
+        Host.Scenes.AddAll();
+        Host.Scenes.AddAssets();
+        Host.Boot.Start(Host.Scenes.First);
+        var theme = TestKit.Asset<Fentafen.Audio.MusicTrack>("Theme", ("m_Clip", AudioClip.Create("theme", 441000, 1, 44100, false)));
+        var go = ScriptableObject.CreateInstance<GameEvent>();
+        var after = ScriptableObject.CreateInstance<BoolVar>();
+        var sequence = NewSequence("Tavern");
+        var wait = Dir(sequence, "WaitForSeconds", ("waitDuration", Const(0.5f)));
+        var hold = Dir(sequence, "HoldForEvent", ("continueAfter", go));
+        Chain(wait, Dir(sequence, "Checkpoint"), hold, Dir(sequence, "SetBoolVar", ("var", after), ("value", Const(true))), Dir(sequence, "ExitSequence"));
+        sequence.StartDirection = wait;
+        UnityEngine.SceneManagement.SceneManager.AddScene("tavern", () => Controller(sequence));
+        Fentafen.Audio.AudioManager.Music.Play(theme);
+        UnityEngine.SceneManagement.SceneManager.LoadScene("tavern");
+        EngineLoop.RunSeconds(1f);
+        Assert.Same(theme, Fentafen.Audio.AudioManager.Music.Current);
+        Assert.Same(hold, sequence.CurrentDirection);
+        Assert.True(SaveSystem.FileExists(SaveManager.SnapshotSaveID));
+
+        // Loading the snapshot reloads the scene, resumes the held direction and the music saved with it.
+        Fentafen.Audio.AudioManager.Music.Stop(0f);
+        var loaded = 0;
+        SaveManager.Instance.OnSnapshotLoadComplete += () => loaded++;
+        SaveManager.Instance.Load();
+        EngineLoop.RunSeconds(2f);
+        Assert.Equal(1, loaded);
+        Assert.Same(theme, Fentafen.Audio.AudioManager.Music.Current);
+        Assert.Same(hold, sequence.CurrentDirection);
+        go.Raise();
+        EngineLoop.RunFrame();
+        Assert.True(after.value);
+
+        var achievement = TestKit.Asset<Achievements.Achievement>(null, ("m_ID", 1));
+        TestKit.Make<Achievements.TriggerAchievement>("Award", ("m_Achievement", achievement));
+        EngineLoop.RunFrame();
+        Assert.Equal(new[] { achievement }, SteamManager.Instance.Triggered.ToArray());
+        Assert.Equal(new[] { achievement }, GogGalaxyManager.Instance.Triggered.ToArray());
     }
 
     [Fact]

@@ -433,8 +433,7 @@ public class TechniquesCTests
     [Fact]
     public void TouchResponseShowsAResponseWhereTheScreenIsTouchedOnMobileAndItsCopiesDoNotAnswer()
     {
-        EngineLoop.Reset();
-        StartInput();
+        TestKit.Started();
         var screen = InputSystem.AddDevice<Touchscreen>();
         var errors = new List<string>();
         Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
