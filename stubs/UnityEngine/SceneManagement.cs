@@ -110,7 +110,8 @@ namespace UnityEngine.SceneManagement
             var scene = new Scene(key);
             foreach (var go in scene.GetRootGameObjects()) Object.DestroyImmediate(go);
             scenes[key].loaded = false;
-            sceneUnloaded?.Invoke(scene);
+            // Scene 0 is the stand-in's untitled scene (objects made before any load); a player has none to report.
+            if (key != 0) sceneUnloaded?.Invoke(scene);
             scenes.Remove(key);
         }
 
