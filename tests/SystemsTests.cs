@@ -81,8 +81,11 @@ public class SystemsTests
         try
         {
             EngineLoop.RunFrame();
+            // A submit made while hidden is the game's: it presses nothing (Win, the first control) once the overlay shows.
+            Tap(UnityEngine.InputSystem.Key.Enter);
             Tap(UnityEngine.InputSystem.Key.F3);
             Assert.Equal(DebugGUI.DebugGUI.States.All, gui.State);
+            Assert.False(win.value);
             Assert.Same(gui, cheats.Owner);
 
             // The cheats' first row is Win then Lose: right moves the focus to Lose, and submit presses it.

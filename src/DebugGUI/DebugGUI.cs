@@ -150,8 +150,10 @@ namespace DebugGUI
 
         protected void OnGUI()
         {
+            // A submit made while hidden was meant for the game, not for a control.
             if (!IsVisible)
             {
+                m_IsSubmitted = false;
                 return;
             }
 
