@@ -120,7 +120,7 @@ namespace UnityEngine
         {
             foreach (var go in Object.FindAll(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null).ToArray())
                 Object.DestroyImmediate(go);
-            foreach (var asset in Object.FindAll(typeof(ScriptableObject))) Object.DestroyImmediate(asset);
+            foreach (var asset in Object.FindAll(typeof(Object))) Object.DestroyImmediate(asset);
             Resources.Clear();
             lock (timers) timers.Clear();
             lock (endOfFrame) endOfFrame.Clear();
