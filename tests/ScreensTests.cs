@@ -33,9 +33,7 @@ public class ScreensTests
     /// The canvas stays inactive while the test fills it, as a scene is loaded before its objects wake; Run wakes it.</summary>
     static Canvas StartUI()
     {
-        EngineLoop.Reset();
-        Host.Scenes.AddAssets();
-        Host.Boot.RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
+        TestKit.Started();
         Add<EventSystem>("EventSystem").gameObject.AddComponent<RegisterUIInput>();
         Add<UIScreenManager>("UIScreenManager");
         var canvas = Add<Canvas>("Canvas");
@@ -393,6 +391,7 @@ public class ScreensTests
         TestKit.Set(button, "m_EmptyContainer", Add<RectTransform>("Empty", toggle).gameObject);
         TestKit.Set(button, "m_OccupiedContainer", Add<RectTransform>("Occupied", toggle).gameObject);
         TestKit.Set(button, "m_CoinsLabel", Add<TMPro.TextMeshProUGUI>("Coins", toggle));
+        TestKit.Set(button, "m_CompletedIndicator", Add<RectTransform>("Completed", toggle).gameObject);
         return button;
     }
 
@@ -406,16 +405,12 @@ public class ScreensTests
         visits.SetValue(tavern, Array.CreateInstance(visits.FieldType.GetElementType(), 0));
         TestKit.Set(map.Data, "m_Locations", new[] { tavern });
         UnityEngine.SceneManagement.SceneManager.AddScene("tavern", () => new GameObject("Tavern"));
-        // A campaign saved in the second slot, as SaveManager writes one; the others empty.
+        // A game finished in the second slot: DoCompletedGame saves its campaign on the host's Save Manager; the others empty.
         for (int slot = 0; slot < SaveSlots.NumSlots; slot++) SaveSlots.DeleteAllFiles(slot);
         SaveSystem.SetSlotID(1);
-        SaveSystem.BeginSave("Campaign.sav");
-        SaveSystem.WriteString("type", "campaign");
-        SaveSystem.WriteLong("timestamp", new DateTime(2026, 12, 1).Ticks);
-        SaveSystem.WriteString("location", "tavern");
-        SaveSystem.WriteInt("visit", 0);
-        SaveSystem.WriteInt("money", 250);
-        SaveSystem.EndSave("Campaign.sav");
+        TestKit.Get<IntVar>(Save.SaveManager.Instance, "m_PlayerMoney").value = 250;
+        TestKit.Make<Save.DoCompletedGame>("Completed", ("m_CompletedGameVar", TestKit.Get<BoolVar>(Save.SaveManager.Instance, "m_CompletedGameVar")),
+            ("m_TotalTimeVar", ScriptableObject.CreateInstance<FloatVar>()), ("m_CompletedTimeVar", ScriptableObject.CreateInstance<FloatVar>()));
         SaveSystem.SetSlotID(0);
         try
         {
@@ -433,6 +428,7 @@ public class ScreensTests
             Assert.True(buttons[1].transform.Find("Occupied").gameObject.activeSelf);
             Assert.True(buttons[0].transform.Find("Empty").gameObject.activeSelf);
             Assert.EndsWith(" 250", buttons[1].GetComponentInChildren<TMPro.TMP_Text>().text);
+            Assert.Equal(new[] { false, true, false }, buttons.Select(b => b.transform.Find("Completed").gameObject.activeSelf));
 
             EventSystem.current.SetSelectedGameObject(buttons[1].gameObject);
             EventSystem.current.Submit();

@@ -71,10 +71,11 @@ public class SystemsTests
     }
 
     [Fact]
-    public void TheOverlayShowsOnItsKeyRunsTheFocusedButtonOnSubmitAndIsShownAgainByANewOverlay()
+    public void TheOverlayShowsOnItsKeyRunsTheFocusedButtonOnSubmitAndANewOverlayKeepsItsStateAndMonitors()
     {
         TestKit.Started();
         PlayerPrefs.SetInt("DebugGUI.State", (int)DebugGUI.DebugGUI.States.Off);
+        PlayerPrefs.SetInt("DebugGUI.FPS", 1);
         var win = TestKit.Asset<BoolVar>();
         var lose = TestKit.Asset<BoolVar>();
         var gui = Overlay(win, lose, out var cheats);
@@ -98,8 +99,14 @@ public class SystemsTests
             gui = Overlay(win, lose, out cheats);
             Assert.True(gui.IsVisible);
             Assert.Same(gui, cheats.Owner);
+            // A monitor switched off, as its menu toggle does, is saved off when the overlay hides, and a new hidden overlay keeps it off.
+            gui.GetComponentInChildren<DebugGUI.FPSMonitor>().gameObject.SetActive(false);
             Tap(UnityEngine.InputSystem.Key.F3);
             Assert.False(gui.IsVisible);
+            Object.DestroyImmediate(gui.gameObject);
+            gui = Overlay(win, lose, out cheats);
+            Tap(UnityEngine.InputSystem.Key.F3);
+            Assert.False(gui.GetComponentInChildren<DebugGUI.FPSMonitor>(true).gameObject.activeSelf);
         }
         finally { UnityEngine.InputSystem.InputSystem.ResetDevice(UnityEngine.InputSystem.Keyboard.current); }
     }

@@ -427,9 +427,11 @@ namespace DebugGUI
             // A stored default of 0 is below m_MinUIScale, so on first run the scale falls through
             // to InitScale.
             m_UIScale = PlayerPrefs.GetFloat("DebugGUI.UIScale", 0);
-            // Assigning through State rather than the field runs InitMonitors, which must fill
-            // m_Monitors before the loop below reads each monitor's saved active flag.
             State = (States)PlayerPrefs.GetInt("DebugGUI.State", (int)States.Off);
+            // The State setter does nothing when the saved state equals the current one, so the
+            // monitors are gathered here, after it, before the loop below reads each one's saved
+            // active flag.
+            InitMonitors();
 
             foreach (var monitor in m_Monitors)
             {
