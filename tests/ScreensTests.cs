@@ -468,17 +468,26 @@ public class ScreensTests
         Assert.Null(UIScreenManager.Instance.CurrentScreen);
     }
 
-    /// <summary>A map node at <paramref name="x"/> for a location whose first visit is unlocked.</summary>
-    static MapLocationUI MapNode(float x)
+    /// <summary>A location whose first visit is unlocked, with a minimum bet of 10, played in <paramref name="scene"/>.</summary>
+    static MapLocation Location(string scene = null)
     {
         var location = TestKit.Asset<MapLocation>();
         var visits = typeof(MapLocation).GetField("m_Visits", BindingFlags.Instance | BindingFlags.NonPublic);
         var visit = Activator.CreateInstance(visits.FieldType.GetElementType(), true);
+        Host.Scenes.Loaded(visit);
         TestKit.Set(visit, "Unlocked", TechniqueKit.Bool(true));
         TestKit.Set(visit, "MinimumBet", TechniqueKit.Int(10));
+        TestKit.Set(visit, "MainScene", scene);
         var array = Array.CreateInstance(visit.GetType(), 1);
         array.SetValue(visit, 0);
         visits.SetValue(location, array);
+        return location;
+    }
+
+    /// <summary>A map node at <paramref name="x"/> for a location whose first visit is unlocked.</summary>
+    static MapLocationUI MapNode(float x)
+    {
+        var location = Location();
         var go = new GameObject("Node " + x);
         go.SetActive(false);
         go.transform.position = new Vector3(x, 0f, 0f);
@@ -526,6 +535,68 @@ public class ScreensTests
         {
             InputSystem.RemoveDevice(pad);
             ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.MouseAndKeyboard);
+        }
+    }
+
+    /// <summary>The map screen's scene as it is saved: the screen, its cursor, one marker for <paramref name="location"/>, and the status panel with its travel button.</summary>
+    static void MapScene(MapLocation location)
+    {
+        var root = new GameObject("Map Screen");
+        root.SetActive(false);
+        var group = Add<UIToggleGroup>("Locations", root.transform);
+        var marker = Add<MapUI.MapLocationMarker>("Marker", group);
+        TestKit.Set(marker, "m_Location", location);
+        TestKit.Set(marker, "m_Toggleable", marker.gameObject.AddComponent<UIToggleable>());
+        var cursor = Add<MapUI.MapCursor>("Cursor", root.transform);
+        foreach (var field in new[] { "m_Container", "m_MapContainer", "m_CursorLocation", "m_NormalCursor", "m_LockingCursor" }) TestKit.Set(cursor, field, Add<RectTransform>(field, cursor));
+        var status = Add<MapUI.MapStatusPanel>("Status", root.transform);
+        var shown = Add<UIShowable>("Panel", status);
+        Loaded(shown.GetComponent<UIAnimations>());
+        TestKit.Set(status, "m_Panel", shown);
+        TestKit.Set(status, "m_TravelButton", Button("Travel", status));
+        TestKit.Set(status, "m_Portraits", new MapUI.MapPortrait[0]);
+        TestKit.Set(status, "m_PlayerMoney", TestKit.Get<IntVar>(Save.SaveManager.Instance, "m_PlayerMoney"));
+        var screen = root.AddComponent<MapUI.MapScreen>();
+        TestKit.Set(screen, "m_StatusPanel", status);
+        TestKit.Set(screen, "m_Cursor", cursor);
+        TestKit.Set(screen, "m_LocationGroup", group);
+        TestKit.Set(screen, "m_LastLocation", TestKit.Get<MapLocationVar>(MapManager.Instance, "m_LastLocation"));
+        TestKit.Set(screen, "m_PlayerMoney", TestKit.Get<IntVar>(Save.SaveManager.Instance, "m_PlayerMoney"));
+        foreach (var t in root.GetComponentsInChildren<Transform>(true)) TestKit.Loaded(t.gameObject);
+        root.SetActive(true);
+    }
+
+    [Fact]
+    public void Map_TravelOnTheStatusPanelLoadsTheVisitsSceneAndTheMapSceneUnloadsWithNoError()
+    {
+        TestKit.Started();
+        var destination = Location("tavern");
+        MapManager.Instance.State.SetLastLocation(destination, 0);
+        TestKit.Get<IntVar>(Save.SaveManager.Instance, "m_PlayerMoney").value = 10;
+        UnityEngine.SceneManagement.SceneManager.AddScene("map", () => MapScene(destination));
+        UnityEngine.SceneManagement.SceneManager.AddScene("tavern", () => new GameObject("Tavern"));
+        var errors = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+        Application.logMessageReceived += log;
+        try
+        {
+            UnityEngine.SceneManagement.SceneManager.LoadScene("map");
+            EngineLoop.RunSeconds(1f);
+            Assert.Same(destination, UnityEngine.Object.FindObjectOfType<MapUI.MapStatusPanel>().Location);
+
+            // Travel (Enter) presses the panel's travel button; the visit's scene replaces the map's.
+            Keyboard.current.Press(Key.Enter);
+            EngineLoop.RunFrame();
+            Keyboard.current.Release(Key.Enter);
+            EngineLoop.RunSeconds(1f);
+            Assert.Equal("tavern", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<MapUI.MapStatusPanel>());
+            Assert.Empty(errors);
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+            InputSystem.ResetDevice(Keyboard.current);
         }
     }
 }

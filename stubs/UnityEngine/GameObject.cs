@@ -137,10 +137,18 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag) => FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.tag == tag).ToArray();
         public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
 
+        /// <summary>As the engine destroys a hierarchy: OnDisable for all of it first, then OnDestroy, each parent before its children, components in their order.</summary>
         internal override void OnDestroyInternal()
         {
-            foreach (Transform child in transform.Cast<Transform>().ToArray()) child.gameObject.OnDestroyInternal();
-            foreach (var c in components.ToArray()) Lifecycle.DestroyComponent(c, activeInHierarchy);
+            var hierarchy = transform.SelfAndDescendants().Select(t => t.gameObject).ToArray();
+            foreach (var go in hierarchy)
+                foreach (var mb in go.components.OfType<MonoBehaviour>().ToArray()) Lifecycle.Disable(mb);
+            foreach (var go in hierarchy) go.DestroyOwn();
+        }
+
+        void DestroyOwn()
+        {
+            foreach (var c in components.ToArray()) Lifecycle.DestroyComponent(c, false);
             if (transform.parent != null) transform.SetParentSilently(null);
             base.OnDestroyInternal();
         }
