@@ -541,6 +541,7 @@ public class ScreensTests
     /// <summary>The map screen's scene as it is saved: the screen, its cursor, one marker for <paramref name="location"/>, and the status panel with its travel button.</summary>
     static void MapScene(MapLocation location)
     {
+        var money = TestKit.Get<IntVar>(Save.SaveManager.Instance, "m_PlayerMoney");
         var root = new GameObject("Map Screen");
         root.SetActive(false);
         var group = Add<UIToggleGroup>("Locations", root.transform);
@@ -555,13 +556,13 @@ public class ScreensTests
         TestKit.Set(status, "m_Panel", shown);
         TestKit.Set(status, "m_TravelButton", Button("Travel", status));
         TestKit.Set(status, "m_Portraits", new MapUI.MapPortrait[0]);
-        TestKit.Set(status, "m_PlayerMoney", TestKit.Get<IntVar>(Save.SaveManager.Instance, "m_PlayerMoney"));
+        TestKit.Set(status, "m_PlayerMoney", money);
         var screen = root.AddComponent<MapUI.MapScreen>();
         TestKit.Set(screen, "m_StatusPanel", status);
         TestKit.Set(screen, "m_Cursor", cursor);
         TestKit.Set(screen, "m_LocationGroup", group);
         TestKit.Set(screen, "m_LastLocation", TestKit.Get<MapLocationVar>(MapManager.Instance, "m_LastLocation"));
-        TestKit.Set(screen, "m_PlayerMoney", TestKit.Get<IntVar>(Save.SaveManager.Instance, "m_PlayerMoney"));
+        TestKit.Set(screen, "m_PlayerMoney", money);
         foreach (var t in root.GetComponentsInChildren<Transform>(true)) TestKit.Loaded(t.gameObject);
         root.SetActive(true);
     }
@@ -576,8 +577,7 @@ public class ScreensTests
         UnityEngine.SceneManagement.SceneManager.AddScene("map", () => MapScene(destination));
         UnityEngine.SceneManagement.SceneManager.AddScene("tavern", () => new GameObject("Tavern"));
         var errors = new System.Collections.Generic.List<string>();
-        Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
-        Application.logMessageReceived += log;
+        var log = TestKit.CollectErrors(errors);
         try
         {
             UnityEngine.SceneManagement.SceneManager.LoadScene("map");

@@ -436,8 +436,7 @@ public class TechniquesCTests
         TestKit.Started();
         var screen = InputSystem.AddDevice<Touchscreen>();
         var errors = new List<string>();
-        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
-        Application.logMessageReceived += log;
+        var log = TestKit.CollectErrors(errors);
         try
         {
             ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Mobile);

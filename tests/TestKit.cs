@@ -39,6 +39,14 @@ static class TestKit
         return go;
     }
 
+    /// <summary>Adds each error and exception logged from now on to <paramref name="errors"/>; returns the listener, for the test to remove.</summary>
+    public static Application.LogCallback CollectErrors(System.Collections.Generic.List<string> errors)
+    {
+        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+        Application.logMessageReceived += log;
+        return log;
+    }
+
     public static void Set(object target, string field, object value) => Host.Scenes.Set(target, field, value);
 
     public static T Get<T>(object target, string field)
