@@ -220,6 +220,7 @@ public class Actor : MonoBehaviour
     {
         m_Chair.Ref()?.Deoccupy();
         MeshRenderer.sortingOrder = defaultSortingOrder;
+        if (ChairSkin != null)
         foreach (var attachment in ChairSkin.Attachments)
         {
             SkeletonAnim.skeleton.Skin.RemoveAttachment(attachment.Key.SlotIndex, attachment.Key.Name);
@@ -285,6 +286,8 @@ public class Actor : MonoBehaviour
 
         m_StateQueue.Enqueue(loop ? ActorStateLibrary.CustomLoop : ActorStateLibrary.Custom);
         m_StateQueue.Enqueue(m_StateBeforeCustom);
+        if (m_StateBeforeCustom.isMoving || m_StateBeforeCustom == ActorStateLibrary.StandingUp) m_StateQueue.Enqueue(ActorStateLibrary.Idle);
+        else if (m_StateBeforeCustom == ActorStateLibrary.SittingDown) m_StateQueue.Enqueue(ActorStateLibrary.SittingIdle);
         NextState();
     }
     
@@ -556,8 +559,8 @@ public class Actor : MonoBehaviour
         Chair = DeserialiseZoneChair(saveData.ChairID);
         m_StateBeforeCustom = DeserialiseActorState(saveData.StateBeforeCustom);
 
-        // Throws if the saved queue is null, because SerialiseActorStateQueue writes null for an
-        // empty queue.
+        // SerialiseActorStateQueue writes null for an empty queue, which JsonUtility saves as an
+        // empty list.
         DeserialiseActorStateQueue(m_StateQueue, saveData.StateQueue);
 
         if(SkeletonAnim.skeleton != null)
@@ -758,14 +761,14 @@ public class Actor : MonoBehaviour
     private ActorState m_StateBeforeCustom;
     private Skin m_ChairSkin;
     /// <summary>
-    /// Lazily found from the chair's skin name and then cached. The cache is never cleared, so a
-    /// later chair keeps the first chair's skin.
+    /// Lazily found from the chair's skin name and then cached. The cache is looked up again when
+    /// the chair's skin name differs from the cached skin.
     /// </summary>
     private Skin ChairSkin
     {
         get
         {
-            if (m_ChairSkin == null && m_Chair != null)
+            if (m_Chair != null && (m_ChairSkin == null || m_ChairSkin.Name != m_Chair.skin))
             {
                 m_ChairSkin = SkeletonAnim.Ref()?.skeleton?.Data?.FindSkin(m_Chair.skin);
             }
@@ -992,6 +995,7 @@ public class Actor : MonoBehaviour
     /// </summary>
     private void PerformHiddenBehaviour()
     {
+        m_StateQueue.Clear();
         m_StateQueue.Enqueue(ActorStateLibrary.ExitHidden);
         m_StateQueue.Enqueue(ActorStateLibrary.Idle);
     }
@@ -1345,6 +1349,7 @@ public class Actor : MonoBehaviour
                 yield return new WaitForSpineAnimationComplete(stopTalkTrackEntry, true);
             }
             
+            m_CurrentAnimCollection = null;
             PerformStateBehaviour();
         }
 
