@@ -42,6 +42,7 @@ public class BabyFalseShuffleAct : Technique, IGameEventListener
 	private bool m_endAnimationPlayed;
 	private Skin m_playerSkin;
 	private Coroutine m_shuffleSequence;
+	private Coroutine m_shuffleMove;
 
 	// Skins
 	private readonly string[] m_leftSlotName =
@@ -338,12 +339,14 @@ public class BabyFalseShuffleAct : Technique, IGameEventListener
 
 			if (packShuffle)
 			{
-				yield return StartCoroutine(PackCardShuffle());
+				m_shuffleMove = StartCoroutine(PackCardShuffle());
+				yield return m_shuffleMove;
 			}
 
 			if (singleShuffle)
 			{
-				yield return StartCoroutine(SingleCardShuffle());
+				m_shuffleMove = StartCoroutine(SingleCardShuffle());
+				yield return m_shuffleMove;
 			}
 
 			// Stops after the deck is used up or an alternate drop animation has played;
@@ -375,6 +378,12 @@ public class BabyFalseShuffleAct : Technique, IGameEventListener
 		{
 			StopCoroutine(m_shuffleSequence);
 			m_shuffleSequence = null;
+		}
+
+		if (m_shuffleMove != null)
+		{
+			StopCoroutine(m_shuffleMove);
+			m_shuffleMove = null;
 		}
 
 		m_input.Deactivate();
