@@ -122,10 +122,8 @@ public class BufferedFileSystem
     {
         if (m_HasChanges)
         {
-            // The flag is cleared before the write, so a failed write is not retried until the
-            // next change.
-            m_HasChanges = false;
-            WriteToPhysical();
+            // The flag stays set when the write fails, so the next commit retries it.
+            m_HasChanges = !WriteToPhysical();
         }
     }
 
