@@ -426,8 +426,7 @@ public class Card
             bend = data.Bend;
             this._daubMark = data.DaubMark;
             this.cardState = data.CardState;
-            // The cached sprite is not cleared here, so a sprite read before loading stays as it
-            // was.
+            // The cached sprite is cleared below, so it is looked up again for the loaded data.
             this.markedPoints = data.PaintMarking;
         }
         else
@@ -438,6 +437,7 @@ public class Card
             this.cardState = CardState.None;
             this.markedPoints = CardMarkingData.Points.None;
         }
+        _sprite = null;
         SyncName();
     }
 }
