@@ -76,6 +76,14 @@ public class CardUI : MonoBehaviour {
         // A duration of exactly 0 sets alpha at once; otherwise any running fade is stopped and
         // replaced.
         if (duration == 0f) {
+            if (m_fade != null) {
+                StopCoroutine(m_fade);
+                m_fade = null;
+            }
+            foreach (Tween tween in m_ongoingTweens) {
+                tween.Kill();
+            }
+            m_ongoingTweens.Clear();
             cardRenderer.color = cardRenderer.color.NewAlpha(opacity);
             feedbackRenderer.color = feedbackRenderer.color.NewAlpha(opacity);
         }
