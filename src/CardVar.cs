@@ -17,7 +17,12 @@ public class CardVar : GenericVar<Card, CardVar, CardFunc, CardRef>
 
     public override void OnLoadComplete(string saveData)
     {
-        // Loads into the existing value, which must already be set.
+        // An empty string restores a null card; otherwise loads into the existing value, which must already be set.
+        if (string.IsNullOrEmpty(saveData))
+        {
+            value = null;
+            return;
+        }
         value.Deserialise(saveData);
     }
 }
