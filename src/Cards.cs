@@ -736,8 +736,8 @@ public class Cards : ICollection<Card>
 				{
 					Card card = cards.value[i];
 					// Only court cards and Aces are ranked. Once a number card is held, it is
-					// never replaced. If no card is painted, heldCard stays null and reading its
-					// value throws.
+					// never replaced. If no card is painted, heldCard stays null and None is
+					// returned.
 					if (heldCard.value == CardValue.Jack)
 					{
 						if (card.value == CardValue.Queen || card.value == CardValue.King || card.value == CardValue.Ace)
@@ -760,7 +760,7 @@ public class Cards : ICollection<Card>
 					break;
 			}
 
-		return heldCard.value;
+		return heldCard?.value ?? CardValue.None;
 	}
 
 	[ExposedFunction("Cards/Has Duplicates", "Cards/Deck/Has Duplicates")]
