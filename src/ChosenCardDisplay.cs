@@ -116,13 +116,17 @@ public class ChosenCardDisplay : MonoBehaviour
     /// </summary>
     private IEnumerator ClearCardsSmoothly() {
         if (m_spawnedObjects.Count > 0) {
-            foreach (GameObject card in m_spawnedObjects) {
+            List<GameObject> fading = new List<GameObject>(m_spawnedObjects);
+            m_spawnedObjects.Clear();
+            foreach (GameObject card in fading) {
                 card.GetComponent<Image>().DOFade(0f, 0.5f);
             }
 
             yield return new WaitForSeconds(0.5f);
 
-            DestroyCards();
+            foreach (GameObject card in fading) {
+                Destroy(card);
+            }
         }
     }
 
