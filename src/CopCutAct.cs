@@ -141,9 +141,9 @@ public class CopCutAct : Technique
         {
             while (true)
             {
-                // AnimationTime starts at zero, so with a freshly set track this check passes on
-                // the first frame.
-                if (track.AnimationTime < m_settings.m_rhythmSignalDuration - 0.1f)
+                // Waits until the rest of the clip is shorter than the signal window less 0.1 s,
+                // so the window closes just after the clip ends.
+                if (track.AnimationEnd - track.AnimationTime < m_settings.m_rhythmSignalDuration - 0.1f)
                     break;
                 yield return null;
             }
