@@ -600,7 +600,7 @@ public class CutNullifyCrimpAct : Technique {
         // straightened skin starts empty.
         if (m_deckAnim_01.Skeleton.Skin.Attachments.Count > 0) {
             var attachments = m_deckAnim_01.Skeleton.Skin.Attachments;
-            foreach (var attach in attachments) {
+            foreach (var attach in attachments.ToList()) {
                 m_deckAnim_01.Skeleton.Skin.RemoveAttachment(attach.Key.SlotIndex, attach.Value.Name);
             }
             attachments.Clear();
@@ -623,7 +623,7 @@ public class CutNullifyCrimpAct : Technique {
 
         if (m_deckAnim_01.Skeleton.Skin.Attachments.Count > 0) {
             var attachments = m_deckAnim_01.Skeleton.Skin.Attachments;
-            foreach (var attach in attachments) {
+            foreach (var attach in attachments.ToList()) {
                 m_deckAnim_01.Skeleton.Skin.RemoveAttachment(attach.Key.SlotIndex, attach.Value.Name);
             }
             attachments.Clear();
@@ -668,7 +668,7 @@ public class CutNullifyCrimpAct : Technique {
         var topSKel = m_deckAnim_02.Skeleton;
         if (topSKel.Skin.Attachments.Count > 0) {
             var attachments = topSKel.Skin.Attachments;
-            foreach (var attach in attachments) {
+            foreach (var attach in attachments.ToList()) {
                 topSKel.Skin.RemoveAttachment(attach.Key.SlotIndex, attach.Value.Name);
             }
             attachments.Clear();
@@ -778,7 +778,7 @@ public class CutNullifyCrimpAct : Technique {
 
         if (topSkeleton.Skin.Attachments.Count > 0) {
             var attachments = topSkeleton.Skin.Attachments;
-            foreach (var attach in attachments) {
+            foreach (var attach in attachments.ToList()) {
                 topSkeleton.Skin.RemoveAttachment(attach.Key.SlotIndex, attach.Value.Name);
             }
             attachments.Clear();
@@ -786,7 +786,7 @@ public class CutNullifyCrimpAct : Technique {
 
         if (bottomSkeleton.Skin.Attachments.Count > 0) {
             var attachments = bottomSkeleton.Skin.Attachments;
-            foreach (var attach in attachments) {
+            foreach (var attach in attachments.ToList()) {
                 bottomSkeleton.Skin.RemoveAttachment(attach.Key.SlotIndex, attach.Value.Name);
             }
             attachments.Clear();
