@@ -216,6 +216,9 @@ public class CuttingMarkedAct : Technique
     private void OnEnterComplete(TrackEntry trackentry)
     {
         isPlaying = true;
+        m_hasCut = false;
+        touchInteraction.Deactivate();
+        touchInteraction.Activate(InteractionType.None, false, false, false);
         m_showControllerInputInstruction = m_controllerInputDevice;
         thumbEntry = thumbAnimState.SetAnimation(0, m_settings.selectAnim, true);
         handEntry = handAnimState.SetAnimation(0, m_settings.selectAnim, true);
@@ -327,11 +330,11 @@ public class CuttingMarkedAct : Technique
         cardsAnimState.SetAnimation(0, m_settings.cutAnim[cutPosition], false).Complete += CutComplete;
 
         //Get the card index based on the cut animation, prioritize marked cards
-        cardIndex = (cutPosition) * 4 + Random.Range(0, 4);
+        cardIndex = Mathf.Min((cutPosition) * 4 + Random.Range(0, 4), cards.Count - 1);
         for (int i = 0; i < 4; i++)
         {
             var index = (cutPosition) * 4 + i;
-            if (!cards[index].isMarked)
+            if (index >= cards.Count || !cards[index].isMarked)
                 continue;
 
             cardIndex = index;
