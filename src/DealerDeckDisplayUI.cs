@@ -34,7 +34,7 @@ public class DealerDeckDisplayUI : MonoBehaviour
         ClearExistingList();
         m_cardList = new List<GameObject>();
         m_offset = 0;
-       
+        m_yOffset = 0;
     }
 
     /// <summary>
