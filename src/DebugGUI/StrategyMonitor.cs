@@ -109,6 +109,6 @@ namespace DebugGUI
         /// <summary>
         /// Re-evaluated on every access, so toggling m_ShowAll takes effect on the same frame.
         /// </summary>
-        private IEnumerable<Strategy> VisibleStrategies => m_ShowAll ? m_StrategyManager.AllStrategies : m_StrategyManager.AllStrategies.Where(s => !s.disableInFreeplay);
+        private IEnumerable<Strategy> VisibleStrategies => m_ShowAll ? m_StrategyManager.AllStrategies : m_StrategyManager.AllStrategies.Where(s => s == null || !s.disableInFreeplay);
     }
 }
