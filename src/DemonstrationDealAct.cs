@@ -99,6 +99,8 @@ public class DemonstrationDealAct : Technique
     public void Run(Cards deck, int handsToDeal, int cardsToDeal)
     {
         this.enabled = true;
+        if (m_takenCards.Count > 0)
+            m_takenCards.DealTo(m_deck, m_takenCards.Count);
         m_deck = deck;
         m_handsToDeal = handsToDeal;
         m_cardsToDeal = cardsToDeal;
