@@ -558,7 +558,7 @@ public class DialogueAct : DialogueUIBehaviour
         if (m_TalkerName != prevTalkerName || m_Variation != prevVariation)
         {
             SoundEffect sfx = talker.Ref()?.GetSpeakSfx(m_Variation);
-            Vector3? pos = talker.actor.Ref()?.value.Ref()?.transform.position;
+            Vector3? pos = talker.Ref()?.actor.Ref()?.value.Ref()?.transform.position;
             sfx.Ref()?.Play(pos);
         }
 
