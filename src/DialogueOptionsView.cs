@@ -83,6 +83,9 @@ public class DialogueOptionsView : MonoBehaviour {
   public void SetNumOptions(int count) {
     while (m_Buttons.Count < count) {
       DialogueOptionUI copy = Instantiate(m_Buttons[0], m_Buttons[0].transform.parent, false);
+      int buttonID = m_Buttons.Count;
+      copy.Selected += b => Button_Selected(b.gameObject);
+      copy.Clicked += (response, textID) => Button_Clicked(buttonID, response, textID);
       m_Buttons.Add(copy);
     }
 
