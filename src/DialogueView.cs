@@ -125,7 +125,7 @@ public class DialogueView : MonoBehaviour
     else {
       m_LocalisedNameText.Ref()?.SetText(talker.Ref()?.characterName, null);
       if (m_NameText != null) {
-        m_NameText.color = talker.nameColour;
+        m_NameText.color = talker.Ref()?.nameColour ?? m_NameText.color;
         m_NameText.gameObject.SetActive(true);
       }
       m_NameImage.Ref()?.gameObject.SetActive(false);
@@ -203,8 +203,8 @@ public class DialogueView : MonoBehaviour
 
     if (WaitUntilFullyShown) {
       // Wait until fully shown - but also, make sure we see it
-      if (!IsFullyShown) {
-        // Yields one frame only once, not until fully shown.
+      while (m_Showable != null && !IsFullyShown) {
+        // Yields each frame until fully shown.
         yield return null;
       }
 
