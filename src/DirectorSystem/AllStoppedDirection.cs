@@ -20,7 +20,7 @@ namespace DirectorSystem
 			if(directionsToRun == null)
 			{
 				Debug.LogWarning($"AllStoppedDirection {this.name} stopping immediately as no directionsToRun.", this);
-				Stop();
+				base.Stop();
 				return;
 			}
 
@@ -67,6 +67,8 @@ namespace DirectorSystem
 					direction.Stop();
 				}
 			}
+			// With no children left to report back, completion is reported here.
+			if(directionsStillRunning.Count == 0) base.Stop();
 		}
 
 		public void DirectionComplete(Direction direction)
