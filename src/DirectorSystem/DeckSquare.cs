@@ -9,7 +9,7 @@ namespace DirectorSystem {
 
         [HideInInspector, SerializeField]
         GameEvent finishedTechnique       = default;
-        [SerializeReference]
+        [SerializeField]
         bool OnlyInjogExplanation         = default;
         [SerializeField]
         bool      continueImmediately     = false;
