@@ -79,8 +79,9 @@ namespace DirectorSystem
 		/// <param name="direction">Optional direction to override the start of the sequence</param>
 		public void StartSequence( Sequence sequence, Direction direction = null )
 		{
-			// There is no check for a duplicate, so starting an already running sequence adds it a
-			// second time. A single StopSequence then removes only one entry.
+			// A sequence that is already running is left as it is, so it is never added a second
+			// time.
+			if ( m_RunningSequences.Contains( sequence ) ) return;
 			m_RunningSequences.Add( sequence );
 			// Running the sequence is only noted during Update. This adds it to the pending queue
 			// so it is advanced later in the same frame.
@@ -119,9 +120,8 @@ namespace DirectorSystem
 		public void ResumeDirections( IReadOnlyList<Direction> directions )
 		{
 			if ( directions == null ) return;
-			// This dereferences every direction's Sequence before the null check below, so a null
-			// entry fails here first.
-			Debug.Log( $"[DirectorController] ResumeDirections: {String.Join( ", ", directions.Select( d => $"{d.Sequence.name}:{d.name}" ) )}" );
+			// A null entry is logged as "null" here and skipped by the check below.
+			Debug.Log( $"[DirectorController] ResumeDirections: {String.Join( ", ", directions.Select( d => d == null ? "null" : $"{d.Sequence.name}:{d.name}" ) )}" );
 			foreach ( var direction in directions )
 			{
 				if ( direction != null )
