@@ -54,8 +54,8 @@ namespace DirectorSystem {
             for(int i=0; i < cards.value.Count; ++i) {
                 if (!cards.value[i].isBentBackwards && !cards.value[i].isBentForwards)
                 {
-                    unbentCards.Add(cards.value.Take(i));
-                    // Take shifts the deck down, so the next card is skipped after each take.
+                    unbentCards.Add(cards.value.Take(i--));
+                    // Take shifts the deck down, so i steps back to revisit the shifted card.
                     if (unbentCards.Count >= unbentCount) break;
                 }
             }
