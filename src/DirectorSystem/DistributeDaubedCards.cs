@@ -75,8 +75,8 @@ namespace DirectorSystem
 
             daubedCards.Shuffle();
 
-            // Taking daubedCards[0] assumes at least one daubed card was found.
-            Talker daubedTarget = daubedCards[0].isBlackDaubed ? blackTarget.value : redTarget.value;
+            // daubedCards[0] is only read when at least one daubed card was found.
+            Talker daubedTarget = daubedCards.Count == 0 || daubedCards[0].isBlackDaubed ? blackTarget.value : redTarget.value;
 
             // Adding numController first keeps the modulo non-negative if the position is below
             // zero.
@@ -97,7 +97,7 @@ namespace DirectorSystem
             {
                 if (!cards.value[i].isBlackDaubed && !cards.value[i].isRedDaubed)
                 {
-                    undaubedCards.Add(cards.value.Take(i));
+                    undaubedCards.Add(cards.value.Take(i--));
                     if (undaubedCards.Count >= undaubedCardsNeededRemaining) break;
                 }
             }
