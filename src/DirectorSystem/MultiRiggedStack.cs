@@ -67,9 +67,9 @@ namespace DirectorSystem
                     // The constraint reads rigCard, so it must be set before constraint.value is
                     // tested.
                     rigCard.value = refDeck[deckIndex, false];
-                    // Compares this constraint's count to the number of slots; rigPositionIndex is
-                    // not checked, so the combined counts must fit within countToDeal.
-                    if (rigCount < rigPositions.Count && constraint.constraint.value)
+                    // Compares the shared slot index to the number of slots, so once every slot is
+                    // used no further cards are stacked.
+                    if (rigPositionIndex < rigPositions.Count && constraint.constraint.value)
                     {
                         Debug.Log($"[{nameof(MultiRiggedStack)}:{name}] - Stacking {refDeck[deckIndex, false]} at rigIndex = #{rigCount} | rigPosition = {rigPositions[rigPositionIndex]}");
                         int newPosition = rigPositions[rigPositionIndex];
