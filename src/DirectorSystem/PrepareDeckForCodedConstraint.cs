@@ -38,9 +38,9 @@ namespace DirectorSystem
                 {
                     if (!oppCardConstraint.IsSatisfiedByCard(deck.value[i, false]))
                     {
-                        // Puts a card that fails the opponent constraint second from the end, so
+                        // Puts a card that fails the opponent constraint at the end, so
                         // that step 5 moves it to the front.
-                        deck.value.SwapCardsAt(i, deck.value.Count - 2);
+                        deck.value.SwapCardsAt(i, deck.value.Count - 1);
                         break;
                     }
                 }
