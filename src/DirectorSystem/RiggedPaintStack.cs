@@ -41,7 +41,7 @@ namespace DirectorSystem {
                 } else {
                     // Any other offset counts back from the end of the list. The result has to
                     // stay within 0 to Count.
-                    cards.Insert((cards.Count-1)-(offset+1), r_card);
+                    cards.Insert(Mathf.Clamp(cards.Count - offset, 0, cards.Count), r_card);
                 }
             }
 
