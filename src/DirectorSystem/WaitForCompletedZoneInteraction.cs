@@ -59,6 +59,7 @@ namespace DirectorSystem
             if (boundZone != null)
             {
                 boundZone.ongoingInteractions--;
+                boundZone = null;
             }
 
             if (constrain)
