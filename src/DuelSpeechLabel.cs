@@ -65,6 +65,7 @@ public class DuelSpeechLabel : ShowableUI
         {
             // Snapping to the start value before tweening makes every pop-in play from 0.5 even if
             // an earlier tween was interrupted.
+            transform.DOKill();
             if (duration > 0.0f)
             {
                 transform.localScale = new Vector3(from, from, 1.0f);
@@ -80,6 +81,7 @@ public class DuelSpeechLabel : ShowableUI
     {
         if (cg != null)
         {
+            cg.DOKill();
             if (duration > 0.0f)
             {
                 cg.alpha = from;
