@@ -218,7 +218,7 @@ public class FalseCutAct : Technique
             // Returns null when no gesture in the settings has this cut type.
             m_requiredGesture = GetGestureForFalseCutType(requiredCut);
         }
-        iconSprite.sprite = m_requiredGesture.icon;
+        iconSprite.sprite = m_requiredGesture != null ? m_requiredGesture.icon : null;
         m_failedGesture = false;
 
         // Trail vertices 0 and 1 both start at the centre. Index 2 is the first slot a selected
@@ -654,7 +654,7 @@ public class FalseCutAct : Technique
             Vector2 currentInput =  new Vector2(m_dpadEastButtonPress ? 1 : (m_dpadWestButtonPress ? -1 : 0), m_dpadNorthButtonPress ? 1 : (m_dpadSouthButtonPress ? -1 : 0));
 
             // Any change in stick, pointer or D-pad input resets the idle timer.
-            if(lastInput != m_inputPosition || lastInput != currentInput)
+            if(lastInput != ((currentInput.magnitude > 0.25f) ? currentInput : m_inputPosition))
             {
                 timer = 0;
             }
