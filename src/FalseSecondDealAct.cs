@@ -864,6 +864,8 @@ public class FalseSecondDealAct : Technique
                         // The extra 0.4 s lets the hands finish turning before the automatic deal.
                         yield return new WaitForSeconds(m_settings.m_rotationSpeed + 0.4f);
 
+                        m_currentDealIndex = index;
+
                         yield return StartCoroutine(AutoDealRoutine(m_cardPlacementPositions[index].originPosition.position));
 
                         if (notFirstAndShouldBreak)
@@ -1608,6 +1610,10 @@ public class FalseSecondDealAct : Technique
         if (!m_previewMode)
         {
             CardTossed(false);
+        }
+        else
+        {
+            m_tableData.value.seats[Mathf.Min(m_currentDealIndex, m_tableData.value.seats.Length - 1)].hand.value.Add(m_takenCard);
         }
         
 
