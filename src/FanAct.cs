@@ -869,10 +869,9 @@ public class FanAct : Technique
 
         if (!m_tutorialMode)
         {
-            // This check uses plain equality on the suit instead of the AND used for the feedback.
-            // When the target holds several flags, as Suit.All does in DebugRun, the attempt can
-            // be marked failed even though the correct feedback was shown.
-            if (m_settings.m_suit.value != m_settings.m_suitToSignal.value || m_settings.m_count.value != m_settings.m_countToSignal.value)
+            // This check uses the same AND on the suit as the feedback, so when the target holds
+            // several flags any one matching suit counts as correct.
+            if ((m_settings.m_suit.value & m_settings.m_suitToSignal.value) == 0 || m_settings.m_count.value != m_settings.m_countToSignal.value)
             {
                 // The failed flag is only ever set here, never cleared, so an earlier failure
                 // stays in place.
