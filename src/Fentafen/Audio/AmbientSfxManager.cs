@@ -110,15 +110,15 @@ namespace Fentafen.Audio
 		}
 
 		/// <summary>
-		/// Re-requesting the current effect does nothing unless a different switch is pending. A
-		/// null effect stops playback.
+		/// Re-requesting the current effect does nothing unless a different switch is pending or
+		/// playback is stopping. A null effect stops playback.
 		/// </summary>
 		public void Play(AmbientEffect effect)
 		{
 			if (effect != null)
 			{
-				// Play if switching from a different current effect, or if there is a next effect.
-				if (m_NextEffect != null || m_CurrentEffect != effect)
+				// Play if switching from a different current effect, if there is a next effect, or if stopping.
+				if (m_NextEffect != null || m_CurrentEffect != effect || m_State == States.Stopping)
 				{
 					m_NextEffect = effect;
 					m_State = States.Switching;
