@@ -34,7 +34,7 @@ namespace Fentafen.Audio
 		public static float LinearToMb(float linear)
 		{
 			// Input below 0.0001 returns -10000.
-			return !(linear < 0.0001f) ? (Mathf.Log(linear, 100.0f) * 20.0f) : -10000.0f;
+			return !(linear < 0.0001f) ? (Mathf.Log10(linear) * 2000.0f) : -10000.0f;
 		}
 
 		/// <summary>
@@ -45,7 +45,7 @@ namespace Fentafen.Audio
 		public static float MbToLinear(float db)
 		{
 			// Inverse of LinearToMb for values above its floor.
-			return Mathf.Pow(100.0f, db / 20.0f);
+			return Mathf.Pow(10.0f, db / 2000.0f);
 		}
 	}
 }
