@@ -61,9 +61,12 @@ public class AudioTests
         Assert.True(drums.isPlaying);
         Assert.Equal(0f, drums.volume);
 
+        // The drums fade in a frame's step at a time and are fully up after about a second.
         music.Intensity = 0.8f;
         EngineLoop.RunFrame();
-        Assert.Equal(1f, drums.volume);
+        Assert.InRange(drums.volume, 0.001f, 0.1f);
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(1f, drums.volume, 4);
         EngineLoop.RunFrame();
         Assert.Equal(0f, Param("Music.Fade"));
     }

@@ -42,12 +42,12 @@ namespace Fentafen.Audio {
             for (int i = 0; i < NumVoices; i++) {
                 var voiceData = m_Voices[i];
                 var source = sources[i];
-                var volume = AudioManager.Music.Intensity >= voiceData.IntensityThreshold ? Volume : 0;
+                var volume = AudioManager.Music.Intensity >= voiceData.IntensityThreshold ? Volume * voiceData.Volume : 0;
 
                 if (!Mathf.Approximately(source.volume, volume)) {
-                    // Time.time is the elapsed game time, so after the first seconds this step
-                    // covers the whole gap and the change lands at once.
-                    source.volume = Mathf.MoveTowards(source.volume, volume, Time.time);
+                    // Time.deltaTime is the frame time, so this step moves the volume gradually
+                    // and the change fades in over several frames.
+                    source.volume = Mathf.MoveTowards(source.volume, volume, Time.deltaTime);
                 }
             }
         }
