@@ -155,9 +155,11 @@ namespace Fentafen.Audio
                     else
                         source.Play();
 
-                    // If GetRandomClip fails the dequeued source is not put back in the pool.
+                    // If GetRandomClip fails the dequeued source is put back in the pool below.
                     return voice.ID;
                 }
+
+                RecycleSource(source);
             }
 
             return 0;
@@ -225,7 +227,7 @@ namespace Fentafen.Audio
                     // Tweens the caller-relative volume through SetVolume, so the ratio to the
                     // clip volume is kept; if the voice has been swept, SetVolume does nothing and
                     // GetVolume reads 0.
-                    DG.Tweening.DOTween.To(() => GetVolume(voiceID), v => SetVolume(voiceID, v), 0F, fadeOutDuration).OnComplete(() => source.Ref()?.Stop());
+                    DG.Tweening.DOTween.To(() => GetVolume(voiceID), v => SetVolume(voiceID, v), 0F, fadeOutDuration).OnComplete(() => { if (m_Voices.ContainsKey(voiceID)) source.Ref()?.Stop(); });
                 }
             }
         }
