@@ -2523,9 +2523,9 @@ public class GathererAltAct : Technique
             m_leftHandAnimState.SetAnimation(0, animations[tracks[0].cardIndex + 1], false);
             for (int i = animations.Length - 2; i > 0; i--)
             {
-                // Plays the reach for the last remaining card's slot rather than for i, so each
-                // step goes straight to the next card.
-                animEntry = m_rightHandAnimState.SetAnimation(0, animations[tracks[tracks.Count - 1].cardIndex + 1], false);
+                // Plays the reach for slot i - 1, counting down; slots the clump does not cover
+                // are passed over with no pickup.
+                animEntry = m_rightHandAnimState.SetAnimation(0, animations[i], false);
                 yield return new WaitForSpineAnimationComplete(animEntry);
 
                 if (i - 1 == tracks[tracks.Count - 1].cardIndex)
@@ -2664,12 +2664,6 @@ public class GathererAltAct : Technique
             m_leftInteraction.Deactivate();
         }
 
-        // The outcome is judged on the deck as it stands now, before the collected cards are added
-        // back. The failure flag is only ever set, never cleared.
-        if (!m_stack.IsSatisfiedBy(m_deck, CardState.None, true) && failedTechniqueVar != null && !failedTechniqueVar.value)
-        {
-            failedTechniqueVar.value = true;
-        }
         StartCoroutine(IEnum());
 
         IEnumerator IEnum()
@@ -2717,6 +2711,13 @@ public class GathererAltAct : Technique
                     : CardState.None;
                 m_collectedCards[i].SetState(newState);
                 m_deck.Add(m_collectedCards[i]);
+            }
+
+            // The outcome is judged on the deck once the collected cards are back on it. The
+            // failure flag is only ever set, never cleared.
+            if (!m_stack.IsSatisfiedBy(m_deck, CardState.None, true) && failedTechniqueVar != null && !failedTechniqueVar.value)
+            {
+                failedTechniqueVar.value = true;
             }
 
             // Marks the spaced target positions as Tracked. For example, position 3, spacing 3 and
