@@ -69,9 +69,11 @@ public class GathererControllerInteractionUI : MonoBehaviour
             m_showIndex += 1;
         }
         
-        // Positions by m_showIndex directly, which only matches the real slot before any Gather
-        // has removed entries.
-        m_selectionIndicator.GetComponent<RectTransform>().position = m_usedSlots[m_showIndex].position;
+        // Maps m_showIndex through m_slotIndex, so only remaining slots are shown.
+        if (m_slotIndex.Count > 0)
+        {
+            m_selectionIndicator.GetComponent<RectTransform>().position = m_usedSlots[m_slotIndex[m_showIndex]].position;
+        }
     }
 
     public void HoverLeft()
@@ -86,7 +88,10 @@ public class GathererControllerInteractionUI : MonoBehaviour
             m_showIndex -= 1;
         }
 
-        m_selectionIndicator.GetComponent<RectTransform>().position = m_usedSlots[m_showIndex].position;
+        if (m_slotIndex.Count > 0)
+        {
+            m_selectionIndicator.GetComponent<RectTransform>().position = m_usedSlots[m_slotIndex[m_showIndex]].position;
+        }
     }
 
     public void Select()
@@ -139,7 +144,7 @@ public class GathererControllerInteractionUI : MonoBehaviour
         // was.
         if (m_slotIndex.Count > 0 && m_showIndex < m_slotIndex.Count)
         {
-            // Unlike the hover methods this maps through m_slotIndex, because positions of
+            // Like the hover methods this maps through m_slotIndex, because positions of
             // gathered slots are gone from the list.
             m_selectionIndicator.GetComponent<RectTransform>().position =
                 m_usedSlots[m_slotIndex[m_showIndex]].position;
