@@ -117,6 +117,11 @@ public class GenerateVarTypeAttribute : Attribute
         contents.AppendLine();
         contents.Append("using System;");
         contents.AppendLine();
+        if (usingNamespace != null)
+        {
+            contents.Append($"using {usingNamespace};");
+            contents.AppendLine();
+        }
         contents.AppendLine();
         contents.Append($"public class {classNamePrefix}VarInit : GenericVarInit{genericTypesStr}" + " { }");
         contents.AppendLine();
