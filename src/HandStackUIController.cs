@@ -178,7 +178,7 @@ public class HandStackUIController : MonoBehaviour
         else
         {
             // determine the portion of the stack each player is responsible for
-            var portion = StackDepth / PlayerCount;
+            var portion = (StackDepth + PlayerCount - 1) / PlayerCount;
             
             // for each player in the Table...
             foreach (var seat in m_table.seats)
@@ -319,7 +319,7 @@ public class HandStackUIController : MonoBehaviour
         if (m_focusSatisfyingSlots && !m_stack.IsSatisfiedBy(cards,CardState.Tracked, fromTop))
         {
             // can we add an extra card and satisfy the stack?
-            var (canAutoSatisfyStack, focussedSlots) = CanOffsettingSatisfyStack(cards, true, m_stack.StackDepth);
+            var (canAutoSatisfyStack, focussedSlots) = CanOffsettingSatisfyStack(cards, fromTop, m_stack.StackDepth);
             if (canAutoSatisfyStack)
             {
                 // set the satisfying cards as focussed
@@ -521,7 +521,7 @@ public class HandStackUIController : MonoBehaviour
         for (int i = 0; i < cards.Count; i++)
         {
             // get the SectionCard to look at
-            if ((cards[i, false].cardState & CardState.Injog) == 0)
+            if ((cards[i, fromTop].cardState & CardState.Injog) == 0)
                 m_refreshCards.Add(cards[i, fromTop]);
         }
 
