@@ -187,8 +187,10 @@ public class HaymowShuffleAct : Technique, IGameEventListener
         // skin is looked up once per run and reused.
         m_playerSkin = SpineSkinSelector.Instance.GetCharacterSkin("Player", m_rightHandSkeleton.Skeleton);
         m_leftHandSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
+        m_leftHandSkeleton.UpdateComplete -= SkinLeftUpdate;
         m_leftHandSkeleton.UpdateComplete += SkinLeftUpdate;
         m_rightHandSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
+        m_rightHandSkeleton.UpdateComplete -= SkinRightUpdate;
         m_rightHandSkeleton.UpdateComplete += SkinRightUpdate;
 
         m_input.Activate();
@@ -249,8 +251,10 @@ public class HaymowShuffleAct : Technique, IGameEventListener
 
         m_playerSkin = SpineSkinSelector.Instance.GetCharacterSkin("Player", m_rightHandSkeleton.Skeleton);
         m_leftHandSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
+        m_leftHandSkeleton.UpdateComplete -= SkinLeftUpdate;
         m_leftHandSkeleton.UpdateComplete += SkinLeftUpdate;
         m_rightHandSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
+        m_rightHandSkeleton.UpdateComplete -= SkinRightUpdate;
         m_rightHandSkeleton.UpdateComplete += SkinRightUpdate;
         m_input.Deactivate();
         m_input.Activate();
@@ -1070,6 +1074,10 @@ public class HaymowShuffleAct : Technique, IGameEventListener
         if (raisedEvent == m_settings.resetTechnique)
         {
             ResetTechnique();
+        }
+        else if (raisedEvent == m_settings.exitTechnique)
+        {
+            EndTechnique();
         }
     }
 
