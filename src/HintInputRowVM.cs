@@ -13,12 +13,24 @@ public class HintInputRowVM : MonoBehaviour
     [SerializeField, FormerlySerializedAs("m_Middle")] private LocalisedText m_Label;
     [SerializeField, FormerlySerializedAs("m_Right")] private LocalisedText m_Input;
 
+    private bool m_CallbacksHooked;
+
     protected void Start()
     {
+        HookCallbacks();
+    }
+
+    private void HookCallbacks()
+    {
+        if (m_CallbacksHooked)
+        {
+            return;
+        }
+        m_CallbacksHooked = true;
+
         if (m_Icon != null)
         {
-            // Hooked in Start, so text set before the first frame passes through without this
-            // processing.
+            // Hooked on first Start or Show, so text set before the first frame is processed too.
             m_Icon.ProcessTextCallback += Text_ProcessLeftText;
         }
 
@@ -35,6 +47,7 @@ public class HintInputRowVM : MonoBehaviour
 
     public void Show(HintUIState.InputRow row)
     {
+        HookCallbacks();
         m_Icon.Ref()?.SetText(row.Icon);
         m_Label.Ref()?.SetText(row.Label);
         m_Input.Ref()?.SetText(row.Input);
