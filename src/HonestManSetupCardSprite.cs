@@ -117,6 +117,12 @@ public class HonestManSetupCardSprite : MonoBehaviour {
 					m_edgeObject = other.gameObject;
 				}
 
+				if (m_spinRoutine != null) {
+					StopCoroutine(m_spinRoutine);
+					m_spinRoutine = null;
+				}
+				m_holder.DOKill();
+
 				// Sends the card back down-left and flips it face down over 0.5 s.
 				m_rb.velocity = -Vector2.one * 1.5f;
 				m_holder.DOLocalRotate(new Vector3(180f, 0f, 0f), 0.5f).SetEase(Ease.InBounce);
