@@ -383,6 +383,9 @@ public class HonestManTrainingAltAct : Technique, IGameEventListener
         int cardLayer = CardLayer(angle, force);
         m_cardSkeleton.GetComponent<MeshRenderer>().sortingOrder = cardLayer == -100 ? 2 : cardLayer;
 
+        m_cardAngle = angle;
+        m_cardForce = force;
+
         // The stick toss power is scaled by m_maxTossForce because stick force is only about 0..1,
         // while pointer power in OnDrag is the raw force.
         m_tossPower = -normPos * m_maxTossForce * force;
