@@ -493,7 +493,7 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 
 		// Whatever cards are left go onto the back of the deck in one drop, so the card index
 		// always ends equal to Count.
-		m_cards.value.ShuffleBackDeck(m_cardIndex, m_cards.value.Count - 1);
+		m_cards.value.ShuffleBackDeck(m_cardIndex, m_cards.value.Count);
 		m_cardIndex = m_cards.value.Count;
 		m_cards.value.cardIndex = m_cardIndex;
 		// Once a cut point has been fixed by an injog, the stack display keeps to it instead of
@@ -850,10 +850,10 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 
 		int bucketIndex = Mathf.CeilToInt(arrayLength *
 				Mathf.InverseLerp(0f, (float)(m_cards.value.Count - 1), (float)(m_cardIndex + randomPack))) - 1;
-		bucketIndex = Mathf.Clamp(bucketIndex, 0, arrayLength - 1);
+		bucketIndex = Mathf.Clamp(bucketIndex, 1, arrayLength - 1);
 		m_leftAnimState.SetAnimation(0, m_settings.m_leftShuffleAnim, false);
-		// bucketIndex - 1 only works while bucketIndex is at least 1. That holds when the pack
-		// ends past the first bucket; at 0 it would index -1.
+		// bucketIndex - 1 only works while bucketIndex is at least 1. The clamp above keeps it
+		// there, so a pack ending in the first bucket uses index 0.
 		m_rightAnimState.SetAnimation(0, m_settings.m_rightShuffleAnim[bucketIndex - 1], false);
 
 		yield return new WaitForSpineEvent(m_rightAnimState, m_settings.m_transferDownEvent);
