@@ -377,8 +377,8 @@ public class InputManager : GameEvent, IGameEventListener
         }
 
         // Cleanup before sync.
-        m_MouseShowUsages.Remove(null);
-        m_MouseHideUsages.Remove(null);
+        m_MouseShowUsages.RemoveWhere(o => o == null);
+        m_MouseHideUsages.RemoveWhere(o => o == null);
 
         // With mouse and keyboard the cursor shows unless some user asks to hide it; with other
         // schemes it hides unless some user asks to show it.
