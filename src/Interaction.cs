@@ -572,6 +572,7 @@ public class Interaction : MonoBehaviour, IGameEventListener
     public void ActivateScrolled(int width = 0, int height = 0, int baseX = 0, int baseY = 0, bool incNegative = false, bool contPress = false)
     {
         Activate(InteractionType.None, _contDrag: contPress);
+        type |= InteractionType.Scrolled;
 
         if (incNegative)
         {
