@@ -113,6 +113,7 @@ internal class InteractionAlternativePressUI : InteractionUI
     {
         StopAllCoroutines();
         m_pulseRoutine = null;
+        m_interaction = null;
         innerCircle.enabled = false;
         controllerInnerCircle.enabled = false;
         outerCircle.enabled = false;
