@@ -28,6 +28,9 @@ internal class InteractionPressUI : InteractionUI
     #region Callbacks
     private void Start()
     {
+        if (m_initialized)
+            return;
+
         innerInitialScale = innerCircle.transform.localScale;
         outerInitialScale = outerCircle.transform.localScale;
         initialInnerSprite = innerCircle.sprite;
@@ -63,6 +66,7 @@ internal class InteractionPressUI : InteractionUI
             initialInnerSprite = innerCircle.sprite;
 
             baseInnerScale = innerInitialScale;
+            m_initialized = true;
         }
 
         innerCircle.transform.DOKill();
