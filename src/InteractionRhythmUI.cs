@@ -362,6 +362,8 @@ internal class InteractionRhythmUI : InteractionUI
             outerCircle.color = initialOuterColor;
         }
 
+        yield return new WaitForSeconds(labelShowTime);
+
         //Set active
         innerCircle.enabled = false;
 
