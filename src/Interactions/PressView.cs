@@ -115,7 +115,7 @@ namespace Interactions
 			if( IsActive )
 			{
 				// Handle button pressed state
-				if( m_IsPressed != Interaction.HasPressed )
+				if( m_IsPressed != Interaction.IsDown )
 				{
 					m_IsPressed = Interaction.IsDown;
 					if( m_IsPressed )
