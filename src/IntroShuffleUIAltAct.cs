@@ -96,12 +96,12 @@ public class IntroShuffleUIAltAct : Technique
     }
 
     /// <summary>
-    /// Resets the inset so the goal panel is back in its resting place if the scene is disabled
-    /// mid-run.
+    /// Puts the goal panel at its resting place, shown when kept shown and off screen otherwise, if
+    /// the scene is disabled mid-run.
     /// </summary>
     protected override void _OnDisable()
     {
-        m_settings.m_handStackUIInset.value = 0;
+        m_settings.m_handStackUIInset.value = m_keepHandStackUIShown ? 0 : -200;
     }
 
     private IEnumerator ToTopUIAndBack()
