@@ -233,7 +233,10 @@ namespace Journal
         private void Sync()
 		{
 			// Page numbers passed on are one-based: the first page is shown as 1 of NumPages.
-			m_Pages.ShowEntry(SelectedEntry, m_PageID + 1, NumPages);
+			if (SelectedInfo != null)
+			{
+				m_Pages.ShowEntry(SelectedEntry, m_PageID + 1, NumPages);
+			}
 
 			m_PrevButton?.SetInteractable(m_PageID > 0);
 			m_NextButton?.SetInteractable(m_PageID < NumPages - 1);
