@@ -173,11 +173,10 @@ public class MapLocation : ScriptableObject
             return false;
         }
 
-        // A visit with no UnavailableIf flags is unavailable whatever its result is, even before
-        // it is played, unless AlwaysAvailable is set.
+        // A visit with no UnavailableIf flags is never unavailable, whatever its result is.
         if (visit.UnavailableIf == MapVisitResult.None)
         {
-            return true;
+            return false;
         }
 
         // Any single shared flag is enough, so UnavailableIf = Won | Lost makes the visit
