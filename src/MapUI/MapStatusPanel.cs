@@ -236,7 +236,7 @@ namespace MapUI
 					// Remove any portrait highlights.
 					foreach (MapPortrait portrait in m_Portraits)
 					{
-						portrait.SetHighlighted(false);
+						portrait?.SetHighlighted(false);
 					}
 
 					// Hide the panel.
