@@ -495,6 +495,14 @@ public class MarkHiddenPaintAct : Technique, IGameEventListener
 	{
 		// Enabling the component and stopping leftover coroutines lets Run restart a session that
 		// is already in progress.
+		// A scheme change since enable swaps the input handlers here, without the disable that
+		// would report the technique finished.
+		if (isActiveAndEnabled && (InputManager.Instance.ActiveScheme == InputManager.Scheme.Gamepad) != m_controllerDeviceInput)
+		{
+			_OnDisable();
+			m_handsSkeleton.UpdateComplete -= UpdateCards;
+			_OnEnable();
+		}
 		enabled = true;
 		StopAllCoroutines();
 
@@ -683,7 +691,7 @@ public class MarkHiddenPaintAct : Technique, IGameEventListener
 			// In the middle of the deck, a skin between the first and the last is chosen in
 			// proportion to the position. The two ends use fixed skins above.
 			int skinIndex =
-				Mathf.RoundToInt((cardsMax - (SELECTED_CARD_INDEX_OFFSET + 1)) / (m_packSkinsInUse.Length - 2)
+				Mathf.RoundToInt((m_packSkinsInUse.Length - 3)
 				                 * Mathf.InverseLerp(SELECTED_CARD_INDEX_OFFSET + 1, cardsMax, cardIndex));
 			outputSkin = m_packSkinsInUse[skinIndex + 1];
 		}
