@@ -369,11 +369,10 @@ public class MarkingHiddenAct : Technique {
         } else if (selected >= max) {
             packSkinName = m_markingHiddenSettings.packSkins[m_markingHiddenSettings.packSkins.Length-1];
         } else {
-            // The int division (max-SelectedCardIndexOffset-1) / (packSkins.Length - 2) truncates
-            // before the InverseLerp scaling, so the pack-skin step is coarse. Example: 52 cards
-            // gives max 48; with 5 pack skins 44/3 = 14, so index runs 0..14 and is added to 1.
-            // Needs at least 3 pack skins or the divisor is zero or negative.
-            int index = Mathf.RoundToInt((max-SelectedCardIndexOffset-1) / (m_markingHiddenSettings.packSkins.Length - 2) *
+            // The InverseLerp fraction is scaled across the middle pack skins. Example: 52 cards
+            // gives max 48; with 5 pack skins index runs 0..2 and is added to 1.
+            // Needs at least 3 pack skins for a middle range to exist.
+            int index = Mathf.RoundToInt((m_markingHiddenSettings.packSkins.Length - 3) *
                                          Mathf.InverseLerp(SelectedCardIndexOffset + 1, max, selected));
             packSkinName = m_markingHiddenSettings.packSkins[index + 1];
         }
