@@ -240,6 +240,7 @@ public class MirrorAct : Technique, IGameEventListener
         }
 
         // Card textures are applied after every skeleton update; this line is reached on each Run.
+        m_cardsSkeleton.UpdateComplete -= UpdateCards;
         m_cardsSkeleton.UpdateComplete += UpdateCards;
         // The loop counter restarts at zero each run.
         if (m_settings.mirrorRotationsVar != null) m_settings.mirrorRotationsVar.value = 0;
@@ -646,6 +647,7 @@ public class MirrorAct : Technique, IGameEventListener
         if (!m_controllerInputDevice) InputManager.Instance.UnregisterMouseVisibility(this);
         suspicionSystem.StopTiming();
         StopAllCoroutines();
+        m_cardsSkeleton.UpdateComplete -= UpdateCards;
         enabled = false;
     }
 
