@@ -77,10 +77,10 @@ public class MoneyDropAct : Technique
 
     /// <summary>
     /// Rounds the curve's Y at the bet amount and shifts it to zero-based: a curve value of 2.4
-    /// rounds to 2 and gives index 1. The upper clamp is Length, one past the last index, so a
-    /// curve value above Length reaches an index that m_betSkin and m_betAnim do not hold.
+    /// rounds to 2 and gives index 1. The upper clamp is the last index of m_betSkin, so a
+    /// curve value above Length still maps to the largest bet skin.
     /// </summary>
-    private int BetAmountToSkinIndex(int betAmount) => Mathf.Clamp(Mathf.RoundToInt(m_settings.m_moneyBetCurve.Evaluate(betAmount)) - 1, 0, m_settings.m_betSkin.Length);
+    private int BetAmountToSkinIndex(int betAmount) => Mathf.Clamp(Mathf.RoundToInt(m_settings.m_moneyBetCurve.Evaluate(betAmount)) - 1, 0, m_settings.m_betSkin.Length - 1);
 
     public void RunResults(bool isOutcomeDesirable, bool isLosingDesirable, bool isLosingSurprise, Talker character)
     {
