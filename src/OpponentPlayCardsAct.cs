@@ -170,12 +170,12 @@ public class OpponentPlayCardsAct : Technique
 
             var skeleton = m_oppSkeleton_04.Skeleton;
 
-            // Each of the four slots gets a consecutive card from the deck, starting at the random
-            // offset.
+            // Each of the four slots gets a consecutive card from the deck, starting three past the
+            // random offset.
             for (int i = 0; i < 4; i++)
             {
                 var attachmentFour = skeleton.Skin.GetAttachment(m_slotName_opp4[i], m_attachmentName_opp4, skeleton);
-                attachmentFour.SetRegion(CardAtlasRegions.diff[m_deck.value[i + randomOffset, false]]);
+                attachmentFour.SetRegion(CardAtlasRegions.diff[m_deck.value[3 + i + randomOffset, false]]);
             }
 
             skeleton.SetSlotsToSetupPose();
