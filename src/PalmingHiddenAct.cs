@@ -137,7 +137,7 @@ public class PalmingHiddenAct : Technique, IGameEventListener
         { "PalmSelect1", "PalmSelect2", "PalmSelect3", "PalmSelect4", "PalmSelect5" };
 
     private readonly string[] m_palmAttachmentNames = new string[5]
-        { "PalmSelect1", "PalmSelect2", "PalmSelect3", "PalmSelect4", "PalmSelect4" };
+        { "PalmSelect1", "PalmSelect2", "PalmSelect3", "PalmSelect4", "PalmSelect5" };
 
     /// <summary>
     /// Pack-edge skins ordered from a full pack to an empty one. UpdateCards picks one by scroll
@@ -681,11 +681,10 @@ public class PalmingHiddenAct : Technique, IGameEventListener
         else
         {
             // Between the two ends, the selection is scaled onto the middle skins 1..Length-2.
-            var normalisedTotalIndex1 = indexOffset - (SELECTED_CARD_INDEX_OFFSET + 1);
             // Example: 52 cards gives indexOffset 48; with 5 skins and selected index 26, this is
-            // 44 / 3 * InverseLerp(4, 48, 26) = 14 * 0.5 = 7.
-            var palm = Mathf.RoundToInt(normalisedTotalIndex1
-                / (m_packSkinsInUse.Length - 2) * Mathf.InverseLerp(4, indexOffset, selcardindex));
+            // (5 - 3) * InverseLerp(4, 48, 26) = 2 * 0.5 = 1.
+            var palm = Mathf.RoundToInt((m_packSkinsInUse.Length - 3)
+                * Mathf.InverseLerp(4, indexOffset, selcardindex));
             newSkinName = m_packSkinsInUse[palm + 1];
         }
 
