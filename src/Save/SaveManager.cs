@@ -556,6 +556,7 @@ namespace Save {
           }
 
           m_ProhibitGlobalStateWrites = false;
+          m_ProhibitSceneStateReads = false;
         }
         SaveSystem.EndLoad(saveID);
 
