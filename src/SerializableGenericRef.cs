@@ -38,9 +38,8 @@ public class SerializableGenericRef : ICloneable
     {
         int thisIndex = list.Count;
         list.Add(this);
-        // Index 0 is never treated as a parent, so when this runs with parentIndex 0, children are
-        // not linked to the first entry.
-        if (parentIndex > 0)
+        // A negative parentIndex means this node is the root, which has no parent to link to.
+        if (parentIndex >= 0)
             list[parentIndex].parameterIndices.Add(thisIndex);
 
         var objectType = gr.GetType();
@@ -78,9 +77,10 @@ public class SerializableGenericRef : ICloneable
                 }
                 else
                 {
-                    // A plain parameter is stored as a constant Unity object and is not linked
+                    // A plain parameter is stored as a constant Unity object and is linked
                     // through parameterIndices.
                     var sgr = new SerializableGenericRef();
+                    parameterIndices.Add(list.Count);
                     list.Add(sgr);
                     sgr.constantUnityObject = (UnityEngine.Object)parameter;
                     sgr.type = parameter.GetType().AssemblyQualifiedName;
