@@ -285,11 +285,13 @@ public class ShuffleInputMap : MonoBehaviour
                 dialogueExisted = true;
                 yield return null;
             }
-            else if (!m_controller && waitForReset) // not over UI anymore
+            else if (waitForReset) // not over UI anymore, or stick tilted at activation
             {
-                // Stays blocked until the pointer is released, so a press that began on the
-                // interface never becomes a swipe.
-                waitForReset = m_pointerPress;
+                // Stays blocked until the pointer is released or the stick recentres, so a press
+                // that began on the interface or a carried-over tilt never becomes a swipe.
+                waitForReset = m_controller
+                    ? (Mathf.Abs(m_inputPosition.x) > 0.15f || Mathf.Abs(m_inputPosition.y) > 0.15f)
+                    : m_pointerPress;
 
                 Reset();
 
