@@ -212,23 +212,15 @@ public class SingleStackCardUIController : MonoBehaviour
     /// </summary>
     public void RefreshDisplay(Cards cards, bool resetBack = true)
     {
-        var playerNumberCalc = 0;
-        var playerLoopCount = 0;
         for (int i = m_displayImages.Count - 1; i >= 0; i--)
         {
             if(cards[(cards.Count - 1) - i, false].cardState == CardState.Tracked)
             {
                 Sprite sprite = m_miniSprites.GetMiniCardSprite(cards[(cards.Count - 1) - i, false]);
                 m_displayImages[i].sprite = sprite;
-                // Feedback seat index cycles through seats and the try index advances after each
-                // full round; an ace counts as correct.
-                m_displayUI[playerNumberCalc].ShowFeedback(cards[(cards.Count - 1) - i, false].value == CardValue.Ace, playerLoopCount);
-                playerNumberCalc++;
-                if(playerNumberCalc >= m_displayUI.Count)
-                {
-                    playerNumberCalc = 0;
-                    playerLoopCount++;
-                }
+                // Feedback seat and try index come from image index i, which is ordered seat-first
+                // within each try; an ace counts as correct.
+                m_displayUI[i % m_displayUI.Count].ShowFeedback(cards[(cards.Count - 1) - i, false].value == CardValue.Ace, i / m_displayUI.Count);
             }
             else
             {
