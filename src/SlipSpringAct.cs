@@ -366,8 +366,8 @@ public class SlipSpringAct : Technique, IGameEventListener
         // Initialisation
         if(m_skinSetup)
         {
-            m_rightHand.UpdateComplete += SkinRightUpdate;
-            m_leftHand.UpdateComplete += SkinLeftUpdate;
+            m_rightHand.UpdateComplete -= SkinRightUpdate;
+            m_leftHand.UpdateComplete -= SkinLeftUpdate;
         }
         m_leftSkin = SpineSkinSelector.Instance.GetCharacterSkin("Player", m_leftHand.Skeleton);
         m_rightSkin = SpineSkinSelector.Instance.GetCharacterSkin("Player", m_rightHand.Skeleton);
