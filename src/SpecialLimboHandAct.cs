@@ -225,7 +225,7 @@ public class SpecialLimboHandAct : Technique
         // since the curve is evaluated at 0.
         float horizontalDelta = m_boundaryCenter.x + m_horizontalSoftBoundary * horizontalDeltaPercentage * Mathf.Sign(xAxis);
         float downwardDelta = m_boundaryCenter.y - m_downwardSoftBoundary * downwardDeltaPercentage;
-        float upwardDelta = m_boundaryCenter.y + m_downwardSoftBoundary * upwardDeltaPercentage;
+        float upwardDelta = m_boundaryCenter.y + m_upwardSoftBoundary * upwardDeltaPercentage;
         Vector3 delta = new Vector3(horizontalDelta, yAxis < 0 ? downwardDelta : upwardDelta, 0f);
 
         // Hard world-space limits applied after the soft mapping; they win over any curve output.
