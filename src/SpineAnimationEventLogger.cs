@@ -31,7 +31,7 @@ public class SpineAnimationEventLogger : MonoBehaviour {
     protected void LateUpdate() {
         // The skeleton can swap its AnimationState at runtime, so the handler is moved to the new
         // one to keep logging.
-        if (m_AnimState != m_Target.AnimationState) {
+        if (m_Target != null && m_AnimState != m_Target.AnimationState) {
             Debug.LogWarning("[SpineAnimationEventLogger] State is different");
 
             m_AnimState.Event -= AnimationState_Event;
