@@ -62,6 +62,7 @@ public class SpineAnimationEventTrigger : MonoBehaviour {
             // StateChanged covers a rebuilt state between LateUpdate calls.
             target.StateChanged += Target_StateChanged;
             target.AnimationState.Event += OnEvent;
+            animState = target.AnimationState;
 
             foreach (var data in entries) {
                 data.Init(this, target);
