@@ -350,6 +350,7 @@ public class SpringInjogAct : Technique, IGameEventListener
         m_cardSelection = false;
         m_cardSelectionEnd = false;
         m_controllerCardSelecting = false;
+        m_endSequence = false;
         m_selectionState = false;
         m_shuffleShowHandsOnRightHand = false;
 
