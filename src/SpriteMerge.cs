@@ -74,7 +74,7 @@ public class SpriteMerge : MonoBehaviour
 
                 int pos = x + y * finalWidth;
 
-                if(pos >= 0 && pos < finalPixels.Length)
+                if(x < finalWidth && pos >= 0 && pos < finalPixels.Length)
                 {
                     Color finalPix = finalPixels[pos];
 
