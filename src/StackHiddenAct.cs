@@ -351,6 +351,7 @@ public class StackHiddenAct : Technique, IGameEventListener
         m_isPlaying = false;
 
         m_cardChosenCount = 0;
+        m_state = State.Stable;
 
         m_selectedCards = new List<Card>();
 
