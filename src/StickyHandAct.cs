@@ -130,7 +130,7 @@ public class StickyHandAct : Technique
 
     public bool DisplayConstraint { get { return m_displayConstraint; } set { m_displayConstraint = value; } }
 
-    private AnimationState m_handAnimState => m_handSkeleton.AnimationState;
+    private Spine.AnimationState m_handAnimState => m_handSkeleton.AnimationState;
 
     #region Debug
     private void DebugRun()
