@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 
 using Fentafen.Audio;
 using Fentafen.Localisation;
@@ -53,6 +54,10 @@ public class StrategyUnlockCelebration : MonoBehaviour
 
     private bool m_Continue;
 
+    private readonly Queue<Strategy> m_PendingStrategies = new Queue<Strategy>();
+
+    private bool m_Playing;
+
 
     protected void OnEnable()
     {
@@ -68,10 +73,25 @@ public class StrategyUnlockCelebration : MonoBehaviour
     {
         if (strategy != null)
         {
-            // Each unlock starts its own coroutine, so unlocks in quick succession run their
-            // celebrations at the same time.
-            this.StartCoroutine(this.PlayAnim_Coroutine(strategy));
+            // Unlocks are queued, so unlocks in quick succession play their celebrations one
+            // after another.
+            this.m_PendingStrategies.Enqueue(strategy);
+            if (!this.m_Playing)
+            {
+                this.StartCoroutine(this.PlayQueue_Coroutine());
+            }
         }
+    }
+
+    private IEnumerator PlayQueue_Coroutine()
+    {
+        this.m_Playing = true;
+        while (this.m_PendingStrategies.Count > 0)
+        {
+            yield return this.PlayAnim_Coroutine(this.m_PendingStrategies.Dequeue());
+        }
+
+        this.m_Playing = false;
     }
 
     private void DialogueNext_Performed(InputAction.CallbackContext context)
