@@ -200,6 +200,7 @@ public class SuspicionSystem : ScriptableObject
   {
     // Stops all coroutines on the controller, including timing, before the full event is raised.
     controller.StopAllCoroutines();
+    timingController = null;
     suspicionFull.Raise();
   }
 
@@ -244,7 +245,7 @@ public class SuspicionSystem : ScriptableObject
   public void StartTiming()
   {
     // A second StartTiming call is ignored while the coroutine runs.
-    if( timingController != null )
+    if( timingController != null || m_suspicionDuration <= 0f )
     {
       return;
     }
