@@ -101,11 +101,12 @@ public class SyncEvent : GameEvent {
     }
 
     /// <summary>
-    /// Clears the wait list as well; the fire flag is left as it was.
+    /// Clears the wait list and the fire flag as well.
     /// </summary>
     public override void Reset() {
         base.Reset();
 
         waitFor.Clear();
+        shouldFireWhenNotBlocked = false;
     }
 }
