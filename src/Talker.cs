@@ -128,8 +128,8 @@ public class Talker : ScriptableObject
             return;
         }
         
-        // This reads actor.value without the null check on actor used by the properties.
-        if(actor.value == null) return;
+        // This checks actor and actor.value the same way the properties do.
+        if(actor == null || actor.value == null) return;
 
         if (talker.actor == null || talker.actor.value == null) return;
 
