@@ -322,10 +322,12 @@ public class ThreeCardMonteAct : Technique {
         // Card B's window opens half a signal duration after A's. The wait below starts B on time
         // if A is still pending, and starts it late after A's press otherwise.
         float startB = Time.time + .5f * RhythmSignalDuration;
+        bool startedB = false;
         interactionA.ActivateRhythm(InteractionType.Pressed, RhythmSignalDuration);
         while (!interactionA.hasPressed && !interactionA.hasMissedRhythm) {
             if (Time.time > startB) {
                 interactionB.ActivateRhythm(InteractionType.Pressed, RhythmSignalDuration);
+                startedB = true;
                 break;
             }
             yield return null;
@@ -343,7 +345,7 @@ public class ThreeCardMonteAct : Technique {
 			yield break;
 		} else {
             leftAnimState.SetAnimation(0, m_settings.leftInitialGrab, false);
-            if (Time.time < startB) {
+            if (!startedB) {
                 while (Time.time < startB) yield return null;
                 interactionB.ActivateRhythm(InteractionType.Pressed, RhythmSignalDuration);
             }
