@@ -40,7 +40,9 @@ public class TimeAccumulator : MonoBehaviour
         if (!updateContinuously)
             return;
 
-        time.value = CurrentTime - m_beginTime;
+        float now = CurrentTime;
+        time.value += now - m_beginTime;
+        m_beginTime = now;
     }
 
     private void OnDisable()
