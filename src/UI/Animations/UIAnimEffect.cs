@@ -391,7 +391,7 @@ namespace UI.Animations
 
 		private void PlayAnimation(Sequence sequence, UnityEngine.Object context)
 		{
-			UnityEngine.Object target = GetShowableTarget(m_Target);
+			UnityEngine.Object target = m_Target is GameObject gObj && gObj.GetComponent<UIAnimations>() != null ? gObj.GetComponent<UIAnimations>() : m_Target;
 			if (target != null)
 			{
 				if (target is UIAnimations animations)
