@@ -46,6 +46,15 @@ namespace UI
             // Every panel starts hidden at once, before it registers, so only panels shown later
             // become visible.
             Hide(true);
+            // A panel not yet shown skips Hide, so its unfocused, hidden state is applied here,
+            // without raising the changed events.
+            if (m_CanvasGroup != null)
+            {
+                m_CanvasGroup.blocksRaycasts = false;
+                m_CanvasGroup.interactable = false;
+            }
+            SyncFocusedAnim(true);
+            SyncShownAnim(true);
             UIScreenManager.Instance.Ref()?.RegisterPanel(this);
         }
 
