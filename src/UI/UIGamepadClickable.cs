@@ -16,7 +16,7 @@ namespace UI
         {
             // Looks on this object first, then up the parents; if neither has one, presses are
             // ignored.
-            m_Clickable = GetComponent<UIClickable>() ?? GetComponentInParent<UIClickable>();
+            m_Clickable = TryGetComponent(out UIClickable clickable) ? clickable : GetComponentInParent<UIClickable>();
         }
 
         protected void OnEnable()
