@@ -134,9 +134,9 @@ namespace UI
             
             SyncPressedAnim(false);
             
-            // Unlike the enter path, this needs the object to be already selected before it
-            // reselects it.
-            if (m_SelectOnPressed && isSelected && isInteractable)
+            // Like the enter path, this selects only when the object is not already
+            // selected.
+            if (m_SelectOnPressed && !isSelected && isInteractable)
             {
                 m_SelectSfx.Ref()?.Play();
 
