@@ -507,6 +507,19 @@ namespace UI
                     {
                         yield return null;
                     }
+
+                    // open any screens hidden beneath the exclusive screen
+                    if (screen != null && screen.IsExclusive)
+                    {
+                        foreach (var oldScreen in m_Screens)
+                        {
+                            oldScreen.Show();
+                            while (oldScreen != null && oldScreen.IsTransitioning)
+                            {
+                                yield return null;
+                            }
+                        }
+                    }
                 }
 
                 CurrentScreen.Ref()?.Focus();
