@@ -96,11 +96,13 @@ namespace UI
                     Vector2 pos = UIExtensions.GetScrollPositionToCentre(m_ScrollRect, item);
                     if (!float.IsInfinity(pos.x))
                     {
-                        var contentWidth = m_Content.rect.width;
+                        RectTransform viewport = m_ScrollRect.viewport != null
+                            ? m_ScrollRect.viewport : m_ScrollRect.GetRT();
+                        var contentWidth = m_Content.rect.width - viewport.rect.width;
                         // Only the velocity that SmoothDamp writes to m_Velocity is used; the
                         // returned position is dropped and ScrollRect moves the content itself.
-                        // Positions are scaled by content width so the 0.1 s smoothing works in
-                        // pixels.
+                        // Positions are scaled by the scrollable width (content minus viewport)
+                        // so the 0.1 s smoothing works in pixels.
                         Mathf.SmoothDamp(m_ScrollRect.horizontalNormalizedPosition * contentWidth,
                             pos.x * contentWidth, ref m_Velocity, 0.1f, float.MaxValue,
                             Time.unscaledDeltaTime);
