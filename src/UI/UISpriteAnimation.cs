@@ -105,6 +105,9 @@ namespace UI {
 				return;
 			}
 			m_IsPlaying = true;
+			if (m_NextFrameTime <= 0f) {
+				m_NextFrameTime = 1f / m_Fps;
+			}
 			// Shows the current frame right away. ElementAtOrDefault gives null for empty Frames,
 			// which clears the override.
 			m_Image.overrideSprite = m_Frames.ElementAtOrDefault (m_FrameID);
