@@ -147,7 +147,7 @@ namespace UI
 
         public void Previous()
         {
-            var start = m_SelectedID;
+            var start = m_SelectedID < 0 ? 0 : m_SelectedID;
             var current = start;
             do
             {
@@ -165,7 +165,7 @@ namespace UI
 
         public void Next()
         {
-            var start = m_SelectedID;
+            var start = m_SelectedID < 0 ? m_Tabs.Count - 1 : m_SelectedID;
             var current = start;
             do
             {
