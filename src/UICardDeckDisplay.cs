@@ -221,10 +221,10 @@ public class UICardDeckDisplay : MonoBehaviour, IGameEventListener
                 {
                     // An ace's border is added to the fade list only once. isActive marks it as
                     // already added.
-                    if(m_deckDisplay[i].GetComponent<CardUIFade>() && !m_deckDisplay[i].GetComponent<CardUIFade>().isActive)
+                    if(tempList[i].GetComponent<CardUIFade>() && !tempList[i].GetComponent<CardUIFade>().isActive)
                     {
-                        m_borders.Add(m_deckDisplay[i].GetComponent<CardUIFade>().borderImage);
-                        m_deckDisplay[i].GetComponent<CardUIFade>().isActive = true;
+                        m_borders.Add(tempList[i].GetComponent<CardUIFade>().borderImage);
+                        tempList[i].GetComponent<CardUIFade>().isActive = true;
                     }
                 }
             }
@@ -326,10 +326,10 @@ public class UICardDeckDisplay : MonoBehaviour, IGameEventListener
             {
                 if(i < m_cardsRef.value.Count && m_cardsRef.value[i].value == CardValue.Ace)
                 {
-                    if(m_deckDisplay[i].GetComponent<CardUIFade>() && !m_deckDisplay[i].GetComponent<CardUIFade>().isActive)
+                    if(tempList[i].GetComponent<CardUIFade>() && !tempList[i].GetComponent<CardUIFade>().isActive)
                     {
-                        m_borders.Add(m_deckDisplay[i].GetComponent<CardUIFade>().borderImage);
-                        m_deckDisplay[i].GetComponent<CardUIFade>().isActive = true;
+                        m_borders.Add(tempList[i].GetComponent<CardUIFade>().borderImage);
+                        tempList[i].GetComponent<CardUIFade>().isActive = true;
                     }
                 }
             }
@@ -499,6 +499,9 @@ public class UICardDeckDisplay : MonoBehaviour, IGameEventListener
             break;
             case CardState.TrackedAndOutjog:
             {
+                img.sprite = isAlt? m_spriteUI.skullBlackSprite : m_spriteUI.GetMiniCardSprite(m_cardsRef.value[j]);
+                m_deckDisplay[displayIndex].GetComponent<CardUIFade>().ignore = true;
+                m_deckDisplay[displayIndex].GetComponent<CardUIFade>().borderImage.SetActive(false);
                 if(j == cardIndex)
                 {
                     lastPos.y += m_injogPos * m_screenSize.y;
