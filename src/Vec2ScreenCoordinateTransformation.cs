@@ -37,9 +37,9 @@ public class Vec2ScreenCoordinateTransformation : InputProcessor<Vector2>
 
             case Space.World:
                 posValue = camera.ScreenToWorldPoint(value).AsVector2();
-                // In delta mode for World, the result is the world point's offset from the camera
-                // position on the x and y axes.
-                deltaValue = posValue - camera.transform.position.AsVector2();
+                // In delta mode for World, the result is the world point's offset from the world
+                // point of the screen origin on the x and y axes.
+                deltaValue = posValue - camera.ScreenToWorldPoint(Vector3.zero).AsVector2();
 
                 return isDelta ? deltaValue : posValue;
         }
