@@ -433,7 +433,7 @@ public class WinePourAct : Technique
 
 	void OnLean(float lean)
 	{
-		var leanTemp = InputManager.Instance.ActiveScheme == InputManager.Scheme.Gamepad ? lean - controllerLeanDeadzone : lean;
+		var leanTemp = InputManager.Instance.ActiveScheme == InputManager.Scheme.Gamepad ? Mathf.Sign(lean) * Mathf.InverseLerp(controllerLeanDeadzone, 1f, Mathf.Abs(lean)) : lean;
 
 		if(InputManager.Instance.ActiveScheme == InputManager.Scheme.Gamepad && Mathf.Abs(lean) < controllerLeanDeadzone)
 			leanTemp = 0f;
