@@ -87,6 +87,7 @@ public class WineSpyAct : MonoBehaviour {
         // The duration is cached so the peek track can be scrubbed by setting TrackTime directly.
         peakAnimDuration = skeletonAnim.Skeleton.Data.FindAnimation(m_settings.peakAnim).Duration;
         peakAnimTrack = skeletonAnim.AnimationState.SetAnimation(0, m_settings.peakAnim, false);
+        peakAnimTrack.TimeScale = 0f;
         skeletonAnim.AnimationState.SetAnimation(1, m_epilogueMode ? m_settings.stealIdleAnim : m_settings.idleAnim, true);
     }
 
