@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Linq;
 using UnityEngine;
 using Spine.Unity;
 using Spine;
@@ -558,7 +559,7 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 		// the shared skin on deck 01 while the animation keeps running.
 		if (m_deckAnim_01.Skeleton.Skin.Attachments.Count > 0) {
 			Spine.Collections.OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = m_deckAnim_01.Skeleton.Skin.Attachments;
-			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach) {
+			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach.ToList()) {
 				m_deckAnim_01.Skeleton.Skin.RemoveAttachment(deck01Skin.Key.SlotIndex, deck01Skin.Value.Name);
 			}
 			deck01Attach.Clear();
@@ -581,7 +582,7 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 
 		if (m_deckAnim_01.Skeleton.Skin.Attachments.Count > 0) {
 			Spine.Collections.OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = m_deckAnim_01.Skeleton.Skin.Attachments;
-			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach) {
+			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach.ToList()) {
 				m_deckAnim_01.Skeleton.Skin.RemoveAttachment(deck01Skin.Key.SlotIndex, deck01Skin.Value.Name);
 			}
 			deck01Attach.Clear();
@@ -620,7 +621,7 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 
 		if (skeleton.Skin.Attachments.Count > 0) {
 			Spine.Collections.OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = skeleton.Skin.Attachments;
-			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach) {
+			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach.ToList()) {
 				skeleton.Skin.RemoveAttachment(deck01Skin.Key.SlotIndex, deck01Skin.Value.Name);
 			}
 			deck01Attach.Clear();
@@ -711,7 +712,7 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 
 		if (deck01Skeleton.Skin.Attachments.Count > 0) {
 			Spine.Collections.OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck01Attach = deck01Skeleton.Skin.Attachments;
-			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach) {
+			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck01Skin in deck01Attach.ToList()) {
 				deck01Skeleton.Skin.RemoveAttachment(deck01Skin.Key.SlotIndex, deck01Skin.Value.Name);
 			}
 			deck01Attach.Clear();
@@ -719,7 +720,7 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 
 		if (deck02Skeleton.Skin.Attachments.Count > 0) {
 			Spine.Collections.OrderedDictionary<Spine.Skin.SkinEntry, Spine.Attachment> deck02Attach = deck02Skeleton.Skin.Attachments;
-			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck02Skin in deck02Attach) {
+			foreach (KeyValuePair<Spine.Skin.SkinEntry, Spine.Attachment> deck02Skin in deck02Attach.ToList()) {
 				deck02Skeleton.Skin.RemoveAttachment(deck02Skin.Key.SlotIndex, deck02Skin.Value.Name);
 			}
 			deck02Attach.Clear();
