@@ -373,11 +373,12 @@ public class TechniquesATests
         }
     }
 
-    /// <summary>The cut of a fresh deck with card 30 marked; the feedback events raised are counted by name.</summary>
-    static Stage<CuttingMarkedAct> CuttingMarked(Dictionary<string, int> feedback)
+    /// <summary>The cut of a fresh deck of <paramref name="size"/> cards with card 30 marked; the feedback events raised are counted by name.</summary>
+    static Stage<CuttingMarkedAct> CuttingMarked(Dictionary<string, int> feedback, int size = 52)
     {
         var deck = new Cards();
         deck.FreshDeck(false);
+        while (deck.Count > size) deck.Take(deck.Count - 1);
         deck[30].Mark();
         var stage = Play<CuttingMarkedAct>("CuttingMarked", s =>
         {
@@ -446,6 +447,23 @@ public class TechniquesATests
         Assert.Equal(new Dictionary<string, int> { ["feedbackTooEarly"] = 1 }, feedback);
         Assert.False(Get<CuttingMarkedSettings>(stage.Act, "m_settings").cutCard.value.isMarked);
         Assert.True(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+        Assert.Equal(1, stage.Handler.Completed);
+    }
+
+    [Fact]
+    public void CuttingMarkedCutInTheLastFourCardsOfAFiftyCardDeckIsTooLate()
+    {
+        var feedback = new Dictionary<string, int>();
+        var stage = CuttingMarked(feedback, 50);
+
+        stage.Direction.Start();
+        // The hand sweeps past the marked card into the deck's last four cards; the player cuts there.
+        for (int i = 0; i < 300 && Get<float>(stage.Act, "handPosition") < 48.5f; i++) EngineLoop.RunFrame(1f / 60f);
+        PressSpace();
+        stage.Frames(60);
+
+        stage.NoErrors();
+        Assert.Equal(new Dictionary<string, int> { ["feedbackTooLate"] = 1 }, feedback);
         Assert.Equal(1, stage.Handler.Completed);
     }
 
