@@ -172,6 +172,12 @@ public class DirectorTests
         Assert.False(controller.IsSequenceRunning(sequence));
         Assert.False(after.value);
         Assert.Equal(1, ended.raised);
+
+        // Started twice, it runs once, and one stop ends it.
+        controller.StartSequence(sequence);
+        controller.StartSequence(sequence);
+        controller.StopSequence(sequence);
+        Assert.False(controller.IsSequenceRunning(sequence));
     }
 
     [Fact]
