@@ -207,6 +207,8 @@ namespace Fentafen.Audio
 
                     return voice.ID;
                 }
+
+                RecycleSource(source);
             }
 
             return 0;
