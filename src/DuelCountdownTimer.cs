@@ -64,6 +64,7 @@ public class DuelCountdownTimer : ShowableUI
 
   private static void Fade(CanvasGroup cg, float from, float to, float duration) {
     if (cg != null) {
+      cg.DOKill();
       if (duration > 0) {
         // The start alpha is reset before tweening, so the fade always begins from the full start
         // value.
