@@ -124,7 +124,7 @@ public class SingleStackCardAct : Technique
             // m_deck, so cards are expected to be the same CardsVar in that case.
             for (int i = 0; i < stolenCards.value.Count; i++)
             {
-                cards.value.Add(stolenCards.value.Take(i));
+                cards.value.Add(stolenCards.value.Take(i--));
             }
         }
 
