@@ -432,6 +432,36 @@ public class DirectorTests
     }
 
     [Fact]
+    public void MultiRiggedStackStopsOnceEveryDealtPlaceIsRiggedThoughItsConstraintsAskForMore()
+    {
+        Reset();
+        var deck = ScriptableObject.CreateInstance<CardsVar>();
+        deck.value = new Cards();
+        deck.value.FreshDeck();
+        var type = typeof(Direction).Assembly.GetType("DirectorSystem.MultiRiggedStack+Constraint");
+        var constraints = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+        for (int i = 0; i < 2; i++)
+        {
+            var constraint = System.Activator.CreateInstance(type);
+            SetField(constraint, "countToRig", new IntRef { _constant = 2 });
+            SetField(constraint, "constraint", Const(true));
+            constraints.Add(constraint);
+        }
+        var sequence = NewSequence("Rig");
+        var rig = Dir(sequence, "MultiRiggedStack", ("deck", deck), ("countToDeal", new IntRef { _constant = 3 }), ("dealOffset", new IntRef { _constant = 0 }),
+            ("dealStride", new IntRef { _constant = 2 }), ("rigCard", ScriptableObject.CreateInstance<CardVar>()), ("constraints", constraints));
+        Chain(rig, Dir(sequence, "ExitSequence"));
+        sequence.StartDirection = rig;
+        var controller = Controller();
+        EngineLoop.RunFrame();
+
+        controller.StartSequence(sequence);
+
+        Assert.False(controller.IsSequenceRunning(sequence));
+        Assert.Equal(52, deck.value.Select(c => c.id).Distinct().Count());
+    }
+
+    [Fact]
     public void AwardWinningsPaysTheWinnerTwiceTheBetAndKeepsTheNetProfit()
     {
         Reset();
