@@ -462,6 +462,30 @@ public class DirectorTests
     }
 
     [Fact]
+    public void DistributeDaubedCardsFinishesAndKeepsEveryCardOnADeckWithNoDaubedCards()
+    {
+        Reset();
+        var deck = ScriptableObject.CreateInstance<CardsVar>();
+        deck.value = new Cards();
+        deck.value.FreshDeck();
+        var talkers = new[] { ScriptableObject.CreateInstance<Talker>(), ScriptableObject.CreateInstance<Talker>() };
+        var table = new TableData(talkers.Select(t => new TableData.Seat { hand = ScriptableObject.CreateInstance<CardsVar>(), talker = t }).ToArray());
+        var sequence = NewSequence("Daub");
+        var daub = Dir(sequence, "DistributeDaubedCards", ("cards", deck), ("table", new TableDataRef { _constant = table }),
+            ("blackTarget", new TalkerRef { _constant = talkers[0] }), ("redTarget", new TalkerRef { _constant = talkers[1] }),
+            ("handSize", new IntRef { _constant = 5 }), ("maxDaubedPairs", new IntRef { _constant = 2 }));
+        Chain(daub, Dir(sequence, "ExitSequence"));
+        sequence.StartDirection = daub;
+        var controller = Controller();
+        EngineLoop.RunFrame();
+
+        controller.StartSequence(sequence);
+
+        Assert.False(controller.IsSequenceRunning(sequence));
+        Assert.Equal(52, deck.value.Select(c => c.id).Distinct().Count());
+    }
+
+    [Fact]
     public void AwardWinningsPaysTheWinnerTwiceTheBetAndKeepsTheNetProfit()
     {
         Reset();
