@@ -29,11 +29,11 @@ public class AudioTests
         TestKit.Set(theme, "m_Clip", Clip("theme", 30f));
         var layered = ScriptableObject.CreateInstance<IntensityMusicTrack>();
         var voices = (IList)layered.GetType().GetField("m_Voices", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(layered);
-        foreach (var (clip, threshold) in new[] { (Clip("base", 20f), 0f), (Clip("drums", 20f), 0.5f) })
+        foreach (var (clip, threshold, volume) in new[] { (Clip("base", 20f), 0f, 0.6f), (Clip("drums", 20f), 0.5f, 1f) })
         {
             var voice = Activator.CreateInstance(voices.GetType().GetGenericArguments()[0]);
             TestKit.Set(voice, "Clip", clip);
-            TestKit.Set(voice, "Volume", 1f);
+            TestKit.Set(voice, "Volume", volume);
             TestKit.Set(voice, "IntensityThreshold", threshold);
             voices.Add(voice);
         }
@@ -67,6 +67,9 @@ public class AudioTests
         Assert.InRange(drums.volume, 0.001f, 0.1f);
         EngineLoop.RunSeconds(1f);
         Assert.Equal(1f, drums.volume, 4);
+        // The base layer keeps its own mix level.
+        Assert.True(music.TryGetVoiceDetails(0, out _, out var bass));
+        Assert.Equal(0.6f, bass.volume);
         EngineLoop.RunFrame();
         Assert.Equal(0f, Param("Music.Fade"));
     }
