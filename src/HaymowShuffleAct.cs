@@ -585,7 +585,7 @@ public class HaymowShuffleAct : Technique, IGameEventListener
 
         // Everything still in the right hand is dropped onto the left in one move, on the transfer
         // event, so the deck data changes in step with the animation.
-        m_deck.value.ShuffleBackDeck(m_cardShuffleIndex, m_deck.value.Count - 1);
+        m_deck.value.ShuffleBackDeck(m_cardShuffleIndex, m_deck.value.Count);
         m_cardShuffleIndex = m_deck.value.Count;
         m_deck.value.cardIndex = m_cardShuffleIndex;
         m_deck.Raise();
