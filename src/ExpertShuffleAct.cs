@@ -793,7 +793,7 @@ public class ExpertShuffleAct : Technique, IGameEventListener
 
         yield return new WaitForSpineEvent(m_rightHandAnimState, m_settings.m_transferDownEvent);
 
-        m_deck.value.ShuffleBackDeck(m_cardShuffleIndex, m_deck.value.Count - 1);
+        m_deck.value.ShuffleBackDeck(m_cardShuffleIndex, m_deck.value.Count);
 
         m_cardShuffleIndex = m_deck.value.Count;
         m_deck.value.cardIndex = m_cardShuffleIndex;
