@@ -310,9 +310,8 @@ public class ChooseValueAct : Technique
             targetSkin = m_packSkins[m_packSkins.Length - 1];
         else
         {
-            // The first division is integer division, so its result is truncated before the
-            // InverseLerp factor is applied.
-            int skinIndex = Mathf.RoundToInt(((lastSkinnedIndex - 4) / (m_packSkins.Length - 2)) * Mathf.InverseLerp(4f, lastSkinnedIndex, cardSkinIndex));
+            // The InverseLerp fraction is scaled across the middle pack skins.
+            int skinIndex = Mathf.RoundToInt((m_packSkins.Length - 3) * Mathf.InverseLerp(4f, lastSkinnedIndex, cardSkinIndex));
             targetSkin    = m_packSkins[skinIndex + 1];
         }
 
