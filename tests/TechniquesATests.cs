@@ -672,19 +672,7 @@ public class TechniquesATests
             var deck = new Cards();
             deck.FreshDeck(true);
             var stack = new StackOfKindConstraint(1, new CardConstraint(CardValue.Face, Suit.All));
-            var stage = Play<HaymowShuffleAct>("HaymowShuffle", s =>
-            {
-                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
-                var settings = Get<HaymowShuffleSettings>(s.Act, "m_settings");
-                foreach (var hand in new[] { "m_leftHandSkeleton", "m_rightHandSkeleton" })
-                    SettingsOnSkeleton(settings, Get<SkeletonAnimation>(s.Act, hand), 13);
-                MiniCards(Get<UICardDeckDisplay>(s.Act, "m_deckDisplay"));
-                // The hand stack display stays hidden; it skips its updates while inactive.
-                Get<HandStackUIController>(s.Act, "m_handStackUI").gameObject.SetActive(false);
-                Set(s.Direction, "cards", Asset(typeof(CardsVar), "cards", v => ((CardsVar)v).value = deck));
-                Get<StackConstraintsRef>(s.Direction, "constraintsRef")._constant = stack;
-                Dialogue();
-            });
+            var stage = HaymowStage(deck, stack);
             var phases = new List<string>();
             Get<StringVar>(Get<HaymowShuffleSettings>(stage.Act, "m_settings").techPhaseController, "completed").RegisterListener(new Listener(e => phases.Add(((StringVar)e).value)));
 
@@ -713,6 +701,41 @@ public class TechniquesATests
             InputSystem.RemoveDevice(pad);
         }
     }
+
+    [Fact]
+    public void HaymowShuffleEndsOnTheExitEvent()
+    {
+        var deck = new Cards();
+        deck.FreshDeck(true);
+        var stage = HaymowStage(deck, new StackOfKindConstraint(1, new CardConstraint(CardValue.Face, Suit.All)));
+        var phases = new List<string>();
+        var settings = Get<HaymowShuffleSettings>(stage.Act, "m_settings");
+        Get<StringVar>(settings.techPhaseController, "completed").RegisterListener(new Listener(e => phases.Add(((StringVar)e).value)));
+
+        stage.Direction.Start();
+        stage.Frames(5);
+        settings.exitTechnique.Raise();
+        stage.Frames(60);
+
+        stage.NoErrors();
+        Assert.Equal("end", phases.Last());
+        Assert.Equal(52, deck.Count);
+        Assert.Equal(1, stage.Handler.Completed);
+    }
+
+    static Stage<HaymowShuffleAct> HaymowStage(Cards deck, StackConstraints stack) => Play<HaymowShuffleAct>("HaymowShuffle", s =>
+    {
+        ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+        var settings = Get<HaymowShuffleSettings>(s.Act, "m_settings");
+        foreach (var hand in new[] { "m_leftHandSkeleton", "m_rightHandSkeleton" })
+            SettingsOnSkeleton(settings, Get<SkeletonAnimation>(s.Act, hand), 13);
+        MiniCards(Get<UICardDeckDisplay>(s.Act, "m_deckDisplay"));
+        // The hand stack display stays hidden; it skips its updates while inactive.
+        Get<HandStackUIController>(s.Act, "m_handStackUI").gameObject.SetActive(false);
+        Set(s.Direction, "cards", Asset(typeof(CardsVar), "cards", v => ((CardsVar)v).value = deck));
+        Get<StackConstraintsRef>(s.Direction, "constraintsRef")._constant = stack;
+        Dialogue();
+    });
 
     /// <summary>The deck display's mini card prefab: an image with its fading border.</summary>
     static void MiniCards(UICardDeckDisplay display)
