@@ -354,6 +354,20 @@ public class SystemsTests
         Assert.Same(star, TestKit.Get<SpriteRenderer>(node, "icon").sprite);
     }
 
+    [Fact]
+    public void AVisitWithNoUnavailableFlagsCanBePlayed()
+    {
+        TestKit.Started();
+        var visit = System.Activator.CreateInstance(typeof(MapLocation).GetNestedType("Visit", System.Reflection.BindingFlags.NonPublic));
+        Host.Scenes.Loaded(visit);
+        TestKit.Set(visit, "Unlocked", Ref<BoolRef>(true));
+        var visits = System.Array.CreateInstance(visit.GetType(), 1);
+        visits.SetValue(visit, 0);
+        var cellar = TestKit.Asset<MapLocation>(null, ("m_SaveID", "cellar"), ("m_Visits", visits));
+
+        Assert.False(MapManager.Instance.State.IsUnavailable(cellar));
+    }
+
     static Journal.JournalPage Page(string name, out TMPro.TMP_Text title, out TMPro.TMP_Text pageLabel)
     {
         var titleGo = new GameObject(name + " Title");
