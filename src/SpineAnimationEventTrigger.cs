@@ -96,7 +96,7 @@ public class SpineAnimationEventTrigger : MonoBehaviour {
     }
 
     private void Sync() {
-        if (animState != target.AnimationState) {
+        if (target != null && animState != target.AnimationState) {
             if (animState != null) {
                 animState.Event -= OnEvent;
             }
