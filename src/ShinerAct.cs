@@ -292,8 +292,8 @@ public class ShinerAct : Technique
 			m_rightHandSkeleton.Skeleton.Skin.AddAttachments(m_rightPlayerSkin);
 		}
 
-		// This handler is added on every Run and is never removed, so each Run adds another update
-		// subscription.
+		// Removed before it is added, so repeated Runs keep a single update subscription.
+		this.m_reflectionSkeleton.UpdateComplete -= this.UpdateDisplayCard;
 		this.m_reflectionSkeleton.UpdateComplete += this.UpdateDisplayCard;
 
 		m_reflectionSkeleton.Skeleton.SetSlotsToSetupPose();
