@@ -166,8 +166,9 @@ public class PickCardsAct : Technique
         // A fresh empty skin is set so that UpdateCards can clear and rebuild it each frame
         // without touching the skin data shared by the skeleton.
         m_playerSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
-        // Rebuilds the card attachments after every animation update. The handler is added on each
-        // Run and never removed, so repeated runs stack extra handlers.
+        // Rebuilds the card attachments after every animation update. Removing the handler first
+        // keeps a single one over repeated runs.
+        m_playerSkeleton.UpdateComplete -= UpdateCards;
         m_playerSkeleton.UpdateComplete += UpdateCards;
         StartCoroutine(PickUpCards());
     }
