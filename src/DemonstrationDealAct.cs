@@ -123,8 +123,8 @@ public class DemonstrationDealAct : Technique
         m_leftHandSkeleton.Skeleton.SetSlotsToSetupPose();
         m_leftHandAnimState.Apply(m_leftHandSkeleton.Skeleton);
 
-        // This handler is added on every Run and is never removed here, so repeated runs add it
-        // again.
+        // Removed before it is added, so repeated runs keep a single handler.
+        m_leftHandSkeleton.UpdateComplete -= UpdateDisplayCard;
         m_leftHandSkeleton.UpdateComplete += UpdateDisplayCard;
 
         Skeleton rightSkeleton = m_rightHandSkeleton.Skeleton;
