@@ -116,6 +116,7 @@ public class BendTutorialAct : Technique
         handSkeletonAnim.Skeleton.SetSkin(new Skin("displaySkin"));
 
         //Subscribe to update complete - this allows us to setup the skin at the right times
+        handSkeletonAnim.UpdateComplete -= SkinkeletonUpdate;
         handSkeletonAnim.UpdateComplete += SkinkeletonUpdate;
 
         StartCoroutine(high ? High() : Low());
