@@ -74,6 +74,7 @@ public class BendCardPreview : MonoBehaviour, IGameEventListener
         m_sideHandSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
 
         //Subscribe to update complete - this allows us to setup the skin at the right times
+        m_sideHandSkeleton.UpdateComplete -= SkinSideSkeletonUpdate;
         m_sideHandSkeleton.UpdateComplete += SkinSideSkeletonUpdate;
 
         // The card is set up before the hand coroutines start, so the bend loop can already see
