@@ -202,9 +202,11 @@ public class IneffectiveShuffleAct : Technique, IGameEventListener {
 		// Each hand gets its own empty skin, which SkinLeftUpdate and SkinRightUpdate fill in
 		// again every frame.
 		m_leftHandAnim.Skeleton.SetSkin(new Spine.Skin("displaySkin"));
+		m_leftHandAnim.UpdateComplete -= SkinLeftUpdate;
 		m_leftHandAnim.UpdateComplete += SkinLeftUpdate;
 
 		m_rightHandAnim.Skeleton.SetSkin(new Spine.Skin("displaySkin"));
+		m_rightHandAnim.UpdateComplete -= SkinRightUpdate;
 		m_rightHandAnim.UpdateComplete += SkinRightUpdate;
 
 		m_handStackUI.gameObject.SetActive(stack != null);
