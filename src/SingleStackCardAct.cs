@@ -163,10 +163,11 @@ public class SingleStackCardAct : Technique
         // Each hand starts from an empty runtime skin; SkinLeftUpdate and SkinRightUpdate refill
         // it after every skeleton update.
         m_leftHandSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
-        // These handlers are added on each Run and never removed in this class, so repeat runs
-        // stack extra handlers.
+        // The handlers are removed before they are added, so repeat runs keep one of each.
+        m_leftHandSkeleton.UpdateComplete -= SkinLeftUpdate;
         m_leftHandSkeleton.UpdateComplete += SkinLeftUpdate;
         m_rightHandSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
+        m_rightHandSkeleton.UpdateComplete -= SkinRightUpdate;
         m_rightHandSkeleton.UpdateComplete += SkinRightUpdate;
 
 
