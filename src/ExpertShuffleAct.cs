@@ -202,9 +202,11 @@ public class ExpertShuffleAct : Technique, IGameEventListener
 
         // Each hand gets its own empty skin, which the update callbacks fill every frame.
         m_leftHandSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
+        m_leftHandSkeleton.UpdateComplete -= SkinLeftUpdate;
         m_leftHandSkeleton.UpdateComplete += SkinLeftUpdate;
 
         m_rightHandSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
+        m_rightHandSkeleton.UpdateComplete -= SkinRightUpdate;
         m_rightHandSkeleton.UpdateComplete += SkinRightUpdate;
 
         m_input.Activate();
