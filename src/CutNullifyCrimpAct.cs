@@ -165,9 +165,11 @@ public class CutNullifyCrimpAct : Technique {
         m_leftHandAnim.Skeleton.SetSkin(new Skin("displaySkin"));
         // These handlers rebuild the hand skins after every skeleton update from m_cardIndex and
         // m_injogPos.
+        m_leftHandAnim.UpdateComplete -= SkinLeftUpdate;
         m_leftHandAnim.UpdateComplete += SkinLeftUpdate;
 
         m_rightHandAnim.Skeleton.SetSkin(new Skin("displaySkin"));
+        m_rightHandAnim.UpdateComplete -= SkinRightUpdate;
         m_rightHandAnim.UpdateComplete += SkinRightUpdate;
 
         m_input.Activate();
