@@ -149,8 +149,10 @@ public class BabyFalseShuffleAct : Technique, IGameEventListener
 
 		m_playerSkin = SpineSkinSelector.Instance.GetCharacterSkin("Player", m_rightHandSkeleton.Skeleton);
 		m_leftHandSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
+		m_leftHandSkeleton.UpdateComplete -= SkinLeftUpdate;
 		m_leftHandSkeleton.UpdateComplete += SkinLeftUpdate;
 		m_rightHandSkeleton.Skeleton.SetSkin(new Skin("displaySkin"));
+		m_rightHandSkeleton.UpdateComplete -= SkinRightUpdate;
 		m_rightHandSkeleton.UpdateComplete += SkinRightUpdate;
 
 		preventRightButtonDisplayVar.value = false;
