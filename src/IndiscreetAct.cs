@@ -93,6 +93,7 @@ public class IndiscreetAct : Technique
 
         // Unsubscribed in _OnDisable; Dealing sets enabled false at the end, which drops the
         // handler.
+        handsSkeletonAnim.UpdateComplete -= UpdateShownCard;
         handsSkeletonAnim.UpdateComplete += UpdateShownCard;
         StartCoroutine(Dealing());
     }
