@@ -362,8 +362,9 @@ public class FingersAltAct : Technique
         m_playerPartOneSkin = SpineSkinSelector.Instance.GetCharacterSkin("Player", _cardsSkeletonAnim.Skeleton);
         m_playerPartTwoSkin = SpineSkinSelector.Instance.GetCharacterSkin("Player", _secondCardsSkeletonAnim.Skeleton);
 
-        // Subscribed on every Run but only removed in _OnDisable, so a second Run without a
-        // disable in between adds the handler twice.
+        // Removed before it is subscribed, so a second Run without a disable in between keeps a
+        // single handler.
+        _cardsSkeletonAnim.UpdateComplete -= UpdateCardsAndSignal;
         _cardsSkeletonAnim.UpdateComplete += UpdateCardsAndSignal;
 
         _cardsAnimState.SetAnimation(0, m_fingersSettings._cardCountAnims, loop: true);
