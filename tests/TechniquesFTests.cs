@@ -230,8 +230,10 @@ public class TechniquesFTests
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
 
-    [Fact]
-    public void PalmingHiddenPalmsTheChosenCardForEachSeatThenStopsTheDirection()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void PalmingHiddenPalmsTheChosenCardForEachSeatThenStopsTheDirection(bool scrollThroughTheDeckFirst)
     {
         var pad = InputSystem.AddDevice<Gamepad>();
         try
@@ -254,6 +256,7 @@ public class TechniquesFTests
                 settings.m_packSkins = new[] { "cards", "cards", "cards" };
                 settings.m_palmSkins = new[] { "cards", "cards" };
                 settings.m_autoScrollDuration = 0.2f;
+                settings.m_maximumControllerScrollSpeed = 30f;
                 var palmSlots = new[] { "PalmSelect1", "PalmSelect2" };
                 Set(s.Act, "m_skeletonAnim", Skeleton(s.Act, "deck", new[] { "entry", "advance", "select", "palm" }, cardSlots: HandSlots.Concat(palmSlots).ToArray(), cardKeys: HandKeys.Concat(palmSlots).ToArray()));
                 Set(s.Act, "m_bodyAnim", Skeleton(s.Act, "body", new[] { "cut" }));
@@ -281,6 +284,18 @@ public class TechniquesFTests
 
             stage.Direction.Start();
             stage.Frames(30);
+            if (scrollThroughTheDeckFirst)
+            {
+                // To the middle of the deck, where the middle pack skins show, and back to the top.
+                pad.Press(GamepadButton.DpadRight);
+                stage.Frames(20);
+                pad.Release(GamepadButton.DpadRight);
+                stage.Frames(20);
+                pad.Press(GamepadButton.DpadLeft);
+                stage.Frames(60);
+                pad.Release(GamepadButton.DpadLeft);
+                stage.Frames(20);
+            }
             pad.Press(GamepadButton.South);
             stage.Frames(1);
             pad.Release(GamepadButton.South);
