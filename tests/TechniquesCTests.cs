@@ -90,6 +90,31 @@ public class TechniquesCTests
         Assert.Equal(1, stage.Handler.Completed);
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
+    /// <summary>The StackingHidden direction and its act on the gamepad, its stack wanting <paramref name="wanted"/> first.</summary>
+    static Stage<StackHiddenAct> StackHiddenStage(Cards deck, Card wanted) => Play<StackHiddenAct>("StackingHidden", s =>
+    {
+        ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+        var settings = Get<StackHiddenSettings>(s.Act, "m_stackHiddenSettings");
+        settings.m_entryAnim = "entry";
+        settings.m_advanceAnim = "advance";
+        settings.m_selectAnim = "select";
+        settings.m_exitAnim = "exit";
+        settings.m_packSkins = new[] { "cards", "cards", "cards" };
+        settings.m_use52 = true;
+        settings.m_maximumSwipeSpeed = 20f;
+        settings.m_autoScrollDuration = 0.2f;
+        settings.m_finalShowDeckTime = 0.2f;
+        Set(s.Act, "m_skeletonAnim", Skeleton(s.Act, "deck", new[] { "entry", "advance", "select", "exit" }, cardSlots: HandSlots, cardKeys: HandKeys));
+        Set(s.Act, "m_cardColliders", Enumerable.Range(0, 6).Select(i => (Collider2D)Child<BoxCollider2D>(s.Act, "card " + i)).ToArray());
+        Set(s.Act, "m_topCardCollider", Child<BoxCollider2D>(s.Act, "top card"));
+        Set(s.Act, "m_cardInteraction", Child<Interaction>(s.Act, "card interaction"));
+        var ui = Child<HandStackUIController>(s.Act, "hand stack UI");
+        ui.gameObject.SetActive(false);
+        Set(s.Act, "m_handStackUI", ui);
+        Set(s.Direction, "cards", new CardsRef { _mode = RefMode.Constant, _constant = deck });
+        Set(s.Direction, "constraint", new StackConstraintsRef { _mode = RefMode.Constant, _constant = new IndexedStackWithCustomDepthConstraint(0, new CardConstraint(wanted.value, wanted.suit), 1) });
+    }, "finishedMinigame");
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
@@ -102,29 +127,7 @@ public class TechniquesCTests
             deck.FreshDeck();
             var chosen = deck[0];
             var wanted = chosenIsWanted ? chosen : deck[1];
-            var stage = Play<StackHiddenAct>("StackingHidden", s =>
-            {
-                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
-                var settings = Get<StackHiddenSettings>(s.Act, "m_stackHiddenSettings");
-                settings.m_entryAnim = "entry";
-                settings.m_advanceAnim = "advance";
-                settings.m_selectAnim = "select";
-                settings.m_exitAnim = "exit";
-                settings.m_packSkins = new[] { "cards", "cards", "cards" };
-                settings.m_use52 = true;
-                settings.m_maximumSwipeSpeed = 20f;
-                settings.m_autoScrollDuration = 0.2f;
-                settings.m_finalShowDeckTime = 0.2f;
-                Set(s.Act, "m_skeletonAnim", Skeleton(s.Act, "deck", new[] { "entry", "advance", "select", "exit" }, cardSlots: HandSlots, cardKeys: HandKeys));
-                Set(s.Act, "m_cardColliders", Enumerable.Range(0, 6).Select(i => (Collider2D)Child<BoxCollider2D>(s.Act, "card " + i)).ToArray());
-                Set(s.Act, "m_topCardCollider", Child<BoxCollider2D>(s.Act, "top card"));
-                Set(s.Act, "m_cardInteraction", Child<Interaction>(s.Act, "card interaction"));
-                var ui = Child<HandStackUIController>(s.Act, "hand stack UI");
-                ui.gameObject.SetActive(false);
-                Set(s.Act, "m_handStackUI", ui);
-                Set(s.Direction, "cards", new CardsRef { _mode = RefMode.Constant, _constant = deck });
-                Set(s.Direction, "constraint", new StackConstraintsRef { _mode = RefMode.Constant, _constant = new IndexedStackWithCustomDepthConstraint(0, new CardConstraint(wanted.value, wanted.suit), 1) });
-            }, "finishedMinigame");
+            var stage = StackHiddenStage(deck, wanted);
 
             stage.Direction.Start();
             stage.Frames(30);
@@ -140,6 +143,35 @@ public class TechniquesCTests
             Assert.Equal(!chosenIsWanted, Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
             Assert.False(stage.Act.enabled);
             Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
+    [Fact]
+    public void StackingHiddenTakesACardAgainAfterAResetDuringTheSelectAnimation()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var deck = new Cards();
+            deck.FreshDeck();
+            var stage = StackHiddenStage(deck, deck[0]);
+
+            stage.Direction.Start();
+            stage.Frames(30);
+            pad.Press(GamepadButton.South);
+            stage.Frames(1);
+            pad.Release(GamepadButton.South);
+            stage.Frames(5);
+            Get<StackHiddenSettings>(stage.Act, "m_stackHiddenSettings").resetTechnique.Raise();
+            stage.Frames(60);
+            var chosen = deck[0];
+            pad.Press(GamepadButton.South);
+            stage.Frames(1);
+            pad.Release(GamepadButton.South);
+            stage.Frames(30);
+            Assert.Same(chosen, deck[0, true]);
             Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
         }
         finally { InputSystem.RemoveDevice(pad); }
