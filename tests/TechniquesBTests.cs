@@ -527,10 +527,9 @@ public class TechniquesBTests
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
     }
 
-    [Fact]
-    public void ThreeCardMonteEndsOnAMissedBeatAsAMistakeThatRaisesSuspicion()
-    {
-        var stage = Play<ThreeCardMonteAct>("ThreeCardMonte", s =>
+    /// <summary>The three card monte on its two hands, the cards and a beat prompt for each card, all on North.</summary>
+    static Stage<ThreeCardMonteAct> ThreeCardMonte() =>
+        Play<ThreeCardMonteAct>("ThreeCardMonte", s =>
         {
             var settings = Get<ThreeCardMonteSettings>(s.Act, "m_settings");
             var names = typeof(ThreeCardMonteSettings).GetFields().Where(f => f.FieldType == typeof(string)).ToList();
@@ -578,6 +577,11 @@ public class TechniquesBTests
             Set(s.Direction, "round", Int(0));
             Set(s.Direction, "explainCheat", Bool(false));
         });
+
+    [Fact]
+    public void ThreeCardMonteEndsOnAMissedBeatAsAMistakeThatRaisesSuspicion()
+    {
+        var stage = ThreeCardMonte();
         var settings = Get<ThreeCardMonteSettings>(stage.Act, "m_settings");
         var suspicion = Get<FloatVar>(Get<SuspicionSystem>(stage.Act, "suspicionSystem"), "suspicion");
 
@@ -600,5 +604,30 @@ public class TechniquesBTests
         Assert.False(stage.Act.enabled);
         Assert.Equal(1, stage.Handler.Completed);
         Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+    }
+
+    [Fact]
+    public void ThreeCardMonteOpensBsBeatWhenAIsPressedOnTheFrameItIsDue()
+    {
+        var stage = ThreeCardMonte();
+        var a = Get<Interaction>(stage.Act, "interactionA");
+        // A's beat is well timed from its opening on.
+        Set(Get<ScriptableObject>(a, "m_settings"), "m_wellTimedWindow", 1f);
+
+        stage.Direction.Start();
+        stage.Frames(20);
+        Keyboard.current.Press(Key.Space);
+        stage.Frames(1);
+        Keyboard.current.Release(Key.Space);
+        while (!a.isActive) stage.Frames(1);
+        // B's beat is due half a beat after A's opened; A is pressed on the frame that passes it.
+        var startB = Get<float>(a, "m_timerStart") + 0.5f;
+        while (Time.time + 1f / 30f <= startB) stage.Frames(1);
+        Keyboard.current.Press(Key.E);
+        stage.Frames(1);
+        Keyboard.current.Release(Key.E);
+
+        Assert.True(a.hasPressed);
+        Assert.True(Get<Interaction>(stage.Act, "interactionB").isActive);
     }
 }
