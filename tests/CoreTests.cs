@@ -139,6 +139,7 @@ public class CoreTests
         LoadAndUnload("Core Table");
 
         Assert.Empty(sync.WaitingFor);
+        Assert.False(sync.isBlocked);
         Assert.Same(manager, SyncEventManager.Instance);
     }
 
