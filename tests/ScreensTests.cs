@@ -247,6 +247,13 @@ public class ScreensTests
         Assert.True(map.IsShown && map.IsFocused);
         Assert.Same(map, screens.CurrentScreen);
         Assert.False(screens.ShowScreen("Nowhere"));
+
+        // Going back from it shows the one below again, as closing it does.
+        screens.ShowScreen("Journal");
+        EngineLoop.RunSeconds(0.5f);
+        screens.GoBack();
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(map.IsShown && map.IsFocused);
     }
 
     [Fact]
