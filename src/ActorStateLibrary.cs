@@ -13,17 +13,17 @@ public class ActorStateLibrary : ScriptableObject
 	/// Loaded lazily from a Resources folder the first time any static state is read, so the asset
 	/// must exist at that path.
 	/// </summary>
-	private static ActorStateLibrary _diff;
-	private static ActorStateLibrary diff
+	private static ActorStateLibrary _instance;
+	private static ActorStateLibrary instance
 	{
 		get
 		{
-			if (_diff == null)
+			if (_instance == null)
 			{
-				_diff = Resources.Load<ActorStateLibrary>(AssetPath);
+				_instance = Resources.Load<ActorStateLibrary>(AssetPath);
 			}
 
-			return _diff;
+			return _instance;
 		}
 	}
 
@@ -128,22 +128,22 @@ public class ActorStateLibrary : ScriptableObject
 	/// <summary>
 	/// Each accessor goes through the lazy loader, so the first call may trigger a Resources load.
 	/// </summary>
-	public static ActorState Idle => diff.idle;
-	public static ActorState Walking => diff.walking;
-	public static ActorState PlayerDirectedWalking => diff.playerDirectedWalking;
-	public static ActorState Running => diff.running;
-	public static ActorState PlayerDirectedRunning => diff.playerDirectedRunning;
+	public static ActorState Idle => instance.idle;
+	public static ActorState Walking => instance.walking;
+	public static ActorState PlayerDirectedWalking => instance.playerDirectedWalking;
+	public static ActorState Running => instance.running;
+	public static ActorState PlayerDirectedRunning => instance.playerDirectedRunning;
 	
-	public static ActorState SittingDown => diff.sittingDown;
-	public static ActorState SittingIdle => diff.sittingIdle;
-	public static ActorState StandingUp => diff.standingUp;
+	public static ActorState SittingDown => instance.sittingDown;
+	public static ActorState SittingIdle => instance.sittingIdle;
+	public static ActorState StandingUp => instance.standingUp;
 
-	public static ActorState EnterHidden => diff.enterHidden;
-	public static ActorState Hidden => diff.hidden;
-	public static ActorState ExitHidden => diff.exitHidden;
+	public static ActorState EnterHidden => instance.enterHidden;
+	public static ActorState Hidden => instance.hidden;
+	public static ActorState ExitHidden => instance.exitHidden;
 	
-	public static ActorState Custom => diff.custom;
-	public static ActorState CustomLoop => diff.customLoop;
+	public static ActorState Custom => instance.custom;
+	public static ActorState CustomLoop => instance.customLoop;
 
 	/// <summary>
 	/// Matches against the asset names of the states, so renaming a state asset changes which

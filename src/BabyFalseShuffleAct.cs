@@ -196,7 +196,7 @@ public class BabyFalseShuffleAct : Technique, IGameEventListener
 			// The topmost filled left slot gets the face of the last card moved, so the player
 			// sees which card just landed.
 			Attachment attachement = skeleton.Skin.GetAttachment(m_leftSlotName[maxSkinSwitches - 1 - skinSwitches], m_attachmentName, skeleton);
-			attachement.SetRegion(CardAtlasRegions.diff[m_displayDeck[m_lastCardIndex, false]], true);
+			attachement.SetRegion(CardAtlasRegions.instance[m_displayDeck[m_lastCardIndex, false]], true);
 		}
 
 		skeleton.SetSlotsToSetupPose();
@@ -263,13 +263,13 @@ public class BabyFalseShuffleAct : Technique, IGameEventListener
 				for (int i = 0; i < amount; i++)
 				{
 					Attachment attachement = skeleton.Skin.GetAttachment(m_rightSlotName[maxSkinSwitches - 1 - i], m_attachmentName, skeleton);
-					attachement.SetRegion(CardAtlasRegions.diff[m_displayDeck[m_nextRightCardIndex, false]], true);
+					attachement.SetRegion(CardAtlasRegions.instance[m_displayDeck[m_nextRightCardIndex, false]], true);
 				}
 			}
 
 			//NOTE: This portion represents the additional attachments for the last attachment being moved higher or more forward.
 			Attachment attachement2 = skeleton.Skin.GetAttachment(m_rightSlotName[maxSkinSwitches - 1 - amount], m_attachmentName, skeleton);
-			attachement2.SetRegion(CardAtlasRegions.diff[m_displayDeck[m_lastRightCardIndex, false]], true);
+			attachement2.SetRegion(CardAtlasRegions.instance[m_displayDeck[m_lastRightCardIndex, false]], true);
 		}
 
 		skeleton.SetSlotsToSetupPose();

@@ -480,11 +480,11 @@ public class BendCardAct : Technique
             // fewer than seven cards leaves the middle blank slots unused.
             if (i == m_handCardCount - 1)
             {
-                handSkeleton.Skin.GetAttachment(m_slotName[m_slotName.Length - 1], m_attachmentName[m_attachmentName.Length - 1], handSkeleton).SetRegion(LimboVersion ? (AtlasRegion)CardAtlasRegions.diff.GetSkullCard(m_cards[i]) : CardAtlasRegions.diff[m_cards[i]]);
+                handSkeleton.Skin.GetAttachment(m_slotName[m_slotName.Length - 1], m_attachmentName[m_attachmentName.Length - 1], handSkeleton).SetRegion(LimboVersion ? (AtlasRegion)CardAtlasRegions.instance.GetSkullCard(m_cards[i]) : CardAtlasRegions.instance[m_cards[i]]);
             }
             else
             {
-                handSkeleton.Skin.GetAttachment(m_slotName[i], m_attachmentName[i], handSkeleton).SetRegion(LimboVersion ? (AtlasRegion)CardAtlasRegions.diff.GetSkullCard(m_cards[i]) : CardAtlasRegions.diff[m_cards[i]]);   
+                handSkeleton.Skin.GetAttachment(m_slotName[i], m_attachmentName[i], handSkeleton).SetRegion(LimboVersion ? (AtlasRegion)CardAtlasRegions.instance.GetSkullCard(m_cards[i]) : CardAtlasRegions.instance[m_cards[i]]);   
             }
         }
         handSkeleton.UpdateCache();
@@ -496,7 +496,7 @@ public class BendCardAct : Technique
         
         for (int i = 0; i < m_handCardCount; ++i)
         {
-            AtlasRegion atlasRegion = LimboVersion ? (AtlasRegion)CardAtlasRegions.diff.GetSkullCard(m_cards[i]) : CardAtlasRegions.diff[m_cards[i]];
+            AtlasRegion atlasRegion = LimboVersion ? (AtlasRegion)CardAtlasRegions.instance.GetSkullCard(m_cards[i]) : CardAtlasRegions.instance[m_cards[i]];
             Attachment attachment;
             if (i == m_handCardCount - 1)
             {
@@ -1090,7 +1090,7 @@ public class BendCardAct : Technique
         m_bendCardSkeleton.Skeleton.SetSlotsToSetupPose();
         var bendCardAttachment = m_bendCardSkeleton.Skeleton.Skin.GetAttachment("Common/cardblank", "Common/cardblank", m_bendCardSkeleton.Skeleton);
         
-        var atlasRegion = LimboVersion ? (AtlasRegion)CardAtlasRegions.diff.GetSkullCard(m_selectedCard) : CardAtlasRegions.diff[m_selectedCard];
+        var atlasRegion = LimboVersion ? (AtlasRegion)CardAtlasRegions.instance.GetSkullCard(m_selectedCard) : CardAtlasRegions.instance[m_selectedCard];
         bendCardAttachment.SetRegion(atlasRegion);
         
         switch (m_bendState)

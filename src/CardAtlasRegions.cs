@@ -21,14 +21,14 @@ public class CardAtlasRegions : ScriptableObject
 
     private readonly AtlasRegion[] skullAtlasRegions = new AtlasRegion[4];
 
-    private static CardAtlasRegions _diff;
+    private static CardAtlasRegions _instance;
     /// <summary>
     /// Created lazily and shared; a fresh instance per process, never loaded from an asset.
     /// </summary>
-    public static CardAtlasRegions diff =>
-        _diff != null
-            ? _diff
-            : (_diff = CreateInstance<CardAtlasRegions>());
+    public static CardAtlasRegions instance =>
+        _instance != null
+            ? _instance
+            : (_instance = CreateInstance<CardAtlasRegions>());
 
     public AtlasRegion this[Card card]
     {
@@ -75,8 +75,8 @@ public class CardAtlasRegions : ScriptableObject
                 return m_skullCache[card];
             }
 
-            // Use the diff table rather than the specific instance, so that there's only one cached cache
-            var cacheToCreateCard = diff.GetSkullCard();
+            // Use the shared instance's table rather than this one's, so that there's only one cached cache
+            var cacheToCreateCard = instance.GetSkullCard();
 
             m_skullCache.Add(card, cacheToCreateCard);
             return cacheToCreateCard;

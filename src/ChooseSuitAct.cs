@@ -492,11 +492,11 @@ public class ChooseSuitAct : Technique
         {
             if (i == m_handCardCount - 1)
             {
-                SkinUtilities.GetAttachment(skeleton.Skin, m_slotName[m_slotName.Length - 1], m_attachmentName[m_attachmentName.Length - 1], skeleton).SetRegion(CardAtlasRegions.diff[m_explanationCards[i]], true);
+                SkinUtilities.GetAttachment(skeleton.Skin, m_slotName[m_slotName.Length - 1], m_attachmentName[m_attachmentName.Length - 1], skeleton).SetRegion(CardAtlasRegions.instance[m_explanationCards[i]], true);
             }
             else
             {
-                SkinUtilities.GetAttachment(skeleton.Skin, m_slotName[i], m_attachmentName[i], skeleton).SetRegion(CardAtlasRegions.diff[m_explanationCards[i]], true);
+                SkinUtilities.GetAttachment(skeleton.Skin, m_slotName[i], m_attachmentName[i], skeleton).SetRegion(CardAtlasRegions.instance[m_explanationCards[i]], true);
             }
         }
     }
@@ -513,11 +513,11 @@ public class ChooseSuitAct : Technique
         {
             if (i == m_handCardCount - 1)
             {
-                SkinUtilities.GetAttachment(skeleton.Skin, m_slotName[m_slotName.Length - 1], m_attachmentName[m_attachmentName.Length - 1], skeleton).SetRegion(CardAtlasRegions.diff[m_cardSelectionCards[i]], true);
+                SkinUtilities.GetAttachment(skeleton.Skin, m_slotName[m_slotName.Length - 1], m_attachmentName[m_attachmentName.Length - 1], skeleton).SetRegion(CardAtlasRegions.instance[m_cardSelectionCards[i]], true);
             }
             else
             {
-                SkinUtilities.GetAttachment(skeleton.Skin, m_slotName[i], m_attachmentName[i], skeleton).SetRegion(CardAtlasRegions.diff[m_cardSelectionCards[i]], true);
+                SkinUtilities.GetAttachment(skeleton.Skin, m_slotName[i], m_attachmentName[i], skeleton).SetRegion(CardAtlasRegions.instance[m_cardSelectionCards[i]], true);
             }
         }
 

@@ -329,7 +329,7 @@ public class ChooseValueAct : Technique
             int cardIndex = m_selectedCardIndex + SelectedCardIndexOffset - i;
 
             if (cardIndex >= 0 && cardIndex < m_cards.Count)
-                skeleton.Skin.GetAttachment(m_slotNames[i], m_attachmentNames[i], skeleton).SetRegion(CardAtlasRegions.diff[m_cards[cardIndex]]);
+                skeleton.Skin.GetAttachment(m_slotNames[i], m_attachmentNames[i], skeleton).SetRegion(CardAtlasRegions.instance[m_cards[cardIndex]]);
             else
                 skeleton.FindSlot(m_slotNames[i]).Attachment = null;
         }
@@ -337,7 +337,7 @@ public class ChooseValueAct : Technique
         // The top card slot always shows m_cards[0], but only once at least three cards have
         // scrolled past.
         if (m_selectedCardIndex - SelectedCardIndexOffset >= 0)
-            skeleton.Skin.GetAttachment(TopCardSlotName, TopCardAttachmentName, skeleton).SetRegion(CardAtlasRegions.diff[m_cards[0]]);
+            skeleton.Skin.GetAttachment(TopCardSlotName, TopCardAttachmentName, skeleton).SetRegion(CardAtlasRegions.instance[m_cards[0]]);
         else
             skeleton.FindSlot(TopCardSlotName).Attachment = null;
     }
@@ -450,9 +450,9 @@ public class ChooseValueAct : Technique
             // The last card goes into the TopCard slot and the others into the cardblank slots in
             // order. With four cards, this fills cardblank0 to cardblank2 plus the top card.
             if (i == m_handCardCount - 1)
-                skeleton.Skin.GetAttachment(TopCardSlotName, TopCardAttachmentName, skeleton).SetRegion(CardAtlasRegions.diff[m_explanationCards[i]]);
+                skeleton.Skin.GetAttachment(TopCardSlotName, TopCardAttachmentName, skeleton).SetRegion(CardAtlasRegions.instance[m_explanationCards[i]]);
             else
-                skeleton.Skin.GetAttachment(m_slotNames[i], m_attachmentNames[i], skeleton).SetRegion(CardAtlasRegions.diff[m_explanationCards[i]]);
+                skeleton.Skin.GetAttachment(m_slotNames[i], m_attachmentNames[i], skeleton).SetRegion(CardAtlasRegions.instance[m_explanationCards[i]]);
         }
     }
 
@@ -468,9 +468,9 @@ public class ChooseValueAct : Technique
         for (int i = 0; i < m_handCardCount; i++)
         {
             if (i == m_handCardCount - 1)
-                skeleton.Skin.GetAttachment(TopCardSlotName, TopCardAttachmentName, skeleton).SetRegion(CardAtlasRegions.diff[m_cardSelectionCards[i]]);
+                skeleton.Skin.GetAttachment(TopCardSlotName, TopCardAttachmentName, skeleton).SetRegion(CardAtlasRegions.instance[m_cardSelectionCards[i]]);
             else
-                skeleton.Skin.GetAttachment(m_slotNames[i], m_attachmentNames[i], skeleton).SetRegion(CardAtlasRegions.diff[m_cardSelectionCards[i]]);
+                skeleton.Skin.GetAttachment(m_slotNames[i], m_attachmentNames[i], skeleton).SetRegion(CardAtlasRegions.instance[m_cardSelectionCards[i]]);
         }
     }
 

@@ -255,7 +255,7 @@ public class CopCutAct : Technique
         }
         var s = m_handsSkeleton.Skeleton;
         // Only the first taken card is drawn on the hands' cardblank attachment.
-        s.Skin.GetAttachment("Common/cardblank", "cardblank", s).SetRegion(CardAtlasRegions.diff[m_takenCard[0]]);
+        s.Skin.GetAttachment("Common/cardblank", "cardblank", s).SetRegion(CardAtlasRegions.instance[m_takenCard[0]]);
 
     }
 

@@ -232,7 +232,7 @@ public class CuttingMarkedAct : Technique
 
     private void Update()
     {
-        var shouldShowInstruction = m_showControllerInputInstruction && !DialogueController.diff.isDialogueShowing;
+        var shouldShowInstruction = m_showControllerInputInstruction && !DialogueController.instance.isDialogueShowing;
         m_controllerInputInstruction.SetActive(shouldShowInstruction);
         
         if (!isPlaying)
@@ -371,7 +371,7 @@ public class CuttingMarkedAct : Technique
     {
         var skeleton = cardsSkeletonAnim.Skeleton;
         // Attachment name and slot must match the cut skin added in Run.
-        skeleton.Skin.GetAttachment("CutMarked/CutCard", "CutCard", skeleton).SetRegion(CardAtlasRegions.diff[cards[cardIndex]]);
+        skeleton.Skin.GetAttachment("CutMarked/CutCard", "CutCard", skeleton).SetRegion(CardAtlasRegions.instance[cards[cardIndex]]);
         m_settings.cutCard.value = cards[cardIndex];
     }
 }

@@ -151,7 +151,7 @@ public class DemonstrationDealAct : Technique
         Skeleton skeleton = m_leftHandSkeleton.Skeleton;
         // The card in the left hand always shows the top of the deck, which is the card the next
         // Take will remove.
-        skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, skeleton).SetRegion(CardAtlasRegions.diff[m_deck[m_deck.Count - 1]]);
+        skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, skeleton).SetRegion(CardAtlasRegions.instance[m_deck[m_deck.Count - 1]]);
     }
 
     private IEnumerator DealCards()
@@ -199,7 +199,7 @@ public class DemonstrationDealAct : Technique
                 // showing.
                 Card card = m_deck.Take(m_deck.Count - 1);
                 m_takenCards.Add(card);
-                displayAttachment.SetRegion(CardAtlasRegions.diff[card]);
+                displayAttachment.SetRegion(CardAtlasRegions.instance[card]);
 
                 // Reset slot to setup pose
                 skel.SetSlotAttachmentToSetupPose(slotIndex);

@@ -141,7 +141,7 @@ public class DialogueAct : DialogueUIBehaviour
     {
         ResetDialogueUI(false);
 
-        DialogueController.diff.OnStopDialogue();
+        DialogueController.instance.OnStopDialogue();
     }
 
     /// <summary>
@@ -172,26 +172,26 @@ public class DialogueAct : DialogueUIBehaviour
         return null;
     }
 
-    private static StringVar DialogueEvent => DialogueController.diff.dialogueEvent;
-    private static StringVar DialogueEventAlt => DialogueController.diff.dialogueEventAlt;
-    private static StringVar TutorialPromptController => DialogueController.diff.tutorialPromptController;
-    private static StringVar ObjectiveText => DialogueController.diff.objectiveText;
-    private static TechniquePhaseController TechniquePhaseController => DialogueController.diff.techniquePhaseController;
-    private static BoolVar IsDialogueShowing => DialogueController.diff.Ref()?.isDialogueShowing;
-    private static bool GameplayAdvance => DialogueController.diff.gameplayAdvance;
-    private static bool PassiveDialogue => DialogueController.diff.passiveDialogue;
-    private static bool EndImmediately => DialogueController.diff.endImmediately;
-    private static bool OnlyWaitIfPassive => DialogueController.diff.onlyWaitIfPassive;
-    private static ScreenShakeDataVar ShakeData => DialogueController.diff.shakeData;
-    private static BoolVar HidePlayerMoney => DialogueController.diff.hidePlayerMoney;
-    private static BoolVar HideOpponentMoney => DialogueController.diff.hideOpponentMoney;
-    private static BoolVar HideCampMoney => DialogueController.diff.hideCampMoney;
-    private static SyncEvent MoneyChangeComplete => DialogueController.diff.moneyChangeComplete;
+    private static StringVar DialogueEvent => DialogueController.instance.dialogueEvent;
+    private static StringVar DialogueEventAlt => DialogueController.instance.dialogueEventAlt;
+    private static StringVar TutorialPromptController => DialogueController.instance.tutorialPromptController;
+    private static StringVar ObjectiveText => DialogueController.instance.objectiveText;
+    private static TechniquePhaseController TechniquePhaseController => DialogueController.instance.techniquePhaseController;
+    private static BoolVar IsDialogueShowing => DialogueController.instance.Ref()?.isDialogueShowing;
+    private static bool GameplayAdvance => DialogueController.instance.gameplayAdvance;
+    private static bool PassiveDialogue => DialogueController.instance.passiveDialogue;
+    private static bool EndImmediately => DialogueController.instance.endImmediately;
+    private static bool OnlyWaitIfPassive => DialogueController.instance.onlyWaitIfPassive;
+    private static ScreenShakeDataVar ShakeData => DialogueController.instance.shakeData;
+    private static BoolVar HidePlayerMoney => DialogueController.instance.hidePlayerMoney;
+    private static BoolVar HideOpponentMoney => DialogueController.instance.hideOpponentMoney;
+    private static BoolVar HideCampMoney => DialogueController.instance.hideCampMoney;
+    private static SyncEvent MoneyChangeComplete => DialogueController.instance.moneyChangeComplete;
 
     private static bool DoAdvance
     {
-        get => DialogueController.diff.doAdvance;
-        set => DialogueController.diff.doAdvance = value;
+        get => DialogueController.instance.doAdvance;
+        set => DialogueController.instance.doAdvance = value;
     }
 
     IEnumerator RunCommand_Coroutine(Yarn.Command command)
@@ -223,7 +223,7 @@ public class DialogueAct : DialogueUIBehaviour
                 if (float.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float value) == false)
                 {
                     string variableName = args[1];
-                    value = DialogueController.diff.GetDialogueVariableInterface().GetValue(variableName).AsNumber;
+                    value = DialogueController.instance.GetDialogueVariableInterface().GetValue(variableName).AsNumber;
                 }
 
                 yield return new WaitForSeconds(value);
@@ -275,11 +275,11 @@ public class DialogueAct : DialogueUIBehaviour
 
                 // Gameplay input is open only for the length of the technique phase and closed
                 // again after it.
-                DialogueController.diff.blockGameplayInput = false;
+                DialogueController.instance.blockGameplayInput = false;
 
                 yield return techPhaseFinished;
 
-                DialogueController.diff.blockGameplayInput = true;
+                DialogueController.instance.blockGameplayInput = true;
 
                 break;
 
@@ -306,7 +306,7 @@ public class DialogueAct : DialogueUIBehaviour
                 // With two names both talkers are given; with one, the current talker faces the
                 // named one.
                 bool twoArgs = args.Length - 1 > 1;
-                Talker talker1 = twoArgs ? Talker.GetTalkerByName(args[1]) : DialogueController.diff.currentTalker;
+                Talker talker1 = twoArgs ? Talker.GetTalkerByName(args[1]) : DialogueController.instance.currentTalker;
                 Talker talker2 = twoArgs ? Talker.GetTalkerByName(args[2]) : Talker.GetTalkerByName(args[1]);
 
                 var actor1 = talker1.actor.value;
@@ -316,26 +316,26 @@ public class DialogueAct : DialogueUIBehaviour
                 if (actor1 == null || actor2 == null)
                     break;
 
-                bool actor1Excluded = DialogueController.diff.IsTalkerExcluded(talker1);
-                bool actor2Excluded = DialogueController.diff.IsTalkerExcluded(talker2);
+                bool actor1Excluded = DialogueController.instance.IsTalkerExcluded(talker1);
+                bool actor2Excluded = DialogueController.instance.IsTalkerExcluded(talker2);
 
                 // Excluded talkers neither turn nor join the active talkers.
                 if (!actor1Excluded)
                 {
                     actor1.TurnToward(actor2.transform);
-                    DialogueController.diff.AddTalker(talker1);
+                    DialogueController.instance.AddTalker(talker1);
                 }
 
                 if (!actor2Excluded)
                 {
                     actor2.TurnToward(actor1.transform);
-                    DialogueController.diff.AddTalker(talker2);
+                    DialogueController.instance.AddTalker(talker2);
                 }
 
                 break;
 
             case "custom-anim":
-                Talker talker = DialogueController.diff.currentTalker;
+                Talker talker = DialogueController.instance.currentTalker;
                 // Talking is suspended so the custom animation isn't overridden, and restored when
                 // the actor signals the end.
                 talker.isTalking = false;
@@ -377,7 +377,7 @@ public class DialogueAct : DialogueUIBehaviour
                 }
 
                 string name = args[1];
-                var dialogueVariableInterface = DialogueController.diff.GetDialogueVariableInterface();
+                var dialogueVariableInterface = DialogueController.instance.GetDialogueVariableInterface();
                 FloatVar variable = dialogueVariableInterface.GetSettableVariable<FloatVar>(name);
 
                 if (variable == null)
@@ -454,7 +454,7 @@ public class DialogueAct : DialogueUIBehaviour
                 break;
 
             case "increment-skip-count":
-                DialogueController.diff.tutorialSkipCount.value++;
+                DialogueController.instance.tutorialSkipCount.value++;
                 break;
 
             case "wait-for-money-change":
@@ -520,7 +520,7 @@ public class DialogueAct : DialogueUIBehaviour
         if (IsDialogueShowing == false)
         {
             IsDialogueShowing.value = true;
-            DialogueController.diff.showDialogueUI.Raise();
+            DialogueController.instance.showDialogueUI.Raise();
         }
 
         if (!GameplayAdvance && !PassiveDialogue)
@@ -538,21 +538,21 @@ public class DialogueAct : DialogueUIBehaviour
 
         string localisationID = GetLocalisedID(line.text);
 
-        DialogueController.diff.dialogueLineID.value = localisationID;
+        DialogueController.instance.dialogueLineID.value = localisationID;
 
         string prevTalkerName = m_TalkerName;
-        string prevVariation = DialogueController.diff.currentVariation;
+        string prevVariation = DialogueController.instance.currentVariation;
         // SetText runs the process-text callback, which fills m_TalkerName and m_Variation read
         // just below; it must come before the talker update.
         dialogueView.SetText(localisationID, displayText);
 
-        (Talker, string) tuple = DialogueController.diff.UpdateCurrentTalkerAndVariation(m_TalkerName, m_Variation);
+        (Talker, string) tuple = DialogueController.instance.UpdateCurrentTalkerAndVariation(m_TalkerName, m_Variation);
         Talker talker = tuple.Item1;
         m_Variation = tuple.Item2;
 
         // A mood change is signalled only between lines, not for the first line.
         if (prevVariation != null && prevVariation != m_Variation)
-            DialogueController.diff.dialogueMoodChange.Raise();
+            DialogueController.instance.dialogueMoodChange.Raise();
 
         // The speak sound plays only when the speaker or mood changes, not on every line.
         if (m_TalkerName != prevTalkerName || m_Variation != prevVariation)
@@ -568,17 +568,17 @@ public class DialogueAct : DialogueUIBehaviour
 
         dialogueView.Show(false, () => m_HideDialogueImmediately = false);
 
-        Talker playerTalker = DialogueController.diff.playerTalker;
+        Talker playerTalker = DialogueController.instance.playerTalker;
         if (playerTalker.isTalking)
             playerTalker.TurnToward(talker);
 
-        if (DialogueController.diff.IsTalkerExcluded(talker))
+        if (DialogueController.instance.IsTalkerExcluded(talker))
             talker = null;
 
         if (talker != null && !talker.isTalking)
         {
             talker.isTalking = true;
-            DialogueController.diff.talkers.Add(talker);
+            DialogueController.instance.talkers.Add(talker);
         }
 
         // start response animation
@@ -613,7 +613,7 @@ public class DialogueAct : DialogueUIBehaviour
         while (!DoAdvance && !EndImmediately && !PassiveDialogue)
             yield return null;
 
-        DialogueController.diff.DialogueProgressed();
+        DialogueController.instance.DialogueProgressed();
 
         // One frame gap keeps the continue prompt up until the next line begins.
         yield return null;
@@ -624,8 +624,8 @@ public class DialogueAct : DialogueUIBehaviour
     private IEnumerator RunOptions_Coroutine(Yarn.Options optionsCollection, Yarn.OptionChooser optionChooser)
     {
         // Only ever turns the flag on, never off.
-        DialogueController.diff.playerTalker.isTalking |= DialogueController.diff.autoIncludePlayer;
-        DialogueController.diff.showDialogueChoiceUI.Raise();
+        DialogueController.instance.playerTalker.isTalking |= DialogueController.instance.autoIncludePlayer;
+        DialogueController.instance.showDialogueChoiceUI.Raise();
 
         ButtonPromptUIManager.Hide();
 
@@ -723,7 +723,7 @@ public class DialogueAct : DialogueUIBehaviour
                     end++;
 
                 // E.g. "You have {coins}" becomes the variable's text in place of the braces.
-                replaced.Append(DialogueController.diff.GetVariableValueAsString(text.Substring(i + 1, end - i - 1)));
+                replaced.Append(DialogueController.instance.GetVariableValueAsString(text.Substring(i + 1, end - i - 1)));
                 i = end;
             }
             else
@@ -737,10 +737,10 @@ public class DialogueAct : DialogueUIBehaviour
 
     private void OptionsView_OptionClicked(int index, string response, string lineID)
     {
-        DialogueController.diff.OptionSelected(response);
-        DialogueController.diff.dialogueLineID.value = lineID;
+        DialogueController.instance.OptionSelected(response);
+        DialogueController.instance.dialogueLineID.value = lineID;
 
-        var playerTalker = DialogueController.diff.playerTalker;
+        var playerTalker = DialogueController.instance.playerTalker;
         playerTalker.Ref()?.GetSpeakSfx(response).Ref()?.Play();
 
         // Clearing after invoking ends the wait loop in RunOptions_Coroutine; later clicks do

@@ -14,7 +14,7 @@ public class DialogueController : DialogueRunner
     /// <summary>
     /// Points at the most recently woken instance; a second controller overwrites it.
     /// </summary>
-    public static DialogueController diff;
+    public static DialogueController instance;
     public Action OnDialogueProgress;
     public bool gameplayAdvance;
     public bool doAdvance;
@@ -114,7 +114,7 @@ public class DialogueController : DialogueRunner
 
     protected void Awake()
     {
-        diff = this;
+        instance = this;
         InputManager.Instance.MiscInputActions.Dialogue.Next.performed +=
             OnDialogueNext;
 

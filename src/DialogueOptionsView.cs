@@ -110,7 +110,7 @@ public class DialogueOptionsView : MonoBehaviour {
       text = parts[1].Trim();
 
       // Look up icon based on character variation first, then default to character icon if found
-      if (!DialogueController.diff.playerTalker.TryGetPortraitForVariation(responseOverride, out icon))
+      if (!DialogueController.instance.playerTalker.TryGetPortraitForVariation(responseOverride, out icon))
       {
         if (Talker.TryGetTalkerByName(responseOverride, out Talker talker))
         {

@@ -63,14 +63,14 @@ public class DialogueView : MonoBehaviour
     // Maps the dolly's vertical position onto the inset range, e.g. dolly range (0,100), inset
     // (0,1), y=25 gives inset 0.25. Written only on change.
     if (m_InsetSettings.m_UpdateInset && m_Dolly != null
-      && DialogueController.diff != null && DialogueController.diff.dialogueInset != null) {
+      && DialogueController.instance != null && DialogueController.instance.dialogueInset != null) {
       float amount = Mathf.InverseLerp(
         m_InsetSettings.m_DollyRange.x, m_InsetSettings.m_DollyRange.y,
         m_Dolly.anchoredPosition.y);
       float inset = Mathf.Lerp(
         m_InsetSettings.m_InsetRange.x, m_InsetSettings.m_InsetRange.y, amount);
-      if (!Mathf.Approximately(DialogueController.diff.dialogueInset.value, inset)) {
-        DialogueController.diff.dialogueInset.value = inset;
+      if (!Mathf.Approximately(DialogueController.instance.dialogueInset.value, inset)) {
+        DialogueController.instance.dialogueInset.value = inset;
       }
     }
   }

@@ -426,11 +426,11 @@ public class FingersAltAct : Technique
         // arrays.
         for (var i = 0; i < _hand.Count - 1; i++)
         {
-            skeleton.Skin.GetAttachment(slotNames[i], attachmentNames[i], skeleton).SetRegion(CardAtlasRegions.diff[_hand[i, false]], true);
+            skeleton.Skin.GetAttachment(slotNames[i], attachmentNames[i], skeleton).SetRegion(CardAtlasRegions.instance[_hand[i, false]], true);
         }
 
         skeleton.Skin.GetAttachment(TOP_CARD_SLOT_NAME, TOP_CARD_ATTACHMENT_NAME, skeleton)
-            .SetRegion(CardAtlasRegions.diff[_hand[_hand.Count - 1, false]], true);
+            .SetRegion(CardAtlasRegions.instance[_hand[_hand.Count - 1, false]], true);
 
         skeleton.SetSlotsToSetupPose();
         skeleton.UpdateCache();
@@ -916,7 +916,7 @@ public class FingersAltAct : Technique
         var skeleton = _secondCardsSkeletonAnim.Skeleton;
 
         skeleton.Skin.GetAttachment("Common/cardblank", "Common/cardblank", skeleton)
-            .SetRegion(CardAtlasRegions.diff[_hand[_hand.Count - 1, false]], true);
+            .SetRegion(CardAtlasRegions.instance[_hand[_hand.Count - 1, false]], true);
 
         yield return new WaitForSpineAnimationComplete(track);
 

@@ -103,12 +103,12 @@ public class FingersPreviewAct : MonoBehaviour, IGameEventListener
         for (int i = 0; i < newCards.Count - 1; i++)
         {
             skeleton.Skin.GetAttachment(slotNames[i], attachmentNames[i], skeleton)
-                .SetRegion(CardAtlasRegions.diff[newCards[i]], true);
+                .SetRegion(CardAtlasRegions.instance[newCards[i]], true);
         }
 
         // Extract last card
         skeleton.Skin.GetAttachment(TOP_CARD_SLOT_NAME, TOP_CARD_ATTACHMENT_NAME, skeleton)
-            .SetRegion(CardAtlasRegions.diff[newCards[newCards.Count - 1]], true);
+            .SetRegion(CardAtlasRegions.instance[newCards[newCards.Count - 1]], true);
 
         // Resets slots and refreshes the cache again so the regions just set on the attachments
         // show in this frame.

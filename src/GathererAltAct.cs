@@ -973,7 +973,7 @@ public class GathererAltAct : Technique
 
                 // Bottom left uses slot block 4; each spot below uses its own block offset from
                 // m_tableCardSlotNames.
-                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[4 + cardIndex], m_tableCardAttachmentNames[4 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.diff[m_tableCards[deckSelection]]);
+                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[4 + cardIndex], m_tableCardAttachmentNames[4 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.instance[m_tableCards[deckSelection]]);
                 deckSelection++;
             }
         }
@@ -985,7 +985,7 @@ public class GathererAltAct : Technique
                 int cardIndex = m_bottomCentreCardID[i].cardIndex;
                 m_bottomCentreCardID[i] = new CardTrack(cardIndex, m_tableCards[deckSelection]);
 
-                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[0 + cardIndex], m_tableCardAttachmentNames[0 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.diff[m_tableCards[deckSelection]]);
+                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[0 + cardIndex], m_tableCardAttachmentNames[0 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.instance[m_tableCards[deckSelection]]);
                 deckSelection++;
             }
         }
@@ -997,7 +997,7 @@ public class GathererAltAct : Technique
                 int cardIndex = m_bottomRightCardID[i].cardIndex;
                 m_bottomRightCardID[i] = new CardTrack(cardIndex, m_tableCards[deckSelection]);
 
-                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[8 + cardIndex], m_tableCardAttachmentNames[8 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.diff[m_tableCards[deckSelection]]);
+                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[8 + cardIndex], m_tableCardAttachmentNames[8 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.instance[m_tableCards[deckSelection]]);
                 deckSelection++;
             }
         }
@@ -1009,7 +1009,7 @@ public class GathererAltAct : Technique
                 int cardIndex = m_topCentreCardID[i].cardIndex;
                 m_topCentreCardID[i] = new CardTrack(cardIndex, m_tableCards[deckSelection]);
 
-                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[12 + cardIndex], m_tableCardAttachmentNames[12 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.diff[m_tableCards[deckSelection]]);
+                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[12 + cardIndex], m_tableCardAttachmentNames[12 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.instance[m_tableCards[deckSelection]]);
                 deckSelection++;
             }
         }
@@ -1021,7 +1021,7 @@ public class GathererAltAct : Technique
                 int cardIndex = m_topLeftCardID[i].cardIndex;
                 m_topLeftCardID[i] = new CardTrack(cardIndex, m_tableCards[deckSelection]);
 
-                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[16 + cardIndex], m_tableCardAttachmentNames[16 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.diff[m_tableCards[deckSelection]]);
+                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[16 + cardIndex], m_tableCardAttachmentNames[16 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.instance[m_tableCards[deckSelection]]);
                 deckSelection++;
             }
         }
@@ -1033,7 +1033,7 @@ public class GathererAltAct : Technique
                 int cardIndex = m_topRightCardID[i].cardIndex;
                 m_topRightCardID[i] = new CardTrack(cardIndex, m_tableCards[deckSelection]);
 
-                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[20 + cardIndex], m_tableCardAttachmentNames[20 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.diff[m_tableCards[deckSelection]]);
+                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[20 + cardIndex], m_tableCardAttachmentNames[20 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.instance[m_tableCards[deckSelection]]);
                 deckSelection++;
             }
         }
@@ -1045,7 +1045,7 @@ public class GathererAltAct : Technique
                 int cardIndex = m_leftCardID[i].cardIndex;
                 m_leftCardID[i] = new CardTrack(cardIndex, m_tableCards[deckSelection]);
 
-                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[24 + cardIndex], m_tableCardAttachmentNames[24 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.diff[m_tableCards[deckSelection]]);
+                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[24 + cardIndex], m_tableCardAttachmentNames[24 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.instance[m_tableCards[deckSelection]]);
                 deckSelection++;
             }
         }
@@ -1128,7 +1128,7 @@ public class GathererAltAct : Technique
                 cardsSkeleton.Skin
                     .GetAttachment(m_tableCardSlotNames[attachmentIndex], m_tableCardAttachmentNames[attachmentIndex],
                         cardsSkeleton)
-                    .SetRegion(CardAtlasRegions.diff[track.card]);
+                    .SetRegion(CardAtlasRegions.instance[track.card]);
             }
         }
         
@@ -2459,7 +2459,7 @@ public class GathererAltAct : Technique
                     // The left-hand card skin is re-added after a fresh clear each time, so only
                     // the latest card shows in the hand.
                     leftSkeleton.Skin.AddAttachments(leftSkeleton.Data.FindSkin(m_settings.m_leftCardHandSkin));
-                    leftSkeleton.Skin.GetAttachment(LEFT_CARD_SLOT_NAME, LEFT_CARD_ATTACHMENT_NAME, leftSkeleton).SetRegion(CardAtlasRegions.diff[track.card]);
+                    leftSkeleton.Skin.GetAttachment(LEFT_CARD_SLOT_NAME, LEFT_CARD_ATTACHMENT_NAME, leftSkeleton).SetRegion(CardAtlasRegions.instance[track.card]);
                     leftSkeleton.SetSlotsToSetupPose();
 
                     m_leftHandAnimState.Apply(leftSkeleton);
@@ -2540,7 +2540,7 @@ public class GathererAltAct : Technique
                     rightSkeleton.Skin.Clear();
                     rightSkeleton.Skin.AddAttachments(m_rightHandSkin);
                     rightSkeleton.Skin.AddAttachments(rightSkeleton.Data.FindSkin(m_settings.m_rightCardHandSkin));
-                    rightSkeleton.Skin.GetAttachment(RIGHT_CARD_SLOT_NAME, RIGHT_CARD_ATTACHMENT_NAME, rightSkeleton).SetRegion(CardAtlasRegions.diff[track.card]);
+                    rightSkeleton.Skin.GetAttachment(RIGHT_CARD_SLOT_NAME, RIGHT_CARD_ATTACHMENT_NAME, rightSkeleton).SetRegion(CardAtlasRegions.instance[track.card]);
                     rightSkeleton.SetSlotsToSetupPose();
 
                     m_rightHandAnimState.Apply(rightSkeleton);
@@ -3043,7 +3043,7 @@ public class GathererAltAct : Technique
                 int cardIndex = m_bottomLeftCardID[i].cardIndex;
                 m_bottomLeftCardID[i] = new CardTrack(cardIndex, m_tableCards[deckSelection]);
 
-                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[4 + cardIndex], m_tableCardAttachmentNames[4 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.diff[m_tableCards[deckSelection]]);
+                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[4 + cardIndex], m_tableCardAttachmentNames[4 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.instance[m_tableCards[deckSelection]]);
                 deckSelection++;
             }
         }
@@ -3055,7 +3055,7 @@ public class GathererAltAct : Technique
                 int cardIndex = m_bottomRightCardID[i].cardIndex;
                 m_bottomRightCardID[i] = new CardTrack(cardIndex, m_tableCards[deckSelection]);
 
-                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[8 + cardIndex], m_tableCardAttachmentNames[8 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.diff[m_tableCards[deckSelection]]);
+                cardsSkeleton.Skin.GetAttachment(m_tableCardSlotNames[8 + cardIndex], m_tableCardAttachmentNames[8 + cardIndex], cardsSkeleton).SetRegion(CardAtlasRegions.instance[m_tableCards[deckSelection]]);
                 deckSelection++;
             }
         }

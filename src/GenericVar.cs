@@ -142,6 +142,6 @@ public class GenericVar<T, TV, TF, TR> : GenericVar
 
     protected T DefaultValue => defaultValue;
     
-    private bool IsGlobalState => varAssetType == VarAssetTypeManager.diff.GlobalState;
-    private bool IsSceneState => varAssetType == VarAssetTypeManager.diff.SceneState;
+    private bool IsGlobalState => varAssetType == VarAssetTypeManager.instance.GlobalState;
+    private bool IsSceneState => varAssetType == VarAssetTypeManager.instance.SceneState;
 }

@@ -115,7 +115,7 @@ public class IndiscreetAct : Technique
         // the blank card each frame the hands update.
         skeleton.Skin
             .GetAttachment("Common/cardblank", "cardblank", skeleton)
-            .SetRegion(CardAtlasRegions.diff[spiedHand[spiedHand.Count-1]]);
+            .SetRegion(CardAtlasRegions.instance[spiedHand[spiedHand.Count-1]]);
     }
 
     /// <summary>

@@ -22,7 +22,7 @@ public class InputDependentText : MonoBehaviour
                 text.text = gamepadText;
                 // Only the gamepad text gets the icon sprite asset, so sprite tags in the other
                 // texts rely on whatever asset was already assigned.
-                text.spriteAsset = InputUIManager.diff.tmpIcons;
+                text.spriteAsset = InputUIManager.instance.tmpIcons;
                 break;
             case InputManager.Scheme.Mobile:
                 text.text = mobileText;

@@ -32,7 +32,7 @@ public class InputInstructionUI : MonoBehaviour, IGameEventListener
         {
             case InputManager.Scheme.Gamepad:
                 localisedText.SetText(gamepad);
-                text.spriteAsset = InputUIManager.diff.tmpIcons;
+                text.spriteAsset = InputUIManager.instance.tmpIcons;
                 break;
             case InputManager.Scheme.Mobile:
                 localisedText.SetText(touch);

@@ -82,7 +82,7 @@ public class InputManager : GameEvent, IGameEventListener
     // ---------------------------------------
 
     [System.Obsolete("Use InputManager.Instance instead.")]
-    public static InputManager diff => Instance;
+    public static InputManager instance => Instance;
     public static InputManager Instance
     {
         get

@@ -136,7 +136,7 @@ public class InputUIManager : ScriptableObject
 	Sprite m_MenuKey;
 
     [System.Obsolete("Use Instance instead.")]
-    public static InputUIManager diff { get { return Instance; } }
+    public static InputUIManager instance { get { return Instance; } }
 
     public static InputUIManager Instance
     {

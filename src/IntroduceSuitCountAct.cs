@@ -127,12 +127,12 @@ public class IntroduceSuitCountAct : Technique
         {
             if (i == m_handCardCount - 1)//Handle the edge-par card
             {
-                // Card regions come from CardAtlasRegions.diff keyed by the card itself.
-                skeleton.Skin.GetAttachment(m_slotName[m_slotName.Length - 1], m_attachmentName[m_attachmentName.Length - 1], skeleton).SetRegion(CardAtlasRegions.diff[m_explanationCards[i]]);
+                // Card regions come from CardAtlasRegions.instance keyed by the card itself.
+                skeleton.Skin.GetAttachment(m_slotName[m_slotName.Length - 1], m_attachmentName[m_attachmentName.Length - 1], skeleton).SetRegion(CardAtlasRegions.instance[m_explanationCards[i]]);
             }
             else
             {
-                skeleton.Skin.GetAttachment(m_slotName[i], m_attachmentName[i], skeleton).SetRegion(CardAtlasRegions.diff[m_explanationCards[i]]);
+                skeleton.Skin.GetAttachment(m_slotName[i], m_attachmentName[i], skeleton).SetRegion(CardAtlasRegions.instance[m_explanationCards[i]]);
             }
         }
     }

@@ -9,7 +9,7 @@ public class LightningController : MonoBehaviour
     /// The most recently enabled controller; it is cleared only if it is still this one when
     /// disabled.
     /// </summary>
-    public static LightningController diff;
+    public static LightningController instance;
     
     [SerializeField] BoolRef allowRandomLightning = default;
     [SerializeField, FloatRange.Options(0f, 1f, -1f, true, lower = 0f, upper = 60f)] FloatRange strikeSpacing = default;
@@ -49,19 +49,19 @@ public class LightningController : MonoBehaviour
     }
 
     void OnEnable() {
-        if (diff != null)
+        if (instance != null)
         {
-            Debug.LogWarning($"More than one active Lightning controller. Old: {diff}", diff);
+            Debug.LogWarning($"More than one active Lightning controller. Old: {instance}", instance);
             Debug.LogWarning($"More than one active Lightning controller. New: {this}", this);
         }
-        diff = this;
+        instance = this;
         nextStrikeTime = Time.time + strikeSpacing.Random();
     }
 
     void OnDisable() {
-        if (diff == this)
+        if (instance == this)
         {
-            diff = null;
+            instance = null;
         }
         if (lightningStrike == null) return;
         StopCoroutine(lightningStrike);

@@ -735,7 +735,7 @@ public class MarkHiddenPaintAct : Technique, IGameEventListener
 			{
 				var card = m_deck[finalIndex];
 				var ma = currentSkin.GetAttachment(m_cardSlotNames[i], m_cardAttachmentNames[i], skeleton);
-				ma.SetRegion(CardAtlasRegions.diff[card], true);
+				ma.SetRegion(CardAtlasRegions.instance[card], true);
 				m_cardColliders[i].gameObject.SetActive(true);
 			}
 			// If there isn't a card at this index, clear the texture
@@ -751,7 +751,7 @@ public class MarkHiddenPaintAct : Technique, IGameEventListener
 		{
 			var card = m_deck[0];
 			var ma = currentSkin.GetAttachment(TOP_CARD_SLOT_NAME, TOP_CARD_ATTACHMENT_NAME, skeleton);
-			ma.SetRegion(CardAtlasRegions.diff[card], true);
+			ma.SetRegion(CardAtlasRegions.instance[card], true);
 			m_topCardCollider.gameObject.SetActive(true);
 		}
 		else

@@ -426,7 +426,7 @@ public class MarkingDaubAct : Technique, IGameEventListener
                     m_slotName[m_slotName.Length - 1],
                     m_attachmentName[m_attachmentName.Length - 1],
                     handSkeleton)
-                    .SetRegion(CardAtlasRegions.diff[m_hand[i]]);
+                    .SetRegion(CardAtlasRegions.instance[m_hand[i]]);
             }
             else
             {
@@ -434,7 +434,7 @@ public class MarkingDaubAct : Technique, IGameEventListener
                     m_slotName[i],
                     m_attachmentName[i],
                     handSkeleton)
-                    .SetRegion(CardAtlasRegions.diff[m_hand[i]]);
+                    .SetRegion(CardAtlasRegions.instance[m_hand[i]]);
 
             }
         }
@@ -484,7 +484,7 @@ public class MarkingDaubAct : Technique, IGameEventListener
                     m_slotNameAlternative[m_slotNameAlternative.Length - 1],
                     m_attachmentNameAlternative[m_attachmentNameAlternative.Length - 1],
                     handSkeleton)
-                    .SetRegion(CardAtlasRegions.diff[m_hand[i]]);
+                    .SetRegion(CardAtlasRegions.instance[m_hand[i]]);
             }
             else if (i <= chosenCard)
             {
@@ -492,7 +492,7 @@ public class MarkingDaubAct : Technique, IGameEventListener
                     m_slotName[i],
                     m_attachmentName[i],
                     handSkeleton)
-                    .SetRegion(CardAtlasRegions.diff[m_hand[i]]);
+                    .SetRegion(CardAtlasRegions.instance[m_hand[i]]);
             }
             else
             {
@@ -500,7 +500,7 @@ public class MarkingDaubAct : Technique, IGameEventListener
                     m_slotNameAlternative[i - 1],
                     m_attachmentNameAlternative[i - 1],
                     handSkeleton)
-                    .SetRegion(CardAtlasRegions.diff[m_hand[i]]);
+                    .SetRegion(CardAtlasRegions.instance[m_hand[i]]);
 
             }
         }

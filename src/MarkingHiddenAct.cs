@@ -395,7 +395,7 @@ public class MarkingHiddenAct : Technique {
             // they can't be clicked.
             if (cardIndex >= 0 && cardIndex < cards.Count) {
                 skeleton.Skin.GetAttachment(slotNames[i], attachmentNames[i], skeleton)
-                    .SetRegion(CardAtlasRegions.diff[cards[cardIndex, false]], updateOffset: true);
+                    .SetRegion(CardAtlasRegions.instance[cards[cardIndex, false]], updateOffset: true);
                 cardColliders[i].gameObject.SetActive(true);
             } else {
                 skeleton.FindSlot(slotNames[i]).Attachment = null;
@@ -407,7 +407,7 @@ public class MarkingHiddenAct : Technique {
         // cards have scrolled past it.
         if (selectedCardIndex - SelectedCardIndexOffset >= 0) {
             skeleton.Skin.GetAttachment(TopCardSlotName, TopCardAttachmentName, skeleton)
-                .SetRegion(CardAtlasRegions.diff[cards[0, false]], updateOffset: true);
+                .SetRegion(CardAtlasRegions.instance[cards[0, false]], updateOffset: true);
             topCardCollider.gameObject.SetActive(true);
         } else {
             skeleton.FindSlot(TopCardSlotName).Attachment = null;
@@ -426,7 +426,7 @@ public class MarkingHiddenAct : Technique {
             int cardIndex = selectedCardIndex + SelectedCardIndexOffset - i;
             if (cardIndex >= 0 && cardIndex < cards.Count) {
                 skeleton.Skin.GetAttachment(slotNames[i], attachmentNames[i], skeleton)
-                    .SetRegion(CardAtlasRegions.diff[cards[cardIndex, false]], updateOffset: true);
+                    .SetRegion(CardAtlasRegions.instance[cards[cardIndex, false]], updateOffset: true);
             } else {
                 skeleton.FindSlot(slotNames[i]).Attachment = null;
             }

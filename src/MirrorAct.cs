@@ -447,7 +447,7 @@ public class MirrorAct : Technique, IGameEventListener
         for (int i = 0; i < CARDS_IN_HAND; i++)
         {
             skeleton.Skin.GetAttachment(string.Format("card0{0}", i + 1), string.Format("card0{0}", i + 1), skeleton)
-                .SetRegion(CardAtlasRegions.diff[m_handCards[i]]);
+                .SetRegion(CardAtlasRegions.instance[m_handCards[i]]);
         }
     }
 

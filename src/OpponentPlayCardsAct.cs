@@ -100,7 +100,7 @@ public class OpponentPlayCardsAct : Technique
             var attachmentOne = skeleton.Skin.GetAttachment(m_slotName_opp1, m_attachmentName_opp1, skeleton);
             // The card region is set directly on the shared skin attachment, so it remains there
             // for later runs until it is replaced.
-            attachmentOne.SetRegion(CardAtlasRegions.diff[m_deck.value[randomOffset, false]]);
+            attachmentOne.SetRegion(CardAtlasRegions.instance[m_deck.value[randomOffset, false]]);
 
             // The setup pose and cache refresh make the new card image show from the first frame
             // of the animation.
@@ -123,7 +123,7 @@ public class OpponentPlayCardsAct : Technique
 
             var skeleton = m_oppSkeleton_02_hands.Skeleton;
             var attachmentTwo = skeleton.Skin.GetAttachment(m_slotName_opp2, m_attachmentName_opp2, skeleton);
-            attachmentTwo.SetRegion(CardAtlasRegions.diff[m_deck.value[1 + randomOffset, false]]);
+            attachmentTwo.SetRegion(CardAtlasRegions.instance[m_deck.value[1 + randomOffset, false]]);
 
             // The body track is started but not awaited; only the hands track sets when this
             // opponent ends.
@@ -147,7 +147,7 @@ public class OpponentPlayCardsAct : Technique
 
             var skeleton = m_oppSkeleton_03.Skeleton;
             var attachmentThree = skeleton.Skin.GetAttachment(m_slotName_opp3, m_attachmentName_opp3, skeleton);
-            attachmentThree.SetRegion(CardAtlasRegions.diff[m_deck.value[2 + randomOffset, false]]);
+            attachmentThree.SetRegion(CardAtlasRegions.instance[m_deck.value[2 + randomOffset, false]]);
 
             skeleton.SetSlotsToSetupPose();
             skeleton.UpdateCache();
@@ -175,7 +175,7 @@ public class OpponentPlayCardsAct : Technique
             for (int i = 0; i < 4; i++)
             {
                 var attachmentFour = skeleton.Skin.GetAttachment(m_slotName_opp4[i], m_attachmentName_opp4, skeleton);
-                attachmentFour.SetRegion(CardAtlasRegions.diff[m_deck.value[3 + i + randomOffset, false]]);
+                attachmentFour.SetRegion(CardAtlasRegions.instance[m_deck.value[3 + i + randomOffset, false]]);
             }
 
             skeleton.SetSlotsToSetupPose();

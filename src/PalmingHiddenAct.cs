@@ -707,7 +707,7 @@ public class PalmingHiddenAct : Technique, IGameEventListener
              i++)
         {
             var attachment = skeleton.Skin.GetAttachment(m_palmSlotNames[i], m_palmAttachmentNames[i], skeleton);
-            attachment.SetRegion(CardAtlasRegions.diff[m_palm[i]]);
+            attachment.SetRegion(CardAtlasRegions.instance[m_palm[i]]);
         }
 
         for (var i = 0; i < VISIBLE_CARD_COUNT; i++)
@@ -719,7 +719,7 @@ public class PalmingHiddenAct : Technique, IGameEventListener
                 && index < m_deck.Count)
             {
                 var attachment = skeleton.Skin.GetAttachment(m_cardSlotNames[i], m_cardAttachmentNames[i], skeleton);
-                attachment.SetRegion(CardAtlasRegions.diff[m_deck[index]]);
+                attachment.SetRegion(CardAtlasRegions.instance[m_deck[index]]);
                 m_cardColliders[i].gameObject.SetActive(true);
             }
             else
@@ -734,7 +734,7 @@ public class PalmingHiddenAct : Technique, IGameEventListener
         if (m_selectedCardIndex - SELECTED_CARD_INDEX_OFFSET >= 0)
         {
             var attachment = skeleton.Skin.GetAttachment(TOP_CARD_SLOT_NAME, TOP_CARD_ATTACHMENT_NAME, skeleton);
-            attachment.SetRegion(CardAtlasRegions.diff[m_deck[0]]);
+            attachment.SetRegion(CardAtlasRegions.instance[m_deck[0]]);
             m_topCardCollider.gameObject.SetActive(true);
         }
         else

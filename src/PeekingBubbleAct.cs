@@ -601,7 +601,7 @@ public class PeekingBubbleAct : Technique
         m_handsAnimState.TimeScale = 0;
         m_handsAnimState.Update(0);
         // The shared card attachment starts out as the top card, the last in m_deck.
-        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.diff[m_deck[m_deck.Count - 1]]);
+        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.instance[m_deck[m_deck.Count - 1]]);
 
         var track = m_handsAnimState.GetCurrent(0);
 
@@ -1031,7 +1031,7 @@ public class PeekingBubbleAct : Technique
                         // The card slot is set to the bottom card, m_deck[0], and the top peek
                         // uses the last card; the attachment is shared, so it must be set each
                         // time the side changes.
-                        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.diff[m_deck[0]]);
+                        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.instance[m_deck[0]]);
                         break;
                     
                     case PeekState.Top:
@@ -1068,7 +1068,7 @@ public class PeekingBubbleAct : Technique
                             m_handsAnimState.SetAnimation(0, m_settings.m_peekingBubbleAnim, false);
                             m_handsAnimState.TimeScale = 1;
                         
-                            m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.diff[m_deck[m_deck.Count - 1]]);
+                            m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.instance[m_deck[m_deck.Count - 1]]);
                         }
                         break;
                 }
@@ -1475,7 +1475,7 @@ public class PeekingBubbleAct : Technique
     {
         yield return m_settings.techPhaseController.CompletedPhase("run");
         
-        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.diff[m_deck[m_deck.Count - 1]]);
+        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.instance[m_deck[m_deck.Count - 1]]);
         
         var track = m_handsAnimState.SetAnimation(0, m_settings.m_peekingBubbleAnim, false);
         m_handsAnimState.TimeScale = 1;
@@ -1513,7 +1513,7 @@ public class PeekingBubbleAct : Technique
         track = m_handsAnimState.SetAnimation(0, m_settings.m_peekingBottomAnim, false);
         m_handsAnimState.TimeScale = 1;
         
-        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.diff[m_deck[0]]);
+        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.instance[m_deck[0]]);
 
         yield return new WaitForSpineAnimationComplete(track);
             
@@ -1592,7 +1592,7 @@ public class PeekingBubbleAct : Technique
         m_deck.Insert(0, sampleCard1);
         m_deck.Add(sampleCard2);
         
-        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.diff[m_deck[m_deck.Count - 1]]);
+        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.instance[m_deck[m_deck.Count - 1]]);
         
         var track = m_handsAnimState.SetAnimation(0, m_settings.m_peekingBubbleAnim, false);
         m_handsAnimState.TimeScale = 1;
@@ -1625,7 +1625,7 @@ public class PeekingBubbleAct : Technique
         track = m_handsAnimState.SetAnimation(0, m_settings.m_peekingBottomAnim, false);
         m_handsAnimState.TimeScale = 1;
         
-        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.diff[m_deck[0]]);
+        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.instance[m_deck[0]]);
 
         yield return new WaitForSpineAnimationComplete(track);
             
@@ -1682,7 +1682,7 @@ public class PeekingBubbleAct : Technique
         m_deck.Insert(0, sampleCard1);
         m_deck.Add(sampleCard2);
         
-        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.diff[m_deck[m_deck.Count - 1]]);
+        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.instance[m_deck[m_deck.Count - 1]]);
         
         track = m_handsAnimState.SetAnimation(0, m_settings.m_peekingBubbleAnim, false);
         m_handsAnimState.TimeScale = 1;
@@ -1715,7 +1715,7 @@ public class PeekingBubbleAct : Technique
         track = m_handsAnimState.SetAnimation(0, m_settings.m_peekingBottomAnim, false);
         m_handsAnimState.TimeScale = 1;
         
-        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.diff[m_deck[0]]);
+        m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton).SetRegion(CardAtlasRegions.instance[m_deck[0]]);
 
         yield return new WaitForSpineAnimationComplete(track);
             
@@ -1739,7 +1739,7 @@ public class PeekingBubbleAct : Technique
 
         var attachment = m_handsSkeleton.Skeleton.Skin.GetAttachment(m_cardSlotName, m_cardAttachmentName, m_handsSkeleton.Skeleton);
 
-        attachment.SetRegion(CardAtlasRegions.diff[m_deck[0]]);
+        attachment.SetRegion(CardAtlasRegions.instance[m_deck[0]]);
         var entry = m_handsAnimState.SetAnimation(0, m_settings.m_peekingBottomAnim, false);
         
         yield return new WaitForSpineAnimationComplete(entry);
@@ -1774,7 +1774,7 @@ public class PeekingBubbleAct : Technique
 
         if (PeekAfterSteal)
         {
-            attachment.SetRegion(CardAtlasRegions.diff[m_deck[m_deck.Count - 1]]);
+            attachment.SetRegion(CardAtlasRegions.instance[m_deck[m_deck.Count - 1]]);
             
             entry = m_handsAnimState.SetAnimation(0, m_settings.m_peekingBubbleAnim, false);
             yield return new WaitForSpineAnimationComplete(entry);

@@ -235,14 +235,14 @@ public class PickCardsAct : Technique
 
                 skeleton.Skin
                     .GetAttachment(m_slotName[i], m_attachmentName, skeleton)
-                    .SetRegion(CardAtlasRegions.diff[card]);
+                    .SetRegion(CardAtlasRegions.instance[card]);
             }
 
             if (m_pickedUpCount > 0)
             {
                 skeleton.Skin
                     .GetAttachment(m_handCardSlotName, m_attachmentName, skeleton)
-                    .SetRegion(CardAtlasRegions.diff[m_lastPickedCard]);
+                    .SetRegion(CardAtlasRegions.instance[m_lastPickedCard]);
             }
         }
         else
@@ -252,11 +252,11 @@ public class PickCardsAct : Technique
                 // Slot i takes ace i, in the order clubs, hearts, spades, diamonds.
                 skeleton.Skin
                     .GetAttachment(m_slotName[i], m_attachmentName, skeleton)
-                    .SetRegion(CardAtlasRegions.diff[m_aceCards[i]]);
+                    .SetRegion(CardAtlasRegions.instance[m_aceCards[i]]);
             }
 
             skeleton.Skin.GetAttachment(m_handCardSlotName, m_attachmentName, skeleton)
-                .SetRegion(CardAtlasRegions.diff[m_lastPickedCard]);
+                .SetRegion(CardAtlasRegions.instance[m_lastPickedCard]);
         }
 
         // Slots are reset and the current animation is reapplied, so the rebuilt attachments take

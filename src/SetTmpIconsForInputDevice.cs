@@ -29,6 +29,6 @@ public class SetTmpIconsForInputDevice : MonoBehaviour, IGameEventListener
 
     private void UpdateIcons()
     {
-        GetComponent<TMP_Text>().spriteAsset = InputUIManager.diff.tmpIcons;
+        GetComponent<TMP_Text>().spriteAsset = InputUIManager.instance.tmpIcons;
     }
 }

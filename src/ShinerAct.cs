@@ -338,7 +338,7 @@ public class ShinerAct : Technique
 		// The reflection shows the last card in the deck, which TossCard and DropCard take next;
 		// this runs after every reflection skeleton update, so it follows the deck as cards are
 		// removed or moved.
-		attachment.SetRegion(CardAtlasRegions.diff[this.m_deck[this.m_deck.Count - 1, false]], true);
+		attachment.SetRegion(CardAtlasRegions.instance[this.m_deck[this.m_deck.Count - 1, false]], true);
 	}
 
 	private IEnumerator TransferCard()

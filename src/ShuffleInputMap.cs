@@ -280,7 +280,7 @@ public class ShuffleInputMap : MonoBehaviour
             // press in progress, or while dialogue shows; dialogueExisted is set so the next
             // branch clears state afterwards.
             if (Time.timeScale == 0 || (!m_controller && !pressed && IsPointerOverUIElement()) ||
-                (DialogueController.diff != null && DialogueController.diff.isDialogueShowing))
+                (DialogueController.instance != null && DialogueController.instance.isDialogueShowing))
             {
                 dialogueExisted = true;
                 yield return null;

@@ -453,7 +453,7 @@ public class SlipSpringAct : Technique, IGameEventListener
             Attachment attachment = skeleton.Skin.GetAttachment(m_slotLeftName[0], m_attachmentLeftName[0], skeleton);
             // In the limbo version, every card except the limbo card is drawn with its skull
             // variant.
-            AtlasRegion region = m_limboVersion && m_cards.value[m_cardIndex, false] != m_settings.m_limboCard.value ? CardAtlasRegions.diff.GetSkullCard(m_cards.value[m_cardIndex, false]) : CardAtlasRegions.diff[m_cards.value[m_cardIndex, false]];
+            AtlasRegion region = m_limboVersion && m_cards.value[m_cardIndex, false] != m_settings.m_limboCard.value ? CardAtlasRegions.instance.GetSkullCard(m_cards.value[m_cardIndex, false]) : CardAtlasRegions.instance[m_cards.value[m_cardIndex, false]];
             attachment.SetRegion(region, true);
         }
         // Slots are reset and the animation is re-applied, because clearing the skin leaves the
@@ -501,7 +501,7 @@ public class SlipSpringAct : Technique, IGameEventListener
             }
 
             Attachment attachment = skeleton.Skin.GetAttachment(m_slotRightName[0], m_attachmentRightName[0], skeleton);
-            AtlasRegion region = m_limboVersion && m_cards.value[0, false] != m_settings.m_limboCard.value ? CardAtlasRegions.diff.GetSkullCard(m_cards.value[0, false]) : CardAtlasRegions.diff[m_cards.value[0, false]];
+            AtlasRegion region = m_limboVersion && m_cards.value[0, false] != m_settings.m_limboCard.value ? CardAtlasRegions.instance.GetSkullCard(m_cards.value[0, false]) : CardAtlasRegions.instance[m_cards.value[0, false]];
             attachment.SetRegion(region, true);
         }
         skeleton.SetSlotsToSetupPose();

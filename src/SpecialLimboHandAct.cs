@@ -386,7 +386,7 @@ public class SpecialLimboHandAct : Technique
         m_allowMotion = true;
 
         // If dialogue already ended before this point, the scene goes straight to ascending.
-        if(DialogueController.diff.isDialogueRunning)
+        if(DialogueController.instance.isDialogueRunning)
             yield return new WaitForEvent(m_dialogueCompleteEvent);
         if(m_debugNeverFinish)
         {

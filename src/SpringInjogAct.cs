@@ -484,7 +484,7 @@ public class SpringInjogAct : Technique, IGameEventListener
         if(m_previewMode) return;
         
         //Enable/Disable card mark button if player looks at the dialogue box
-        var inDialogueScene = DialogueController.diff != null && DialogueController.diff.isDialogueShowing;
+        var inDialogueScene = DialogueController.instance != null && DialogueController.instance.isDialogueShowing;
         var buttonShown = preventRightButtonDisplayVar.value;
 
         // The mark button is hidden while dialogue shows, and is only restored when dialogue
@@ -493,7 +493,7 @@ public class SpringInjogAct : Technique, IGameEventListener
         {
             preventRightButtonDisplayVar.value = true;
         }
-        else if (DialogueController.diff != null && !inDialogueScene && buttonShown && !m_endSequence)
+        else if (DialogueController.instance != null && !inDialogueScene && buttonShown && !m_endSequence)
         {
             preventRightButtonDisplayVar.value = false;
         }
@@ -612,7 +612,7 @@ public class SpringInjogAct : Technique, IGameEventListener
 
         if (m_cardIndex < m_cards.value.Count)
         {
-            var cardRegionX = CardAtlasRegions.diff[m_cards.value[m_cardIndex]];
+            var cardRegionX = CardAtlasRegions.instance[m_cards.value[m_cardIndex]];
             var attachmentA = SkinUtilities.GetAttachment(skeleton.Skin, m_slotLeftName[0], m_attachmentLeftName[0], skeleton);
             attachmentA.SetRegion(cardRegionX, true);
         }
@@ -671,7 +671,7 @@ public class SpringInjogAct : Technique, IGameEventListener
                             
                             revealedBucketIndex = i + 1;
                             
-                            var cardRegion2X = CardAtlasRegions.diff[markedCard.card];
+                            var cardRegion2X = CardAtlasRegions.instance[markedCard.card];
                             var attachment2X = SkinUtilities.GetAttachment(skeleton.Skin, m_slotRightInjogName[(m_slotRightInjogName.Length - 1) - revealedBucketIndex ], m_attachmentRightName[0], skeleton);
                             attachment2X.SetRegion(cardRegion2X, true);
                             
@@ -708,7 +708,7 @@ public class SpringInjogAct : Technique, IGameEventListener
                         
                             
                         //After we have applied the skin card image
-                        var cardRegionX = CardAtlasRegions.diff[markedCard.card];
+                        var cardRegionX = CardAtlasRegions.instance[markedCard.card];
                         var attachmentX = SkinUtilities.GetAttachment(skeleton.Skin, m_slotRightInjogName[skinIndex ], m_attachmentRightName[0], skeleton);
                         attachmentX.SetRegion(cardRegionX, true);
 
@@ -735,7 +735,7 @@ public class SpringInjogAct : Technique, IGameEventListener
                 //if the first card has already been found the first bucket has been swapped, assign top card
                 if (m_markedCards[0].cardIndex > 0)
                 {
-                    var cardRegionX = CardAtlasRegions.diff[m_cards.value[0]];
+                    var cardRegionX = CardAtlasRegions.instance[m_cards.value[0]];
                     var attachment = SkinUtilities.GetAttachment(skeleton.Skin, m_slotRightName[(m_slotRightName.Length - 1)], m_attachmentRightName[0], skeleton);
                     // This is the only attachment lookup here that allows a null attachment, so a
                     // missing top slot is skipped instead of throwing.
@@ -779,7 +779,7 @@ public class SpringInjogAct : Technique, IGameEventListener
                         {
                             // This reads the card after the marked one, so the marked card must
                             // not be the last card of the deck.
-                            var cardRegionX = CardAtlasRegions.diff[m_cards.value[markedCardIndex+1]];
+                            var cardRegionX = CardAtlasRegions.instance[m_cards.value[markedCardIndex+1]];
                             var attachment2X = SkinUtilities.GetAttachment(skeleton.Skin, m_slotRightName[(m_slotRightName.Length - 1) - (nextBucketIndex+1)], m_attachmentRightName[0], skeleton);
                             attachment2X.SetRegion(cardRegionX, true);
                         }
@@ -794,7 +794,7 @@ public class SpringInjogAct : Technique, IGameEventListener
             }
             else//no cards injogged, just (re)set the top level card image
             {
-                var cardRegionX = CardAtlasRegions.diff[m_cards.value[0]];
+                var cardRegionX = CardAtlasRegions.instance[m_cards.value[0]];
                 var attachmentX = SkinUtilities.GetAttachment(skeleton.Skin, m_slotRightName[(m_slotRightName.Length - 1)], m_attachmentRightName[0], skeleton);
                 attachmentX.SetRegion(cardRegionX, true);
             }

@@ -455,7 +455,7 @@ public class StackHiddenAct : Technique, IGameEventListener
             {
                 var card = m_deck[cardIndex];
                 var attachment = skeleton.Skin.GetAttachment(m_cardSlotNames[i], m_cardAttachmentNames[i], skeleton);
-                var region = CardAtlasRegions.diff[card];
+                var region = CardAtlasRegions.instance[card];
                 attachment.SetRegion(region, true);
 
                 m_cardColliders[i].gameObject.SetActive(true);
@@ -473,7 +473,7 @@ public class StackHiddenAct : Technique, IGameEventListener
         {
             var topAttachment = skeleton.Skin.GetAttachment(TOP_CARD_SLOT_NAME, TOP_CARD_ATTACHMENT_NAME, skeleton);
             var card = m_deck[0];
-            var region = CardAtlasRegions.diff[card];
+            var region = CardAtlasRegions.instance[card];
             topAttachment.SetRegion(region, true);
 
             m_topCardCollider.gameObject.SetActive(true);

@@ -433,8 +433,8 @@ public class StickyHandAct : Technique
             // In LIMBO mode every card except the one that is the same object as the limbo card is
             // drawn as a skull. The test uses object identity, not equality.
             AtlasRegion cardRegion = m_limboVersion && !ReferenceEquals(m_cards[i], m_settings.m_limboCard.value)
-                ? CardAtlasRegions.diff.GetSkullCard()
-                : CardAtlasRegions.diff[m_cards[i]];
+                ? CardAtlasRegions.instance.GetSkullCard()
+                : CardAtlasRegions.instance[m_cards[i]];
 
             attachment.SetRegion(cardRegion, true);
         }
@@ -453,8 +453,8 @@ public class StickyHandAct : Technique
         for (int i = 0; i < m_handCardCount; ++i)
         {
             AtlasRegion cardRegion = m_limboVersion && !ReferenceEquals(m_cards[i], m_settings.m_limboCard.value) 
-                ? CardAtlasRegions.diff.GetSkullCard() 
-                : CardAtlasRegions.diff[m_cards[i]];
+                ? CardAtlasRegions.instance.GetSkullCard() 
+                : CardAtlasRegions.instance[m_cards[i]];
 
             Attachment attachment;
             if (i == m_handCardCount - 1)

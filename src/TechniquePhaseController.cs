@@ -154,7 +154,7 @@ public class TechniquePhaseController : GameEvent, IEnumerator, IGameEventListen
     private void AfterVarAssetTypeReset(VarAssetType varAssetType)
     {
         // Only a scene state reset clears the parsed barriers and any pending skip.
-        if (varAssetType != VarAssetTypeManager.diff.SceneState) return;
+        if (varAssetType != VarAssetTypeManager.instance.SceneState) return;
         // unset this so we can be in a new barrier
         barriers = null;
         skipBarrier = false;

@@ -98,7 +98,7 @@ public class WineSpyAct : MonoBehaviour {
     private void UpdateCards(ISkeletonAnimation skeletonAnimation) {
         Skeleton skeleton = skeletonAnimation.Skeleton;
         for (int i = 0; i < CardsInHand; i++) {
-            skeleton.Skin.GetAttachment($"card0{i+1}", $"card0{i+1}", skeleton).SetRegion(CardAtlasRegions.diff[hand[i]]);
+            skeleton.Skin.GetAttachment($"card0{i+1}", $"card0{i+1}", skeleton).SetRegion(CardAtlasRegions.instance[hand[i]]);
         }
     }
 

@@ -8,13 +8,13 @@ using UnityEngine;
 public class ZoneTypeLibrary : ScriptableObject {
 
   private const string AssetPath = "ZoneTypes/ZoneTypeLibrary";
-  private static ZoneTypeLibrary _diff;
-  private static ZoneTypeLibrary diff {
+  private static ZoneTypeLibrary _instance;
+  private static ZoneTypeLibrary instance {
     get {
-      if (_diff == null) {
-        _diff = Resources.Load<ZoneTypeLibrary>(AssetPath);
+      if (_instance == null) {
+        _instance = Resources.Load<ZoneTypeLibrary>(AssetPath);
       }
-      return _diff;
+      return _instance;
     }
   }
 
@@ -51,11 +51,11 @@ public class ZoneTypeLibrary : ScriptableObject {
     }
   }
 
-  public static ZoneType ChairLeft => diff.chairLeft;
-  public static ZoneType ChairRight => diff.chairRight;
-  public static ZoneType Actor => diff.actor;
-  public static ZoneType Custom => diff.custom;
-  public static ZoneType TableLong => diff.tableLong;
-  public static ZoneType TableShort => diff.tableShort;
+  public static ZoneType ChairLeft => instance.chairLeft;
+  public static ZoneType ChairRight => instance.chairRight;
+  public static ZoneType Actor => instance.actor;
+  public static ZoneType Custom => instance.custom;
+  public static ZoneType TableLong => instance.tableLong;
+  public static ZoneType TableShort => instance.tableShort;
 
 }

@@ -750,8 +750,8 @@ public class TechniquesATests
     {
         var go = new GameObject("Dialogue");
         go.SetActive(false);
-        DialogueController.diff = go.AddComponent<DialogueController>();
-        DialogueController.diff.isDialogueShowing = ScriptableObject.CreateInstance<BoolVar>();
+        DialogueController.instance = go.AddComponent<DialogueController>();
+        DialogueController.instance.isDialogueShowing = ScriptableObject.CreateInstance<BoolVar>();
     }
 
     sealed class Listener : IGameEventListener

@@ -396,8 +396,8 @@ public class TechniquesCTests
         Assert.Equal(1, stage.Handler.Completed);
         Assert.True(Get<GameObject>(act, "_firstScreen").activeSelf);
         Assert.False(Get<GameObject>(act, "_mainUI").activeSelf);
-        Assert.Equal(Enumerable.Range(0, 4).Select(i => CardAtlasRegions.diff[dealt[i]]), Enumerable.Range(0, 4).Select(i => Shown("Common/cardblank" + i, "Card " + i)));
-        Assert.Same(CardAtlasRegions.diff[dealt[4]], Shown("TopCard", "TopCard"));
+        Assert.Equal(Enumerable.Range(0, 4).Select(i => CardAtlasRegions.instance[dealt[i]]), Enumerable.Range(0, 4).Select(i => Shown("Common/cardblank" + i, "Card " + i)));
+        Assert.Same(CardAtlasRegions.instance[dealt[4]], Shown("TopCard", "TopCard"));
         Assert.Equal("neutral", Get<SkeletonAnimation>(act, "_cardsSkeletonAnim").AnimationState.GetCurrent(0).Animation.Name);
 
         act.enabled = false;

@@ -236,8 +236,8 @@ public class TechniquesGTests
                 // Dialogue is running while the player steers.
                 var dialogue = new GameObject("Dialogue");
                 dialogue.SetActive(false);
-                DialogueController.diff = dialogue.AddComponent<DialogueController>();
-                Set(DialogueController.diff, "m_Running", true);
+                DialogueController.instance = dialogue.AddComponent<DialogueController>();
+                Set(DialogueController.instance, "m_Running", true);
             });
             var transform = Get<SkeletonAnimation>(stage.Act, "m_playerSkeleton").transform;
 

@@ -38,7 +38,7 @@ public class VarAssetTypeTests
             VarAssetType.afterReset -= resets.Add;
         }
 
-        Assert.Same(manager, VarAssetTypeManager.diff);
+        Assert.Same(manager, VarAssetTypeManager.instance);
         Assert.Equal(0, money.value);
         Assert.Equal(0, round.value);
         Assert.False(money.IsDirty);

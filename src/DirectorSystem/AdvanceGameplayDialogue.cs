@@ -10,7 +10,7 @@ namespace DirectorSystem
 		/// </summary>
 		public override void Start()
 		{
-			DialogueController.diff.AdvanceDialogue();
+			DialogueController.instance.AdvanceDialogue();
 
 			Stop();
 		}

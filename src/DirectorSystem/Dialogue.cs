@@ -28,7 +28,7 @@ namespace DirectorSystem
             // Get ourselves registered.
             if(!continueImmediately) dialogueComplete.RegisterListener(this);
             // Play the corresponding dialogue node.
-            DialogueController.diff.StartDialogue(node, defaultTalker, false, false, autoIncludePlayer, talkersToExclude);
+            DialogueController.instance.StartDialogue(node, defaultTalker, false, false, autoIncludePlayer, talkersToExclude);
             // With continueImmediately the dialogue runs on while the sequence moves ahead.
             if(continueImmediately) Stop();
         }

@@ -15,7 +15,7 @@ namespace DirectorSystem
         /// </summary>
         public override void Start()
         {
-            DialogueController.diff.StartDialogue(node, defaultTalker, true);
+            DialogueController.instance.StartDialogue(node, defaultTalker, true);
 
             Stop();
         }

@@ -11,7 +11,7 @@ namespace DirectorSystem
         {
             // Starts the node and finishes at once; the direction does not wait for the dialogue
             // to end.
-            DialogueController.diff.StartDialogue(node, null, false, true, true);
+            DialogueController.instance.StartDialogue(node, null, false, true, true);
             Stop();
         }
     }

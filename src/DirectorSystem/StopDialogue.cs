@@ -13,7 +13,7 @@ namespace DirectorSystem
         public override void Start()
         {
             dialogueComplete.RegisterListener(this);
-            DialogueController.diff.EndImmediately();
+            DialogueController.instance.EndImmediately();
         }
 
         public override void Stop()

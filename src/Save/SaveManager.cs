@@ -1158,7 +1158,7 @@ namespace Save {
 
     private void WriteYarnState()
     {
-      var dia = DialogueController.diff;
+      var dia = DialogueController.instance;
       if ( dia != null ) {
         var counts = new VisitCounts(dia.dialogue.visitedNodeCount);
         SaveSystem.Write(KEY_YARN_VISIT_COUNTS, counts);
@@ -1167,7 +1167,7 @@ namespace Save {
 
     private void ReadYarnState()
     {
-      var dia = DialogueController.diff;
+      var dia = DialogueController.instance;
       if ( dia != null ) {
         var counts = SaveSystem.Read<VisitCounts>(KEY_YARN_VISIT_COUNTS);
         if ( counts == null ) {
