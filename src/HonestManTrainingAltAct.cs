@@ -404,7 +404,7 @@ public class HonestManTrainingAltAct : Technique, IGameEventListener
         if (!m_allowInput)
 			TossBegin();
 
-        // prevents being able to store sling before game allows sling HM-767
+        // prevents being able to store sling before game allows sling
         if (!m_controllerInputDevice && pos == Vector2.zero)
         {
             return;
@@ -426,7 +426,7 @@ public class HonestManTrainingAltAct : Technique, IGameEventListener
             return;
         }
 
-        // prevents being able to store sling before game allows sling HM-767
+        // prevents being able to store sling before game allows sling
         if (!m_controllerInputDevice && m_touchStartPos == Vector2.zero)
         {
             return;

@@ -1,5 +1,3 @@
-// Rename to InputTests.Pending.cs once InputManager builds (it waits for the core's Resources, Cursor and Texture2D, the
-// UI's TMP_SpriteAsset.spriteGlyphTable for InputUIManager, and the vars: BoolVar).
 using System.Reflection;
 using Fentafen.Localisation;
 using TMPro;
@@ -8,7 +6,7 @@ using UnityEngine.InputSystem;
 using Xunit;
 
 [Collection("Engine")]
-public class InputPendingTests
+public class InputManagerTests
 {
     [Fact]
     public void KeyPressReachesGameplayActionThroughInputManager()

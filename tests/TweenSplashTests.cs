@@ -1,9 +1,8 @@
-// Rename to TweenTests.Pending.cs once CanvasGroup is merged and stubs/DOTween/ShortcutsPending.cs.txt is renamed to .cs.
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class TweenPendingTests
+public class TweenSplashTests
 {
     [Fact]
     public void SplashFadeRunsOnRealTimeWhileTheGameIsPaused()

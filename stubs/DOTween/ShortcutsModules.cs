@@ -1,6 +1,5 @@
 // Stand-in for DOTween: the shortcut tweens on UI and rendering targets (CanvasGroup, Graphic - so Image and TMP_Text -, SpriteRenderer,
 // RectTransform, Slider, ScrollRect, LayoutElement), writing the engine's own members. Each tween targets the object it was made on.
-// Kept as .cs.txt until those types are in the build; rename to ShortcutsPending.cs then.
 using System;
 using DG.Tweening.Core;
 using UnityEngine;
@@ -8,7 +7,7 @@ using UnityEngine.UI;
 
 namespace DG.Tweening
 {
-    public static class ShortcutExtensionsPending
+    public static class DOTweenModuleUI
     {
         static float Lerp(float a, float b, float k) => a + (b - a) * k;
         static float Snap(float v, bool snapping) => snapping ? Mathf.Round(v) : v;
