@@ -22,16 +22,16 @@ public class BoolRef : GenericRef<bool, BoolVar, BoolFunc, BoolRef>
     public BoolRef HACK_CreateCopy()
     {
         if (sgrList == null) OnBeforeSerialize();
-        var brfs = new BoolRef();
-        brfs.sgrList = new List<SerializableGenericRef>();
+        var copy = new BoolRef();
+        copy.sgrList = new List<SerializableGenericRef>();
         // Entries are cloned so the copy shares no serialized state, then deserialized to rebuild
         // its runtime value.
         foreach (var item in sgrList)
         {
-            brfs.sgrList.Add((SerializableGenericRef)item.Clone());
+            copy.sgrList.Add((SerializableGenericRef)item.Clone());
         }
-        brfs.OnAfterDeserialize();
-        return brfs;
+        copy.OnAfterDeserialize();
+        return copy;
     }
     #endregion
 

@@ -683,9 +683,9 @@ public class PalmingHiddenAct : Technique, IGameEventListener
             // Between the two ends, the selection is scaled onto the middle skins 1..Length-2.
             // Example: 52 cards gives indexOffset 48; with 5 skins and selected index 26, this is
             // (5 - 3) * InverseLerp(4, 48, 26) = 2 * 0.5 = 1.
-            var palm = Mathf.RoundToInt((m_packSkinsInUse.Length - 3)
+            var skinIndex = Mathf.RoundToInt((m_packSkinsInUse.Length - 3)
                 * Mathf.InverseLerp(4, indexOffset, selcardindex));
-            newSkinName = m_packSkinsInUse[palm + 1];
+            newSkinName = m_packSkinsInUse[skinIndex + 1];
         }
 
         skeleton.Skin.AddAttachments(m_playerSkin);

@@ -320,13 +320,12 @@ public class ShinerAct : Technique
 		for (;;)
 		{
 			Vector3 position = this.m_dealOrder[this.m_settings.m_previewDealIndex].transform.position;
-			Tweener DOTween = this.m_hand.DOMove(position, 1.25f, false).SetEase(Ease.Linear);
-			yield return new DOTweenCYInstruction.WaitForCompletion(DOTween);
+			Tweener moveTween = this.m_hand.DOMove(position, 1.25f, false).SetEase(Ease.Linear);
+			yield return new DOTweenCYInstruction.WaitForCompletion(moveTween);
 			yield return this.TransferSelfCard();
 			DOTweenCYInstruction.WaitForCompletion backToStart = new DOTweenCYInstruction.WaitForCompletion(this.m_hand.DOMove(this.m_handStartPosition.position, 0.75f, false));
 			yield return new WaitForSeconds(0.5f);
-			IEnumerator thing = this.DealCard();
-			yield return thing;
+			yield return this.DealCard();
 			yield return backToStart;
 		}
 	}
@@ -518,10 +517,10 @@ public class ShinerAct : Technique
 		{
 			return;
 		}
-		Vector3 vector = Camera.main.ScreenToWorldPoint(position);
+		Vector3 pointerWorldPosition = Camera.main.ScreenToWorldPoint(position);
 		// A drag only starts when the press lands on the hand itself; presses anywhere else are
 		// ignored.
-		if (!m_handCollider.OverlapPoint(vector))
+		if (!m_handCollider.OverlapPoint(pointerWorldPosition))
 		{
 			return;
 		}
@@ -542,34 +541,34 @@ public class ShinerAct : Technique
 		{
 			return;
 		}
-		Vector3 vector = Camera.main.ScreenToWorldPoint(position);
-		Vector3 position2 = this.m_boundaryCenter.position;
-		Vector3 normalized = Util.NewZ(vector - position2, 0f);
-		// num is the pointer's distance from the centre as a fraction of the soft range; the curve
-		// maps it to the hand's fraction, so a pointer at 2x the range can be held near the edge,
-		// e.g. the curve giving 1.
-		float num = normalized.magnitude / m_settings.m_tableSoftBoundaryRange;
-		float t = this.m_settings.m_pointerToHandCurve.Evaluate(num);
+		Vector3 pointerWorldPosition = Camera.main.ScreenToWorldPoint(position);
+		Vector3 centre = this.m_boundaryCenter.position;
+		Vector3 offset = Util.NewZ(pointerWorldPosition - centre, 0f);
+		// distanceFraction is the pointer's distance from the centre as a fraction of the soft
+		// range; the curve maps it to the hand's fraction, so a pointer at 2x the range can be held
+		// near the edge, e.g. the curve giving 1.
+		float distanceFraction = offset.magnitude / m_settings.m_tableSoftBoundaryRange;
+		float t = this.m_settings.m_pointerToHandCurve.Evaluate(distanceFraction);
 		// Only the distance is reshaped by the curve; the hand keeps the pointer's direction from
 		// the centre.
-		Vector3 vector2 = position2 + m_settings.m_tableSoftBoundaryRange * t * normalized.normalized;
-		if (vector2.x < this.m_settings.m_leftXAxisBoundary)
+		Vector3 target = centre + m_settings.m_tableSoftBoundaryRange * t * offset.normalized;
+		if (target.x < this.m_settings.m_leftXAxisBoundary)
 		{
-			vector2.x = this.m_settings.m_leftXAxisBoundary;
+			target.x = this.m_settings.m_leftXAxisBoundary;
 		}
-		else if (vector2.x > this.m_settings.m_rightXAxisBoundary)
+		else if (target.x > this.m_settings.m_rightXAxisBoundary)
 		{
-			vector2.x = this.m_settings.m_rightXAxisBoundary;
+			target.x = this.m_settings.m_rightXAxisBoundary;
 		}
-		if (vector2.y < this.m_settings.m_lowerYAxisBoundary)
+		if (target.y < this.m_settings.m_lowerYAxisBoundary)
 		{
-			vector2.y = this.m_settings.m_lowerYAxisBoundary;
+			target.y = this.m_settings.m_lowerYAxisBoundary;
 		}
-		if (vector2.y > this.m_settings.m_upperYAxisBoundary)
+		if (target.y > this.m_settings.m_upperYAxisBoundary)
 		{
-			vector2.y = this.m_settings.m_upperYAxisBoundary;
+			target.y = this.m_settings.m_upperYAxisBoundary;
 		}
-		this.m_targetHandPosition.position = vector2;
+		this.m_targetHandPosition.position = target;
 	}
 
 	private void OnEndDrag()
@@ -644,10 +643,10 @@ public class ShinerAct : Technique
 
 	private bool HandDealDetected()
 	{
-		Collider2D component = this.m_dealOrder[this.m_dealIndex].GetComponent<Collider2D>();
+		Collider2D spotCollider = this.m_dealOrder[this.m_dealIndex].GetComponent<Collider2D>();
 		// A deal spot without a Collider2D can never be reached, so input would stay stuck on that
 		// seat.
-		return component != null && component.OverlapPoint(this.m_hand.position);
+		return spotCollider != null && spotCollider.OverlapPoint(this.m_hand.position);
 	}
 
 	private IEnumerator ResetHandPosition()
