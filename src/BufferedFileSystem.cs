@@ -176,8 +176,7 @@ public class BufferedFileSystem
 
     private string ToJson(FilesInfo filesInfo)
     {
-        var result = JsonUtility.ToJson(filesInfo, true);
-        return result;
+        return JsonUtility.ToJson(filesInfo, true);
     }
 
     private FilesInfo FromJson(string json)

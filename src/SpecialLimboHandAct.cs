@@ -217,9 +217,9 @@ public class SpecialLimboHandAct : Technique
         // Curves take distance as a fraction of the soft boundary and return the fraction of that
         // boundary the hand actually moves, e.g. halfway out with a curve value of 0.4 moves the
         // hand 0.4 of the boundary.
-        float horizontalDeltaPercentage = m_pointerToHandCurve.Evaluate(Mathf.Abs((float)xAxis) / m_horizontalSoftBoundary);
-        float downwardDeltaPercentage = m_pointerToHandCurve.Evaluate(Mathf.Abs((float)yAxis) / m_downwardSoftBoundary);
-        float upwardDeltaPercentage = m_upwardPointerToHandCurve.Evaluate(Mathf.Abs((float)yAxis) / m_upwardSoftBoundary);
+        float horizontalDeltaPercentage = m_pointerToHandCurve.Evaluate(Mathf.Abs(xAxis) / m_horizontalSoftBoundary);
+        float downwardDeltaPercentage = m_pointerToHandCurve.Evaluate(Mathf.Abs(yAxis) / m_downwardSoftBoundary);
+        float upwardDeltaPercentage = m_upwardPointerToHandCurve.Evaluate(Mathf.Abs(yAxis) / m_upwardSoftBoundary);
             
         // Sign restores the side lost to Abs; at exactly zero Sign returns 1, which is harmless
         // since the curve is evaluated at 0.

@@ -1671,7 +1671,7 @@ public class TableWipeAct : Technique, IGameEventListener
 
         // Snapped to 45° steps and wrapped, so the name is always one of 0, 45 … 315. The name "0"
         // is also the resting skin used at startup.
-        var skinIndex  = (int)(Mathf.RoundToInt(Util.Snap(angle, 45f)) % 360);
+        var skinIndex  = Mathf.RoundToInt(Util.Snap(angle, 45f)) % 360;
         
         // The arm skin is re-added after Clear so only the directional attachments change.
         handSkeletonAnimation.Skeleton.Skin.Clear();
@@ -1737,9 +1737,7 @@ public class TableWipeAct : Technique, IGameEventListener
         }
 
         t = frontHandAnimState.SetAnimation(0, m_settings.frontHandExitAnim[m_liftPose], false);
-        var frontWait = new WaitForSpineAnimationComplete(t);
-
-        yield return frontWait;
+        yield return new WaitForSpineAnimationComplete(t);
         
         // Both the back and front exits have to finish before the component turns itself off.
         yield return backWait;

@@ -40,8 +40,7 @@ namespace DebugGUI
             {
                 lock (ms_Logs)
                 {
-                    var len = ms_Logs.Count;
-                    return len;
+                    return ms_Logs.Count;
                 }               
             }
         }

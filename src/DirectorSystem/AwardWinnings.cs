@@ -46,7 +46,7 @@ namespace DirectorSystem
 			AnalyticsManager.LogEvent($"{sceneName}_Round{roundCount.value}_BetAmount", $"{singleBetAmount.value}");
 
 			// Do our checks and awards everyone appropriately
-			winnings = (int)(singleBetAmount * 2);
+			winnings = singleBetAmount * 2;
 			// invertAwardedWinnings flips which side receives the pot. The suspicion check below
 			// still uses the real playerWon.
 			if (invertAwardedWinnings.value ? !playerWon : playerWon)

@@ -132,8 +132,7 @@ namespace UI {
 		}
 
 		private float GetCollapsedHeight () {
-			var h1 = m_HeaderPanel.rect.height;
-			return h1;
+			return m_HeaderPanel.rect.height;
 		}
 
 		/// <summary>

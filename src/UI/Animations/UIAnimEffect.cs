@@ -166,10 +166,9 @@ namespace UI.Animations
 				// elements would get localPosition instead of anchoredPosition.
 				if (target is RectTransform rectTransform)
 				{
-					RectTransform rTransform = rectTransform;
 					if (sequence != null)
 						sequence.Insert(m_Delay,
-							rTransform.DOAnchorPos(
+							rectTransform.DOAnchorPos(
 									m_Vector3Parameter, m_Duration)
 								.SetEase(m_Ease));
 					else
@@ -177,10 +176,9 @@ namespace UI.Animations
 				}
 				else if (target is Transform transform)
 				{
-					Transform tTransform = transform;
 					if (sequence != null)
 						sequence.Insert(m_Delay,
-							tTransform.DOLocalMove(
+							transform.DOLocalMove(
 									m_Vector3Parameter, m_Duration)
 								.SetEase(m_Ease));
 					else
@@ -196,10 +194,9 @@ namespace UI.Animations
 			{
 				if (target is Transform transform)
 				{
-					Transform tTransform = transform;
 					if (sequence != null)
 						sequence.Insert(m_Delay,
-							tTransform.DOLocalRotate(
+							transform.DOLocalRotate(
 									m_Vector3Parameter, m_Duration)
 								.SetEase(m_Ease));
 					else
@@ -215,10 +212,9 @@ namespace UI.Animations
 			{
 				if (target is Transform transform)
 				{
-					Transform tTransform = transform;
 					if (sequence != null)
 						sequence.Insert(m_Delay, 
-							tTransform.DOScale(
+							transform.DOScale(
 									m_Vector3Parameter, m_Duration)
 								.SetEase(m_Ease));
 					else
@@ -234,10 +230,9 @@ namespace UI.Animations
 			{
 				if (target is RectTransform rectTransform)
 				{
-					RectTransform rTransform = rectTransform;
 					if (sequence != null)
 						sequence.Insert(m_Delay,
-							rTransform.DOSizeDelta(
+							rectTransform.DOSizeDelta(
 									m_Vector3Parameter, m_Duration)
 								.SetEase(m_Ease));
 					else
@@ -255,10 +250,9 @@ namespace UI.Animations
 				// SoftMask, then Graphic, matching GetFadeTarget.
 				if (target is CanvasGroup cGroup)
 				{
-					CanvasGroup canvasGroup = cGroup;
 					if (sequence != null)
 						sequence.Insert(m_Delay, 
-							canvasGroup.DOFade(m_FloatParameter, m_Duration)
+							cGroup.DOFade(m_FloatParameter, m_Duration)
 								.SetEase(m_Ease));
 					else
 						cGroup.alpha = m_FloatParameter;
@@ -292,10 +286,9 @@ namespace UI.Animations
 			{
 				if (target is Graphic graphic)
 				{
-					Graphic grphic = graphic;
 					if (sequence != null)
 						sequence.Insert(m_Delay,
-							grphic.DOColor(m_ColourParameter, m_Duration)
+							graphic.DOColor(m_ColourParameter, m_Duration)
 								.SetEase(m_Ease));
 					else
 						graphic.color = m_ColourParameter;
@@ -320,9 +313,8 @@ namespace UI.Animations
 						});
 					else
 					{
-						CanvasGroup cGrp = cGroup;
-						if (cGrp != null)
-							cGrp.interactable = m_BoolParameter;
+						if (cGroup != null)
+							cGroup.interactable = m_BoolParameter;
 					}
 				}
 				else if (target is Selectable selectable)
@@ -335,9 +327,8 @@ namespace UI.Animations
 						});
 					else
 					{
-						Selectable sel = selectable;
-						if (sel != null)
-							sel.interactable = m_BoolParameter;
+						if (selectable != null)
+							selectable.interactable = m_BoolParameter;
 					}
 				}
 			}
@@ -358,9 +349,8 @@ namespace UI.Animations
 						});
 					else
 					{
-						CanvasGroup cGrp = cGroup;
-						if (cGrp != null)
-							cGrp.blocksRaycasts = m_BoolParameter;
+						if (cGroup != null)
+							cGroup.blocksRaycasts = m_BoolParameter;
 					}
 				}
 			}
@@ -381,9 +371,8 @@ namespace UI.Animations
 						});
 					else
 					{
-						UIShowable show = showable;
-						if (show != null)
-							show.IsShown = m_BoolParameter;
+						if (showable != null)
+							showable.IsShown = m_BoolParameter;
 					}
 				}
 			}
@@ -404,9 +393,8 @@ namespace UI.Animations
 						});
 					else
 					{
-						UIAnimations anim = animations;
-						if (anim != null)
-							anim.PlayAction(m_StringParameter);
+						if (animations != null)
+							animations.PlayAction(m_StringParameter);
 					}
 				}
 			}
@@ -437,9 +425,8 @@ namespace UI.Animations
 						});
 					else
 					{
-                                        Behaviour behav = behaviour;
-                                        if (behav != null)
-                                            SelectionHelper.SetSelected(behav.gameObject);
+                                        if (behaviour != null)
+                                            SelectionHelper.SetSelected(behaviour.gameObject);
 					}
 				}
 			}
@@ -455,7 +442,6 @@ namespace UI.Animations
 			{
 				if (target is RectTransform rectTransform)
 				{
-					RectTransform rTransform = rectTransform;
 					if (sequence != null)
 					{
 						if (movePosition)
@@ -468,52 +454,51 @@ namespace UI.Animations
 							// startMax = (0.5,0.5). sizeDelta grows by (200,100), and the position
 							// shift is -0.5 + 0.5*1 = 0 on each axis, so the rect stays where it
 							// was.
-							Vector2 size = ((RectTransform)rTransform.parent).rect.size;
+							Vector2 size = ((RectTransform)rectTransform.parent).rect.size;
 							// Both offsets must be read from the current anchors before any anchor
 							// tween or assignment changes them.
-							Vector2 startMin = rTransform.anchorMin - m_RectParameter.min;
-							Vector2 startMax = rTransform.anchorMax - m_RectParameter.max;
-							Vector2 newSize = rTransform.sizeDelta + size * (startMax - startMin);
-							Vector2 newPosition = rTransform.anchoredPosition + size * (startMin + rTransform.pivot * (startMax - startMin));
+							Vector2 startMin = rectTransform.anchorMin - m_RectParameter.min;
+							Vector2 startMax = rectTransform.anchorMax - m_RectParameter.max;
+							Vector2 newSize = rectTransform.sizeDelta + size * (startMax - startMin);
+							Vector2 newPosition = rectTransform.anchoredPosition + size * (startMin + rectTransform.pivot * (startMax - startMin));
 							sequence.Insert(m_Delay, 
-								rTransform.DOAnchorMin(m_RectParameter.min, m_Duration)
+								rectTransform.DOAnchorMin(m_RectParameter.min, m_Duration)
 								.SetEase(m_Ease));
 							// Join schedules each tween at the same start time as the tween
 							// inserted just before it, so all four run together from m_Delay. Keep
 							// Insert first, or the joined tweens will be placed elsewhere in the
 							// sequence.
-							sequence.Join(rTransform.DOAnchorMax(m_RectParameter.max, m_Duration)
+							sequence.Join(rectTransform.DOAnchorMax(m_RectParameter.max, m_Duration)
 								.SetEase(m_Ease));
-							sequence.Join(rTransform.DOSizeDelta(newSize, m_Duration)
+							sequence.Join(rectTransform.DOSizeDelta(newSize, m_Duration)
 								.SetEase(m_Ease));
-							sequence.Join(rTransform.DOAnchorPos(newPosition, m_Duration)
+							sequence.Join(rectTransform.DOAnchorPos(newPosition, m_Duration)
 								.SetEase(m_Ease));
 						}
 						else
 						{
 							sequence.Insert(m_Delay,
-								rTransform.DOAnchorMin(m_RectParameter.min, m_Duration)
+								rectTransform.DOAnchorMin(m_RectParameter.min, m_Duration)
 									.SetEase(m_Ease));
-							sequence.Join(rTransform.DOAnchorMax(m_RectParameter.max, m_Duration)
+							sequence.Join(rectTransform.DOAnchorMax(m_RectParameter.max, m_Duration)
 								.SetEase(m_Ease));
 						}
 					}
 					else
 					{
-						RectTransform rect = rectTransform;
 						if (movePosition)
 						{
 							// Same conversion as the tweened branch. Size and position are
 							// adjusted before the anchors are overwritten, because the offsets
 							// depend on the old anchor values.
-							Vector2 size = ((RectTransform)rect.parent).rect.size;
-							Vector2 startMin = rect.anchorMin - m_RectParameter.min;
-							Vector2 startMax = rect.anchorMax - m_RectParameter.max;
-							rect.sizeDelta += size * (startMax - startMin);
-							rect.anchoredPosition += size * (startMin + rect.pivot * (startMax - startMin));
+							Vector2 size = ((RectTransform)rectTransform.parent).rect.size;
+							Vector2 startMin = rectTransform.anchorMin - m_RectParameter.min;
+							Vector2 startMax = rectTransform.anchorMax - m_RectParameter.max;
+							rectTransform.sizeDelta += size * (startMax - startMin);
+							rectTransform.anchoredPosition += size * (startMin + rectTransform.pivot * (startMax - startMin));
 						}
-						rect.anchorMin = m_RectParameter.min;
-						rect.anchorMax = m_RectParameter.max;
+						rectTransform.anchorMin = m_RectParameter.min;
+						rectTransform.anchorMax = m_RectParameter.max;
 					}
 				}
 			}
