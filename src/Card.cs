@@ -50,12 +50,12 @@ public class Card
     {
         // Ids run 0..51, thirteen per suit; for example suit index 2 and value index 11 give id
         // 37.
-        id = Cards.SuitToSuitIndex(suit) * 13 + Cards.CardValueToCardValueIndex(cardValue);
+        id = Cards.SuitToSuitIndex(suit) * Cards.c_cardsPerSuit + Cards.CardValueToCardValueIndex(cardValue);
         SyncName();
     }
 
-    public int suitIndex => id / 13;
-    public int valueIndex => id % 13;
+    public int suitIndex => id / Cards.c_cardsPerSuit;
+    public int valueIndex => id % Cards.c_cardsPerSuit;
     public Suit suit => Cards.SuitIndexToSuit(suitIndex);
     public CardValue value => Cards.CardValueIndexToCardValue(valueIndex);
 
@@ -139,7 +139,7 @@ public class Card
 
     public string materialPath => spritePath + "_Material";
 
-    public bool HasValidID => id >= 0 && id < 52;
+    public bool HasValidID => id >= 0 && id < Cards.c_cardsInDeck;
 
     public bool IsDud => id == DUD_ID;
 

@@ -13,11 +13,11 @@ public class CardAtlasRegions : ScriptableObject
     /// Indexed by card id, so ids outside 0..51 throw; plain and bent graphics are cached
     /// separately.
     /// </summary>
-    private readonly AtlasRegion[] cardAtlasRegions = new AtlasRegion[52];
-    private readonly Material[] cardMaterials = new Material[52];
+    private readonly AtlasRegion[] cardAtlasRegions = new AtlasRegion[Cards.c_cardsInDeck];
+    private readonly Material[] cardMaterials = new Material[Cards.c_cardsInDeck];
 
-    private readonly AtlasRegion[] bentCardAtlasRegions = new AtlasRegion[52];
-    private readonly Material[] bentCardMaterials = new Material[52];
+    private readonly AtlasRegion[] bentCardAtlasRegions = new AtlasRegion[Cards.c_cardsInDeck];
+    private readonly Material[] bentCardMaterials = new Material[Cards.c_cardsInDeck];
 
     private readonly AtlasRegion[] skullAtlasRegions = new AtlasRegion[4];
 

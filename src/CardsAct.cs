@@ -11,7 +11,7 @@ public class CardsAct : MonoBehaviour
     /// </summary>
     public void DealNewHand(int miniMax = 1)
     {
-        int[] deck = new int[52];
+        int[] deck = new int[Cards.c_cardsInDeck];
         for (int i = 0; i < deck.Length; i++)
         {
             deck[i] = i;
@@ -24,11 +24,11 @@ public class CardsAct : MonoBehaviour
         }
         int mostCommonSuit = -1;
         int mostCommonSuitCount = 0;
-        var suits = new int[4];
+        var suits = new int[Cards.c_numberOfSuits];
         for (int i = 0; i < 5; i++)
         {
             // Card index divided by 13 gives the suit, so 0-12 is suit 0 and 39-51 is suit 3.
-            var suit = hand[i] / 13;
+            var suit = hand[i] / Cards.c_cardsPerSuit;
             suits[suit]++;
             // Strict greater-than means on a tie the suit reached first keeps the lead.
             if (suits[suit] > mostCommonSuitCount)
@@ -45,11 +45,11 @@ public class CardsAct : MonoBehaviour
         // matching cards left there limits what miniMax can ask for.
         for (int i = 5; j < toAdd; i++)
         {
-            if (deck[i] / 13 == mostCommonSuit)
+            if (deck[i] / Cards.c_cardsPerSuit == mostCommonSuit)
             {
                 for (int k = 0; k < 5; k++)
                 {
-                    if (hand[k] / 13 != mostCommonSuit)
+                    if (hand[k] / Cards.c_cardsPerSuit != mostCommonSuit)
                     {
                         hand[k] = deck[i];
                         j++;
@@ -74,10 +74,10 @@ public class CardsAct : MonoBehaviour
     public bool IsMostCommonSuit(Suit suit)
     {
         if (suit == Suit.None) { return false; }
-        var suits = new int[4];
+        var suits = new int[Cards.c_numberOfSuits];
         foreach(int i in hand)
         {
-            var suitIndex = i / 13;
+            var suitIndex = i / Cards.c_cardsPerSuit;
             suits[suitIndex]++;
         }
         foreach(var count in suits)

@@ -1030,7 +1030,7 @@ public class MarkHiddenPaintAct : Technique, IGameEventListener
 							{
 								// This is the inverse of the slot mapping in UpdateCards: collider
 								// i stands for card selected + 3 - i.
-								int clickedIndex = m_selectedCardIndex + 3 - i;
+								int clickedIndex = m_selectedCardIndex + SELECTED_CARD_INDEX_OFFSET - i;
 								HandleCardSelection(clickedIndex);
 								break;
 							}

@@ -488,7 +488,7 @@ public class MarkingHiddenAct : Technique {
         if (!m_cardInteraction.isActive && !m_controllerDeviceInput)
         {
             m_cardInteraction.Activate(InteractionType.Pressed);
-            m_cardInteraction.ProvideCollider(cardColliders[3]);
+            m_cardInteraction.ProvideCollider(cardColliders[SelectedCardIndexOffset]);
         }
 
         exitT += Time.deltaTime;

@@ -118,13 +118,13 @@ public class PalmingHiddenAct : Technique, IGameEventListener
     /// Index-aligned with m_cardAttachmentNames and m_cardColliders. All three need
     /// VISIBLE_CARD_COUNT entries.
     /// </summary>
-    private readonly string[] m_cardSlotNames = new string[6]
+    private readonly string[] m_cardSlotNames = new string[VISIBLE_CARD_COUNT]
     {
         "Common/cardblank0", "Common/cardblank1", "Common/cardblank2", "Common/cardblank3", "Common/cardblank4",
         "Common/cardblank5"
     };
 
-    private readonly string[] m_cardAttachmentNames = new string[6]
+    private readonly string[] m_cardAttachmentNames = new string[VISIBLE_CARD_COUNT]
     {
         "Card 0", "Card 1", "Card 2", "Card 3", "Card 4", "Card 5"
     };

@@ -18,7 +18,7 @@ public class PlayerDealAct : Technique
     public void DebugRun()
     {
         // Three is the smallest count that maps to a deal animation.
-        Run(3);
+        Run(MINIMUM_PLAYER_COUNT);
     }
     
 

@@ -539,7 +539,7 @@ public class StackHiddenAct : Technique, IGameEventListener
         if (!m_cardInteraction.isActive && !m_controllerDeviceInput)
         {
             m_cardInteraction.Activate(InteractionType.Pressed);
-            m_cardInteraction.ProvideCollider(m_cardColliders[3]);
+            m_cardInteraction.ProvideCollider(m_cardColliders[SELECTED_CARD_INDEX_OFFSET]);
         }
 
         exitT += 1 * Time.deltaTime;
@@ -762,7 +762,7 @@ public class StackHiddenAct : Technique, IGameEventListener
                         {
                             // Inverse of the slot mapping in UpdateCards: collider i is deck card
                             // (selected + 3 - i).
-                            int cardIndex = m_selectedCardIndex + 3 - i;
+                            int cardIndex = m_selectedCardIndex + SELECTED_CARD_INDEX_OFFSET - i;
                             HandleCardSelection(cardIndex);
                             break;
                         }

@@ -1484,7 +1484,7 @@ public class TableWipeAct : Technique, IGameEventListener
             PlayWipingSfx();
         }
 
-        for (int grid = 0; grid < 4; grid++)
+        for (int grid = 0; grid < LiftPoses; grid++)
         {
             // Re-touching the same point is never scored; only a move to a different point counts.
             if (grid == lastHitIndex)

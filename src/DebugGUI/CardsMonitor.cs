@@ -28,7 +28,7 @@ namespace DebugGUI
 					m_Text.Clear();
 					m_Text.Append(string.Format("{0}: {1} cards", Highlight(cardsVar.name), cardsVar.value.Count));
 					// Suit summaries are left out for a pile of 52 or more cards.
-					if (cardsVar.value.Count > 0 && cardsVar.value.Count < 52) {
+					if (cardsVar.value.Count > 0 && cardsVar.value.Count < Cards.c_cardsInDeck) {
 						var highest = cardsVar.value.GetHighestSuits();
 						var common = cardsVar.value.GetMostCommonSuits();
 						m_Text.Append(" | Highest: " + Highlight(highest.ToString()));

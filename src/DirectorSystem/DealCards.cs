@@ -29,7 +29,7 @@ namespace DirectorSystem {
             int maxSuitIndex = -1;
             int maxSuitCount = 0;
             // Assumes suitIndex is 0 to 3.
-            int[] counts = new int[4];
+            int[] counts = new int[Cards.c_numberOfSuits];
             foreach(Card card in toCards) {
                 int si = card.suitIndex;
                 int count = ++counts[si];
