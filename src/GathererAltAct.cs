@@ -1330,18 +1330,18 @@ public class GathererAltAct : Technique
                                     {
                                         if(angle > 90 && angle < 270)
                                         {
-                                            bool flag = false;
+                                            bool found = false;
                                             for (int k = 0; k < m_settings.m_connections[i].connections[j].rightConnections.Count; k++)
                                             {
                                                 if (availableSlots.Contains(m_settings.m_connections[i].connections[j].rightConnections[k]))
                                                 {
-                                                    flag = true;
+                                                    found = true;
                                                     hoverID = m_settings.m_connections[i].connections[j].rightConnections[k];
                                                     break;
                                                 }
                                             }
 
-                                            if (!flag)
+                                            if (!found)
                                             {
                                                 for (int k = 0; k < m_settings.m_connections[i].connections[j].leftConnections.Count; k++)
                                                 {
@@ -1355,18 +1355,18 @@ public class GathererAltAct : Technique
                                         }
                                         else
                                         {
-                                            bool flag = false;
+                                            bool found = false;
                                             for (int k = 0; k < m_settings.m_connections[i].connections[j].leftConnections.Count; k++)
                                             {
                                                 if (availableSlots.Contains(m_settings.m_connections[i].connections[j].leftConnections[k]))
                                                 {
-                                                    flag = true;
+                                                    found = true;
                                                     hoverID = m_settings.m_connections[i].connections[j].leftConnections[k];
                                                     break;
                                                 }
                                             }
 
-                                            if (!flag)
+                                            if (!found)
                                             {
                                                 for (int k = 0; k < m_settings.m_connections[i].connections[j].rightConnections.Count; k++)
                                                 {

@@ -89,10 +89,10 @@ internal class InteractionArrowPressUI : InteractionUI
     public override void Activated(Interaction interaction, bool includePulse = false)
     {
         //---General---
-        Vector3 vector3 = m_parentObject.GetComponent<Transform>().localPosition;
+        Vector3 localPosition = m_parentObject.GetComponent<Transform>().localPosition;
         // Starts at the lower height; the first Pulse step then moves it toward the upper one.
-        vector3.y = m_lowerValue;
-        m_parentObject.GetComponent<Transform>().localPosition = vector3;
+        localPosition.y = m_lowerValue;
+        m_parentObject.GetComponent<Transform>().localPosition = localPosition;
 
         m_arrow.enabled = true;
         // Touch starts the arrow at 0.4 alpha so the hover fade has room to reach full opacity;
