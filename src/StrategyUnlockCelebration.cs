@@ -67,6 +67,8 @@ public class StrategyUnlockCelebration : MonoBehaviour
     protected void OnDisable()
     {
         this.m_StrategyManager.StrategyUnlocked -= this.StrategyManager_StrategyUnlocked;
+        // Disabling stops the queue's coroutine, so the next unlock starts it again.
+        this.m_Playing = false;
     }
 
     private void StrategyManager_StrategyUnlocked(Strategy strategy)
