@@ -73,34 +73,32 @@ public class CardUI : MonoBehaviour {
     public Vector3 GetCardPosition() => cardRenderer.transform.position;
 
     public void SetOpacity(float opacity, float duration = 0f, float delay = 0f) {
-        // A duration of exactly 0 sets alpha at once; otherwise any running fade is stopped and
-        // replaced.
+        // Any running fade is stopped first. A duration of exactly 0 then sets alpha at once;
+        // otherwise a new fade replaces it.
+        if (m_fade != null) {
+            StopCoroutine(m_fade);
+            m_fade = null;
+        }
+
         if (duration == 0f) {
-            if (m_fade != null) {
-                StopCoroutine(m_fade);
-                m_fade = null;
-            }
-            foreach (Tween tween in m_ongoingTweens) {
-                tween.Kill();
-            }
-            m_ongoingTweens.Clear();
+            KillOngoingTweens();
             cardRenderer.color = cardRenderer.color.NewAlpha(opacity);
             feedbackRenderer.color = feedbackRenderer.color.NewAlpha(opacity);
         }
         else {
-            if (m_fade != null) {
-                StopCoroutine(m_fade);
-            }
-
             m_fade = StartCoroutine(FadeOpacityTo(opacity, duration, delay));
         }
     }
 
-    private IEnumerator FadeOpacityTo(float opacity, float duration, float delay) {
+    private void KillOngoingTweens() {
         foreach (Tween tween in m_ongoingTweens) {
             tween.Kill();
         }
         m_ongoingTweens.Clear();
+    }
+
+    private IEnumerator FadeOpacityTo(float opacity, float duration, float delay) {
+        KillOngoingTweens();
 
         if (delay > 0f) {
             yield return new WaitForSeconds(delay);
