@@ -30,13 +30,7 @@ public class DialogueOptionsView : MonoBehaviour {
 
   protected void Start() {
     for (int i = 0; i < m_Buttons.Count; ++i) {
-      DialogueOptionUI button = m_Buttons[i];
-      // Copied per iteration so each click handler keeps its own index rather than the loop
-      // variable's final value.
-      int buttonID = i;
-
-      button.Selected += b => Button_Selected(b.gameObject);
-      button.Clicked += (response, textID) => Button_Clicked(buttonID, response, textID);
+      HookButton(m_Buttons[i], i);
     }
 
     var pm = PauseManager.Instance;
@@ -83,15 +77,21 @@ public class DialogueOptionsView : MonoBehaviour {
   public void SetNumOptions(int count) {
     while (m_Buttons.Count < count) {
       DialogueOptionUI copy = Instantiate(m_Buttons[0], m_Buttons[0].transform.parent, false);
-      int buttonID = m_Buttons.Count;
-      copy.Selected += b => Button_Selected(b.gameObject);
-      copy.Clicked += (response, textID) => Button_Clicked(buttonID, response, textID);
+      HookButton(copy, m_Buttons.Count);
       m_Buttons.Add(copy);
     }
 
     for (int i = 0; i < m_Buttons.Count; ++i) {
       m_Buttons[i].gameObject.SetActive(i < count);
     }
+  }
+
+  /// <summary>
+  /// The index is passed by value, so each click handler keeps its own button's index.
+  /// </summary>
+  private void HookButton(DialogueOptionUI button, int buttonID) {
+    button.Selected += b => Button_Selected(b.gameObject);
+    button.Clicked += (response, textID) => Button_Clicked(buttonID, response, textID);
   }
 
   public void SetOption(int index, string textID, string text) {
