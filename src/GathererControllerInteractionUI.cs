@@ -69,11 +69,7 @@ public class GathererControllerInteractionUI : MonoBehaviour
             m_showIndex += 1;
         }
         
-        // Maps m_showIndex through m_slotIndex, so only remaining slots are shown.
-        if (m_slotIndex.Count > 0)
-        {
-            m_selectionIndicator.GetComponent<RectTransform>().position = m_usedSlots[m_slotIndex[m_showIndex]].position;
-        }
+        ShowHoveredSlot();
     }
 
     public void HoverLeft()
@@ -88,9 +84,20 @@ public class GathererControllerInteractionUI : MonoBehaviour
             m_showIndex -= 1;
         }
 
-        if (m_slotIndex.Count > 0)
+        ShowHoveredSlot();
+    }
+
+    /// <summary>
+    /// Moves the indicator to the hovered slot, mapped through m_slotIndex because gathered slots
+    /// are gone from the list. With no slot left, as after Gather takes the last one, the
+    /// indicator stays where it was.
+    /// </summary>
+    private void ShowHoveredSlot()
+    {
+        if (m_slotIndex.Count > 0 && m_showIndex < m_slotIndex.Count)
         {
-            m_selectionIndicator.GetComponent<RectTransform>().position = m_usedSlots[m_slotIndex[m_showIndex]].position;
+            m_selectionIndicator.GetComponent<RectTransform>().position =
+                m_usedSlots[m_slotIndex[m_showIndex]].position;
         }
     }
 
@@ -140,15 +147,7 @@ public class GathererControllerInteractionUI : MonoBehaviour
         m_selectionIndicator.SetActive(true);
         m_collectCardsUI.SetActive(false);
         
-        // Guards the empty list and the -1 index left by Gather; the indicator then stays where it
-        // was.
-        if (m_slotIndex.Count > 0 && m_showIndex < m_slotIndex.Count)
-        {
-            // Like the hover methods this maps through m_slotIndex, because positions of
-            // gathered slots are gone from the list.
-            m_selectionIndicator.GetComponent<RectTransform>().position =
-                m_usedSlots[m_slotIndex[m_showIndex]].position;
-        }
+        ShowHoveredSlot();
 
         m_selectUICanvas.SetActive(true);
         m_deselectUICanvas.SetActive(false);
