@@ -380,7 +380,7 @@ namespace UI.Animations
 
 		private void PlayAnimation(Sequence sequence, UnityEngine.Object context)
 		{
-			UnityEngine.Object target = m_Target is GameObject gObj && gObj.GetComponent<UIAnimations>() != null ? gObj.GetComponent<UIAnimations>() : m_Target;
+			UnityEngine.Object target = GetAnimationTarget(m_Target);
 			if (target != null)
 			{
 				if (target is UIAnimations animations)
@@ -604,6 +604,18 @@ namespace UI.Animations
 				UIShowable showable = gameObject.GetComponent<UIShowable>();
 				if (showable != null)
 					return showable;
+			}
+
+			return target;
+		}
+
+		private UnityEngine.Object GetAnimationTarget(UnityEngine.Object target)
+		{
+			if (target is GameObject gameObject)
+			{
+				UIAnimations animations = gameObject.GetComponent<UIAnimations>();
+				if (animations != null)
+					return animations;
 			}
 
 			return target;
