@@ -476,20 +476,8 @@ public class ScreensTests
     }
 
     /// <summary>A location whose first visit is unlocked, with a minimum bet of 10, played in <paramref name="scene"/>.</summary>
-    static MapLocation Location(string scene = null)
-    {
-        var location = TestKit.Asset<MapLocation>();
-        var visits = typeof(MapLocation).GetField("m_Visits", BindingFlags.Instance | BindingFlags.NonPublic);
-        var visit = Activator.CreateInstance(visits.FieldType.GetElementType(), true);
-        Host.Scenes.Loaded(visit);
-        TestKit.Set(visit, "Unlocked", TechniqueKit.Bool(true));
-        TestKit.Set(visit, "MinimumBet", TechniqueKit.Int(10));
-        TestKit.Set(visit, "MainScene", scene);
-        var array = Array.CreateInstance(visit.GetType(), 1);
-        array.SetValue(visit, 0);
-        visits.SetValue(location, array);
-        return location;
-    }
+    static MapLocation Location(string scene = null) =>
+        TestKit.Location(null, ("MinimumBet", TechniqueKit.Int(10)), ("MainScene", scene));
 
     /// <summary>A map node at <paramref name="x"/> for a location whose first visit is unlocked.</summary>
     static MapLocationUI MapNode(float x)

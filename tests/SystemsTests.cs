@@ -320,14 +320,7 @@ public class SystemsTests
     {
         TestKit.Started();
         var (currentLocation, currentVisit, revisit) = (SetMapVisitManager.Instance.currentLocation, SetMapVisitManager.Instance.currentVisit, SetMapVisitManager.Instance.revisit);
-        var visit = System.Activator.CreateInstance(typeof(MapLocation).GetNestedType("Visit", System.Reflection.BindingFlags.NonPublic));
-        Host.Scenes.Loaded(visit);
-        TestKit.Set(visit, "Unlocked", Ref<BoolRef>(true));
-        TestKit.Set(visit, "UnavailableIf", MapVisitResult.Won);
-        TestKit.Set(visit, "MainScene", "inn_main");
-        var visits = System.Array.CreateInstance(visit.GetType(), 1);
-        visits.SetValue(visit, 0);
-        var inn = TestKit.Asset<MapLocation>(null, ("m_SaveID", "inn"), ("m_Visits", visits));
+        var inn = TestKit.Location("inn", ("UnavailableIf", MapVisitResult.Won), ("MainScene", "inn_main"));
 
         // The visit's scene names its location and visit.
         TestKit.Make<SetMapVisit>("Set Map Visit", ("location", Ref<MapLocationRef>(inn)), ("visit", Ref<IntRef>(0)));
@@ -358,12 +351,7 @@ public class SystemsTests
     public void AVisitWithNoUnavailableFlagsCanBePlayed()
     {
         TestKit.Started();
-        var visit = System.Activator.CreateInstance(typeof(MapLocation).GetNestedType("Visit", System.Reflection.BindingFlags.NonPublic));
-        Host.Scenes.Loaded(visit);
-        TestKit.Set(visit, "Unlocked", Ref<BoolRef>(true));
-        var visits = System.Array.CreateInstance(visit.GetType(), 1);
-        visits.SetValue(visit, 0);
-        var cellar = TestKit.Asset<MapLocation>(null, ("m_SaveID", "cellar"), ("m_Visits", visits));
+        var cellar = TestKit.Location("cellar");
 
         Assert.False(MapManager.Instance.State.IsUnavailable(cellar));
     }

@@ -21,6 +21,18 @@ static class TestKit
     public static T Asset<T>(string path = null, params (string field, object value)[] fields) where T : ScriptableObject =>
         (T)Host.Scenes.Asset(path, typeof(T), fields);
 
+    /// <summary>A location, saved under <paramref name="saveID"/> when given, with one visit that is unlocked and has the other fields given.</summary>
+    public static MapLocation Location(string saveID, params (string field, object value)[] visitFields)
+    {
+        var visit = System.Activator.CreateInstance(typeof(MapLocation).GetNestedType("Visit", BindingFlags.NonPublic), true);
+        Host.Scenes.Loaded(visit);
+        Set(visit, "Unlocked", TechniqueKit.Bool(true));
+        foreach (var (field, value) in visitFields) Set(visit, field, value);
+        var visits = System.Array.CreateInstance(visit.GetType(), 1);
+        visits.SetValue(visit, 0);
+        return saveID == null ? Asset<MapLocation>(null, ("m_Visits", visits)) : Asset<MapLocation>(null, ("m_SaveID", saveID), ("m_Visits", visits));
+    }
+
     /// <summary>A scene object with a <typeparamref name="T"/> whose fields are set before it wakes, as loading a scene does.</summary>
     public static T Make<T>(string name, params (string field, object value)[] fields) where T : Component
     {
