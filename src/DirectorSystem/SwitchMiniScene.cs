@@ -10,8 +10,8 @@ namespace DirectorSystem
 
         public override void Start()
         {
-            // The swap happens only when a mini scene is already active; with none active this
-            // direction just stops without enabling anything.
+            // Guards against a missing active mini scene var, not a missing value: with no mini
+            // scene active yet, the target is still made the active one.
             if (MiniSceneManager.Instance.m_activeMiniScene != null)
             {
                 MiniSceneManager.ActiveMiniScene.Ref()?.SetActive(false);
