@@ -666,12 +666,12 @@ public class HonestManTrainingAltAct : Technique, IGameEventListener
         force = m_controllerInputDevice ? pos.magnitude : posVector.magnitude / 4;
 
         // The pointer angle is measured between the start position vector and the drag vector. The
-        // stick angle is measured against Vector2.zero, and SignedAngle with a zero vector gives
-        // 0.
+        // stick angle is measured from straight down, so a stick pulled straight back gives 0 and
+        // one pulled down and to the right gives 45.
         if (!m_controllerInputDevice)
             angle = Vector2.SignedAngle(m_touchStartPos, posVector);
         else
-            angle = Vector2.SignedAngle(Vector2.zero, pos);
+            angle = Vector2.SignedAngle(Vector2.down, pos);
 
         float force_reference = m_maxTossForce;
 

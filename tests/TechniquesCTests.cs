@@ -328,6 +328,46 @@ public class TechniquesCTests
         finally { InputSystem.RemoveDevice(pad); }
     }
 
+    [Fact]
+    public void HonestManTrainingAltTurnsTheSlingAfterTheStick()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            SkeletonAnimation card = null;
+            var stage = Play<HonestManTrainingAltAct>("HonestManTraining", s =>
+            {
+                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+                foreach (var name in new[] { "m_playerStartAnim", "m_playerStopAnim", "m_playerChargeAnim", "m_playerReleaseAnim", "m_shotAnim", "m_shadowShotAnim" })
+                    Set(s.Act, name, name);
+                Set(s.Act, "m_playerSkeleton", Skeleton(s.Act, "player", new[] { "m_playerStartAnim", "m_playerStopAnim", "m_playerChargeAnim", "m_playerReleaseAnim" }));
+                var bones = new[] { "Angle and Distance control", "Rotation offset control" };
+                foreach (var (field, animation) in new[] { ("m_cardSkeleton", "m_shotAnim"), ("m_shadowCardSkeleton", "m_shadowShotAnim") })
+                {
+                    var skeleton = Skeleton(s.Act, field, new[] { animation }, bones: bones);
+                    skeleton.gameObject.AddComponent<MeshRenderer>();
+                    Set(s.Act, field, skeleton);
+                }
+                card = Get<SkeletonAnimation>(s.Act, "m_cardSkeleton");
+                Set(s.Act, "m_lowerSlingLimitAngle", -90f);
+                Set(s.Act, "m_upperSlingLimitAngle", 90f);
+                Set(s.Act, "m_maxTossForce", 100f);
+                Set(s.Act, "m_powerDropOff", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+                Parts(s.Act);
+            });
+
+            stage.Act.Run();
+            stage.Frames(1);
+            // Pulled down and to the right: 45 degrees from straight back.
+            pad.leftStick.Set(new Vector2(0.6f, -0.6f));
+            stage.Frames(2);
+
+            Assert.Equal(45f, card.Skeleton.FindBone("Angle and Distance control").Rotation, 1);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
     [Theory]
     [InlineData(0.8f, true)]
     [InlineData(0.3f, false)]
