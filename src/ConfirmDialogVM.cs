@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.Events;
 
 /// <summary>
-/// Yes/no dialog that raises Confirmed or Canceled with itself as the argument, then closes the top
-/// dialog.
+/// Yes/no dialog that queues the close of the top dialog, itself, then raises Confirmed or Canceled
+/// with itself as the argument.
 /// </summary>
 public class ConfirmDialogVM : MonoBehaviour
 {
@@ -77,15 +77,15 @@ public class ConfirmDialogVM : MonoBehaviour
 
     private void ConfirmButton_Clicked()
     {
-        // Listeners run before the dialog closes, so they still see it open and can show another
-        // dialog or screen.
-        m_Confirmed.Invoke(this);
+        // The close is queued before the listeners run, so a dialog or screen they show comes
+        // after it; the dialog is still open while they run, as the close happens later.
         UIScreenManager.Instance.CloseDialog();
+        m_Confirmed.Invoke(this);
     }
 
     private void CancelButton_Clicked()
     {
-        m_Canceled.Invoke(this);
         UIScreenManager.Instance.CloseDialog();
+        m_Canceled.Invoke(this);
     }
 }

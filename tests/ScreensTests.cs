@@ -100,6 +100,28 @@ public class ScreensTests
         Assert.Null(UIScreenManager.Instance.CurrentDialog);
     }
 
+    [Fact]
+    public void ConfirmDialog_ListenerShowingAnotherDialogLeavesThatDialogOpen()
+    {
+        var canvas = StartUI();
+        var dialog = Panel<UIDialog>("Confirm", canvas);
+        var confirm = Button("Yes", dialog);
+        var next = Panel<UIDialog>("Next", canvas);
+        var vm = dialog.gameObject.AddComponent<ConfirmDialogVM>();
+        TestKit.Set(vm, "m_Dialog", dialog);
+        TestKit.Set(vm, "m_ConfirmButton", confirm);
+        vm.Confirmed.AddListener(d => UIScreenManager.Instance.ShowDialog("Next"));
+        Run(canvas);
+
+        vm.Show();
+        EngineLoop.RunSeconds(0.5f);
+        EventSystem.current.Submit();
+        EngineLoop.RunSeconds(1f);
+        Assert.Same(next, UIScreenManager.Instance.CurrentDialog);
+        Assert.True(next.IsShown);
+        Assert.False(dialog.IsShown);
+    }
+
     /// <summary>A hint asset with the given control rows for the keyboard and the gamepad, and a glossary.</summary>
     static HintUIState Hint(int keyboardRows, int gamepadRows)
     {
