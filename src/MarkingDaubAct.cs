@@ -1587,6 +1587,11 @@ public class MarkingDaubAct : Technique, IGameEventListener
     #region User Interaction
     private void EndInteraction()
     {
+        // The running stage is stopped and its input switched off, as disabling the component
+        // would not stop it.
+        StopAllCoroutines();
+        DeactivateInput();
+
         m_controllerPreventDisplayVar.value = true;
         this.preventRightButtonDisplayVar.value = true;
         // m_hasEnded is raised before the exit animation starts, not when it finishes.

@@ -50,6 +50,38 @@ public class TechniquesFTests
     static readonly string[] HandSlots = { "Common/cardblank0", "Common/cardblank1", "Common/cardblank2", "Common/cardblank3", "Common/cardblank4", "Common/cardblank5", "TopCard" };
     static readonly string[] HandKeys = { "Card 0", "Card 1", "Card 2", "Card 3", "Card 4", "Card 5", "TopCard" };
 
+    /// <summary>The marking daub's table on the gamepad: the hand (each animation named, the first ones as the test
+    /// reads them), the ink prompts, the drag area, an arrow a card and the corner UI; <paramref name="hand"/> is dealt.</summary>
+    static void DaubingHand(Stage<MarkingDaubAct> s, Cards hand)
+    {
+        ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+        var settings = Get<MarkingDaubSettings>(s.Act, "m_settings");
+        settings.m_initSkin = settings.m_redSkin = settings.m_blackSkin = "cards";
+        settings.m_staticAnim = new[] { "static 1", "static 2" };
+        settings.m_selectAnim = new[] { "select 1", "select 2" };
+        settings.m_redSelectAnim = new[] { "red 1", "red 2" };
+        settings.m_blackSelectAnim = new[] { "black 1", "black 2" };
+        settings.m_playTRAnim = new[] { "top right 1", "top right 2" };
+        settings.m_moveBr_TrAnim = new[] { "to top 1", "to top 2" };
+        var handSkeleton = Skeleton(s.Act, "hand", new string[0], cardSlots: HandSlots, cardKeys: HandKeys);
+        Dress(settings, 2, handSkeleton);
+        Set(s.Act, "m_handSkeleton", handSkeleton);
+        Set(s.Act, "m_interactionRed", Prompt(s.Act, InputUIManager.Buttons.East));
+        Set(s.Act, "m_interactionBlack", Prompt(s.Act, InputUIManager.Buttons.West));
+        Set(s.Act, "m_interactionMain", Beat(s.Act, "main"));
+        Set(s.Act, "m_selectionArrow", new[] { Beat(s.Act, "arrow 0"), Beat(s.Act, "arrow 1") });
+        var ui = new GameObject("ui");
+        ui.SetActive(false);
+        ui.transform.SetParent(s.Scene.transform);
+        var uiController = ui.AddComponent<MarkingDaubUI>();
+        Fill(uiController);
+        Set(uiController, "m_fillCircle", ui.AddComponent<UnityEngine.UI.Image>());
+        Set(uiController, "m_uiHolder", new GameObject("holder").AddComponent<RectTransform>());
+        ui.SetActive(true);
+        Set(s.Act, "m_uiController", uiController);
+        Get<CardsVar>(s.Direction, "cards").value = hand;
+    }
+
     [Fact]
     public void MarkingDaubMarksTheChosenTopCardInTheChosenInkAndCornerJudgesThatCardThenStopsTheDirection()
     {
@@ -59,35 +91,7 @@ public class TechniquesFTests
             var hand = new Cards();
             hand.Add(new Card(CardValue.Two, Suit.Clubs));
             hand.Add(new Card(CardValue.Ace, Suit.Hearts));
-            var stage = Play<MarkingDaubAct>("MarkingDaub", s =>
-            {
-                ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
-                var settings = Get<MarkingDaubSettings>(s.Act, "m_settings");
-                settings.m_initSkin = settings.m_redSkin = settings.m_blackSkin = "cards";
-                settings.m_staticAnim = new[] { "static 1", "static 2" };
-                settings.m_selectAnim = new[] { "select 1", "select 2" };
-                settings.m_redSelectAnim = new[] { "red 1", "red 2" };
-                settings.m_blackSelectAnim = new[] { "black 1", "black 2" };
-                settings.m_playTRAnim = new[] { "top right 1", "top right 2" };
-                settings.m_moveBr_TrAnim = new[] { "to top 1", "to top 2" };
-                var animations = settings.m_staticAnim.Concat(settings.m_selectAnim).Concat(settings.m_redSelectAnim).Concat(settings.m_blackSelectAnim)
-                    .Concat(settings.m_playTRAnim).Concat(settings.m_moveBr_TrAnim).ToArray();
-                Set(s.Act, "m_handSkeleton", Skeleton(s.Act, "hand", animations, cardSlots: HandSlots, cardKeys: HandKeys));
-                Set(s.Act, "m_interactionRed", Prompt(s.Act, InputUIManager.Buttons.East));
-                Set(s.Act, "m_interactionBlack", Prompt(s.Act, InputUIManager.Buttons.West));
-                Set(s.Act, "m_interactionMain", Beat(s.Act, "main"));
-                Set(s.Act, "m_selectionArrow", new[] { Beat(s.Act, "arrow 0"), Beat(s.Act, "arrow 1") });
-                var ui = new GameObject("ui");
-                ui.SetActive(false);
-                ui.transform.SetParent(s.Scene.transform);
-                var uiController = ui.AddComponent<MarkingDaubUI>();
-                Fill(uiController);
-                Set(uiController, "m_fillCircle", ui.AddComponent<UnityEngine.UI.Image>());
-                Set(uiController, "m_uiHolder", new GameObject("holder").AddComponent<RectTransform>());
-                ui.SetActive(true);
-                Set(s.Act, "m_uiController", uiController);
-                Get<CardsVar>(s.Direction, "cards").value = hand;
-            }, "finishedMinigame");
+            var stage = Play<MarkingDaubAct>("MarkingDaub", s => DaubingHand(s, hand), "finishedMinigame");
             var deck = Get<CardsVar>(stage.Direction, "deck");
             var top = hand[1];
 
@@ -109,6 +113,33 @@ public class TechniquesFTests
             Assert.Equal(Daub.RedTopRight, top.DaubMark);
             Assert.Equal(top, deck.value[deck.value.Count - 1]);
             Assert.False(Get<BoolVar>(stage.Act, "failedTechniqueVar").value);
+            Assert.False(stage.Act.enabled);
+            Assert.Equal(1, stage.Handler.Completed);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
+    [Fact]
+    public void MarkingDaubStopsTheCardChoiceWhenThePlayerExits()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var hand = new Cards();
+            hand.Add(new Card(CardValue.Two, Suit.Clubs));
+            hand.Add(new Card(CardValue.Ace, Suit.Hearts));
+            var stage = Play<MarkingDaubAct>("MarkingDaub", s => DaubingHand(s, hand), "finishedMinigame");
+            var settings = Get<MarkingDaubSettings>(stage.Act, "m_settings");
+
+            stage.Direction.Start();
+            stage.Frames(2);
+            settings.m_exitEvent.Raise();
+            Tap(stage, pad, GamepadButton.DpadRight);
+            Tap(stage, pad, GamepadButton.South);
+            stage.Frames(20);
+
+            Assert.Equal(settings.m_exitAnim, Get<SkeletonAnimation>(stage.Act, "m_handSkeleton").AnimationState.GetCurrent(0).Animation.Name);
             Assert.False(stage.Act.enabled);
             Assert.Equal(1, stage.Handler.Completed);
             Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
