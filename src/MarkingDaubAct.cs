@@ -1069,7 +1069,8 @@ public class MarkingDaubAct : Technique, IGameEventListener
             if (m_continousToMarkCard == true)
             {
                 // Walks the hand through all four corners before the player marks freely. It
-                // finishes with m_curDir at Right, which matches the value set just below.
+                // leaves the hand posed at the Left corner, with m_curDir at Left, which is kept
+                // below.
                 yield return StartCoroutine(MarkTutorial());
             }
         }
@@ -1102,9 +1103,10 @@ public class MarkingDaubAct : Technique, IGameEventListener
         float bottomTrigger = -_clampTrigger;
         #endregion
 
-        // The hand starts posed at the Right corner. ChangeAnimation plans its moves from this
-        // starting point.
-        this.m_curDir = SelectionDirection.Right;
+        // The hand starts posed at the Right corner, or at the Left corner after the guided demo.
+        // ChangeAnimation plans its moves from this starting point.
+        if (m_continousToMarkCard == false)
+            this.m_curDir = SelectionDirection.Right;
         CardValue chosenValue = CardValue.None;
         Card markedCard = null;
 
@@ -1404,7 +1406,9 @@ public class MarkingDaubAct : Technique, IGameEventListener
         yield return StartCoroutine(ChangeAnimation());
         yield return m_settings.techPhaseController.CompletedPhase("left");
 
-        this.m_curDir = SelectionDirection.Right;
+        // The hand stays at the Left corner. No direction is left requested, so the player's
+        // first push counts, a push to the left included.
+        this.m_nextDir = SelectionDirection.None;
         chosenValue = CardValue.King;
         m_uiController.ResetChoice();
     }

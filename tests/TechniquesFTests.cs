@@ -147,6 +147,40 @@ public class TechniquesFTests
         finally { InputSystem.RemoveDevice(pad); }
     }
 
+    [Fact]
+    public void MarkingDaubTutorialLetsThePlayerMarkTheCornerTheGuidedDemoEndsOn()
+    {
+        var pad = InputSystem.AddDevice<Gamepad>();
+        try
+        {
+            var hand = new Cards();
+            hand.Add(new Card(CardValue.Two, Suit.Clubs));
+            hand.Add(new Card(CardValue.Jack, Suit.Hearts));
+            var stage = Play<MarkingDaubAct>("MarkingDaub", s =>
+            {
+                DaubingHand(s, hand);
+                Set(s.Direction, "tutorialMode", true);
+                // Resumes at the ink choice, where red passes and the guided demo follows.
+                Get<MarkingDaubSettings>(s.Act, "m_settings").m_tutorialCheckpointIndex.value = 1;
+            }, "finishedMinigame");
+            var top = hand[1];
+
+            stage.Direction.Start();
+            stage.Frames(30);
+            Tap(stage, pad, GamepadButton.East);
+            // The red ink, then the demo's four moves, ending on the left (Jack's) corner.
+            stage.Frames(150);
+            Tap(stage, pad, GamepadButton.DpadLeft);
+            Tap(stage, pad, GamepadButton.South);
+            stage.Frames(20);
+
+            Assert.Equal(Daub.RedTopLeft, top.DaubMark);
+            Assert.False(stage.Act.enabled);
+            Assert.True(stage.Errors.Count == 0, string.Join("\n", stage.Errors));
+        }
+        finally { InputSystem.RemoveDevice(pad); }
+    }
+
     /// <summary>The single card UI: a card panel with a card image and a feedback image.</summary>
     static SingleCardUIController SingleCardUI(Component parent)
     {
