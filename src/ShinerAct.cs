@@ -389,20 +389,17 @@ public class ShinerAct : Technique
 		// 4 seats the technique ends on the wrap that would begin round 6, after 20 deals.
 		if (this.m_cardsDealt <= this.m_cardsToDeal)
 		{
-			// With the black-and-white setting on, no deal spot is switched on here, so the player
-			// gets no marker for the current seat.
-			if (!this.m_enableBlackWhite.value)
+			// Only the current seat's deal spot is switched on, with the black-and-white setting
+			// too: its collider is what detects the deal.
+			for (int i = 0; i < this.m_dealOrder.Length; i++)
 			{
-				for (int i = 0; i < this.m_dealOrder.Length; i++)
+				if (i == this.m_dealIndex)
 				{
-					if (i == this.m_dealIndex)
-					{
-						this.m_dealOrder[i].SetActive(true);
-					}
-					else
-					{
-						this.m_dealOrder[i].SetActive(false);
-					}
+					this.m_dealOrder[i].SetActive(true);
+				}
+				else
+				{
+					this.m_dealOrder[i].SetActive(false);
 				}
 			}
 			return;

@@ -382,8 +382,10 @@ public class TechniquesFTests
         finally { InputSystem.RemoveDevice(pad); }
     }
 
-    [Fact]
-    public void ShinerDealsACardToEachSpotTheHandIsSteeredToThenStopsTheDirection()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ShinerDealsACardToEachSpotTheHandIsSteeredToThenStopsTheDirection(bool blackWhite)
     {
         var pad = InputSystem.AddDevice<Gamepad>();
         try
@@ -447,6 +449,7 @@ public class TechniquesFTests
                     return new TableData.Seat { talker = talker };
                 }).ToArray();
                 Set(s.Act, "table", new TableDataRef { _mode = RefMode.Constant, _constant = new TableData(seats) });
+                Get<BoolVar>(s.Act, "m_enableBlackWhite").value = blackWhite;
                 Get<CardsVar>(s.Direction, "deck").value = deck;
                 Get<CardsVar>(s.Direction, "playerHand").value = new Cards();
                 Set(s.Direction, "cardsPerPlayer", Int(1));

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: 2D colliders and plain ray tests (no simulation): a ray hits the enabled colliders whose bounds hold its point.
+// Stand-in for the Unity engine: 2D colliders and plain ray tests (no simulation): a collider that is off, or on an inactive object, overlaps no point; a ray hits the enabled colliders whose bounds hold its point.
 using System.Linq;
 
 namespace UnityEngine
@@ -16,6 +16,7 @@ namespace UnityEngine
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public bool OverlapPoint(Vector2 point)
         {
+            if (!isActiveAndEnabled) return false;
             var b = bounds;
             return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y;
         }
