@@ -122,6 +122,8 @@ public class Actor : MonoBehaviour
 
         public bool IsWalking;
         public string TargetZone;
+        public float TargetWorldPosition;
+        public bool SnapToTarget;
     }
 
     [System.Serializable]
@@ -499,7 +501,9 @@ public class Actor : MonoBehaviour
             SortingOrder = SortingOrder,
 
             IsWalking = m_IsWalking,
-            TargetZone = SerialiseZone(m_TargetZone)
+            TargetZone = SerialiseZone(m_TargetZone),
+            TargetWorldPosition = m_TargetWorldPosition,
+            SnapToTarget = m_SnapToTarget
         };
 
         SaveSystem.Write(key, saveData);
@@ -611,6 +615,8 @@ public class Actor : MonoBehaviour
         
         m_IsWalking = saveData.IsWalking;
         m_TargetZone = DeserialiseZone(saveData.TargetZone);
+        m_TargetWorldPosition = saveData.TargetWorldPosition;
+        m_SnapToTarget = saveData.SnapToTarget;
 
         SkeletonAnim.Initialize(false);
 
