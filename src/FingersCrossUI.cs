@@ -67,7 +67,8 @@ public class FingersCrossUI : MonoBehaviour
             ResetChoice();
         }
 
-        // This overload starts whatever routine is stored; duration is not used.
+        // This overload shows the card held in m_cardRef; duration is not used.
+        m_fillRoutine = FillingCircle(m_cardRef.value);
         StartCoroutine(m_fillRoutine);
     }
 

@@ -664,6 +664,23 @@ public class TechniquesATests
     }
 
     [Fact]
+    public void FingersCrossUiShownForADurationFadesInTheReferencedCard()
+    {
+        EngineLoop.Reset();
+        var ace = new Sprite();
+        var ui = Make<FingersCrossUI>("Fingers UI", ("m_background", new GameObject("Background").AddComponent<UnityEngine.UI.Image>()),
+            ("m_card", new GameObject("Card").AddComponent<UnityEngine.UI.Image>()), ("m_aCard", ace),
+            ("m_cardRef", Asset<CardValueVar>(null, ("_value", CardValue.Ace))));
+
+        ui.SetChoice(1f);
+        EngineLoop.RunSeconds(0.6f);
+
+        var card = Get<UnityEngine.UI.Image>(ui, "m_card");
+        Assert.Same(ace, card.sprite);
+        Assert.Equal(1f, card.color.a, 3);
+    }
+
+    [Fact]
     public void HaymowShuffleShuffledThroughInPacksOnTheDpadIsJudgedByItsStack()
     {
         var pad = InputSystem.AddDevice<Gamepad>();
