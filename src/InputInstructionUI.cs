@@ -52,9 +52,8 @@ public class InputInstructionUI : MonoBehaviour, IGameEventListener
     private void OnDisable()
     {
         InputManager.Instance.UnregisterListener(this);
-        // Disabling also clears enabled and hides the container, so nothing stays on screen after
-        // this component turns off.
-        enabled = false;
+        // Disabling also hides the container, so nothing stays on screen after this component turns
+        // off.
         container.SetActive(false);
     }
 

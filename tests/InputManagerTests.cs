@@ -117,7 +117,7 @@ public class InputManagerTests
         TestKit.Call(typeof(ControlSchemeSwitcher), "Create");
         var panel = new GameObject("Panel");
         var text = panel.AddComponent<TextMeshProUGUI>();
-        TestKit.Make<InputInstructionUI>("Cut Instruction", ("mouse", new StringRef { _constant = "hint.cut.mouse" }),
+        var instruction = TestKit.Make<InputInstructionUI>("Cut Instruction", ("mouse", new StringRef { _constant = "hint.cut.mouse" }),
             ("touch", new StringRef()), ("gamepad", new StringRef { _constant = "hint.cut.pad" }),
             ("container", panel), ("text", text), ("localisedText", panel.AddComponent<LocalisedText>()));
         Assert.Equal(InputManager.Scheme.MouseAndKeyboard, manager.ActiveScheme);
@@ -135,6 +135,13 @@ public class InputManagerTests
             Keyboard.current.Press(Key.Space);
             EngineLoop.RunFrame();
             Assert.Equal("Click to cut", text.text);
+
+            // Closed and opened again, as its menu is, it shows and follows the scheme once more.
+            instruction.gameObject.SetActive(false);
+            instruction.gameObject.SetActive(true);
+            Assert.True(panel.activeSelf);
+            ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
+            Assert.Equal("Press <sprite name=ButtonSouth> to cut", text.text);
         }
         finally
         {
