@@ -53,13 +53,14 @@ public class TransitionUI : MonoBehaviour
             return;
         }
 
+        m_image.color = color;
+
         if (forceFade) {
             var tempColor = m_image.color;
             tempColor.a = fadeIn? 0f : 1f;
             m_image.color = tempColor;
         }
 
-        m_image.color = color;
         // Alpha 1 covers the screen in the given colour, and alpha 0 clears it.
         m_image.DOFade(fadeIn ? 1f : 0f, fadeTime);
     }

@@ -128,6 +128,20 @@ public class UITests
     }
 
     [Fact]
+    public void TransitionUI_AForcedFadeStartsFromClearInTheGivenColour()
+    {
+        EngineLoop.Reset();
+        var image = new GameObject("Transition").AddComponent<Image>();
+        var transition = image.gameObject.AddComponent<TransitionUI>();
+
+        transition.Fade(true, 1f, Color.red, forceFade: true);
+
+        Assert.Equal(new Color(1f, 0f, 0f, 0f), image.color);
+        EngineLoop.RunSeconds(0.5f);
+        Assert.InRange(image.color.a, 0.1f, 0.9f);
+    }
+
+    [Fact]
     public void Draggable_ReportsADragOfItsScrollViewUntilRelease()
     {
         EngineLoop.Reset();
