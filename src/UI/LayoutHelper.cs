@@ -30,8 +30,8 @@ namespace UI
             var layout = transform.GetComponents<LayoutGroup>();
             foreach (var group in layout)
             {
-                group.CalculateLayoutInputVertical();
                 group.CalculateLayoutInputHorizontal();
+                group.CalculateLayoutInputVertical();
             }
 
             var fits = transform.GetComponents<ContentSizeFitter>();
