@@ -39,8 +39,8 @@ namespace UI
             {
                 // The fitter runs after the groups on the same object, so it sizes the object from
                 // freshly computed preferred sizes.
-                fit.SetLayoutVertical();
                 fit.SetLayoutHorizontal();
+                fit.SetLayoutVertical();
             }
         }
     }
