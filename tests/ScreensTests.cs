@@ -332,6 +332,11 @@ public class ScreensTests
         Assert.Equal("EASY", label.text);
         EventSystem.current.Move(MoveDirection.Left);
         Assert.Equal(new[] { 1, 2, 0, 2 }, changes);
+
+        // A count lowered past the value wraps the value into the new range.
+        stepper.MaxValue = 2;
+        Assert.Equal(0, stepper.Value);
+        Assert.Equal("EASY", label.text);
     }
 
     [Fact]

@@ -116,15 +116,15 @@ namespace UI
         public int MaxValue
         {
             get { return m_Count; }
-            // Re-applying the current value clamps or wraps it into the new range, but Set returns
-            // early when the value is unchanged, so an out-of-range value is only corrected once
-            // it changes.
+            // Re-applying the current value clamps or wraps it into the new range; the buttons are
+            // refreshed even when the value stays.
             set
             {
                 if (m_Count != value)
                 {
                     m_Count = value;
                     Set(m_Value);
+                    Sync();
                 }
             }
         }
@@ -167,25 +167,25 @@ namespace UI
         }
 
         /// <summary>
-        /// Values equal to the current one are ignored entirely, including the event.
+        /// Values that wrap or clamp to the current one are ignored entirely, including the event.
         /// </summary>
         public void Set(int value, bool raiseEvent = true)
         {
+            if (m_Wrap)
+            {
+                // Wraps by whole counts, so with m_Count 5, -1 becomes 4 and 7 becomes 2; a
+                // count of zero or less never terminates these loops.
+                while (value < 0) { value += m_Count; }
+                while (value >= m_Count) { value -= m_Count; }
+            }
+            else
+            {
+                // With m_Count 5, 9 clamps to 4 and -3 clamps to 0.
+                value = Mathf.Clamp(value, 0, m_Count - 1);
+            }
+
             if (m_Value != value)
             {
-                if (m_Wrap)
-                {
-                    // Wraps by whole counts, so with m_Count 5, -1 becomes 4 and 7 becomes 2; a
-                    // count of zero or less never terminates these loops.
-                    while (value < 0) { value += m_Count; }
-                    while (value >= m_Count) { value -= m_Count; }
-                }
-                else
-                {
-                    // With m_Count 5, 9 clamps to 4 and -3 clamps to 0.
-                    value = Mathf.Clamp(value, 0, m_Count - 1);
-                }
-
                 m_Value = value;
                 Sync();
 
