@@ -128,6 +128,20 @@ public class UITests
     }
 
     [Fact]
+    public void InverseMask_DrawsWithOneNotEqualStencilCopyOfItsMaterial()
+    {
+        EngineLoop.Reset();
+        var mask = new GameObject("Mask").AddComponent<UIInverseMask>();
+        mask.material = new Material((Shader)null);
+
+        var drawn = mask.materialForRendering;
+
+        Assert.Same(drawn, mask.materialForRendering);
+        Assert.NotSame(mask.material, drawn);
+        Assert.Equal(6f, drawn.GetFloat("_StencilComp"));
+    }
+
+    [Fact]
     public void TransitionUI_AForcedFadeStartsFromClearInTheGivenColour()
     {
         EngineLoop.Reset();
