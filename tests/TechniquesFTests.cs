@@ -51,8 +51,9 @@ public class TechniquesFTests
     static readonly string[] HandKeys = { "Card 0", "Card 1", "Card 2", "Card 3", "Card 4", "Card 5", "TopCard" };
 
     /// <summary>The marking daub's table on the gamepad: the hand (each animation named, the first ones as the test
-    /// reads them), the ink prompts, the drag area, an arrow a card and the corner UI; <paramref name="hand"/> is dealt.</summary>
-    static void DaubingHand(Stage<MarkingDaubAct> s, Cards hand)
+    /// reads them), the ink prompts, the drag area, an arrow a card and the corner UI; a hand of the two of clubs under
+    /// <paramref name="top"/> is dealt.</summary>
+    static void DaubingHand(Stage<MarkingDaubAct> s, Card top)
     {
         ControlSchemeSwitcher.Instance.SetScheme(InputManager.Scheme.Gamepad);
         var settings = Get<MarkingDaubSettings>(s.Act, "m_settings");
@@ -79,6 +80,9 @@ public class TechniquesFTests
         Set(uiController, "m_uiHolder", new GameObject("holder").AddComponent<RectTransform>());
         ui.SetActive(true);
         Set(s.Act, "m_uiController", uiController);
+        var hand = new Cards();
+        hand.Add(new Card(CardValue.Two, Suit.Clubs));
+        hand.Add(top);
         Get<CardsVar>(s.Direction, "cards").value = hand;
     }
 
@@ -88,12 +92,9 @@ public class TechniquesFTests
         var pad = InputSystem.AddDevice<Gamepad>();
         try
         {
-            var hand = new Cards();
-            hand.Add(new Card(CardValue.Two, Suit.Clubs));
-            hand.Add(new Card(CardValue.Ace, Suit.Hearts));
-            var stage = Play<MarkingDaubAct>("MarkingDaub", s => DaubingHand(s, hand), "finishedMinigame");
+            var top = new Card(CardValue.Ace, Suit.Hearts);
+            var stage = Play<MarkingDaubAct>("MarkingDaub", s => DaubingHand(s, top), "finishedMinigame");
             var deck = Get<CardsVar>(stage.Direction, "deck");
-            var top = hand[1];
 
             stage.Direction.Start();
             stage.Frames(2);
@@ -126,10 +127,7 @@ public class TechniquesFTests
         var pad = InputSystem.AddDevice<Gamepad>();
         try
         {
-            var hand = new Cards();
-            hand.Add(new Card(CardValue.Two, Suit.Clubs));
-            hand.Add(new Card(CardValue.Ace, Suit.Hearts));
-            var stage = Play<MarkingDaubAct>("MarkingDaub", s => DaubingHand(s, hand), "finishedMinigame");
+            var stage = Play<MarkingDaubAct>("MarkingDaub", s => DaubingHand(s, new Card(CardValue.Ace, Suit.Hearts)), "finishedMinigame");
             var settings = Get<MarkingDaubSettings>(stage.Act, "m_settings");
 
             stage.Direction.Start();
@@ -153,17 +151,14 @@ public class TechniquesFTests
         var pad = InputSystem.AddDevice<Gamepad>();
         try
         {
-            var hand = new Cards();
-            hand.Add(new Card(CardValue.Two, Suit.Clubs));
-            hand.Add(new Card(CardValue.Jack, Suit.Hearts));
+            var top = new Card(CardValue.Jack, Suit.Hearts);
             var stage = Play<MarkingDaubAct>("MarkingDaub", s =>
             {
-                DaubingHand(s, hand);
+                DaubingHand(s, top);
                 Set(s.Direction, "tutorialMode", true);
                 // Resumes at the ink choice, where red passes and the guided demo follows.
                 Get<MarkingDaubSettings>(s.Act, "m_settings").m_tutorialCheckpointIndex.value = 1;
             }, "finishedMinigame");
-            var top = hand[1];
 
             stage.Direction.Start();
             stage.Frames(30);
